@@ -1,0 +1,517 @@
+using System;
+using System.IO;
+using System.Collections.Generic;
+using System.Linq;
+
+using MailBee;
+using Rebex.Net;
+using System.Windows.Controls;
+using System.Windows.Documents;
+using LogicNP.CryptoLicensing;
+using System.Diagnostics;
+
+using App;
+
+namespace PelleTec.Logic
+{
+    public abstract partial class Script
+    {
+        /// <summary>
+        /// Downloads into the process's current directory from the session's current remote
+        /// directory, then recurses. Both working directories must point at matching folders on
+        /// entry, since every relative path below depends on them.
+        /// </summary>
+        private void SynchronizeDirectory(bool is_recursive, string filemask, bool move_mode, TimeSpan modified_after)
+        {//download files in current remote directory, then if recursive, go into subdirectories and process them
+            try
+            {
+                // Pruning runs before the local listing, so files deleted here are absent from
+                // local_files and get downloaded again if they match a remote name.
+                if (move_mode)
+                { //in "move" mode, delete local files that no longer exist on the server before performing downloads
+                    PruneLocalFiles(filemask);
+                }
+
+                // Local subdirectory pruning is tied to recursion, so a non-recursive run never
+                // deletes local directories.
+                if (move_mode & is_recursive)
+                { //in "move" mode, also delete local directories that no longer exist on the server
+                    PruneLocalDirectories();
+                }
+
+                // All remote names are listed and the file mask is applied per name below, so the
+                // mask is checked on the remote side and on the local listing alike.
+                List<string> filenames = session.ListCurrentRemoteDirectoryFilenamesMatchingFilespec("");
+                List<string> local_files = new List<string>();
+
+                // Only names are kept, without paths, and only from the top level, to match the
+                // bare remote names.
+                foreach (string relative_path in Directory.GetFiles(EncodedStringTable.ReadString(1741), filemask, SearchOption.TopDirectoryOnly))
+                {
+                    FileInfo fi = new FileInfo(relative_path);
+                    local_files.Add(fi.Name);
+                }
+
+                var local_download_directory = session.GetLocalDownloadDirectory();
+
+                foreach (string filename in filenames)
+                {
+                    var element_to_download = new FileEntry();
+                    element_to_download.filename = filename;
+
+                    if (!ExclusionList.WildcardMatch(element_to_download.filename, filemask, true)) { continue; } // check whether element matches the file mask
+
+                    if (exclusionList.DoesFileMatchDownloadExclusionList(session.GetLocalDownloadDirectory(), element_to_download.filename)) { continue; } // check whether element is on indvidual exclusion list
+
+                    // A file with no local copy is always downloaded. Only a file that already
+                    // exists locally is compared by time.
+                    if (!local_files.Exists(element_to_download.MatchesFilename))
+                    {//file doesn't exist locally, no matter what, download it
+                        ShowMessageFileOrFolderAction(EncodedStringTable.ReadString(1316), EncodedStringTable.ReadString(21272), local_download_directory + element_to_download.filename, false, 0);
+
+                        // A failed timestamp lookup yields null, and the download still goes ahead
+                        // without a date.
+                        DateTime? remote_date = GetAdjustedRemoteTime(element_to_download.filename, modified_after);
+
+                        session.download_a_file(element_to_download.filename, null, remote_date);
+                    }
+                    else
+                    {//file exists locally, compare remote timestamp to local timestamp
+                        DateTime? remote_date;
+                        bool? changed = CompareFileTimes(remote_date: out remote_date,
+                            ftp_name: element_to_download.filename, local_file_name: element_to_download.filename,
+                            modified_after: modified_after);
+                        // Only a definite "remote is newer" (false) triggers a re-download. Null
+                        // (within 3 seconds) and true both fall through and keep the local copy.
+                        if (changed != null)
+                        {
+                            if ((bool)changed == false)
+                            {
+                                ShowMessageFileOrFolderAction(EncodedStringTable.ReadString(1316), EncodedStringTable.ReadString(21323), local_download_directory + element_to_download.filename, false, 0);
+                                session.download_a_file(element_to_download.filename, null, remote_date);
+                                continue;
+                            }
+                        }
+                        ShowMessageFileOrFolderAction(EncodedStringTable.ReadString(13271), EncodedStringTable.ReadString(21362), local_download_directory + element_to_download.filename, true, 0);
+                    }
+                }
+
+                if (is_recursive)
+                {
+                    foreach (string remote_subdir in session.ListCurrentRemoteDirectorySubdirectoriesMatchingExcludeDirectoryspec(""))
+                    { //recursively examine each subdirectory to see if there is anything contained in it that must be downloaded                        
+                        // This guard keeps CreateDirectory and SetCurrentDirectory on a direct
+                        // child of the current local directory.
+                        if (!IsLocalChildDirectoryName(remote_subdir)) { continue; } // only names that map to a direct subdirectory of the current local directory
+
+                        if (exclusionList.DoesDirectoryMatchDownloadExclusionList(local_download_directory, remote_subdir))
+                        {
+                            ShowMessageFileOrFolderAction(EncodedStringTable.ReadString(13271), EncodedStringTable.ReadString(15234), local_download_directory + remote_subdir + EncodedStringTable.ReadString(12559), true, 0);
+                            continue;  // check whether directory is excludedon individual exclusion list
+                        }
+
+                        ShowMessageFileOrFolderAction(EncodedStringTable.ReadString(21019), ScriptResources.DownloadDir, local_download_directory + remote_subdir + EncodedStringTable.ReadString(12559), true, 0);
+
+                        // The local and the remote directory are changed together, and both step
+                        // back by the same string after the recursive call, so they stay in step
+                        // for the next sibling.
+                        if (!Directory.Exists(remote_subdir))
+                        {
+                            DirectoryInfo di = Directory.CreateDirectory(remote_subdir);
+                        }
+                        Directory.SetCurrentDirectory(remote_subdir);
+                        session.cd(remote_subdir);
+
+                        SynchronizeDirectory(is_recursive, filemask, move_mode, modified_after);
+
+                        Directory.SetCurrentDirectory(EncodedStringTable.ReadString(12549));
+                        session.cd(EncodedStringTable.ReadString(12549));
+                    }
+                }
+            }
+            catch { throw; }
+        }
+
+        /// <summary>
+        /// True only for a single path segment that resolves directly under the current directory.
+        /// With current C:\x, "a" gives C:\x\a, whose parent is C:\x, so it is accepted. "..", "."
+        /// and "" are rejected.
+        /// </summary>
+        private static bool IsLocalChildDirectoryName(string name)
+        {
+            if (string.IsNullOrEmpty(name) || name == "." || name == "..") { return false; }
+            // Path.GetInvalidFileNameChars includes the directory separators, so names like "a\b"
+            // are rejected here.
+            if (name.IndexOfAny(Path.GetInvalidFileNameChars()) >= 0) { return false; }
+            string current = Path.GetFullPath(Directory.GetCurrentDirectory());
+            string full = Path.GetFullPath(Path.Combine(current, name));
+            return string.Equals(Path.GetDirectoryName(full), current, StringComparison.OrdinalIgnoreCase);
+        }
+
+        /// <summary>
+        /// Returns false when the remote copy is newer and must be fetched, true when it is older,
+        /// and null when the two are too close to tell.
+        /// </summary>
+        private bool? CompareFileTimes(string ftp_name, string local_file_name, TimeSpan modified_after, out DateTime? remote_date)
+        {
+            DateTime remote_file_timestamp = session.get_remote_file_timestamp_as_utc_date(ftp_name);
+            FileInfo fi = new FileInfo(local_file_name);
+            DateTime local_file_timestamp = fi.LastWriteTime;
+            // The remote UTC time is shifted back by modified_after. For example, 10:00:00 with
+            // 01:00:00 gives 09:00:00. This shifted value is used both for the comparison and for
+            // the download.
+            remote_date = remote_file_timestamp - modified_after;
+            TimeSpan difference = (TimeSpan)(remote_date - local_file_timestamp);
+
+            // The timestamps and their difference are logged only at Verbose or Debug detail.
+            if ((outputDetail == OutputDetailType.Verbose) ||
+                (outputDetail == OutputDetailType.Debug))
+            {
+                string prefix = EncodedStringTable.ReadString(21411);
+                string t = string.Format(EncodedStringTable.ReadString(13545), remote_file_timestamp.Year, remote_file_timestamp.Month, remote_file_timestamp.Day, remote_file_timestamp.Hour, remote_file_timestamp.Minute, remote_file_timestamp.Second);
+                ShowMessage(prefix + t, MessageStyle.Server_Conversation, null);
+
+                t = string.Format(EncodedStringTable.ReadString(13545), ((DateTime)remote_date).Year, ((DateTime) remote_date).Month, ((DateTime)remote_date).Day, ((DateTime)remote_date).Hour, ((DateTime)remote_date).Minute, ((DateTime)remote_date).Second);
+                ShowMessage(EncodedStringTable.ReadString(21502) + t, MessageStyle.Server_Conversation, null);
+
+                t = string.Format(EncodedStringTable.ReadString(13545), local_file_timestamp.Year, local_file_timestamp.Month, local_file_timestamp.Day, local_file_timestamp.Hour, local_file_timestamp.Minute, local_file_timestamp.Second);
+                ShowMessage(EncodedStringTable.ReadString(21611) + t, MessageStyle.Server_Conversation, null);
+
+                ShowMessage(EncodedStringTable.ReadString(21700) + difference.TotalSeconds.ToString() + EncodedStringTable.ReadString(18943), MessageStyle.Server_Conversation, null);
+            }
+
+
+            // Together with the next test, this forms the window -3 s < difference < 3 s. A
+            // difference of 2.5 s or -2.9 s gives null, 3 s gives false, and -3 s gives true.
+            if (difference <  new TimeSpan(0, 0, 0) & difference > new TimeSpan(0, 0, -3))
+                { return null; } //remote timestamp less than 3 seconds earlier than local timestamp: within timestamp precision, can't tell
+            if ((difference >= new TimeSpan(0, 0, 0)) & (difference < new TimeSpan(0, 0, 3)))
+                { return null; } //remote timestamp less than 3 seconds later than local timestamp: within timestamp precision, can't tell
+
+            if (difference >= new TimeSpan(0, 0, 3))
+            { //remote timestamp is later -- return false to indicate pre-existing file needs to be replaced
+                return false; 
+            }
+            else if (difference < new TimeSpan(0, 0, 3))
+            { //remote file timestamp is manifestly EARLIER than local timestamp -- return true to indicate no update needed
+                return true;
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// Any exception from the timestamp lookup is swallowed and becomes null.
+        /// </summary>
+        private DateTime? GetAdjustedRemoteTime(string ftp_name, TimeSpan modified_after)
+        {
+            try
+            {
+                return (session.get_remote_file_timestamp_as_utc_date(ftp_name) - modified_after);
+            }
+            catch
+            {
+                return null;
+            }
+        }
+
+        /// <summary>
+        /// Deletes remote files in the current remote directory that have no file of the same name
+        /// in the process's current directory. Excluded files are reported and left on the server.
+        /// </summary>
+        private void PruneMissingFiles(string filemask)
+        {
+            try
+            {
+                List<string> filenames = session.ListCurrentRemoteDirectoryFilenamesMatchingFilespec(filemask);
+
+                var local_download_directory = session.GetLocalDownloadDirectory();
+
+                foreach (string filename in filenames)
+                {
+                    if (exclusionList.DoesFileMatchDownloadExclusionList(local_download_directory, filename))
+                    {
+                        ShowMessageFileOrFolderAction(EncodedStringTable.ReadString(21763), EncodedStringTable.ReadString(15234), local_download_directory + filename, true, 0);
+                        continue;
+                    }
+                    else if (!File.Exists(filename))
+                    {
+                        ShowMessageFileOrFolderAction(EncodedStringTable.ReadString(1262), EncodedStringTable.ReadString(21790), local_download_directory + filename, true, 0);
+                        session.DeleteAFileOnTheServer(filename);
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                // Errors are reported and not rethrown, so the caller continues after a partial
+                // prune.
+                string errormessage = ExceptionHandler(ex, EncodedStringTable.ReadString(20278), false);
+
+                ShowMessage(EncodedStringTable.ReadString(21865), MessageStyle.Error, null);
+            }
+
+        }
+
+        /// <summary>
+        /// Only remote subdirectories with no local directory of the same name are handled.
+        /// Excluded ones are reported and kept.
+        /// </summary>
+        private void ReconcileDirectories()
+        {
+            try
+            {
+                List<string> subdirs = session.ListCurrentRemoteDirectorySubdirectoriesMatchingExcludeDirectoryspec("");
+                var local_download_directory = session.GetLocalDownloadDirectory();
+
+                foreach (string subdir in subdirs)
+                {
+                    if (Directory.Exists(subdir)) { continue; }
+
+                    if (exclusionList.DoesDirectoryMatchDownloadExclusionList(local_download_directory, subdir))
+                    {
+                        ShowMessageFileOrFolderAction(EncodedStringTable.ReadString(21763), EncodedStringTable.ReadString(15234), local_download_directory + subdir + EncodedStringTable.ReadString(12559), true, 0);
+                        continue;
+                    }
+
+                    ShowMessageFileOrFolderAction(EncodedStringTable.ReadString(1262), EncodedStringTable.ReadString(21790), local_download_directory + subdir + EncodedStringTable.ReadString(12559), true, 0);
+                    ReplaceRemoteDirectory(subdir);                
+                }
+            }
+            catch (Exception ex)
+            {
+                string errormessage = ExceptionHandler(ex, EncodedStringTable.ReadString(20278), false);
+
+                ShowMessage(EncodedStringTable.ReadString(21865), MessageStyle.Error, null);
+            }
+        }
+
+        /// <summary>
+        /// Contents are removed before the directory itself, because only an empty directory is
+        /// passed to the server deletion. It leaves the remote directory by the same string used
+        /// elsewhere to step back.
+        /// </summary>
+        private void ReplaceRemoteDirectory(string subdirname)
+        {
+            try
+            {
+                session.cd(subdirname);
+                string local_download_directory = session.GetLocalDownloadDirectory();
+
+                foreach (string filename in session.ListCurrentRemoteDirectoryFilenamesMatchingFilespec(""))
+                {
+                    if (exclusionList.DoesFileMatchDownloadExclusionList(local_download_directory, filename))
+                    {
+                        ShowMessageFileOrFolderAction(EncodedStringTable.ReadString(21763), EncodedStringTable.ReadString(15234), local_download_directory + filename, true, 0);
+                        continue;
+                    }
+
+                    ShowMessageFileOrFolderAction(EncodedStringTable.ReadString(1262), EncodedStringTable.ReadString(21790), local_download_directory + filename, true, 0);
+                    session.DeleteAFileOnTheServer(filename);
+                }
+
+                foreach (string dirname in session.ListCurrentRemoteDirectorySubdirectoriesMatchingExcludeDirectoryspec(""))
+                {
+                    // The child's contents are handled first, so that the empty-directory delete
+                    // can follow.
+                    RemoveRemoteDirectory(dirname);
+                    ShowMessageFileOrFolderAction(EncodedStringTable.ReadString(1262), EncodedStringTable.ReadString(21790), local_download_directory + dirname, true, 0);
+                    session.DeleteAnEmptyDirecotryOnTheServer(dirname);
+                }
+
+                session.cd(EncodedStringTable.ReadString(12549));
+                session.DeleteAnEmptyDirecotryOnTheServer(subdirname);
+            }
+            catch { throw; }
+        }
+
+        /// <summary>
+        /// Only the top level is scanned, since Directory.GetFiles without SearchOption does not
+        /// recurse. A file is deleted only when it is missing on the server and not excluded.
+        /// </summary>
+        private void PruneLocalFiles(string filemask)
+        {
+            try
+            {
+                foreach (string local_file_name in Directory.GetFiles(EncodedStringTable.ReadString(1741), filemask))
+                { //delete local files matching the file mask that don't exist on the server
+                    String relative_path = new FileInfo(local_file_name).Name;
+                    // The server check comes first, so exclusion messages are shown only for files
+                    // that would otherwise be deleted.
+                    if (session.does_file_exist_remotely(File_name: relative_path)) { continue; } //skip local files that still exist on the server
+                    String relative_name = new FileInfo(local_file_name).Name;
+                    String local_upload_directory = Directory.GetCurrentDirectory() + EncodedStringTable.ReadString(3579);
+
+                    if (exclusionList.DoesFileMatchUploadExclusionList(local_upload_directory, relative_name))
+                    {//files matching exclusion list echo OK
+                        ShowMessageFileOrFolderAction(EncodedStringTable.ReadString(21763), EncodedStringTable.ReadString(15465), local_upload_directory + relative_name, true, 0);
+                    }
+                    else
+                    {//file doesn't match exclusion list -- delete
+                        ShowMessageFileOrFolderAction(EncodedStringTable.ReadString(1262), EncodedStringTable.ReadString(21936), local_upload_directory + relative_name, true, 0);
+                        File.Delete(local_file_name);
+
+
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                string errormessage = ExceptionHandler(ex, EncodedStringTable.ReadString(20278), false);
+
+                ShowMessage(EncodedStringTable.ReadString(21865), MessageStyle.Error, null);
+            }
+        }
+
+        private void PruneLocalDirectories()
+        {
+            try
+            {
+                // Only direct subdirectories are checked. Deeper levels are pruned when the
+                // recursion enters them.
+                String[] local_subdirs = Directory.GetDirectories(EncodedStringTable.ReadString(1741));
+                String LOCDIR = Directory.GetCurrentDirectory() + EncodedStringTable.ReadString(3579);
+                foreach (string local_subdir in local_subdirs)
+                {
+                    String relative_name = new DirectoryInfo(local_subdir).Name;
+                    if (session.DoesDirectoryExistOnServer(relative_name)) { continue; } //check whether remote directory matches the local directory. if it's there, ignore the local directory
+                    if (exclusionList.DoesDirectoryMatchDownloadExclusionList(LOCDIR, relative_name))
+                    {//directories matching exclusion list echo OK
+                        ShowMessageFileOrFolderAction(EncodedStringTable.ReadString(21763), EncodedStringTable.ReadString(15234), LOCDIR + relative_name + EncodedStringTable.ReadString(3579), true, 0);
+                    }
+                    else
+                    {//directory doesn't match exclusion list -- delete
+                        ShowMessageFileOrFolderAction(EncodedStringTable.ReadString(1262), EncodedStringTable.ReadString(21936), LOCDIR + relative_name + EncodedStringTable.ReadString(3579), true, 0);
+                        // A recursive delete removes the whole local tree, including files that
+                        // match the file mask and files that don't.
+                        Directory.Delete(local_subdir, true);
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                string errormessage = ExceptionHandler(ex, EncodedStringTable.ReadString(20278), false);
+
+                ShowMessage(EncodedStringTable.ReadString(21865), MessageStyle.Error, null);
+            }
+        }
+
+        /// <summary>
+        /// Counts DELIMITER occurrences plus one. For example, "x D y D z" gives 3, and a trailing
+        /// delimiter adds one more. A whitespace-only list returns a fixed string, and a null list
+        /// ends in the catch.
+        /// </summary>
+        protected string CountElements(string list)
+        {
+            try
+            {
+                ShowMessage(EncodedStringTable.ReadString(22013) + list + EncodedStringTable.ReadString(6324), MessageStyle.Command_Header, null);
+                if (list.Trim().Count() > 0)
+                {
+                    int count = list.Count((c) => c == Variables.DELIMITER) + 1;
+                    return count.ToString();
+                }
+                return EncodedStringTable.ReadString(11111);
+            }
+            catch (Exception ex)
+            {
+                string emstring = ExceptionHandler(ex, EncodedStringTable.ReadString(22044), false);
+                return emstring;
+            }
+        }
+
+        protected string Exec(string external_command)
+        {
+            try
+            {
+                ShowMessage(EncodedStringTable.ReadString(22071) + external_command + EncodedStringTable.ReadString(6324), MessageStyle.Command_Header, null);
+
+                // Redirecting the output requires UseShellExecute = false.
+                Process proc = System.Diagnostics.Process.Start(new ProcessStartInfo(EncodedStringTable.ReadString(22084), EncodedStringTable.ReadString(22091) + external_command + EncodedStringTable.ReadString(3837))
+                {
+                    UseShellExecute = false,
+                    RedirectStandardError = true,
+                    RedirectStandardOutput = true,
+                    CreateNoWindow = true,
+                    WindowStyle = ProcessWindowStyle.Hidden
+                });
+
+                var ss = proc;
+                var cmd_stdout = ss.StandardOutput;
+                var cmd_stderr = ss.StandardError;
+                string stdout, stderror;
+
+                // ReadToEnd blocks until each stream closes, so the first pass collects all
+                // output. Later passes, while waiting for the exit, read empty strings.
+                do
+                {
+                    stdout = cmd_stdout.ReadToEnd();
+                    ShowMessage(stdout, MessageStyle.Normal, null);
+                    stderror = cmd_stderr.ReadToEnd();
+                    ShowMessage(stderror, MessageStyle.Normal, null);
+                }
+                while (!ss.WaitForExit(200));
+
+                int ExitCode = ss.ExitCode;
+                // The exit code is returned as text to the script.
+                return ExitCode.ToString();
+            }
+            catch (Exception ex)
+            {
+                string errormessage = ExceptionHandler(ex, EncodedStringTable.ReadString(22106), false);
+                return errormessage;
+            }
+        }
+
+        protected string Exit(string s)
+        {
+            try
+            {
+                // A null argument reports 0 to the callback. Any other value is passed through
+                // ParseInt.
+                if (s != null)
+                {
+                    ShowMessage(EncodedStringTable.ReadString(22115) + s + EncodedStringTable.ReadString(6324), MessageStyle.Command_Header, null);
+                }
+                else
+                {
+                    ShowMessage(EncodedStringTable.ReadString(22128), MessageStyle.Command_Header, null);
+                }
+
+                if (s != null)
+                {
+                    report_finished_callback(ParseInt(s), true);
+                }
+                else
+                {
+                    report_finished_callback(0, true);
+                }
+
+                // Environment.Exit ends the process and does not return when it succeeds.
+                Environment.Exit(ParseInt(s));
+                return EncodedStringTable.ReadString(10640);
+            }
+            catch (Exception ex)
+            {
+                string errormessage = ExceptionHandler(ex, EncodedStringTable.ReadString(22141), false);
+                return errormessage;
+            }
+        }
+
+        protected string GetEnv(string s)
+        {
+            try
+            {
+                ShowMessage(EncodedStringTable.ReadString(22150) + s + EncodedStringTable.ReadString(6324), MessageStyle.Command_Header, null);
+                var v = Environment.GetEnvironmentVariable(s);
+                // An unset variable maps to Variables.EMPTY, so a null is never returned. A null
+                // name throws and returns the error message.
+                if (v == null) { v = Variables.EMPTY; }
+                return v;
+            }
+            catch (Exception ex)
+            {
+                string errormessage = ExceptionHandler(ex, EncodedStringTable.ReadString(22167), false);
+                return errormessage;
+            }
+        }
+    }
+}

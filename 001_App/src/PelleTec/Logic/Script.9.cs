@@ -1,0 +1,604 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Text.RegularExpressions;
+using System.Threading;
+using System.IO;
+
+using App;
+
+namespace PelleTec.Logic
+{
+    public abstract partial class Script
+    {
+        protected string SetTimeout(string param)
+        {
+            try
+            {
+                ShowMessage(EncodedStringTable.ReadString(28960) + param + EncodedStringTable.ReadString(18438), MessageStyle.Command_Header);
+
+                // Ensure param is a positive int or throw exception.
+                int timeout;
+                // Only whole numbers of 1 or more are accepted. Text that is not a number gives
+                // code 18007, and zero or a negative value gives code 18008.
+                if (!int.TryParse(param, out timeout))
+                {
+                    throw new PelleTecCommandException() { error_message = EncodedStringTable.ReadString(28983), error_code = 18007 };
+                }                
+                if (timeout < 1)
+                {
+                    throw new PelleTecCommandException() { error_message = EncodedStringTable.ReadString(28983), error_code = 18008 };
+                }
+
+                ShowMessage(EncodedStringTable.ReadString(29165) + param + EncodedStringTable.ReadString(19802), MessageStyle.Normal);
+
+                // This runs only after both checks pass, so the session never receives a value
+                // below 1.
+                session.SetTimeout(timeout);
+
+                return EncodedStringTable.ReadString(10640);
+            }
+            catch (Exception exception)
+            {
+                return ExceptionHandler(exception, EncodedStringTable.ReadString(29226), false);
+            }
+        }
+
+        protected string IsConnected()
+        {
+            try
+            {
+                ShowMessage(EncodedStringTable.ReadString(29247), MessageStyle.Command_Header);
+                if (session.IsConnected())
+                {
+                    ShowMessage(EncodedStringTable.ReadString(29274), MessageStyle.Normal);
+                    return EncodedStringTable.ReadString(11099);
+                }
+                else
+                {
+                    ShowMessage(EncodedStringTable.ReadString(29313), MessageStyle.Normal);
+                    return EncodedStringTable.ReadString(11114);
+                }
+            }
+            catch (Exception exception)
+            {
+                return ExceptionHandler(exception, EncodedStringTable.ReadString(29360), false);
+            }
+        }
+
+        protected string SetKeyFile(string key_file_path_param)
+        {
+            try
+            {
+                ShowMessage(EncodedStringTable.ReadString(29383) + key_file_path_param + EncodedStringTable.ReadString(6324), MessageStyle.Command_Header);
+
+                // Ensure the file name and parameters are valid.
+                Regex rx = new Regex(EncodedStringTable.ReadString(29408), RegexOptions.IgnoreCase);
+                // The name must match the stored pattern before the file system is checked, so a
+                // badly formed path reports 18016 rather than 18017.
+                if (!rx.IsMatch(key_file_path_param))
+                {
+                    throw new PelleTecCommandException() { error_message = EncodedStringTable.ReadString(29443), error_code = 18016 };
+                }
+                // The file is only checked for existence here. The path is stored, not opened, so
+                // its content is read only when a later connection uses it.
+                if (!File.Exists(key_file_path_param))
+                {
+                    throw new PelleTecCommandException() { error_message = EncodedStringTable.ReadString(29518), error_code = 18017 };
+                }
+
+                ShowMessage(EncodedStringTable.ReadString(29573) + key_file_path_param + EncodedStringTable.ReadString(29604), MessageStyle.Normal);
+
+                // Set the key file path to use for key based authentication for future connections
+                keyFilePath = key_file_path_param;
+
+                return EncodedStringTable.ReadString(10640);
+            }
+            catch (Exception exception)
+            {
+                return ExceptionHandler(exception, EncodedStringTable.ReadString(29645), false);
+            }
+        }
+
+        /// <summary>
+        /// start is 1-based and length -1 means "to the end". Example: "abcdef" with start 2 and
+        /// length 3 gives "bcd"; with length -1 it gives "bcdef". Values outside the string make
+        /// Substring throw, and ExceptionHandler handles that.
+        /// </summary>
+        protected string TextCut(string source_string, string start, string length)
+        {
+            try
+            {
+                if (length.Equals(EncodedStringTable.ReadString(29666)))
+                {
+                    ShowMessage(EncodedStringTable.ReadString(29671) + source_string + EncodedStringTable.ReadString(10177) + start + EncodedStringTable.ReadString(6324), MessageStyle.Command_Header);
+                }
+                else
+                {
+                    ShowMessage(EncodedStringTable.ReadString(29671) + source_string + EncodedStringTable.ReadString(10177) + start + EncodedStringTable.ReadString(10177) + length + EncodedStringTable.ReadString(6324), MessageStyle.Command_Header);
+                }
+
+                int start_num;
+                // Text that is not an integer and negative numbers share error code 18091 with a
+                // bad length.
+                if (!int.TryParse(start, out start_num) || start_num < 0)
+                {
+                    throw new PelleTecCommandException() { error_message = EncodedStringTable.ReadString(29690), error_code = 18091 };
+                }
+
+                int length_num;
+                // -1 is the only negative length accepted, since it selects the rest of the
+                // string.
+                if (!int.TryParse(length, out length_num) || length_num < -1)
+                {
+                    throw new PelleTecCommandException() { error_message = EncodedStringTable.ReadString(29690), error_code = 18091 };
+                }
+
+                if (length_num == -1)
+                {
+                    return source_string.Substring(start_num - 1);
+                }
+                else
+                {
+                    return source_string.Substring(start_num - 1, length_num);
+                }
+            }
+            catch (Exception exception)
+            {
+                return ExceptionHandler(exception, EncodedStringTable.ReadString(29854), false);
+            }
+        }
+
+        protected string TextReplace(string find, string replace, string text)
+        {
+            try
+            {
+                ShowMessage(EncodedStringTable.ReadString(29869) + find + EncodedStringTable.ReadString(10177) + replace + EncodedStringTable.ReadString(10177) + text + EncodedStringTable.ReadString(6324), MessageStyle.Command_Header);
+                ShowMessage(EncodedStringTable.ReadString(29896) + replace + EncodedStringTable.ReadString(16464) + find + EncodedStringTable.ReadString(29917) + text, MessageStyle.Normal);
+
+                return find.Replace(replace, text);
+            }
+            catch (Exception exception)
+            {
+                return ExceptionHandler(exception, EncodedStringTable.ReadString(29930), false);
+            }
+        }
+
+        protected string TextIndexOf(string text, string str_to_find)
+        {
+            try
+            {
+                ShowMessage(EncodedStringTable.ReadString(29953) + text + EncodedStringTable.ReadString(10177) + str_to_find + EncodedStringTable.ReadString(6324), MessageStyle.Command_Header);
+                ShowMessage(EncodedStringTable.ReadString(29980) + str_to_find + EncodedStringTable.ReadString(16464) + text, MessageStyle.Normal);
+
+                // The result is 0-based, unlike TextCut's 1-based start, and -1 means not found.
+                // This is a culture-sensitive search, and an empty search string gives 0.
+                int return_int = text.IndexOf(str_to_find);
+
+                if (return_int == -1)
+                {
+                    ShowMessage(EncodedStringTable.ReadString(29997), MessageStyle.Normal);
+                }
+                else
+                {
+                    ShowMessage(EncodedStringTable.ReadString(30026) + return_int.ToString(), MessageStyle.Normal);
+                }
+
+                return return_int.ToString();
+            }
+            catch (Exception exception)
+            {
+                return ExceptionHandler(exception, EncodedStringTable.ReadString(30073), false);
+            }
+        }
+
+        protected string TextLength(string s)
+        {
+            try
+            {
+                ShowMessage(EncodedStringTable.ReadString(30096) + s + EncodedStringTable.ReadString(6324), MessageStyle.Command_Header);
+
+                int length = s.Length;
+
+                // A one-character string gets its own message; every other length, including 0,
+                // uses the general message.
+                if (length == 1)
+                {
+                    ShowMessage(EncodedStringTable.ReadString(30173), MessageStyle.Normal);
+                }
+                else
+                {
+                    ShowMessage(EncodedStringTable.ReadString(30121) + s.ToString() + EncodedStringTable.ReadString(30150), MessageStyle.Normal);
+                }
+
+                return length.ToString();
+            }
+            catch (Exception exception)
+            {
+                return ExceptionHandler(exception, EncodedStringTable.ReadString(30224), false);
+            }
+        }
+
+        
+        public class ExclusionList
+        {
+            private class ExclusionEntry
+            {
+                // This field is true if the item is a directory name and otherwise assumed to be 
+                // the filename of a file.
+                public bool is_dirname;
+                public string file_or_dirname;
+                public string path;
+            }
+
+            private List<ExclusionEntry> uploadExclusions = new List<ExclusionEntry>();
+            private List<ExclusionEntry> downloadExclusions = new List<ExclusionEntry>();
+
+            public ExclusionList()
+            {
+            }
+
+            /// <summary>
+            /// Remote entries feed only the download list. A name containing '/' is rejected with
+            /// code 18011, and a path containing '\\' with code 18012.
+            /// </summary>
+            public void AddItemRemote(bool is_dirname, string filename_or_dirname, string path)
+            {
+                // Check that the filename_or_dirname param is a valid filename, and the directory remains is valid.
+                if (filename_or_dirname.Contains('/'))
+                {
+                    throw new PelleTecCommandException() { error_message = EncodedStringTable.ReadString(46775), error_code = 18011 };
+                }
+                if (path.Contains('\\'))
+                {
+                    throw new PelleTecCommandException() { error_message = EncodedStringTable.ReadString(47083), error_code = 18012 };
+                }
+                // Trailing spaces and both kinds of slash are trimmed before the suffix is added,
+                // so "dir" and "dir/ " are stored the same way. An empty path stays empty and
+                // matches in any directory.
+                if (path.Length > 0)
+                {
+                    path = path.TrimEnd(' ', '/', '\\') + EncodedStringTable.ReadString(12559);
+                }
+
+                downloadExclusions.Add(new ExclusionEntry() { is_dirname = is_dirname, file_or_dirname = filename_or_dirname, path = path });
+            }
+
+            /// <summary>
+            /// Local entries feed only the upload list. A name containing '\\' is rejected with
+            /// code 18021, and a path containing '/' with code 18022.
+            /// </summary>
+            public void AddItemLocal(bool is_dirname, string filename_or_dirname, string path)
+            {
+                // Check that the filename_or_dirname param is a valid filename, and the directory remains is valid.
+                string filename_or_dirname_param = filename_or_dirname.ToUpper();
+
+                if (filename_or_dirname_param.Contains('\\'))
+                {
+                    throw new PelleTecCommandException() { error_message = EncodedStringTable.ReadString(47239), error_code = 18021 };
+                }
+                if (path.Contains('/'))
+                {
+                    throw new PelleTecCommandException() { error_message = EncodedStringTable.ReadString(47533), error_code = 18022 };
+                }
+                string path_param;
+                // Trailing spaces and slashes are trimmed before the suffix is added, so
+                // "C:\\dir\\" and "C:\\dir" are stored identically. An empty path stays empty.
+                if (path.Length > 0)
+                {
+                    path_param = path.TrimEnd(' ', '/', '\\');
+                    path_param += EncodedStringTable.ReadString(3579);
+                }
+                else
+                {
+                    path_param = "";
+                }
+
+                // The stored name is the upper-cased copy; matching ignores case anyway.
+                uploadExclusions.Add(new ExclusionEntry() { is_dirname = is_dirname, file_or_dirname = filename_or_dirname_param, path = path_param });
+            }
+
+            public void ClearUpload()
+            {
+                uploadExclusions.Clear();
+            }
+
+            public void ClearDownload()
+            {
+                downloadExclusions.Clear();
+            }
+
+            public bool DoesFileMatchUploadExclusionList(string local_path, string filename)
+            {
+                string local_path_local = local_path.Trim();
+                string local_path_param = filename.Trim();
+
+                bool excl = false;
+
+                // Only file entries are considered here. An entry with an empty path matches by
+                // name in any directory. A rooted path must equal the whole directory, ignoring
+                // case. Any other path only has to appear somewhere inside it.
+                foreach (ExclusionEntry exitem in uploadExclusions.Where(e => e.is_dirname == false))
+                {
+                    if (exitem.path.Length == 0)
+                    {
+                        excl = WildcardMatch(filename, exitem.file_or_dirname, false);
+                    }
+                    else
+                    {
+                        if (IsRootedPath(exitem.path))
+                        {
+                            excl = WildcardMatch(filename, exitem.file_or_dirname, false) && exitem.path.Equals(local_path_local, StringComparison.InvariantCultureIgnoreCase);
+                        }
+                        else
+                        {
+                            excl = WildcardMatch(filename, exitem.file_or_dirname, false) && ContainsText(exitem.path, local_path_local);
+                        }
+                    }
+                    // excl is overwritten on every entry, so the loop must stop at the first match
+                    // or a later entry would clear it.
+                    if (excl)
+                    {
+                        break;
+                    }
+                }
+
+                return excl;
+            }
+
+            public bool DoesDirectoryMatchUploadExclusionList(string local_path, string dirname)
+            {
+                string local_path_local = local_path.Trim();
+                string local_path_param = dirname.Trim();
+
+                bool excl = false;
+
+                foreach (ExclusionEntry exitem in uploadExclusions.Where(e => e.is_dirname == true))
+                {
+                    if (exitem.path.Length == 0)
+                    {
+                        excl = WildcardMatch(dirname, exitem.file_or_dirname, false);
+                    }
+                    else
+                    {
+                        if (IsRootedPath(exitem.path))
+                        {
+                            excl = ((WildcardMatch(dirname, exitem.file_or_dirname, false)) && exitem.path.Equals(local_path_local, StringComparison.InvariantCultureIgnoreCase));
+                        }
+                        else
+                        {
+                            excl = ((WildcardMatch(dirname, exitem.file_or_dirname, false)) && ContainsText(exitem.path, local_path_local));
+                        }
+                    }
+                    // The loop stops at the first match; otherwise the next entry would overwrite
+                    // excl.
+                    if (excl)
+                    {
+                        break;
+                    }
+                }
+
+                return excl;
+            }
+
+            public bool DoesFileMatchDownloadExclusionList(string remote_path, string filename)
+            {
+                string remote_path_local = remote_path.Trim();
+                string remote_path_param = filename.Trim();
+
+                bool excl = false;
+
+                foreach (ExclusionEntry exitem in downloadExclusions.Where(e => e.is_dirname == false))
+                {
+                    if (exitem.path.Length == 0)
+                    {
+                        excl = WildcardMatch(filename, exitem.file_or_dirname, false);
+                    }
+                    else
+                    {
+                        if (IsRootedPath(exitem.path))
+                        {
+                            excl = ((WildcardMatch(filename, exitem.file_or_dirname, false)) && exitem.path.Equals(remote_path_local, StringComparison.InvariantCultureIgnoreCase));
+                        }
+                        else
+                        {
+                            excl = ((WildcardMatch(filename, exitem.file_or_dirname, false)) && ContainsText(exitem.path, remote_path_local));
+                        }
+                    }
+                    // The loop stops at the first match, because excl is reassigned on each pass.
+                    if (excl)
+                    {
+                        break;
+                    }
+                }
+
+                return excl;
+            }
+
+            public bool DoesDirectoryMatchDownloadExclusionList(string remote_path, string dirname)
+            {
+                string remote_path_local = remote_path.Trim();
+                string remote_path_param = dirname.Trim();
+
+                bool excl = false;
+                foreach (ExclusionEntry exitem in downloadExclusions.Where(e => e.is_dirname == true))
+                {
+                    if (exitem.path.Length == 0)
+                    {
+                        excl = WildcardMatch(dirname, exitem.file_or_dirname, false);
+                    }
+                    else
+                    {
+                        if (IsRootedPath(exitem.path))
+                        {
+                            excl = ((WildcardMatch(dirname, exitem.file_or_dirname, false)) && exitem.path.Equals(remote_path_local, StringComparison.InvariantCultureIgnoreCase));
+                        }
+                        else
+                        {
+                            excl = ((WildcardMatch(dirname, exitem.file_or_dirname, false)) && ContainsText(exitem.path, remote_path_local));
+                        }
+                    }
+                    if (excl)
+                    {
+                        // The loop stops at the first match, because excl is reassigned on each
+                        // pass.
+                        break;
+                    }
+                }
+
+                return excl;
+            }
+
+            /// <summary>
+            /// filter_str is escaped first, so only the wildcard tokens substituted afterwards have
+            /// regex meaning and every other character matches literally. Every call in this class
+            /// passes case_sensitive as false.
+            /// </summary>
+            private bool WildcardMatch(string filename_or_dirname, string filter_str, bool case_sensitive)
+            {
+                string regex_str = EncodedStringTable.ReadString(11481) + Regex.Escape(filter_str).Replace(EncodedStringTable.ReadString(11484), EncodedStringTable.ReadString(11489)).Replace(EncodedStringTable.ReadString(11494), EncodedStringTable.ReadString(1741)) + EncodedStringTable.ReadString(11499);
+                Regex rx;
+                if (case_sensitive)
+                {
+                    rx = new Regex(regex_str);
+                }
+                else
+                {
+                    rx = new Regex(regex_str, RegexOptions.IgnoreCase);
+                }
+                return rx.IsMatch(filename_or_dirname);
+            }
+            /// <summary>
+            /// If the path contains the separator from the string table, it counts as rooted only
+            /// when it starts with '/'. Any other path is tested against the stored pattern.
+            /// </summary>
+            private bool IsRootedPath(string path)
+            {
+                if (path.Contains(EncodedStringTable.ReadString(12559)))
+                {
+                    if (path.Length > 0)
+                    {
+                        return path[0] == '/';
+                    }
+                    else
+                    {
+                        return false;
+                    }
+                }
+                else
+                {
+                    return Regex.IsMatch(path, EncodedStringTable.ReadString(47687));
+                }
+            }
+            /// <summary>
+            /// str is the text searched for and str_to_check is the text searched in. This uses the
+            /// current thread culture with default options, so unlike the rooted-path comparison it
+            /// is case-sensitive.
+            /// </summary>
+            private bool ContainsText(string str, string str_to_check)
+            {
+                return (Thread.CurrentThread.CurrentCulture.CompareInfo.IndexOf(str_to_check, str) != -1);
+            }
+        }
+        
+        /// <summary>
+        /// This is static, so every script variable is shared by all Script instances for the life
+        /// of the process.
+        /// </summary>
+        private static class VariableStore
+        {
+            // Store the string variable name and what value it currently holds.
+            // Variable names are matched case-insensitively.
+            private static Dictionary<string, string> variables = new Dictionary<string, string>(StringComparer.InvariantCultureIgnoreCase);
+
+            /// <summary>
+            /// Reading an undeclared name declares it with an empty value, so later lookups of that
+            /// name find the key.
+            /// </summary>
+            public static string GetVariableValue(string variable_name)
+            {
+                // Check if variable has been declared or not. 
+                if (variables.ContainsKey(variable_name) == true)
+                {
+                    return variables[variable_name];
+                }
+                else
+                {
+                    // If variable isn't declared, then just return string.empty variable instead of a crash!
+                    variables.Add(variable_name, "");
+                    return "";
+                }
+            }
+
+            /// <summary>
+            /// This adds the name if it is new and overwrites it otherwise. Names that differ only
+            /// in case refer to the same variable.
+            /// </summary>
+            public static void SetVariableValue(string variable_name, string variable_value)
+            {
+                if (variables.ContainsKey(variable_name) == true)
+                {
+                    variables[variable_name] = variable_value;
+                }
+                else
+                {
+                    variables.Add(variable_name, variable_value);
+                }
+            }
+
+        }
+
+        // This class extracts all of the data needed when showing a syntax error in a script file.
+        // It pulls out two lines before and after the error line, plus the actual error line itself.
+        public class ScriptExtractToShowSyntaxError
+        {
+            public string script_line_before_error_1;
+            public string script_line_before_error_2;
+            public string script_error_line_extract;
+            public string script_line_after_error_1;
+            public string script_line_after_error_2;
+        }
+
+        public class ThreadAbortExceptionExtraInfo
+        {
+            public bool exit_program;
+        }
+        // This class is the exception that gets thrown when an FTP command fails.
+        // It keeps details of the offending command that threw the error, so info
+        // about that can be read out later for the user to see. Then, the exeption
+        // can be rethrown again if needed.
+        public class PelleTecCommandException : Exception
+        {
+            public int error_code;
+            public string command_being_run = "";
+            public string error_message = "";
+
+            public PelleTecCommandException(string command_name_param, int error_code_param, string error_message_param)
+            {
+                command_being_run = command_name_param;
+                error_code = error_code_param;
+                error_message = error_message_param;
+            }
+            /// <summary>
+            /// The code and message are copied from the transfer failure, so callers see the same
+            /// error the file store reported.
+            /// </summary>
+            public PelleTecCommandException(string command_name_param, FileStoreException file_transfer_exception)
+            {
+                command_being_run = command_name_param;
+                error_code = file_transfer_exception.error_code;
+                error_message = file_transfer_exception.error_message;
+            }
+            /// <summary>
+            /// This leaves error_code at 0. Callers in this file set error_message and error_code
+            /// through an object initializer.
+            /// </summary>
+            public PelleTecCommandException()
+            {
+                command_being_run = "";
+                error_code = 0;
+                error_message = "";
+            }
+        }
+    }
+}

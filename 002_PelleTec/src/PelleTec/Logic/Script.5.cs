@@ -1,0 +1,251 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+
+namespace PelleTec.Logic
+{
+    public abstract partial class Script
+    {
+        protected string GetFile2(string remote_file, string local_file)
+        {
+            string current_local_folder = "";
+            string current_remote_folder = "";
+
+            try
+            {
+                ShowMessage("Trying to get remote file " + remote_file + ".  Saving it locally to " + local_file + ". ", MessageStyle.FileActionMessage);
+
+                if (conversation.Connected() == false)
+                {
+                    throw new PelleTecCommandException { error_message = "Session not connected!", error_code = Constants.ERR_CLIENT_NOT_CONNECTED };
+                }
+
+
+                string remote_folder, remote_filename_base;
+
+                SeparatePath(remote_file, out remote_folder, out remote_filename_base);
+
+                // Save our current local folder
+                current_local_folder = System.IO.Directory.GetCurrentDirectory() + "/";
+
+                // The remote folder is saved before any change, so the success and failure paths
+                // can both switch back to it.
+                current_remote_folder = conversation.GetRemoteCurrentWorkingFolder();
+                // An empty folder part leaves the session in its current remote folder.
+                if (remote_folder.Length > 0)
+                {
+                    conversation.ChangeCurrentFolder(remote_folder);
+                }
+
+                if (!exclusionFilter.DoesFileMatchDownloadExclusionList(remote_folder, remote_filename_base))
+                {
+                    ShowMessageFileOrFolderAction("Getting", "", remote_folder + remote_filename_base);
+
+                    DateTime? timeOut = null;
+
+                    // A failure to read the remote modified time is ignored, and the download then
+                    // gets a null time.
+                    try
+                    {
+                        timeOut = conversation.GetModifiedTimeFromFileName(remote_filename_base);
+                    }
+                    catch
+                    {
+                        // Better to continue than abort
+                    }
+
+                    conversation.DownloadFileFromFtpSite(remote_filename_base, local_file, timeOut);
+                }
+                else
+                {
+                    ShowMessageFileOrFolderAction("Not Getting", "using Download Exclusion List", remote_folder + remote_filename_base);
+                }
+
+                // The remote folder is restored even when the file was skipped by the exclusion
+                // list.
+                conversation.ChangeCurrentFolder(current_remote_folder);
+                return Constants.OK_RESULT;
+            }
+            catch (System.Exception e)
+            {
+                // if we're still connected, maybe switch folders
+                try
+                {
+                    // Empty saved folders mean the exception came before they were captured, so
+                    // there is nothing to restore.
+                    if (current_local_folder.Length > 0)
+                        System.IO.Directory.SetCurrentDirectory(current_local_folder);
+
+                    if (current_remote_folder.Length > 0)
+                        conversation.ChangeCurrentFolder(current_remote_folder);
+                }
+                catch
+                {
+                }
+
+                return ExceptionHandler(e, "Error getting file");
+            }
+        }
+
+        protected string PutFile2(string local_file, string remote_file)
+        {
+            string current_local_folder = "";
+            string current_remote_folder = "";
+
+            try
+            {
+                ShowMessage("Trying to put local file " + local_file + ".  Saving it remotely as " + remote_file + ". ", MessageStyle.FileActionMessage);
+
+                if (conversation.Connected() == false)
+                {
+                    throw new PelleTecCommandException { error_message = "Session not connected!", error_code = Constants.ERR_CLIENT_NOT_CONNECTED };
+                }
+
+                // Take apart my file names
+                string local_folder, local_filename_base;
+
+                SeparatePath(local_file, out local_folder, out local_filename_base);
+
+                string remote_folder, remote_filename_base;
+
+                SeparatePath(remote_file, out remote_folder, out remote_filename_base);
+
+                // Save our current local folder
+                current_local_folder = System.IO.Directory.GetCurrentDirectory() + "/";
+                current_remote_folder = conversation.GetRemoteCurrentWorkingFolder();
+
+                if (remote_folder.Length > 0)
+                {
+                    conversation.ChangeCurrentFolder(remote_folder);
+                }
+
+                // Change current folder if needed
+                if (local_folder.Length > 0)
+                {
+                    // The local working directory changes before the exclusion check and before
+                    // GetLastWriteTime, so the bare file name below resolves inside local_folder.
+                    // The directory is restored after the upload.
+                    System.IO.Directory.SetCurrentDirectory(local_folder);
+                }
+
+                if (!exclusionFilter.DoesFileMatchUploadExclusionList(local_folder, local_filename_base))
+                {
+                    ShowMessageFileOrFolderAction("Putting", "", local_folder + local_filename_base);
+                    var lastModifiedDateTime = System.IO.File.GetLastWriteTime(local_filename_base);
+                    conversation.PutFileIntoCurrentFolder(local_filename_base, remote_filename_base, lastModifiedDateTime);
+                }
+                else
+                {
+                    ShowMessageFileOrFolderAction("Not Putting", "using Upload Exclusion List", local_folder + local_filename_base);
+                }
+
+                conversation.ChangeCurrentFolder(current_remote_folder);
+
+                // Restore our current local folder
+                System.IO.Directory.SetCurrentDirectory(current_local_folder);
+
+
+                return Constants.OK_RESULT;
+            }
+            catch (System.Exception e)
+            {
+                // if we're still connected, maybe switch folders
+                try
+                {
+                    // Empty saved folders mean the exception came before they were captured, so
+                    // there is nothing to restore.
+                    if (current_local_folder.Length > 0)
+                        System.IO.Directory.SetCurrentDirectory(current_local_folder);
+
+                    if (current_remote_folder.Length > 0)
+                        conversation.ChangeCurrentFolder(current_remote_folder);
+                }
+                catch 
+                {
+                }
+
+                return ExceptionHandler(e, "Error getting file");
+                
+            }
+        }
+
+        /// <summary>
+        /// Upload entries go to the client side and download entries go to the server side. Any
+        /// failure is reported through ExceptionHandler instead of being thrown.
+        /// </summary>
+        protected string LegacyAddExclusion(ExclusionListSide direction, string filename, string path)
+        {
+            try
+            {
+                if (direction == ExclusionListSide.Upload)
+                {
+                    // A path of only whitespace counts as no path, and the bare file name is
+                    // added.
+                    if (path.Trim().Length > 0)
+                    {
+                        AddExclusion(Location.client, NormalizePath(path) + filename);
+                    }
+                    else
+                    {
+                        string result = AddExclusion(Location.client, filename);
+                    }
+                }
+                else
+                {
+                    if (path.Trim().Length > 0)
+                    {
+                        // A '/' is added to the path before normalizing, and the file name is then
+                        // added directly after it.
+                        AddExclusion(Location.server, NormalizeFtpPath(path + "/") + filename);
+                    }
+                    else
+                    {
+                        AddExclusion(Location.server, filename);
+                    }
+                }
+            }
+            catch (System.Exception e)
+            {
+                return ExceptionHandler(e, "Error adding to exclusion list");
+            }
+            return Constants.OK_RESULT;
+        }
+
+        private void SplitTrailingSeparator(string inputFileNameAndPath, out string outputPath, out string outputFilename, out bool isPath)
+        {
+            var trimmedInputFileNameAndPath = inputFileNameAndPath.Trim();
+            // Last() throws on an empty or all-whitespace input, and a null input fails at Trim(),
+            // so callers must pass a non-empty path.
+            var lastChar = trimmedInputFileNameAndPath.Last();
+
+            if (lastChar == '\\' || lastChar == '/')
+            {
+                isPath = true;
+                // All trailing '/' and '\\' are removed, so the last folder name becomes the file
+                // name part.
+                trimmedInputFileNameAndPath = trimmedInputFileNameAndPath.TrimEnd('/', '\\');
+            }
+            else
+            {
+                isPath = false;
+            }
+
+            // This keeps the text after the last separator. "dir/sub/file.txt" gives path
+            // "dir/sub/" and file "file.txt". "dir/sub/" gives isPath true, path "dir/" and file
+            // "sub". Input with no separator gives an empty path.
+            var lengthOfString = trimmedInputFileNameAndPath.Length;
+            int firstPartOfMatchingExpression = 0;
+            for (int i = 0; i < lengthOfString; i++)
+            {
+                if (trimmedInputFileNameAndPath[i] == '/' || trimmedInputFileNameAndPath[i] == '\\')
+                {
+                    firstPartOfMatchingExpression = i + 1;
+                }
+            }
+
+            outputPath = trimmedInputFileNameAndPath.Substring(0, firstPartOfMatchingExpression);
+            outputFilename = trimmedInputFileNameAndPath.Substring(firstPartOfMatchingExpression);
+        }
+    }
+}

@@ -1,0 +1,289 @@
+using System;
+
+namespace PelleTec.Logic
+{
+    public abstract partial class Script
+    {
+        /// <summary>
+        /// Adds one item to the exclusion filter and returns RET_OK on success. Every exception,
+        /// including the syntax errors thrown below, is turned into a return value by
+        /// ExceptionHandler, so callers never see it thrown.
+        /// </summary>
+        protected string AddExclusion(Location location, string path)
+        {
+            try
+            {
+                // Only Location.Local is matched explicitly. Any other Location value takes the
+                // default branch and is added to the remote list.
+                switch (location)
+                {
+                    case Location.Local:
+                        {
+                            ShowMessage("Trying to add item " + path + " to exclusions list...", MessageStyle.Standard);
+        
+                            // Trim makes a whitespace-only path count as empty. A null path throws
+                            // here instead, and the catch below reports it through
+                            // ExceptionHandler.
+                            if (path.Trim().Length == 0)
+                            {
+                                PelleTecCommandException e = new PelleTecCommandException();
+                                e.error_message = ("Path cannot be empty");
+                                e.error_code = CMDERR_COMMAND_SYNTAX;
+                                throw e;
+                            }
+        
+                            string pattern;
+                            string name;
+                            bool isdir;
+                            // From here on, name is shown as the mask and pattern as the location,
+                            // and isdir picks between the directory and file wording.
+                            SplitTrailingSeparator(path, out pattern, out name, out isdir);
+        
+                            // This check runs before the rooted test, so such a pattern is
+                            // reported with this message rather than as a non-absolute path.
+                            if (HasPathSeparator(pattern))
+                            {
+                                PelleTecCommandException e = new PelleTecCommandException();
+                                e.error_message = ("Wildcarded path is not valid for this command");
+                                e.error_code = CMDERR_COMMAND_SYNTAX;
+                                throw e;
+                            }
+
+                            // An empty pattern skips the rooted test, so a bare name or mask with
+                            // no location is accepted.
+                            if (pattern.Length > 0)
+                            {
+                                // IsPathRooted accepts "C:\data", "\data" and "\\server\share" but
+                                // rejects "data\sub", so local locations must not be relative.
+                                if (!System.IO.Path.IsPathRooted(pattern))
+                                {
+                                    PelleTecCommandException e = new PelleTecCommandException();
+                                    e.error_message = (pattern + " is not valid local path");
+                                    e.error_code = CMDERR_COMMAND_SYNTAX;
+                                    throw e;
+                                }
+                            }
+        
+                            // The branches below only choose the wording shown to the user. They
+                            // do not change what is passed to the filter.
+                            if (isdir)
+                            {
+                                if (pattern.Length == 0)
+                                {
+                                    if (HasPathSeparator(name))
+                                    {
+                                        ShowMessage("Adding directory mask " + name + " to exclusions list", MessageStyle.Standard);
+                                    }
+                                    else
+                                    {
+                                        ShowMessage("Adding directory " + name + " to exclusions list", MessageStyle.Standard);
+                                    }
+                                }
+                                else if (IsRootedPath(pattern))
+                                {
+                                    if (HasPathSeparator(name))
+                                    {
+                                        ShowMessage("Adding directories with mask " + name + " located in " + pattern + " matching mask", MessageStyle.Standard);
+                                    }
+                                    else
+                                    {
+                                        ShowMessage("Adding directory " + name + " located in " + pattern + " matching mask to exclusions list", MessageStyle.Standard);
+                                    }
+                                }
+                                else
+                                {
+                                    if (HasPathSeparator(name))
+                                    {
+                                        ShowMessage("Adding directories with mask " + name + " located in " + pattern + " to exclusions list", MessageStyle.Standard);
+                                    }
+                                    else
+                                    {
+                                        ShowMessage("Adding directory " + name + " located in " + pattern + " to exclusions list", MessageStyle.Standard);
+                                    }
+                                }
+        
+                            }
+                            else
+                            {
+                                if (pattern.Length == 0)
+                                {
+                                    if (HasPathSeparator(name))
+                                    {
+                                        ShowMessage("Adding file mask " + name + " to exclusions list", MessageStyle.Standard);
+                                    }
+                                    else
+                                    {
+                                        ShowMessage("Adding file " + name + " to exclusions list", MessageStyle.Standard);
+                                    }
+                                }
+                                else if (IsRootedPath(pattern))
+                                {
+                                    if (HasPathSeparator(name))
+                                    {
+                                        ShowMessage("Adding files with mask " + name + " located in " + pattern + " matching mask", MessageStyle.Standard);
+                                    }
+                                    else
+                                    {
+                                        ShowMessage("Adding file " + name + " located in " + pattern + " matching mask to exclusions list", MessageStyle.Standard);
+                                    }
+                                }
+                                else
+                                {
+                                    if (HasPathSeparator(name))
+                                    {
+                                        ShowMessage("Adding files with mask " + name + " located in " + pattern + " to exclusions list", MessageStyle.Standard);
+                                    }
+                                    else
+                                    {
+                                        ShowMessage("Adding file " + name + " located in " + pattern + " to exclusions list", MessageStyle.Standard);
+                                    }
+                                }
+                            }
+        
+                            // All the messages above are already shown even if this call throws.
+                            // "Path added successfully" appears only after it returns.
+                            exclusionFilter.AddItemLocal(isdir, name, pattern);
+
+                            ShowMessage("Path added successfully", MessageStyle.Standard);
+        
+                            if (isdir)
+                                ShowMessage("Item type: directory", MessageStyle.Standard);
+                            else
+                                ShowMessage("Item type: file", MessageStyle.Standard);
+        
+                            ShowMessage("Mask: " + name, MessageStyle.Standard);
+                            // When no location was given, pattern is empty and this prints an
+                            // empty location.
+                            ShowMessage("Location: " + pattern, MessageStyle.Standard);
+                        }
+                        break;
+        
+                    // The remote branch repeats the empty and HasPathSeparator checks but has no
+                    // rooted test, so relative remote locations are accepted.
+                    default:
+                        {
+                            ShowMessage("Trying to add item " + path + " to exclusions list...", MessageStyle.Standard);
+        
+                            if (path.Trim().Length == 0)
+                            {
+                                PelleTecCommandException e = new PelleTecCommandException();
+                                e.error_message = ("Path cannot be empty");
+                                e.error_code = CMDERR_COMMAND_SYNTAX;
+                                throw e;
+                            }
+        
+                            string pattern;
+                            string name;
+                            bool isdir;
+                            SplitTrailingSeparator(path, out pattern, out name, out isdir);
+        
+                            if (HasPathSeparator(pattern))
+                            {
+                                PelleTecCommandException e = new PelleTecCommandException();
+                                e.error_message = ("Wildcarded path is not valid for this command");
+                                e.error_code = CMDERR_COMMAND_SYNTAX;
+                                throw e;
+                            }
+        
+                            if (isdir)
+                            {
+                                if (pattern.Length == 0)
+                                {
+                                    if (HasPathSeparator(name))
+                                    {
+                                        ShowMessage("Adding directory mask " + name + " to exclusions list", MessageStyle.Standard);
+                                    }
+                                    else
+                                    {
+                                        ShowMessage("Adding directory " + name + " to exclusions list", MessageStyle.Standard);
+                                    }
+                                }
+                                else if (IsRootedPath(pattern))
+                                {
+                                    if (HasPathSeparator(name))
+                                    {
+                                        ShowMessage("Adding directories with mask " + name + " located in " + pattern + " matching mask", MessageStyle.Standard);
+                                    }
+                                    else
+                                    {
+                                        ShowMessage("Adding directory " + name + " located in " + pattern + " matching mask to exclusions list", MessageStyle.Standard);
+                                    }
+                                }
+                                else
+                                {
+                                    if (HasPathSeparator(name))
+                                    {
+                                        ShowMessage("Adding directories with mask " + name + " located in " + pattern + " to exclusions list", MessageStyle.Standard);
+                                    }
+                                    else
+                                    {
+                                        ShowMessage("Adding directory " + name + " located in " + pattern + " to exclusions list", MessageStyle.Standard);
+                                    }
+                                }
+        
+                            }
+                            else
+                            {
+                                if (pattern.Length == 0)
+                                {
+                                    if (HasPathSeparator(name))
+                                    {
+                                        ShowMessage("Adding file mask " + name + " to exclusions list", MessageStyle.Standard);
+                                    }
+                                    else
+                                    {
+                                        ShowMessage("Adding file " + name + " to exclusions list", MessageStyle.Standard);
+                                    }
+                                }
+                                else if (IsRootedPath(pattern))
+                                {
+                                    if (HasPathSeparator(name))
+                                    {
+                                        ShowMessage("Adding files with mask " + name + " located in " + pattern + " matching mask", MessageStyle.Standard);
+                                    }
+                                    else
+                                    {
+                                        ShowMessage("Adding file " + name + " located in " + pattern + " matching mask to exclusions list", MessageStyle.Standard);
+                                    }
+                                }
+                                else
+                                {
+                                    if (HasPathSeparator(name))
+                                    {
+                                        ShowMessage("Adding files with mask " + name + " located in " + pattern + " to exclusions list", MessageStyle.Standard);
+                                    }
+                                    else
+                                    {
+                                        ShowMessage("Adding file " + name + " located in " + pattern + " to exclusions list", MessageStyle.Standard);
+                                    }
+                                }
+                            }
+        
+                            // Remote items go to a separate list from local ones, so the same text
+                            // added under both locations is stored twice.
+                            exclusionFilter.AddItemRemote(isdir, name, pattern);
+
+                            ShowMessage("Path added successfully", MessageStyle.Standard);
+        
+                            if (isdir)
+                                ShowMessage("Item type: directory", MessageStyle.Standard);
+                            else
+                                ShowMessage("Item type: file", MessageStyle.Standard);
+        
+                            ShowMessage("Mask: " + name, MessageStyle.Standard);
+                            ShowMessage("Location: " + pattern, MessageStyle.Standard);
+                        }
+                        break;
+                }
+            }
+            catch (System.Exception e)
+            {
+                // Syntax errors and unexpected failures both end up here, and the caller gets
+                // whatever ExceptionHandler returns instead of RET_OK.
+                return ExceptionHandler(e, "AddExclusion", false);
+            }
+        
+            return RET_OK;
+        }
+    }
+}

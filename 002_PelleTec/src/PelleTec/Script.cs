@@ -1,0 +1,256 @@
+using System;
+using System.Threading;
+
+using App.Ftp;
+
+namespace PelleTec
+{
+    namespace Logic
+    {
+        public abstract partial class Script
+        {
+            #region private & protected members
+            //-------------------------------------------------------------------------------------------------------------------
+            protected string GetTime(GetTimeFormat format)
+            {
+                try
+                {
+                    // param2 only labels the debug echo. It has no effect on the returned value.
+                    string param2 = "";
+
+                    // NONE reports an error but does not abort. It falls back to FORMAT0, so the
+                    // caller still gets a timestamp, but the debug echo below is skipped.
+                    if (format == GetTimeFormat.NONE)
+                    {
+                        ShowMessage("timeformat = NONE: parameter not set!", MessageStyle.ERROR);
+                        format = GetTimeFormat.FORMAT0;
+                    }
+                    else
+                    { // none parameter was not given
+                        switch (format)
+                        {
+                            case GetTimeFormat.FORMAT0:
+                                param2 = "FORMAT0 (YYYYmmDD-HHMMSS)";
+                                break;
+                            case GetTimeFormat.FORMAT1:
+                                param2 = "FORMAT1 (DDmmYYYY-HHMMSS)";
+                                break;
+                            case GetTimeFormat.FORMAT2:
+                                param2 = "FORMAT2 (YYYY-mm-DD-HH-MM)";
+                                break;
+                            case GetTimeFormat.FORMAT3:
+                                param2 = "FORMAT3 (YYYY-mm-DD)";
+                                break;
+                            case GetTimeFormat.FORMAT4:
+                                param2 = "FORMAT4 (HH-MM)";
+                                break;
+                            case GetTimeFormat.YEAR:
+                                param2 = "YEAR";
+                                break;
+                            case GetTimeFormat.MONTH:
+                                param2 = "MONTH";
+                                break;
+                            case GetTimeFormat.DAY:
+                                param2 = "DAY";
+                                break;
+                            case GetTimeFormat.HOUR:
+                                param2 = "HOUR";
+                                break;
+                            case GetTimeFormat.MIN:
+                                param2 = "MIN";
+                                break;
+                            case GetTimeFormat.SEC:
+                                param2 = "SEC";
+                                break;
+                            case GetTimeFormat.WEEKDAY:
+                                param2 = "WEEKDAY";
+                                break;
+                        }
+                        ShowMessage("<param1> = GetTime(" + param2 + ")", MessageStyle.DEBUG);
+                    }
+                    string result = "";
+                    // The clock is read once, so every field in one result comes from the same
+                    // instant. Separate reads could mix two different minutes or days.
+                    DateTime dt = DateTime.Now;
+                    switch (format)
+                    {
+                        case GetTimeFormat.FORMAT0:
+                            // Padding is zero-filled: a month of 3 gives "03" and a year of 987
+                            // gives "0987", so results sort as text in time order.
+                            result = string.Format("{0:0000}{1:00}{2:00}-{3:00}{4:00}{5:00}", dt.Year, dt.Month, dt.Day, dt.Hour, dt.Minute, dt.Second);
+                            break;
+                        case GetTimeFormat.FORMAT1:
+                            result = string.Format("{0:00}{1:00}{2:0000}-{3:00}{4:00}", dt.Day, dt.Month, dt.Year, dt.Hour, dt.Minute);
+                            break;
+                        case GetTimeFormat.FORMAT2:
+                            result = string.Format("{0:00}-{1:00}-{2:00}-{3:00}-{4:00}", dt.Year, dt.Month, dt.Day, dt.Hour, dt.Minute);
+                            break;
+                        case GetTimeFormat.FORMAT3:
+                            result = string.Format("{0:0000}-{1:00}-{2:00}", dt.Year, dt.Month, dt.Day);
+                            break;
+                        case GetTimeFormat.FORMAT4:
+                            result = string.Format("{0:00}-{1:00}", dt.Hour, dt.Minute);
+                            break;
+                        case GetTimeFormat.YEAR:
+                            result = string.Format("{0:0000}", dt.Year);
+                            break;
+                        case GetTimeFormat.MONTH:
+                            result = string.Format("{0:00}", dt.Month);
+                            break;
+                        case GetTimeFormat.DAY:
+                            result = string.Format("{0:00}", dt.Day);
+                            break;
+                        case GetTimeFormat.HOUR:
+                            result = string.Format("{0:00}", dt.Hour);
+                            break;
+                        case GetTimeFormat.MIN:
+                            result = string.Format("{0:00}", dt.Minute);
+                            break;
+                        case GetTimeFormat.SEC:
+                            result = string.Format("{0:00}", dt.Second);
+                            break;
+                        case GetTimeFormat.WEEKDAY:
+                            // The names are fixed English strings, independent of the current
+                            // culture.
+                            switch (dt.DayOfWeek)
+                            {
+                                case DayOfWeek.Sunday: result = "Sunday"; break;
+                                case DayOfWeek.Monday: result = "Monday"; break;
+                                case DayOfWeek.Tuesday: result = "Tuesday"; break;
+                                case DayOfWeek.Wednesday: result = "Wednesday"; break;
+                                case DayOfWeek.Thursday: result = "Thursday"; break;
+                                case DayOfWeek.Friday: result = "Friday"; break;
+                                case DayOfWeek.Saturday: result = "Saturday"; break;
+                            }
+                            break;
+                    }
+                    return result;
+                }
+                catch (Exception e)
+                {
+                    // Any failure is passed to ExceptionHandler with the command name, and its
+                    // string becomes the command's result.
+                    return ExceptionHandler(e, "GetTime()", false);
+                }
+            }
+            //-------------------------------------------------------------------------------------------------------------------
+            protected string RawCommand(string s)
+            {
+                try
+                {
+                    ShowMessage("<rawcommand_result> = RawCommand(" + s + ")", MessageStyle.DEBUG);
+                    // The connection is checked first, so a missing Open is reported ahead of any
+                    // protocol or argument error.
+                    if (!conversation.IsConnectionAlive())
+                    {
+                        throw new PelleTecCommandException() { error_message = "Missing previous Open command",
+                                                                error_code = (int)PelleTecCommandException.CommandErrorCode.OPEN };
+                    }
+                    // SFTP is rejected here because only the two FTP adapters below expose
+                    // SendRawCommand.
+                    if (conversation.GetType() == typeof(SftpClient))
+                    {
+                        throw new PelleTecCommandException() { error_message = "RawCommand is not supported during SFTP connection",
+                                                                error_code = (int)PelleTecCommandException.CommandErrorCode.RAWCOMMAND };
+                    }
+                    // Blank or whitespace-only input is refused before anything reaches the
+                    // server. A null s throws in Trim and lands in the catch below.
+                    if (s.Trim().Length == 0)
+                    {
+                        throw new PelleTecCommandException() { error_message = "No RawCommand to execute - give FTP command <s>",
+                                                                error_code = (int)PelleTecCommandException.CommandErrorCode.RAWCOMMAND };
+                    }
+
+                    string result = "";
+                    // If the connection is neither adapter, no command is sent and the result
+                    // stays empty.
+                    if (conversation is FtpClientAdapter)
+                    {
+                        result = (conversation as FtpClientAdapter).SendRawCommand(s);
+                    }
+                    else if (conversation is ExplicitTlsProtocol)
+                    {
+                        result = (conversation as ExplicitTlsProtocol).SendRawCommand(s);
+                    }
+                    ShowMessage("PelleTec <rawcommand_result> = " + result, MessageStyle.INFO);
+                    return result;
+                }
+                catch (Exception e)
+                {
+                    return ExceptionHandler(e, "RawCommand()", false);
+                }
+            }
+            //-------------------------------------------------------------------------------------------------------------------
+            protected string SetModeZ(bool activate)
+            {
+                try
+                {
+                    if (activate == true)
+                    {
+                        ShowMessage("execute command <mode> = Z (on)", MessageStyle.INFO);
+                    }
+                    else
+                    {
+                        ShowMessage("execute command <mode> = Z (off)", MessageStyle.INFO);
+                    }
+                    // These are exact runtime type checks. Any other connection type, including
+                    // one derived from these adapters, gets the SFTP error.
+                    if (conversation.GetType() == typeof(FtpClientAdapter))
+                    {
+                        (conversation as FtpClientAdapter).SetTransferMode(activate);
+                    }
+                    else if (conversation.GetType() == typeof(ExplicitTlsProtocol))
+                    {
+                        (conversation as ExplicitTlsProtocol).SetTransferMode(activate);
+                    }
+                    else
+                    {
+                        throw new PelleTecCommandException() { error_message = "Command not usable with SFTP",
+                                                                error_code = (int)PelleTecCommandException.CommandErrorCode.MODEZ };
+                    }
+                    // Mode Z returns no script value, only an empty string.
+                    return "";
+                }
+                catch (Exception e)
+                {
+                    return ExceptionHandler(e, "SetModeZ()", false);
+                }
+            }
+            //-------------------------------------------------------------------------------------------------------------------
+            protected string Sleep(string s)
+            {
+                // Unlike the other commands, Sleep has no exception handler. Conversion or sleep
+                // errors propagate to the caller.
+                ShowMessage("Sleep(" + s + ")", MessageStyle.DEBUG);
+                // -1 is the sentinel for an endless sleep.
+                int seconds = ConvertValueOfStringToVariable(s);
+                if (seconds == -1)
+                {
+                    ShowMessage("Stoping sleep for infinity (press key to end program)", MessageStyle.INFO);
+                }
+                else
+                {
+                    ShowMessage("Stoping sleep for " + seconds.ToString() + " seconds", MessageStyle.INFO);
+                }
+                // -1 maps to Timeout.Infinite, which blocks this thread until the process ends.
+                // Any other value is converted to milliseconds, so 5 becomes 5000.
+                Thread.Sleep(seconds == -1 ? Timeout.Infinite : seconds * 1000);
+                return "";
+            }
+            //-------------------------------------------------------------------------------------------------------------------
+            protected string Stop()
+            {
+                ShowMessage("Execute script STOP command", MessageStyle.DEBUG);
+                ShowMessage("Script finishing...", MessageStyle.INFO);
+                // Completion has to be reported before exiting, because Environment.Exit ends the
+                // process and nothing after it runs.
+                report_finished_callback(0, false);
+                // This ends the whole process with exit code 0, not just the script.
+                Environment.Exit(0);
+                return "";
+            }
+            //-------------------------------------------------------------------------------------------------------------------
+            #endregion
+        }
+    }
+}
