@@ -1,7 +1,6 @@
 using System;
 using System.Threading;
 
-using App.Ftp;
 
 namespace PelleTec
 {

@@ -4,9 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Text.RegularExpressions;
 using System.IO;
-using PelleTec.Logic.SourcesInput;
 using System.Linq;
-using PelleTec.CommandLine;
 
 #endregion Using
 

@@ -9,10 +9,6 @@ namespace PelleTec.Logic
 {
     public abstract partial class Script
     {
-        private FtpConnection session;
-        private Script.ExclusionList exclusionList;
-        private int clockDiffSeconds;
-        private bool clockDiffSet;
 
         protected string SetPassive(bool is_passive_enabled)
         {

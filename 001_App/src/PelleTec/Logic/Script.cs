@@ -1,7 +1,4 @@
 using App;
-using LogicNP.CryptoLicensing;
-using Rebex.Net;
-using Rebex.Security.Cryptography;
 using System;
 using System.IO;
 using System.IO.Compression;

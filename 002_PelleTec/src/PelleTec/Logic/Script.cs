@@ -5,7 +5,6 @@ using System.Net.Mail;
 using System.Text.RegularExpressions;
 using System.Security.Cryptography.X509Certificates;
 
-using App.Ftp;
 
 namespace PelleTec.Logic
 {
