@@ -110,7 +110,7 @@ namespace PelleTec.Logic
                 }
                 catch { }
 
-                return ExceptionHandler(e, "DELETE ERROR: ", false);
+                return ExceptionHandler(e, "CHMOD ERROR: ", false);
             }
         }
 
@@ -279,12 +279,12 @@ namespace PelleTec.Logic
         /// result.
         /// </summary>
         protected string GetFileSize(Location location, string path) {
-            if (location == Location.Local)
+            if (location == Location.LOCAL)
                 ShowMessage ("Getting local file size FILESIZE on " + path, MessageStyle.Command_Header);
             else
                 ShowMessage ("Getting remote file size FTS on " + path, MessageStyle.Command_Header);
 
-            if (location == Location.Local) {
+            if (location == Location.LOCAL) {
                 try {
                     // File.Exists is false for a directory, so a folder path also fails with
                     // 18001.
@@ -341,7 +341,7 @@ namespace PelleTec.Logic
         /// Returns the last modification time as text, or the ExceptionHandler result.
         /// </summary>
         protected string GetFileTime(Location location, string path) {
-            if (location == Location.Local) {
+            if (location == Location.LOCAL) {
                 try {
                     ShowMessage ("Getting local file time FILETIME on " + path, MessageStyle.Command_Header);
 

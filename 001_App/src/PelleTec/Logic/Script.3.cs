@@ -27,7 +27,7 @@ namespace PelleTec.Logic
             try
             {
                 // display the received command
-                if (location == Location.Local)
+                if (location == Location.LOCAL)
                     ShowMessage(Messages.Message_SetFileTime_Var1 + path + Messages.Message_SetFileTime_Var2 + new_date_time + Messages.Message_DotDot, MessageStyle.Command_Header);
                 else
                     ShowMessage(Messages.Message_SetFileTime_Var3 + path + Messages.Message_SetFileTime_Var2 + new_date_time + Messages.Message_DotDot, MessageStyle.Command_Header);
@@ -56,7 +56,7 @@ namespace PelleTec.Logic
                         string hours = m1.Groups["hours"].Value;
                         string minutes = m1.Groups["minutes"].Value;
                         string seconds = m1.Groups["seconds"].Value;
-                        new_file_time = new DateTime(Int32.Parse(day), Int32.Parse(month), Int32.Parse(year), Int32.Parse(hours), Int32.Parse(minutes), Int32.Parse(seconds));
+                        new_file_time = new DateTime(Int32.Parse(year), Int32.Parse(month), Int32.Parse(day), Int32.Parse(hours), Int32.Parse(minutes), Int32.Parse(seconds));
                     }
                     catch
                     {
@@ -68,7 +68,7 @@ namespace PelleTec.Logic
                     throw new PelleTecCommandException() { error_message = new_date_time + Constants.Logic_Script_SetFileTime_WrongFormat, error_code = (int)PelleTec.Error.Logic_Script_SetFileTime_WrongFormat };
                 }
 
-                if (location == Location.Local)
+                if (location == Location.LOCAL)
                 {
                     // set the local file time
                     ShowMessage(Messages.Message_SetFileTime_SetLocalFileTime_Var1 + path + Messages.Message_SetFileTime_SetLocalFileTime_Var2 + new_date_time, MessageStyle.Normal);
@@ -211,7 +211,7 @@ namespace PelleTec.Logic
                 // transfer the files
                 if (DownloadRecursive(file_name, subdirs, 0) == 0)
                 {
-                    if(IsStructuredSearchPath(file_name))
+                    if(DoesFilenameContainWildcards(file_name))
                     {
                         if (file_name.Equals(Constants.Dir_all) || file_name.Equals(Constants.Dir_all2))
                         {
@@ -264,7 +264,7 @@ namespace PelleTec.Logic
 
                 // A plain name without subdirs is handled as one file. Only in this branch is the
                 // count left unchanged for an excluded file.
-                if (!subdirs && !IsStructuredSearchPath(file_search_pattern))
+                if (!subdirs && !DoesFilenameContainWildcards(file_search_pattern))
                 {
                     // just a single remote file
                     if (exclusionList.DoesFileMatchDownloadExclusionList(remote_dir, file_search_pattern))
@@ -295,7 +295,7 @@ namespace PelleTec.Logic
                 List<string> files;
                 // With subdirs and a plain name, that same name is attempted in every folder of
                 // the tree.
-                if (IsStructuredSearchPath(file_search_pattern))
+                if (DoesFilenameContainWildcards(file_search_pattern))
                     files = session.ListFiles(file_search_pattern);
                 else
                     files = new List<string>() { file_search_pattern };
@@ -364,7 +364,7 @@ namespace PelleTec.Logic
                             // entry.
                             session.ChangeServerDir(entry);
                             // download the remote files recursively
-                            transferred_files += DownloadRecursive(@file_search_pattern, subdirs, transferred_files);
+                            transferred_files = DownloadRecursive(@file_search_pattern, subdirs, transferred_files);
                             // go one level up, both locally and remotely
                             System.IO.Directory.SetCurrentDirectory(Constants.Dir_parent_up);
                             // Moving up relatively keeps both sides in step. If anything throws in
@@ -467,7 +467,7 @@ namespace PelleTec.Logic
 
                 if (transferred_files == 0)
                 {
-                    if(IsStructuredSearchPath(file_name))
+                    if(DoesFilenameContainWildcards(file_name))
                     {
                         if (file_name.Equals(Constants.Dir_all) || file_name.Equals(Constants.Dir_all2))
                         {
@@ -516,8 +516,8 @@ namespace PelleTec.Logic
             try
             {
                 List<string> files;
-                if (IsStructuredSearchPath(@file_search_pattern))
-                    files = Directory.GetFiles(Constants.Dir_all, @file_search_pattern, SearchOption.TopDirectoryOnly).Select(x => new FileInfo(x).Name).ToList();
+                if (DoesFilenameContainWildcards(@file_search_pattern))
+                    files = Directory.GetFiles(Directory.GetCurrentDirectory(), @file_search_pattern, SearchOption.TopDirectoryOnly).Select(x => new FileInfo(x).Name).ToList();
                 else
                     files = new List<string>() { @file_search_pattern };
 
@@ -550,7 +550,7 @@ namespace PelleTec.Logic
 
                 if (subdirs)
                 {
-                    foreach (var subdir in Directory.GetDirectories(Constants.Dir_all).ToList())
+                    foreach (var subdir in Directory.GetDirectories(Directory.GetCurrentDirectory()).ToList())
                     {
                         DirectoryInfo sdi = new DirectoryInfo(subdir);
                         string sd_name = sdi.Name;
@@ -564,7 +564,7 @@ namespace PelleTec.Logic
                             // The folder is only created when the session does not report it as
                             // existing, so an existing server folder receives the files alongside
                             // its content.
-                            if (!session.FileExists(sd_name))
+                            if (!session.DirectoryExists(sd_name))
                             {
                                 session.CreateDirectory(sd_name);
                             }
@@ -574,7 +574,7 @@ namespace PelleTec.Logic
                             // the same way, which keeps both sides in step.
                             session.ChangeServerDir(sd_name);
                             // upload the local files recursively
-                            transferred_files += UploadRecursive(@file_search_pattern, subdirs, transferred_files);
+                            transferred_files = UploadRecursive(@file_search_pattern, subdirs, transferred_files);
                             // go one level up, both locally and remotely
                             Directory.SetCurrentDirectory(Constants.Dir_parent_up);
                             session.ChangeServerDir(Constants.Dir_parent_up);

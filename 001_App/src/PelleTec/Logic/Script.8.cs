@@ -118,9 +118,10 @@ namespace PelleTec.Logic
                 // The checks use the exact type. A session of another type, even a derived one, is
                 // replaced. If more than one pattern matches, the later check decides the final
                 // session type.
-                if (re_ftps_explicit.IsMatch(hostname) && session.GetType() != typeof(FtpFileStore2))
+                if (re_ftps_explicit.IsMatch(hostname) && session.GetType() != typeof(FtpFileStore))
                 {
-                    FtpFileStore2 newclient = new FtpFileStore2();
+                    FtpFileStore newclient = new FtpFileStore();
+                    newclient.ConnectionMode = FtpFileStore.SecureMode.Explicit;
                     // The logger and conversation callback move to the new client so that
                     // Debug(true) still applies after the address forces a new session type.
                     newclient.m_rebex_logger = session.m_rebex_logger;
@@ -134,11 +135,11 @@ namespace PelleTec.Logic
                     if (!isCancelRequested)
                     { 
                         ShowMessage(Global.Values.STRINGTABLE_STRING.GetValue("D_WARNING_MSG_005"), MessageStyle.Normal, null);
-                        ((FtpFileStore2)session).m_defaultPort = 21;
+                        ((FtpFileStore)session).m_defaultPort = 21;
                     }
                     else
                     {
-                        ((FtpFileStore2)session).m_defaultPort = oldport;
+                        ((FtpFileStore)session).m_defaultPort = oldport;
                     }
                 }
 

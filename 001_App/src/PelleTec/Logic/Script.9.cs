@@ -304,7 +304,7 @@ namespace PelleTec.Logic
         /// This is static, so every script variable is shared by all Script instances for the life
         /// of the process.
         /// </summary>
-        private static class VariableStore
+        protected static class VariableStore
         {
             // Store the string variable name and what value it currently holds.
             // Variable names are matched case-insensitively.
@@ -385,8 +385,8 @@ namespace PelleTec.Logic
             public PelleTecCommandException(string command_name_param, FileStoreException file_transfer_exception)
             {
                 command_being_run = command_name_param;
-                error_code = file_transfer_exception.error_code;
-                error_message = file_transfer_exception.error_message;
+                error_code = file_transfer_exception.ErrorCode;
+                error_message = file_transfer_exception.ErrorMessage;
             }
             /// <summary>
             /// This leaves error_code at 0. Callers in this file set error_message and error_code

@@ -313,11 +313,11 @@ namespace PelleTec.Logic
 
                 if (return_negative_error_code)
                 {
-                    error_code_to_return = -1 * ftp_exc.Error;
+                    error_code_to_return = -1 * ftp_exc.ErrorCode;
                 }
                 else
                 {
-                    error_code_to_return = ftp_exc.Error;
+                    error_code_to_return = ftp_exc.ErrorCode;
                 }
 
                 ShowMessage(command_name_originating_the_exception + " exception caught. Error code: " + error_code_to_return.ToString(), MessageStyle.Error);
@@ -412,7 +412,7 @@ namespace PelleTec.Logic
         {
             if (hide_on_silent == false || (hide_on_silent == true && this.outputDetail != OutputDetailType.Silent))
             {
-                showFileOrFolderActionCallback(action, explanation, path, 0);
+                showFileOrFolderActionCallback(action, explanation, path, indentation_level);
                 WriteFileActionToLog(action, explanation, path);
             }
         }

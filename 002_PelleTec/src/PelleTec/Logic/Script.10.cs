@@ -31,33 +31,33 @@ namespace PelleTec.Logic
             {
                 switch (filename)
                 {
-                    case ExistWhat.dir:
+                    case ExistWhat.DIRECTORY:
 
                         #region
                         switch (location)
                         {
-                            case ExistWhere.local:
+                            case ExistWhere.LOCAL:
 
-                                ShowMessage("command: Exist local dir " + file_or_directory_name, MessageStyle.command_type);
+                                ShowMessage("command: Exist local dir " + file_or_directory_name, MessageStyle.Command_Header);
                                 if (Directory.Exists(file_or_directory_name))
                                 {
-                                    ShowMessage("Directory '" + file_or_directory_name + "' exists", MessageStyle.message_returned);
+                                    ShowMessage("Directory '" + file_or_directory_name + "' exists", MessageStyle.Normal);
                                     return "1";
                                 }
                                 else
                                 {
-                                    ShowMessage("Directory '" + file_or_directory_name + "' does NOT exists", MessageStyle.message_returned_bad);
+                                    ShowMessage("Directory '" + file_or_directory_name + "' does NOT exists", MessageStyle.Normal);
                                     return "0";
                                 }
 
                             default:
 
-                                ShowMessage("command: Exist remote dir " + file_or_directory_name, MessageStyle.command_type);
-                                if (!conversation.CheckConnection())
+                                ShowMessage("command: Exist remote dir " + file_or_directory_name, MessageStyle.Command_Header);
+                                if (!session.IsConnectionAlive())
                                 {
                                     // Error code 7 marks a remote directory check without a
                                     // connection. Code 8 below marks the file check.
-                                    throw new PelleTecCommandException() { error_message = RESOURCE.NOT_CONNECTED, error_code = 7 };
+                                    throw new PelleTecCommandException() { error_message = Constants.Logic_Script_NotConnected, error_code = 7 };
                                 }
                                 try
                                 {
@@ -65,29 +65,29 @@ namespace PelleTec.Logic
                                     // existence is tested by changing into the target. Changing
                                     // back keeps later script commands working relative to the
                                     // same directory.
-                                    string hhh = conversation.PWD();
-                                    conversation.CD(file_or_directory_name);
-                                    ShowMessage("Remote directory '" + file_or_directory_name + "' exists", MessageStyle.message_returned);
-                                    conversation.CD(hhh);
+                                    string hhh = session.GetCurrentDirectory();
+                                    session.ChangeDirectory(file_or_directory_name);
+                                    ShowMessage("Remote directory '" + file_or_directory_name + "' exists", MessageStyle.Normal);
+                                    session.ChangeDirectory(hhh);
                                     return "1";
                                 }
                                 catch
                                 {
-                                    ShowMessage("Remote directory '" + file_or_directory_name + "' does NOT exists", MessageStyle.message_returned_bad);
+                                    ShowMessage("Remote directory '" + file_or_directory_name + "' does NOT exists", MessageStyle.Normal);
                                     return "0";
                                 }
                         }
                     #endregion
 
-                    case ExistWhat.file:
+                    case ExistWhat.FILE:
 
                         #region
                         switch (location)
                         {
-                            case ExistWhere.local:
+                            case ExistWhere.LOCAL:
 
-                                ShowMessage("command: Exist local file " + file_or_directory_name, MessageStyle.command_type);
-                                if (HasPathSeparator(file_or_directory_name))
+                                ShowMessage("command: Exist local file " + file_or_directory_name, MessageStyle.Command_Header);
+                                if (DoesFilenameContainWildcards(file_or_directory_name))
                                 {
                                     string path, filename_mask1;
                                     SeparatePath(file_or_directory_name, out path, out filename_mask1);
@@ -97,12 +97,12 @@ namespace PelleTec.Logic
                                     // directory throws and goes to ExceptionHandler.
                                     if (Directory.GetFiles(path, filename_mask1).Count() > 0)
                                     {
-                                        ShowMessage("Some files that match '" + filename_mask1 + "' exist in the directory " + path, MessageStyle.message_returned);
+                                        ShowMessage("Some files that match '" + filename_mask1 + "' exist in the directory " + path, MessageStyle.Normal);
                                         return "1";
                                     }
                                     else
                                     {
-                                        ShowMessage("No files that match '" + filename_mask1 + "' exist in the directory " + path, MessageStyle.message_returned_bad);
+                                        ShowMessage("No files that match '" + filename_mask1 + "' exist in the directory " + path, MessageStyle.Normal);
                                         return "0";
                                     }
 
@@ -111,22 +111,22 @@ namespace PelleTec.Logic
 
                                 if (File.Exists(file_or_directory_name))
                                 {
-                                    ShowMessage("File exists", MessageStyle.message_returned);
+                                    ShowMessage("File exists", MessageStyle.Normal);
                                     return "1";
                                 }
                                 else
                                 {
-                                    ShowMessage("File does NOT exists", MessageStyle.message_returned_bad);
+                                    ShowMessage("File does NOT exists", MessageStyle.Normal);
                                     return "0";
                                 }
 
 
                             default:
 
-                                ShowMessage("command: Exist remote file " + file_or_directory_name, MessageStyle.command_type);
-                                if (!conversation.CheckConnection())
+                                ShowMessage("command: Exist remote file " + file_or_directory_name, MessageStyle.Command_Header);
+                                if (!session.IsConnectionAlive())
                                 {
-                                    throw new PelleTecCommandException() { error_message = RESOURCE.NOT_CONNECTED, error_code = 8 };
+                                    throw new PelleTecCommandException() { error_message = Constants.Logic_Script_NotConnected, error_code = 8 };
                                 }
 
                                 string path1, filename_mask;
@@ -139,39 +139,39 @@ namespace PelleTec.Logic
                                 string now = "1";
                                 if (!String.IsNullOrEmpty(path1))
                                 {
-                                    now = conversation.PWD();
-                                    ShowMessage("Remote path in command Exist: " + path1, MessageStyle.message_returned);
+                                    now = session.GetCurrentDirectory();
+                                    ShowMessage("Remote path in command Exist: " + path1, MessageStyle.Normal);
                                     // If this change fails, the exception reaches ExceptionHandler
                                     // before anything needs restoring.
-                                    conversation.CD(path1);
+                                    session.ChangeDirectory(path1);
                                 }
                                 else
                                 {
-                                    ShowMessage("No remote path in command Exist", MessageStyle.message_returned);
+                                    ShowMessage("No remote path in command Exist", MessageStyle.Normal);
 
                                 }
 
-                                if (HasPathSeparator(filename_mask))
+                                if (DoesFilenameContainWildcards(filename_mask))
                                 {
-                                    if (conversation.Dir(filename_mask).Count() > 0)
+                                    if (session.ListFiles(filename_mask).Count() > 0)
                                     {
-                                        ShowMessage("Some file(s) in the remote directory match the wildcard expression " + filename_mask, MessageStyle.message_returned);
+                                        ShowMessage("Some file(s) in the remote directory match the wildcard expression " + filename_mask, MessageStyle.Normal);
 
                                         // Every return after a directory change must restore the
                                         // saved directory, so the script's remote location stays
                                         // unchanged.
                                         if (!String.IsNullOrEmpty(path1))
                                         {
-                                            conversation.CD(now);
+                                            session.ChangeDirectory(now);
                                         }
                                         return "1";
                                     }
                                     else
                                     {
-                                        ShowMessage("No remote file found that match the wildcard expression " + filename_mask, MessageStyle.message_returned_bad);
+                                        ShowMessage("No remote file found that match the wildcard expression " + filename_mask, MessageStyle.Normal);
                                         if (!String.IsNullOrEmpty(path1))
                                         {
-                                            conversation.CD(now);
+                                            session.ChangeDirectory(now);
                                         }
                                         return "0";
                                     }
@@ -179,21 +179,21 @@ namespace PelleTec.Logic
 
                                 // Names are compared with ==, so the match is exact and
                                 // case-sensitive, whatever the server's own rules are.
-                                if (conversation.Dir("*").Exists(obj => obj == filename_mask))
+                                if (session.ListFiles("*").Exists(obj => obj == filename_mask))
                                 {
-                                    ShowMessage("Remote file '" + filename_mask + "' exists", MessageStyle.message_returned);
+                                    ShowMessage("Remote file '" + filename_mask + "' exists", MessageStyle.Normal);
                                     if (!String.IsNullOrEmpty(path1))
                                     {
-                                        conversation.CD(now);
+                                        session.ChangeDirectory(now);
                                     }
                                     return "1";
                                 }
                                 else
                                 {
-                                    ShowMessage("No remote file '" + filename_mask + "' exists", MessageStyle.message_returned_bad);
+                                    ShowMessage("No remote file '" + filename_mask + "' exists", MessageStyle.Normal);
                                     if (!String.IsNullOrEmpty(path1))
                                     {
-                                        conversation.CD(now);
+                                        session.ChangeDirectory(now);
                                     }
                                     return "0";
                                 }
@@ -230,11 +230,11 @@ namespace PelleTec.Logic
             {
                 switch (ignore_case)
                 {
-                    case MatchIgnoreCaseParameter.yes:
-                        ShowMessage("command: Match " + s + " with wildcard " + wildcard + " ignore case", MessageStyle.command_type);
+                    case MatchIgnoreCaseParameter.NotDefined:
+                        ShowMessage("command: Match " + s + " with wildcard " + wildcard + " ignore case", MessageStyle.Command_Header);
                         break;
-                    case MatchIgnoreCaseParameter.no:
-                        ShowMessage("command: Match " + s + " with wildcard " + wildcard, MessageStyle.command_type);
+                    case MatchIgnoreCaseParameter.CaseSensitive:
+                        ShowMessage("command: Match " + s + " with wildcard " + wildcard, MessageStyle.Command_Header);
                         break;
                 }
                 // Escape turns '*' and '?' into "\*" and "\?", which are then replaced by ".*" and
@@ -242,7 +242,7 @@ namespace PelleTec.Logic
                 // match: "*.txt" becomes "^.*\.txt$", so "a.txt" matches and "a.txt.bak" does not.
                 string pattern ="^" + Regex.Escape(wildcard).Replace("\\*", ".*").Replace("\\?", ".")+ "$";
                 Regex match_pattern;
-                if (ignore_case == MatchIgnoreCaseParameter.no)
+                if (ignore_case == MatchIgnoreCaseParameter.CaseSensitive)
                 {
                     match_pattern = new Regex(pattern);
                 }
@@ -252,12 +252,12 @@ namespace PelleTec.Logic
                 }
                 if (match_pattern.IsMatch(s) == true)
                 {
-                    ShowMessage(s + " matches wildcard expression " + wildcard, MessageStyle.message_returned);
+                    ShowMessage(s + " matches wildcard expression " + wildcard, MessageStyle.Normal);
                     return "1";
                 }
                 else
                 {
-                    ShowMessage(s + " does NOT match wildcard expression " + wildcard, MessageStyle.message_returned_bad);
+                    ShowMessage(s + " does NOT match wildcard expression " + wildcard, MessageStyle.Normal);
                     return "0";
                 }
                 }
@@ -274,7 +274,7 @@ namespace PelleTec.Logic
             try
             {
 
-                ShowMessage("command: TextFileRead " + filename, MessageStyle.command_type);
+                ShowMessage("command: TextFileRead " + filename, MessageStyle.Command_Header);
 
 
                 // Testing first makes a missing file report error code 16 with its own message
@@ -308,7 +308,7 @@ namespace PelleTec.Logic
         {
             try
             {
-                ShowMessage("command: Chr " + s, MessageStyle.command_type);
+                ShowMessage("command: Chr " + s, MessageStyle.Command_Header);
                 int code;
                 // Text that is not an integer gives code 0, so Chr returns a one-character string
                 // holding U+0000 instead of failing.

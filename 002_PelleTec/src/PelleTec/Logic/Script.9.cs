@@ -36,9 +36,9 @@ namespace PelleTec.Logic {
                 // piece and only then stderr. The loop then polls every 100 ms until exit.
                 do {
                     stdout_string = stdout.ReadToEnd();
-                    ShowMessage(stdout_string, MessageStyle.External, null);
+                    ShowMessage(stdout_string, MessageStyle.Normal, null);
                     stderr_string = stderr.ReadToEnd();
-                    ShowMessage(stderr_string, MessageStyle.ExternalError, null);
+                    ShowMessage(stderr_string, MessageStyle.Error, null);
                     bool result = proc.WaitForExit(100);
                 } while (!proc.HasExited);
 
@@ -65,11 +65,11 @@ namespace PelleTec.Logic {
                 // The callback has to run before Environment.Exit, because that call ends the
                 // process and nothing after it runs. A null code is reported as 0.
                 if (s != null) {
-                    report_finished_callback(StringToInt(s), false);
+                    report_finished_callback(ParseInt(s), true);
                 } else {
-                    report_finished_callback(0, false);
+                    report_finished_callback(0, true);
                 }
-                Environment.Exit(StringToInt(s));
+                Environment.Exit(ParseInt(s));
                 return "";
             } catch (Exception ex) {
                 return ExceptionHandler(ex, "exit", false);
@@ -96,8 +96,9 @@ namespace PelleTec.Logic {
         }
 
         /// <summary>
-        /// Fills returned_list with bare names, not full paths, joined by "\n" with no trailing
-        /// newline. For example, a.txt and b.txt give "a.txt\nb.txt", and an empty list gives "".
+        /// Fills returned_list with bare names, not full paths, joined by the list separator that
+        /// CountElements reads (";"), with none trailing. For example, a.txt and b.txt give
+        /// "a.txt;b.txt", and an empty list gives "".
         /// Returns "" on success.
         /// </summary>
         protected string GetList(string list_variable_name, out string returned_list, GetListWhat what, string wildcard_exp) {
@@ -184,7 +185,7 @@ namespace PelleTec.Logic {
                             MessageStyle.Debug, null);
                         // Unlike the local cases, the wildcard is passed on even when it is null
                         // or empty.
-                        item_list = conversation.GetFileNames(wildcard_exp);
+                        item_list = session.ListFiles(wildcard_exp);
                         if (item_list.Count == 1) {
                             story = "file\n";
                         } else {
@@ -195,7 +196,7 @@ namespace PelleTec.Logic {
                         ShowMessage(
                             "Reading remote directories...\n",
                             MessageStyle.Debug, null);
-                        item_list = conversation.GetDirectoryNames(wildcard_exp);
+                        item_list = session.ListDirectories(wildcard_exp);
                         if (item_list.Count == 1) {
                             story = "directory\n";
                         } else {
@@ -209,9 +210,9 @@ namespace PelleTec.Logic {
 
                 returned_list = "";
                 foreach (string item_name in item_list) {
-                    returned_list += item_name + "\n";
+                    returned_list += item_name + Settings.Default._Semicolon.First();
                 }
-                returned_list = returned_list.TrimEnd('\n');
+                returned_list = returned_list.TrimEnd(Settings.Default._Semicolon.First());
                 return "";
             } catch (Exception ex) {
                 // The out parameter must be assigned on every path, so a failure leaves the script

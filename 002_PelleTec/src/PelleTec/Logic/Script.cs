@@ -99,18 +99,17 @@ namespace PelleTec.Logic
                 if (termVal[0] == '/')
                     return term;
             }
-            return conversation.GetCurrentDirectory() + term;
+            return session.GetCurrentDirectory() + term;
         }
         protected string LocalChDir(string dir)
         {
             try
             {
-			    ShowMessage("LCHDIR " + dir + "...", MessageStyle.Message);
+			    ShowMessage("LCHDIR " + dir + "...", MessageStyle.Command_Header);
                 if (dir.Trim().Length == 0)
                     throw new PelleTecCommandException(){error_message="The directory should not be empty when changing local directory", error_code= 2 };
-                Directory.SetCurrentDirectory(NormalizeFtpPath(dir)); // change the current working dir
-                ShowMessage("Current Dir=" + Directory.GetCurrentDirectory() + "...", MessageStyle.ServerMessage);
-                isConnected = true;
+                Directory.SetCurrentDirectory(dir); // change the current working dir
+                ShowMessage("Current Dir=" + Directory.GetCurrentDirectory() + "...", MessageStyle.Normal);
                 return ""; // no result
 			}
             catch (Exception e)
@@ -122,9 +121,9 @@ namespace PelleTec.Logic
         protected string LocalCwDir()
         {
             try{
-                ShowMessage("Getting Local Current Directory...", MessageStyle.Message);
-                string dir = NormalizeFtpPath(Directory.GetCurrentDirectory());
-                ShowMessage("Local Current Directory=" + dir, MessageStyle.ServerMessage);
+                ShowMessage("Getting Local Current Directory...", MessageStyle.Command_Header);
+                string dir = Directory.GetCurrentDirectory();
+                ShowMessage("Local Current Directory=" + dir, MessageStyle.Normal);
                 return dir;
 			}
             catch (Exception e)
@@ -137,10 +136,10 @@ namespace PelleTec.Logic
         {
             try
             {
-                ShowMessage("LMKDIR " + dir + "...", MessageStyle.Message);
-                string path = NormalizeFtpPath(dir);
-                ShowMessage("MKDIR " + path, MessageStyle.ServerMessage);
-                DirectoryInfo di = Directory.CreateDirectory(NormalizeFtpPath(path));
+                ShowMessage("LMKDIR " + dir + "...", MessageStyle.Command_Header);
+                string path = dir;
+                ShowMessage("MKDIR " + path, MessageStyle.Normal);
+                DirectoryInfo di = Directory.CreateDirectory(path);
                 return ""; // no result
 			}
             catch (Exception e)
@@ -153,12 +152,12 @@ namespace PelleTec.Logic
         {
             try
             {
-                ShowMessage("LDELDIR " + dir + "...", MessageStyle.Message);
-                string path = NormalizeFtpPath(dir);
+                ShowMessage("LDELDIR " + dir + "...", MessageStyle.Command_Header);
+                string path = dir;
 			    // The recursive delete removes all contents and does not apply the exclusion list
 			    // used for remote deletes.
 			    Directory.Delete(path, true);
-                ShowMessage("DELDIR " + path + " done...", MessageStyle.ServerMessage);
+                ShowMessage("DELDIR " + path + " done...", MessageStyle.Normal);
                 return ""; // no result
 			}
             catch (Exception e)
@@ -174,8 +173,8 @@ namespace PelleTec.Logic
 		{
 			try
 			{
-                ShowMessage("CHDIR " + dir + "...", MessageStyle.Message);
-                if (!conversation.IsConnected())
+                ShowMessage("CHDIR " + dir + "...", MessageStyle.Command_Header);
+                if (!session.IsConnected())
                 {
                     throw new PelleTecCommandException() { error_message = "Unable to change directory when there are no connections to the server", error_code = 5 };
                 }
@@ -184,8 +183,8 @@ namespace PelleTec.Logic
                 if (dir.Trim().Length == 0)
                     throw new PelleTecCommandException(){error_message="The directory should not be empty when changing directory", error_code= 9 };
                 string curDir = NormalizePath(dir);
-                conversation.ChangeDirectory(curDir);
-                ShowMessage("Current Dir=" + NormalizePath(conversation.GetCurrentDirectory()), MessageStyle.ServerMessage);
+                session.ChangeDirectory(curDir);
+                ShowMessage("Current Dir=" + NormalizePath(session.GetCurrentDirectory()), MessageStyle.Normal);
                 return ""; // no result
             }
 			catch (Exception e)
@@ -201,9 +200,9 @@ namespace PelleTec.Logic
 		{
             try
             {
-                ShowMessage("CWDIR...", MessageStyle.Message);
-                string dir = NormalizePath(conversation.GetCurrentDirectory());
-                ShowMessage("Current Dir=" + dir, MessageStyle.ServerMessage);
+                ShowMessage("CWDIR...", MessageStyle.Command_Header);
+                string dir = NormalizePath(session.GetCurrentDirectory());
+                ShowMessage("Current Dir=" + dir, MessageStyle.Normal);
                 return dir;
             }
 			catch (Exception e)
@@ -220,10 +219,10 @@ namespace PelleTec.Logic
         {
             try
             {
-                ShowMessage("MKDIR " + dir + "...", MessageStyle.Message);
+                ShowMessage("MKDIR " + dir + "...", MessageStyle.Command_Header);
                 string path = NormalizePath(dir);
-                ShowMessage("MKDIR " + path, MessageStyle.ServerMessage);
-                conversation.CreateDirectory(path);
+                ShowMessage("MKDIR " + path, MessageStyle.Normal);
+                session.CreateDirectory(path);
                 return ""; // no result
 			}
             catch (Exception e)
@@ -241,15 +240,16 @@ namespace PelleTec.Logic
             string curDir = "";
             try
             {
-                ShowMessage("DELDIR " + dir + "...", MessageStyle.Message);
+                ShowMessage("DELDIR " + dir + "...", MessageStyle.Command_Header);
                 // The directory is saved before DeleteDirectoryTree moves around the tree, so the
                 // catch block can go back to it. On success nothing restores it, and the session
                 // is left in the parent of the deleted folder.
-                curDir = conversation.GetCurrentDirectory();
+                curDir = session.GetCurrentDirectory();
                 string dirAbsPath = NormalizePath(dir);
                 DeleteDirectoryTree(dirAbsPath);
-                ShowMessage("DELDIR " + dirAbsPath, MessageStyle.ServerMessage);
-                conversation.RemoveDirectory(dirAbsPath);
+                session.ChangeDirectory(curDir);
+                ShowMessage("DELDIR " + dirAbsPath, MessageStyle.Normal);
+                session.RemoveDirectory(dirAbsPath);
                 return ""; // no result
 			}
             catch (Exception e)
@@ -258,7 +258,7 @@ namespace PelleTec.Logic
                 {
                     // A failure while restoring is swallowed, so the original exception is the one
                     // reported.
-                    conversation.ChangeDirectory(curDir); // restore the current working dir
+                    session.ChangeDirectory(curDir); // restore the current working dir
                 }
                 catch
                 {
@@ -276,26 +276,26 @@ namespace PelleTec.Logic
         {
             try
             {
-                conversation.ChangeDirectory(path);
+                session.ChangeDirectory(path);
                 // The name is read back from the server after the change. Exclusion checks and
                 // progress messages use that form, not the path as the caller passed it.
-                string currentDir = conversation.GetCurrentDirectory();
-                List<string> fileList = conversation.GetFileNames("");
+                string currentDir = session.GetCurrentDirectory();
+                List<string> fileList = session.ListFiles("");
                 foreach (string file in fileList)
                 {
                     // All files in a folder are handled before any of its sub-folders.
-                    if (!exclusionFilter.DoesFileMatchDownloadExclusionList(currentDir, file))
+                    if (!exclusionList.DoesFileMatchDownloadExclusionList(currentDir, file))
                     {
                         ShowMessageFileOrFolderAction(ACTION_PROGRESS_DELETE, "", currentDir + file, false, ACTION_FILE);
-                        conversation.DeleteFile(file); // delete this file
+                        session.DeleteFile(file); // delete this file
                     }
                     else
                         ShowMessageFileOrFolderAction(ACTION_PROGRESS_NO_ACTION, ACTION_NO_ACTION_REASON_EXCLUSION_LIST, currentDir + file, false, ACTION_FILE);
                 }
-                List<string> dirList = conversation.GetDirectoryNames("");
+                List<string> dirList = session.ListDirectories("");
                 foreach (string dir in dirList)
                 {
-                    if (!exclusionFilter.DoesDirectoryMatchDownloadExclusionList(currentDir, dir))
+                    if (!exclusionList.DoesDirectoryMatchDownloadExclusionList(currentDir, dir))
                     {
                         // The sub-folder is emptied first, and the recursive call ends back in
                         // this folder, so the relative name still resolves when RemoveDirectory
@@ -303,7 +303,7 @@ namespace PelleTec.Logic
                         // empty when it is removed.
                         DeleteDirectoryTree(dir); // go recursive on this dir
                         ShowMessageFileOrFolderAction(ACTION_PROGRESS_DELETE, "", currentDir + dir, false, ACTION_FOLDER);
-                        conversation.RemoveDirectory(dir);
+                        session.RemoveDirectory(dir);
                     }
                     else
                         ShowMessageFileOrFolderAction(ACTION_PROGRESS_NO_ACTION, ACTION_NO_ACTION_REASON_EXCLUSION_LIST, currentDir + dir, false, ACTION_FOLDER);
@@ -311,7 +311,7 @@ namespace PelleTec.Logic
                 // This returns to the parent, so the caller's next relative name resolves against
                 // the folder it listed. Any exception skips this step and leaves the server
                 // directory wherever the failure happened.
-                conversation.ChangeDirectory("..");// restore the current working dir
+                session.ChangeDirectory("..");// restore the current working dir
             }
             catch { throw; }
         }
