@@ -54,12 +54,12 @@ namespace App
         /// </summary>
         private void OnCommandSent(object sender, Rebex.Net.FtpCommandSentEventArgs e)
         {
-            if (OnSaveLogMessage != null) { OnSaveLogMessage(EncodedStringTable.ReadString(45110) + e.Command); }
+            if (m_LogCallBack != null) { m_LogCallBack(EncodedStringTable.ReadString(45110) + e.Command); }
         }
 
         private void OnResponseRead(object sender, Rebex.Net.FtpResponseReadEventArgs e)
         {
-            if (OnSaveLogMessage != null) { OnSaveLogMessage(EncodedStringTable.ReadString(45135) + e.Response); }
+            if (m_LogCallBack != null) { m_LogCallBack(EncodedStringTable.ReadString(45135) + e.Response); }
         }
 
         /// <summary>
@@ -77,15 +77,15 @@ namespace App
                 switch (ConnectionMode)
                 {
                     case SecureMode.Implicit:
-                        ftp.Connect(host, Port, Rebex.Net.SslMode.Implicit); break;
+                        ftp.Connect(host, m_defaultPort, Rebex.Net.SslMode.Implicit); break;
                     case SecureMode.Explicit:
                         {
-                            string r = ftp.Connect(host, Port, Rebex.Net.SslMode.Explicit);
+                            string r = ftp.Connect(host, m_defaultPort, Rebex.Net.SslMode.Explicit);
                             break;
                         }
                     case SecureMode.None:
                         {
-                            string r = ftp.Connect(host, Port, Rebex.Net.SslMode.Explicit);
+                            string r = ftp.Connect(host, m_defaultPort, Rebex.Net.SslMode.Explicit);
                             break;
                         }
                 }
@@ -189,6 +189,7 @@ namespace App
                 {
                     ftp.GetFile(remoteFile, localFile);
                 }
+                if (localFile == null) { localFile = remoteFile; }
                 // A failure to set local dates does not fail the download.
                 try
                 {
@@ -207,13 +208,13 @@ namespace App
             {
                 // Reports a failure as speed 0. The finally block still sends (-1, -1, -1)
                 // afterwards, so on error listeners get both calls in that order.
-                if (OnTransferProgress != null) { OnTransferProgress(-1, -1, 0); }
+                if (report_file_transfer_progress_callback != null) { report_file_transfer_progress_callback(-1, -1, 0); }
                 throw ToFileStoreException(ex);
             }
             finally
             {
                 // Sent after both success and failure to mark the end of the operation.
-                OnTransferProgress(-1, -1, -1);
+                report_file_transfer_progress_callback(-1, -1, -1);
             }
         }
 
@@ -259,12 +260,12 @@ namespace App
             }
             catch (Exception ex)
             {
-                if (OnTransferProgress != null) { OnTransferProgress(-1, -1, 0); }
+                if (report_file_transfer_progress_callback != null) { report_file_transfer_progress_callback(-1, -1, 0); }
                 throw ToFileStoreException(ex);
             }
             finally
             {
-                OnTransferProgress(-1, -1, -1);
+                report_file_transfer_progress_callback(-1, -1, -1);
             }
         }
 
@@ -325,13 +326,13 @@ namespace App
             }
             catch (Exception ex)
             {
-                if (OnTransferProgress != null) { OnTransferProgress(-1, -1, 0); }
+                if (report_file_transfer_progress_callback != null) { report_file_transfer_progress_callback(-1, -1, 0); }
                 throw ToFileStoreException(ex);
             }
             finally
             {
                 // A listing ends with the same (-1, -1, -1) marker as a transfer.
-                OnTransferProgress(-1, -1, -1);
+                report_file_transfer_progress_callback(-1, -1, -1);
             }
         }
 
@@ -700,7 +701,7 @@ namespace App
             if ((DateTime.Now - lastProgressUpdate > progressInterval || e.BytesTransferred == 0 || e.BytesTransferred == e.BytesTotal))
             {
                 lastProgressUpdate = DateTime.Now;
-                OnTransferProgress(e.BytesTransferred, e.BytesTotal, e.BytesPerSecond);
+                report_file_transfer_progress_callback(e.BytesTransferred, e.BytesTotal, e.BytesPerSecond);
             }
         }
 

@@ -36,7 +36,7 @@ namespace App
 
         private void OnCommandSent(object sender, Rebex.Net.FtpCommandSentEventArgs e)
         {
-            FtpConnection.ConversationCallback callback = ConversationHandler;
+            FtpConnection.ConversationCallback callback = m_LogCallBack;
             if (callback != null)
             {
                 callback(EncodedStringTable.ReadString(45110) + e.Command);
@@ -45,7 +45,7 @@ namespace App
 
         private void OnResponseRead(object sender, Rebex.Net.FtpResponseReadEventArgs e)
         {
-            ConversationHandler?.Invoke(EncodedStringTable.ReadString(45135) + e.Response);
+            m_LogCallBack?.Invoke(EncodedStringTable.ReadString(45135) + e.Response);
         }
 
         public override bool Connect(string hostName, string user, string pass, string account = null)
@@ -61,7 +61,7 @@ namespace App
                 }
 
                 string connectResponse = ftp.Connect(hostName, //FTP server
-                            port, //FTP Port
+                            m_defaultPort, //FTP Port
                             Rebex.Net.SslMode.None);
                 if (user != null && pass != null)
                 {
@@ -119,7 +119,7 @@ namespace App
             }
         }
 
-        public override bool CheckConnection()
+        public override bool IsConnectionAlive()
         {
             try
             {
@@ -147,7 +147,7 @@ namespace App
             ftp.Timeout = seconds * 1000;
         }
 
-        public override void UploadFile(string remoteFileName, string localPath = null, DateTime? fileTime = null)
+        public override void DownloadFile(string remoteFileName, string localPath = null, DateTime? fileTime = null)
         {
             try
             {
@@ -183,6 +183,7 @@ namespace App
                 {
                     ftp.GetFile(remoteFileName, localPath);
                 }
+                if (localPath == null) { localPath = remoteFileName; }
                 try
                 {
                     if (fileTime != null && fileTime != null)
@@ -197,22 +198,22 @@ namespace App
             }
             catch (Exception ex)
             {
-                if (ProgressHandler != null)
+                if (report_file_transfer_progress_callback != null)
                 {
-                    ProgressHandler(-1, -1, 0);
+                    report_file_transfer_progress_callback(-1, -1, 0);
                 }
                 throw ToFileStoreException(ex);
             }
             finally
             {
-                if (ProgressHandler != null)
+                if (report_file_transfer_progress_callback != null)
                 {
-                    ProgressHandler(-1, -1, -1);
+                    report_file_transfer_progress_callback(-1, -1, -1);
                 }
             }
         }
 
-        public override void DownloadFile(string localPath, string remoteFileName = null, DateTime? fileTime = null)
+        public override void UploadFile(string localPath, string remoteFileName = null, DateTime? fileTime = null)
         {
             try
             {
@@ -274,17 +275,17 @@ namespace App
             }
             catch (Exception ex)
             {
-                if (ProgressHandler != null)
+                if (report_file_transfer_progress_callback != null)
                 {
-                    ProgressHandler(-1, -1, 0);
+                    report_file_transfer_progress_callback(-1, -1, 0);
                 }
                 throw ToFileStoreException(ex);
             }
             finally
             {
-                if (ProgressHandler != null)
+                if (report_file_transfer_progress_callback != null)
                 {
-                    ProgressHandler(-1, -1, -1);
+                    report_file_transfer_progress_callback(-1, -1, -1);
                 }
             }
         }
@@ -354,17 +355,17 @@ namespace App
             }
             catch (Exception ex)
             {
-                if (ProgressHandler != null)
+                if (report_file_transfer_progress_callback != null)
                 {
-                    ProgressHandler(-1, -1, 0);
+                    report_file_transfer_progress_callback(-1, -1, 0);
                 }
                 throw ToFileStoreException(ex);
             }
             finally
             {
-                if (ProgressHandler != null)
+                if (report_file_transfer_progress_callback != null)
                 {
-                    ProgressHandler(-1, -1, -1);
+                    report_file_transfer_progress_callback(-1, -1, -1);
                 }
             }
         }
@@ -431,7 +432,7 @@ namespace App
             }
         }
 
-        public override DateTime GetFileDateTime(string fileName)
+        public override DateTime GetFileModifiedTime(string fileName)
         {
             try
             {
@@ -451,7 +452,7 @@ namespace App
             }
         }
 
-        public override void SetFileDateTime(string fileName, DateTime dateTime)
+        public override void SetFileModifiedTime(string fileName, DateTime dateTime)
         {
             try
             {
@@ -771,7 +772,7 @@ namespace App
                 if (DateTime.Now - this.lastProgressTime > this.progressInterval || (e.BytesTransferred == 0L || e.BytesTransferred == e.BytesTotal))
                 {
                     this.lastProgressTime = DateTime.Now;
-                    this.ProgressHandler(e.BytesTransferred, e.BytesTotal, e.BytesPerSecond);
+                    this.report_file_transfer_progress_callback(e.BytesTransferred, e.BytesTotal, e.BytesPerSecond);
                 }
             }
         }

@@ -52,17 +52,17 @@ namespace App
 		{
 			// Protocol traffic is logged only when a listener is attached. Commands and responses
 			// carry different prefixes.
-			if (LogMessage != null)
+			if (m_LogCallBack != null)
 			{
-                LogMessage(EncodedStringTable.ReadString(45110) + e.Command);
+                m_LogCallBack(EncodedStringTable.ReadString(45110) + e.Command);
 			}
 		}
 
         private void OnResponseRead(object sender, Rebex.Net.SftpResponseReadEventArgs e)
 		{
-			if (LogMessage != null)
+			if (m_LogCallBack != null)
 			{
-                LogMessage(EncodedStringTable.ReadString(45135) + e.Response);
+                m_LogCallBack(EncodedStringTable.ReadString(45135) + e.Response);
 			}
 		}
 		#region overrides
@@ -74,7 +74,7 @@ namespace App
 		/// <param name="userName">The login name.</param>
 		/// <param name="password">The password.</param>
         /// <param name="privateKeyPath">SSH private key path</param>
-        public override bool Open(string host, string userName, string password, string privateKeyPath)
+        public override bool Connect(string host, string userName, string password, string privateKeyPath)
         {
             try
             {
@@ -89,7 +89,7 @@ namespace App
                 {
                     sftp.Disconnect();
                 }
-                sftp.Connect(host, Port);
+                sftp.Connect(host, m_defaultPort);
                 if (userName == null)
                 {
                     throw new FileStoreException() { ErrorCode = 18001, ErrorMessage = EncodedStringTable.ReadString(46246) };
@@ -133,7 +133,7 @@ namespace App
 		/// <summary>
 		/// Terminate SSH session
 		/// </summary>
-		public override void Close()
+		public override void Disconnect()
 		{
 			try
 			{
@@ -151,7 +151,7 @@ namespace App
 			}
 		}
 
-        public override bool CheckConnected()
+        public override bool IsConnectionAlive()
         {
             try
             {
@@ -242,12 +242,12 @@ namespace App
 			}
 			catch (Exception ex)
 			{
-				if (ProgressChanged != null)
+				if (report_file_transfer_progress_callback != null)
 				{
                     // A failure reports (-1, -1, 0) and then the finally block reports (-1, -1,
                     // -1). A handler therefore sees two sentinel calls after an error and one
                     // after success.
-                    ProgressChanged(-1L, -1L, 0L);
+                    report_file_transfer_progress_callback(-1L, -1L, 0L);
 				}
                 throw TranslateException(ex);
 			}
@@ -255,7 +255,7 @@ namespace App
 			{
 				// Runs on success and on failure, marking the end of the transfer with -1 in every
 				// field.
-				ProgressChanged(-1L, -1L, -1L);
+				report_file_transfer_progress_callback(-1L, -1L, -1L);
 			}
 		}
 #endregion overrides
@@ -323,15 +323,15 @@ namespace App
 			}
 			catch (Exception ex)
 			{
-				if (ProgressChanged != null)
+				if (report_file_transfer_progress_callback != null)
 				{
-                    ProgressChanged(-1L, -1L, 0L);
+                    report_file_transfer_progress_callback(-1L, -1L, 0L);
 				}
                 throw TranslateException(ex);
 			}
 			finally
 			{
-				ProgressChanged(-1L, -1L, -1L);
+				report_file_transfer_progress_callback(-1L, -1L, -1L);
 			}
 		}
 
@@ -405,15 +405,15 @@ namespace App
             }
 			catch (Exception ex)
 			{
-				if (ProgressChanged != null)
+				if (report_file_transfer_progress_callback != null)
 				{
-                    ProgressChanged(-1L, -1L, 0L);
+                    report_file_transfer_progress_callback(-1L, -1L, 0L);
 				}
                 throw TranslateException(ex);
 			}
 			finally
 			{
-				ProgressChanged(-1L, -1L, -1L);
+				report_file_transfer_progress_callback(-1L, -1L, -1L);
 			}
 		}
 
@@ -789,7 +789,7 @@ namespace App
 				// The clock restarts only when an update is forwarded, so suppressed events do not
 				// push the next one further out.
 				lastProgressTime = DateTime.Now;
-                ProgressChanged(e.BytesTransferred, e.BytesTotal, e.BytesPerSecond);
+                report_file_transfer_progress_callback(e.BytesTransferred, e.BytesTotal, e.BytesPerSecond);
 			}
 		}
 

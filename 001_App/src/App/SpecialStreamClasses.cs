@@ -266,7 +266,7 @@ namespace App
                 {
                     // Splitting on '\r' alone leaves a leading '\n' on the later lines of CRLF
                     // text, and the Trim below removes it.
-                    string[] scriptLines = scriptText.Split(new char[] { '\r' });
+                    string[] scriptLines = scriptText.Replace("\r\n", "\r").Replace('\n', '\r').Split(new char[] { '\r' });
                     for (int lineIndex = 0; lineIndex < scriptLines.Length; lineIndex++)
                     {
                         scriptLines[lineIndex] = scriptLines[lineIndex].Trim();

@@ -4,6 +4,7 @@ using System.Runtime.InteropServices;
 namespace TaskScheduler
 {
 	[Guid("85DF5081-1B24-4F32-878A-D9D14DF4CB77")]
+	[InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
 	[TypeIdentifier]
 	[ComImport]
 	public interface ITriggerCollection : IEnumerable

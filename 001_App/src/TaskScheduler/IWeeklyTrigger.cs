@@ -3,12 +3,13 @@ using System.Runtime.InteropServices;
 namespace TaskScheduler
 {
 	[Guid("5038FC98-82FF-436D-8728-A512A57C9DC1")]
+	[InterfaceType(ComInterfaceType.InterfaceIsIDispatch)]
 	[TypeIdentifier]
 	[ComImport]
 	public interface IWeeklyTrigger : ITrigger
 	{
 		[DispId(4)]
-		string ExecutionTimeLimit
+		new string ExecutionTimeLimit
 		{
 			[DispId(4)]
 			[return: MarshalAs(UnmanagedType.BStr)]
@@ -21,7 +22,7 @@ namespace TaskScheduler
 		}
 
 		[DispId(5)]
-		string StartBoundary
+		new string StartBoundary
 		{
 			[DispId(5)]
 			[return: MarshalAs(UnmanagedType.BStr)]

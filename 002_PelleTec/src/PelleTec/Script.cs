@@ -1,6 +1,6 @@
 using System;
 using System.Threading;
-
+using App;
 
 namespace PelleTec
 {
@@ -19,9 +19,9 @@ namespace PelleTec
 
                     // NONE reports an error but does not abort. It falls back to FORMAT0, so the
                     // caller still gets a timestamp, but the debug echo below is skipped.
-                    if (format == GetTimeFormat.NONE)
+                    if (format == GetTimeFormat.UNDEFINED)
                     {
-                        ShowMessage("timeformat = NONE: parameter not set!", MessageStyle.ERROR);
+                        ShowMessage("timeformat = NONE: parameter not set!", MessageStyle.Error);
                         format = GetTimeFormat.FORMAT0;
                     }
                     else
@@ -65,7 +65,7 @@ namespace PelleTec
                                 param2 = "WEEKDAY";
                                 break;
                         }
-                        ShowMessage("<param1> = GetTime(" + param2 + ")", MessageStyle.DEBUG);
+                        ShowMessage("<param1> = GetTime(" + param2 + ")", MessageStyle.Debug);
                     }
                     string result = "";
                     // The clock is read once, so every field in one result comes from the same
@@ -137,41 +137,41 @@ namespace PelleTec
             {
                 try
                 {
-                    ShowMessage("<rawcommand_result> = RawCommand(" + s + ")", MessageStyle.DEBUG);
+                    ShowMessage("<rawcommand_result> = RawCommand(" + s + ")", MessageStyle.Debug);
                     // The connection is checked first, so a missing Open is reported ahead of any
                     // protocol or argument error.
-                    if (!conversation.IsConnectionAlive())
+                    if (!session.IsConnectionAlive())
                     {
                         throw new PelleTecCommandException() { error_message = "Missing previous Open command",
-                                                                error_code = (int)PelleTecCommandException.CommandErrorCode.OPEN };
+                                                                error_code = 18001 };
                     }
                     // SFTP is rejected here because only the two FTP adapters below expose
                     // SendRawCommand.
-                    if (conversation.GetType() == typeof(SftpClient))
+                    if (session.GetType() == typeof(SftpStorageProvider))
                     {
                         throw new PelleTecCommandException() { error_message = "RawCommand is not supported during SFTP connection",
-                                                                error_code = (int)PelleTecCommandException.CommandErrorCode.RAWCOMMAND };
+                                                                error_code = 18087 };
                     }
                     // Blank or whitespace-only input is refused before anything reaches the
                     // server. A null s throws in Trim and lands in the catch below.
                     if (s.Trim().Length == 0)
                     {
                         throw new PelleTecCommandException() { error_message = "No RawCommand to execute - give FTP command <s>",
-                                                                error_code = (int)PelleTecCommandException.CommandErrorCode.RAWCOMMAND };
+                                                                error_code = 18088 };
                     }
 
                     string result = "";
                     // If the connection is neither adapter, no command is sent and the result
                     // stays empty.
-                    if (conversation is FtpClientAdapter)
+                    if (session is FtpFileStore2)
                     {
-                        result = (conversation as FtpClientAdapter).SendRawCommand(s);
+                        result = (session as FtpFileStore2).SendCommand(s);
                     }
-                    else if (conversation is ExplicitTlsProtocol)
+                    else if (session is FtpFileStore)
                     {
-                        result = (conversation as ExplicitTlsProtocol).SendRawCommand(s);
+                        result = (session as FtpFileStore).SendRawCommand(s);
                     }
-                    ShowMessage("PelleTec <rawcommand_result> = " + result, MessageStyle.INFO);
+                    ShowMessage("PelleTec <rawcommand_result> = " + result, MessageStyle.Normal);
                     return result;
                 }
                 catch (Exception e)
@@ -186,26 +186,26 @@ namespace PelleTec
                 {
                     if (activate == true)
                     {
-                        ShowMessage("execute command <mode> = Z (on)", MessageStyle.INFO);
+                        ShowMessage("execute command <mode> = Z (on)", MessageStyle.Normal);
                     }
                     else
                     {
-                        ShowMessage("execute command <mode> = Z (off)", MessageStyle.INFO);
+                        ShowMessage("execute command <mode> = Z (off)", MessageStyle.Normal);
                     }
                     // These are exact runtime type checks. Any other connection type, including
                     // one derived from these adapters, gets the SFTP error.
-                    if (conversation.GetType() == typeof(FtpClientAdapter))
+                    if (session.GetType() == typeof(FtpFileStore2))
                     {
-                        (conversation as FtpClientAdapter).SetTransferMode(activate);
+                        (session as FtpFileStore2).SetBinaryMode(activate);
                     }
-                    else if (conversation.GetType() == typeof(ExplicitTlsProtocol))
+                    else if (session.GetType() == typeof(FtpFileStore))
                     {
-                        (conversation as ExplicitTlsProtocol).SetTransferMode(activate);
+                        (session as FtpFileStore).SetTransferMode(activate);
                     }
                     else
                     {
                         throw new PelleTecCommandException() { error_message = "Command not usable with SFTP",
-                                                                error_code = (int)PelleTecCommandException.CommandErrorCode.MODEZ };
+                                                                error_code = 18001 };
                     }
                     // Mode Z returns no script value, only an empty string.
                     return "";
@@ -220,16 +220,16 @@ namespace PelleTec
             {
                 // Unlike the other commands, Sleep has no exception handler. Conversion or sleep
                 // errors propagate to the caller.
-                ShowMessage("Sleep(" + s + ")", MessageStyle.DEBUG);
+                ShowMessage("Sleep(" + s + ")", MessageStyle.Debug);
                 // -1 is the sentinel for an endless sleep.
-                int seconds = ConvertValueOfStringToVariable(s);
+                int seconds = ParseInt(s);
                 if (seconds == -1)
                 {
-                    ShowMessage("Stoping sleep for infinity (press key to end program)", MessageStyle.INFO);
+                    ShowMessage("Stoping sleep for infinity (press key to end program)", MessageStyle.Normal);
                 }
                 else
                 {
-                    ShowMessage("Stoping sleep for " + seconds.ToString() + " seconds", MessageStyle.INFO);
+                    ShowMessage("Stoping sleep for " + seconds.ToString() + " seconds", MessageStyle.Normal);
                 }
                 // -1 maps to Timeout.Infinite, which blocks this thread until the process ends.
                 // Any other value is converted to milliseconds, so 5 becomes 5000.
@@ -239,8 +239,8 @@ namespace PelleTec
             //-------------------------------------------------------------------------------------------------------------------
             protected string Stop()
             {
-                ShowMessage("Execute script STOP command", MessageStyle.DEBUG);
-                ShowMessage("Script finishing...", MessageStyle.INFO);
+                ShowMessage("Execute script STOP command", MessageStyle.Debug);
+                ShowMessage("Script finishing...", MessageStyle.Normal);
                 // Completion has to be reported before exiting, because Environment.Exit ends the
                 // process and nothing after it runs.
                 report_finished_callback(0, false);

@@ -11,42 +11,6 @@ namespace PelleTec.Logic
         
 
 
-        // new modifed version of this function supports writing the entire file path into the ADD command
-        private void SplitExclusionPath(string path, out string folderPath, out string fileName, out bool isFolder)
-        {
-            // Are we a folder?
-            string trimmed = path.Trim();
-            char lastChar = trimmed.Last();
-            if ((lastChar == '\\') || (lastChar == '/'))
-            {
-                isFolder = true;
-                // Every trailing separator is removed, so "logs//" and "logs\\" both become
-                // "logs". A path made only of separators ends up with an empty name and folder.
-                trimmed = trimmed.TrimEnd(new char[] { '/', '\\' });
-            }
-            else
-            {
-                isFolder = false;
-            }
-
-            // Find the file name, if any
-            int stop = trimmed.Length;
-            int nameStart = 0;
-            // nameStart ends one past the last separator, so the folder part keeps its trailing
-            // separator.
-            for (int i = 0; i < stop; i++)
-            {
-                if (trimmed[i] == '/' || trimmed[i] == '\\')
-                {
-                    nameStart = i + 1;
-                }
-            }
-            // If nameStart is 0 the path has no directories, otherwise the name follows the final slash
-            folderPath = trimmed.Substring(0, nameStart);
-            fileName = trimmed.Substring(nameStart);
-        }
-
-
         /// <summary>
         /// Empties both the upload and the download exclusion lists. There is no per-side variant
         /// here.
@@ -100,12 +64,12 @@ namespace PelleTec.Logic
                     if (param == FTPTransferType.BINARY)
                     {
                         ShowMessage(EncodedStringTable.ReadString(17930), MessageStyle.Normal);
-                        ((FtpFileStore2)session).SetTransferType(FtpFileStore2.TransferKind.Ascii);
+                        ((FtpFileStore2)session).SetTransferType(FtpFileStore2.TransferKind.Binary);
                     }
                     if (param == FTPTransferType.ASCII)
                     {
                         ShowMessage(EncodedStringTable.ReadString(18003), MessageStyle.Normal);
-                        ((FtpFileStore2)session).SetTransferType(FtpFileStore2.TransferKind.Binary);
+                        ((FtpFileStore2)session).SetTransferType(FtpFileStore2.TransferKind.Ascii);
                     }
                 }
                 else if (session.GetType() == typeof(FtpFileStore))

@@ -55,14 +55,14 @@ namespace PelleTec.Logic
             int KiB_per_second;
 
             // TryParse accepts zero and negative numbers. Any parsed value goes to SetSpeedLimit
-            // unchanged.
+            // in bytes per second (KiB/s x 1024).
             if (int.TryParse(param, out KiB_per_second) == false)
             {
                 throw new Script.PelleTecCommandException { error_message = EncodedStringTable.ReadString(18441), error_code = 18002 };
             }
 
             ShowMessage(EncodedStringTable.ReadString(18579) + KiB_per_second.ToString() + EncodedStringTable.ReadString(18654), Script.MessageStyle.Normal);
-            this.session.SetSpeedLimit(KiB_per_second);
+            this.session.SetSpeedLimit(KiB_per_second * 1024);
 
             return EncodedStringTable.ReadString(10640);
         }
@@ -91,7 +91,7 @@ namespace PelleTec.Logic
 
         protected string SetUploadMode(UploadMode mode)
         {
-            if (mode == UploadMode.Binary)
+            if (mode == UploadMode.DIRECT)
             {
                 ShowMessage(EncodedStringTable.ReadString(18960), Script.MessageStyle.Command_Header);
             }
@@ -423,7 +423,7 @@ namespace PelleTec.Logic
                     // Directory.GetFiles on .NET Framework also matches short-name forms; for
                     // example, a pattern with a three-character extension returns files with
                     // longer extensions. The name is therefore matched again here.
-                    if (MatchesWildcard(fl.filename, wildcard, true) == false)
+                    if (ExclusionList.WildcardMatch(fl.filename, wildcard, true) == false)
                     {
                         ShowMessageFileOrFolderAction(EncodedStringTable.ReadString(13271), EncodedStringTable.ReadString(20648), local_folder_name + fl.filename, true, 1);
                         continue;

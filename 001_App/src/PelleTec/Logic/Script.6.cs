@@ -307,7 +307,7 @@ namespace PelleTec.Logic
                 {
                     // The child's contents are handled first, so that the empty-directory delete
                     // can follow.
-                    RemoveRemoteDirectory(dirname);
+                    DeleteDirectoryTree(dirname);
                     ShowMessageFileOrFolderAction(EncodedStringTable.ReadString(1262), EncodedStringTable.ReadString(21790), local_download_directory + dirname, true, 0);
                     session.DeleteAnEmptyDirecotryOnTheServer(dirname);
                 }

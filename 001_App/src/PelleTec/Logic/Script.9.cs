@@ -19,7 +19,7 @@ namespace PelleTec.Logic
 
 
         
-        public class ExclusionList
+        public partial class ExclusionList
         {
             private class ExclusionEntry
             {
@@ -37,64 +37,59 @@ namespace PelleTec.Logic
             {
             }
 
-            /// <summary>
-            /// Remote entries feed only the download list. A name containing '/' is rejected with
-            /// code 18011, and a path containing '\\' with code 18012.
-            /// </summary>
             public void AddItemRemote(bool is_dirname, string filename_or_dirname, string path)
             {
-                // Check that the filename_or_dirname param is a valid filename, and the directory remains is valid.
+                // Remote names may not contain '/', and remote paths may not contain '\\'. The
+                // path is stored with '/' separators.
                 if (filename_or_dirname.Contains('/'))
                 {
-                    throw new PelleTecCommandException() { error_message = EncodedStringTable.ReadString(46775), error_code = 18011 };
+                    throw new PelleTecCommandException() { error_message = Strings.ERRORS.EXCLUDE_INVALID_FILENAME, error_code = 18011 };
                 }
                 if (path.Contains('\\'))
                 {
-                    throw new PelleTecCommandException() { error_message = EncodedStringTable.ReadString(47083), error_code = 18012 };
+                    throw new PelleTecCommandException() { error_message = Strings.ERRORS.EXCLUDE_INVALID_PATH, error_code = 18012 };
                 }
-                // Trailing spaces and both kinds of slash are trimmed before the suffix is added,
-                // so "dir" and "dir/ " are stored the same way. An empty path stays empty and
-                // matches in any directory.
-                if (path.Length > 0)
+                // A path longer than one character is stored with exactly one trailing '/', so
+                // "dir//" becomes "dir/". A path of one character or less is stored unchanged.
+                if (path.Length > 1)
                 {
-                    path = path.TrimEnd(' ', '/', '\\') + EncodedStringTable.ReadString(12559);
+                    path = path.TrimEnd('/') + "/";
                 }
-
-                downloadExclusions.Add(new ExclusionEntry() { is_dirname = is_dirname, file_or_dirname = filename_or_dirname, path = path });
+                downloadExclusions.Add(new ExclusionEntry()
+                {
+                    is_dirname = is_dirname,
+                    file_or_dirname = filename_or_dirname,
+                    path = path,
+                });
             }
 
-            /// <summary>
-            /// Local entries feed only the upload list. A name containing '\\' is rejected with
-            /// code 18021, and a path containing '/' with code 18022.
-            /// </summary>
             public void AddItemLocal(bool is_dirname, string filename_or_dirname, string path)
             {
-                // Check that the filename_or_dirname param is a valid filename, and the directory remains is valid.
-                string filename_or_dirname_param = filename_or_dirname.ToUpper();
-
-                if (filename_or_dirname_param.Contains('\\'))
+                // Local names are stored upper-cased, so later comparisons against them must
+                // either upper-case too or ignore case.
+                string file_or_dirname = filename_or_dirname.ToUpper();
+                if (file_or_dirname.Contains("\\"))
                 {
-                    throw new PelleTecCommandException() { error_message = EncodedStringTable.ReadString(47239), error_code = 18021 };
+                    throw new PelleTecCommandException() { error_message = Strings.ERRORS.EXCLUDE_INVALID_FILENAME, error_code = 18021 };
                 }
                 if (path.Contains('/'))
                 {
-                    throw new PelleTecCommandException() { error_message = EncodedStringTable.ReadString(47533), error_code = 18022 };
+                    throw new PelleTecCommandException() { error_message = Strings.ERRORS.EXCLUDE_INVALID_PATH, error_code = 18022 };
                 }
-                string path_param;
-                // Trailing spaces and slashes are trimmed before the suffix is added, so
-                // "C:\\dir\\" and "C:\\dir" are stored identically. An empty path stays empty.
-                if (path.Length > 0)
+                // Local paths use '\\' separators. Unlike the remote list, a path of length 0 or 1
+                // is stored as "" here, and longer paths get exactly one trailing '\\'.
+                string path_adj = "";
+                if (path.Length > 1)
                 {
-                    path_param = path.TrimEnd(' ', '/', '\\');
-                    path_param += EncodedStringTable.ReadString(3579);
+                    path_adj = path.TrimEnd('\\');
+                    path_adj += "\\";
                 }
-                else
+                uploadExclusions.Add(new ExclusionEntry()
                 {
-                    path_param = "";
-                }
-
-                // The stored name is the upper-cased copy; matching ignores case anyway.
-                uploadExclusions.Add(new ExclusionEntry() { is_dirname = is_dirname, file_or_dirname = filename_or_dirname_param, path = path_param });
+                    is_dirname = is_dirname,
+                    file_or_dirname = file_or_dirname,
+                    path = path_adj,
+                });
             }
 
             public void ClearUpload()
@@ -248,47 +243,47 @@ namespace PelleTec.Logic
                 return excl;
             }
 
-            /// <summary>
-            /// filter_str is escaped first, so only the wildcard tokens substituted afterwards have
-            /// regex meaning and every other character matches literally. Every call in this class
-            /// passes case_sensitive as false.
-            /// </summary>
-            private bool WildcardMatch(string filename_or_dirname, string filter_str, bool case_sensitive)
+            internal static bool WildcardMatch(string text_to_search, string pattern, bool case_sensitive)
             {
-                string regex_str = EncodedStringTable.ReadString(11481) + Regex.Escape(filter_str).Replace(EncodedStringTable.ReadString(11484), EncodedStringTable.ReadString(11489)).Replace(EncodedStringTable.ReadString(11494), EncodedStringTable.ReadString(1741)) + EncodedStringTable.ReadString(11499);
-                Regex rx;
+                // Regex.Escape turns '*' into "\\*" and '?' into "\\?", so only those escaped
+                // forms are widened back into wildcards. For example, "*.txt" becomes
+                // "^.*\\.txt$". The anchors make the pattern match the whole text, not a
+                // substring.
+                string regex_pattern = "^" + Regex.Escape(pattern).
+                    Replace(@"\*", ".*").
+                    Replace(@"\?", ".")
+                    + "$";
+                Regex regex;
                 if (case_sensitive)
                 {
-                    rx = new Regex(regex_str);
+                    regex = new Regex(regex_pattern);
                 }
                 else
                 {
-                    rx = new Regex(regex_str, RegexOptions.IgnoreCase);
+                    regex = new Regex(regex_pattern, RegexOptions.IgnoreCase);
                 }
-                return rx.IsMatch(filename_or_dirname);
+                return regex.IsMatch(text_to_search);
             }
-            /// <summary>
-            /// If the path contains the separator from the string table, it counts as rooted only
-            /// when it starts with '/'. Any other path is tested against the stored pattern.
-            /// </summary>
-            private bool IsRootedPath(string path)
+
+            private bool IsRootedPath(string s)
             {
-                if (path.Contains(EncodedStringTable.ReadString(12559)))
+                // Any string containing '/' counts as rooted only when it starts with '/', or when
+                // it is a single character. Otherwise the result depends on whether "./" or ".\\"
+                // is followed by a letter or digit.
+                if (s.Contains('/'))
                 {
-                    if (path.Length > 0)
+                    if (s.Length > 1)
                     {
-                        return path[0] == '/';
+                        return s[0] == '/';
                     }
-                    else
-                    {
-                        return false;
-                    }
+                    return true;
                 }
                 else
                 {
-                    return Regex.IsMatch(path, EncodedStringTable.ReadString(47687));
+                    return Regex.IsMatch(s, @"(\.{1}/[a-zA-Z0-9])|(\.{1}\\[a-zA-Z0-9])");
                 }
             }
+
             /// <summary>
             /// str is the text searched for and str_to_check is the text searched in. This uses the
             /// current thread culture with default options, so unlike the rooted-path comparison it

@@ -218,5 +218,110 @@ namespace PelleTec.Logic
                 return ExceptionHandler(exception, EncodedStringTable.ReadString(30224), false);
             }
         }
+
+        public class ExclusionList
+        {
+            /// <summary>
+            /// Remote entries feed only the download list. A name containing '/' is rejected with
+            /// code 18011, and a path containing '\\' with code 18012.
+            /// </summary>
+            public void AddItemRemote(bool is_dirname, string filename_or_dirname, string path)
+            {
+                // Check that the filename_or_dirname param is a valid filename, and the directory remains is valid.
+                if (filename_or_dirname.Contains('/'))
+                {
+                    throw new PelleTecCommandException() { error_message = EncodedStringTable.ReadString(46775), error_code = 18011 };
+                }
+                if (path.Contains('\\'))
+                {
+                    throw new PelleTecCommandException() { error_message = EncodedStringTable.ReadString(47083), error_code = 18012 };
+                }
+                // Trailing spaces and both kinds of slash are trimmed before the suffix is added,
+                // so "dir" and "dir/ " are stored the same way. An empty path stays empty and
+                // matches in any directory.
+                if (path.Length > 0)
+                {
+                    path = path.TrimEnd(' ', '/', '\\') + EncodedStringTable.ReadString(12559);
+                }
+
+                downloadExclusions.Add(new ExclusionEntry() { is_dirname = is_dirname, file_or_dirname = filename_or_dirname, path = path });
+            }
+
+            /// <summary>
+            /// Local entries feed only the upload list. A name containing '\\' is rejected with
+            /// code 18021, and a path containing '/' with code 18022.
+            /// </summary>
+            public void AddItemLocal(bool is_dirname, string filename_or_dirname, string path)
+            {
+                // Check that the filename_or_dirname param is a valid filename, and the directory remains is valid.
+                string filename_or_dirname_param = filename_or_dirname.ToUpper();
+
+                if (filename_or_dirname_param.Contains('\\'))
+                {
+                    throw new PelleTecCommandException() { error_message = EncodedStringTable.ReadString(47239), error_code = 18021 };
+                }
+                if (path.Contains('/'))
+                {
+                    throw new PelleTecCommandException() { error_message = EncodedStringTable.ReadString(47533), error_code = 18022 };
+                }
+                string path_param;
+                // Trailing spaces and slashes are trimmed before the suffix is added, so
+                // "C:\\dir\\" and "C:\\dir" are stored identically. An empty path stays empty.
+                if (path.Length > 0)
+                {
+                    path_param = path.TrimEnd(' ', '/', '\\');
+                    path_param += EncodedStringTable.ReadString(3579);
+                }
+                else
+                {
+                    path_param = "";
+                }
+
+                // The stored name is the upper-cased copy; matching ignores case anyway.
+                uploadExclusions.Add(new ExclusionEntry() { is_dirname = is_dirname, file_or_dirname = filename_or_dirname_param, path = path_param });
+            }
+
+            /// <summary>
+            /// filter_str is escaped first, so only the wildcard tokens substituted afterwards have
+            /// regex meaning and every other character matches literally. Every call in this class
+            /// passes case_sensitive as false.
+            /// </summary>
+            private bool WildcardMatch(string filename_or_dirname, string filter_str, bool case_sensitive)
+            {
+                string regex_str = EncodedStringTable.ReadString(11481) + Regex.Escape(filter_str).Replace(EncodedStringTable.ReadString(11484), EncodedStringTable.ReadString(11489)).Replace(EncodedStringTable.ReadString(11494), EncodedStringTable.ReadString(1741)) + EncodedStringTable.ReadString(11499);
+                Regex rx;
+                if (case_sensitive)
+                {
+                    rx = new Regex(regex_str);
+                }
+                else
+                {
+                    rx = new Regex(regex_str, RegexOptions.IgnoreCase);
+                }
+                return rx.IsMatch(filename_or_dirname);
+            }
+            /// <summary>
+            /// If the path contains the separator from the string table, it counts as rooted only
+            /// when it starts with '/'. Any other path is tested against the stored pattern.
+            /// </summary>
+            private bool IsRootedPath(string path)
+            {
+                if (path.Contains(EncodedStringTable.ReadString(12559)))
+                {
+                    if (path.Length > 0)
+                    {
+                        return path[0] == '/';
+                    }
+                    else
+                    {
+                        return false;
+                    }
+                }
+                else
+                {
+                    return Regex.IsMatch(path, EncodedStringTable.ReadString(47687));
+                }
+            }
+        }
     }
 }

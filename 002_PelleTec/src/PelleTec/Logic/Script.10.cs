@@ -95,7 +95,7 @@ namespace PelleTec.Logic
                                     // GetFiles treats the name part as a mask, so "C:\logs\*.txt"
                                     // returns "1" if at least one .txt file is there. A missing
                                     // directory throws and goes to ExceptionHandler.
-                                    if (Directory.GetFiles(path, filename_mask1).Count() > 0)
+                                    if (Directory.GetFiles(path.Length > 0 ? path : ".", filename_mask1).Count() > 0)
                                     {
                                         ShowMessage("Some files that match '" + filename_mask1 + "' exist in the directory " + path, MessageStyle.Normal);
                                         return "1";
@@ -179,7 +179,7 @@ namespace PelleTec.Logic
 
                                 // Names are compared with ==, so the match is exact and
                                 // case-sensitive, whatever the server's own rules are.
-                                if (session.ListFiles("*").Exists(obj => obj == filename_mask))
+                                if (session.ListFiles("").Exists(obj => obj == filename_mask))
                                 {
                                     ShowMessage("Remote file '" + filename_mask + "' exists", MessageStyle.Normal);
                                     if (!String.IsNullOrEmpty(path1))

@@ -3,6 +3,7 @@ namespace PelleTec.Logic
     using System;
     using System.IO;
     using System.Text.RegularExpressions;
+    using App;
 
 
     abstract public partial class Script
@@ -16,11 +17,11 @@ namespace PelleTec.Logic
         {
             try
             {
-                ShowMessage("ReadMenuTextFile" + returned_variable_name + " " + index_str + " " + number_str + " " + file_path + " " + separator + ".", MessageStyle.Operation, null);
+                ShowMessage("ReadMenuTextFile" + returned_variable_name + " " + index_str + " " + number_str + " " + file_path + " " + separator + ".", MessageStyle.Command_Header, null);
 
-                // Captures the text before the first separator. Both parts are escaped, so any
+                // Captures the text before each separator. Both parts are escaped, so any
                 // separator character is matched literally.
-                string find_pattern = "^([^" + Regex.Escape(separator) + "]*)" + Regex.Escape(separator);
+                string find_pattern = "^(?:([^" + Regex.Escape(separator) + "]*)" + Regex.Escape(separator) + ")+";
 
                 int maxNumber = 0;
                 // A position that is not an integer, or is zero or negative, is rejected before
@@ -85,8 +86,8 @@ namespace PelleTec.Logic
         /// </summary>
         protected string Print(string message)
         {
-            ShowMessage("", MessageStyle.Silent, null);
-            ShowMessage(message, MessageStyle.Normal, null);
+            ShowMessage("", MessageStyle.Normal, null);
+            ShowMessage(message, MessageStyle.Print_Message, null);
 
             return "";
         }
@@ -102,27 +103,27 @@ namespace PelleTec.Logic
             switch (output_detail)
             {
                 case OutputDetailType.Silent:
-                    conversation.EncryptionNegotiated = null;
+                    session.ConversationReport = null;
                     break;
                 case OutputDetailType.Normal:
                     {
-                        ShowMessage("NormalOutput_1", MessageStyle.Operation, null);
-                        ShowMessage("NormalOutput_2", MessageStyle.Operation, null);
-                        conversation.EncryptionNegotiated = null;
+                        ShowMessage("NormalOutput_1", MessageStyle.Command_Header, null);
+                        ShowMessage("NormalOutput_2", MessageStyle.Command_Header, null);
+                        session.ConversationReport = null;
                     }
                     break;
                 case OutputDetailType.Verbose:
                     {
-                        ShowMessage("VerboseOutput_1", MessageStyle.Operation, null);
-                        ShowMessage("VerboseOutput_2", MessageStyle.Operation, null);
-                        conversation.EncryptionNegotiated = new ConversationHost.ConversationCallback(ReportServerConversationCallBack);
+                        ShowMessage("VerboseOutput_1", MessageStyle.Command_Header, null);
+                        ShowMessage("VerboseOutput_2", MessageStyle.Command_Header, null);
+                        session.ConversationReport = new FtpConnection.ConversationCallback(ReportServerConversationCallBack);
                     }
                     break;
                 case OutputDetailType.Debug:
                     {
-                        ShowMessage("DebugOutput_1", MessageStyle.Operation, null);
-                        ShowMessage("DebugOutput_2", MessageStyle.Operation, null);
-                        conversation.EncryptionNegotiated = new ConversationHost.ConversationCallback(ReportServerConversationCallBack);
+                        ShowMessage("DebugOutput_1", MessageStyle.Command_Header, null);
+                        ShowMessage("DebugOutput_2", MessageStyle.Command_Header, null);
+                        session.ConversationReport = new FtpConnection.ConversationCallback(ReportServerConversationCallBack);
                     }
                     break;
             }
@@ -138,15 +139,15 @@ namespace PelleTec.Logic
             if (enable)
             {
                 this.outputDetail = OutputDetailType.Silent;
-                conversation.EncryptionNegotiated = null;
+                session.ConversationReport = null;
             }
             else
             {
-                ShowMessage("SwitchToNormalMode", MessageStyle.Operation, null);
+                ShowMessage("SwitchToNormalMode", MessageStyle.Command_Header, null);
                 this.outputDetail = OutputDetailType.Normal;
-                ShowMessage("NormalOutput_1", MessageStyle.Operation, null);
-                ShowMessage("NormalOutput_2", MessageStyle.Operation, null);
-                conversation.EncryptionNegotiated = null;
+                ShowMessage("NormalOutput_1", MessageStyle.Command_Header, null);
+                ShowMessage("NormalOutput_2", MessageStyle.Command_Header, null);
+                session.ConversationReport = null;
             }
             return "";
         }
@@ -157,24 +158,24 @@ namespace PelleTec.Logic
             {
                 // Coming from Silent, the second normal-output notice is shown first, because
                 // silent mode suppressed it.
-                ShowMessage("SwitchToVerboseMode", MessageStyle.Operation, null);
+                ShowMessage("SwitchToVerboseMode", MessageStyle.Command_Header, null);
 
                 if (this.outputDetail == OutputDetailType.Silent)
                 {
-                    ShowMessage("NormalOutput_2", MessageStyle.Operation, null);
+                    ShowMessage("NormalOutput_2", MessageStyle.Command_Header, null);
                 }
 
                 this.outputDetail = OutputDetailType.Verbose;
-                ShowMessage("VerboseOutput_1", MessageStyle.Operation, null);
-                ShowMessage("NormalOutput_1", MessageStyle.Operation, null);
-                conversation.EncryptionNegotiated = new ConversationHost.ConversationCallback(ReportServerConversationCallBack);
+                ShowMessage("VerboseOutput_1", MessageStyle.Command_Header, null);
+                ShowMessage("NormalOutput_1", MessageStyle.Command_Header, null);
+                session.ConversationReport = new FtpConnection.ConversationCallback(ReportServerConversationCallBack);
             }
             else
             {
-                ShowMessage("SwitchToSilentMode", MessageStyle.Operation, null);
-                this.outputDetail = OutputDetailType.Silent;
-                ShowMessage("SwitchToSilentMode2", MessageStyle.Operation, null);
-                conversation.EncryptionNegotiated = null;
+                ShowMessage("SwitchToNormalMode", MessageStyle.Command_Header, null);
+                this.outputDetail = OutputDetailType.Normal;
+                ShowMessage("NormalOutput_1", MessageStyle.Command_Header, null);
+                session.ConversationReport = null;
             }
             return "";
         }
@@ -189,11 +190,11 @@ namespace PelleTec.Logic
             {
                 if (append)
                 {
-                    ShowMessage("LogTo" + filename + ", Continue", MessageStyle.Operation, null);
+                    ShowMessage("LogTo" + filename + ", Continue", MessageStyle.Command_Header, null);
                 }
                 else
                 {
-                    ShowMessage("LogTo" + filename + ".", MessageStyle.Operation, null);
+                    ShowMessage("LogTo" + filename + ".", MessageStyle.Command_Header, null);
                 }
 
                 // This check comes before the delete, so a refused call never removes an existing
@@ -209,14 +210,14 @@ namespace PelleTec.Logic
                 {
                     if (File.Exists(filename))
                     {
-                        ShowMessage("DeleteOrgLogFile", MessageStyle.Operation, null);
+                        ShowMessage("DeleteOrgLogFile", MessageStyle.Command_Header, null);
                         File.Delete(filename);
                     }
                 }
 
-                ShowMessage("StartLog:" + filename, MessageStyle.Operation, null);
+                ShowMessage("StartLog:" + filename, MessageStyle.Command_Header, null);
 
-                startLog(filename);
+                OpenLogFile(filename);
                 return "";
             }
             catch (Exception ex)

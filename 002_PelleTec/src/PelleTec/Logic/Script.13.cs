@@ -19,18 +19,18 @@ namespace PelleTec.Logic {
                 // Text that is not a number, or is too large for int, fails here before the range
                 // check.
                 if (!int.TryParse(param, out param_int)) {
-                    throw new PelleTecCommandException() { error_message = Resources.Resources.PelleTecCommandException_invalid_timeout, error_code = Constants.general_error };
+                    throw new PelleTecCommandException() { error_message = Resources.Resources.PelleTecCommandException_invalid_timeout, error_code = 18007 };
                 }
                 // Only a lower bound is enforced, so any int from min_timeout up is accepted.
-                if (param_int < Constants.min_timeout) {
-                    throw new PelleTecCommandException() { error_message = Resources.Resources.PelleTecCommandException_invalid_timeout, error_code = Constants.min_timeout_negative_error };
+                if (param_int < 1) {
+                    throw new PelleTecCommandException() { error_message = Resources.Resources.PelleTecCommandException_invalid_timeout, error_code = 18008 };
                 }
 
                 ShowMessage(Resources.Resources.s_timeout_set + param + Resources.Resources.s_port_seconds);
-                conversation.SetTimeout(param_int);
+                session.SetTimeout(param_int);
                 return ReturnValue.ReturnValueEmpty;
             } catch (Exception e) {
-                return ExceptionHandler(e, Resources.Resources.ExceptionHandler_setting_timeout_failed, Constants.printError);
+                return ExceptionHandler(e, Resources.Resources.ExceptionHandler_setting_timeout_failed, false);
             }
         }
 
@@ -41,15 +41,15 @@ namespace PelleTec.Logic {
         protected string IsConnected() {
             try {
                 ShowMessage(Resources.Resources.PelleTecCommandException_isconnected_called);
-                if (conversation.IsConnectionAlive()) {
-                    ShowMessage(Resources.Resources.PelleTecCommandException_connected, MessageStyle.Regular);
+                if (session.IsConnectionAlive()) {
+                    ShowMessage(Resources.Resources.PelleTecCommandException_connected, MessageStyle.Normal);
                     return ReturnValue.ReturnValueConnected;
                 } else {
-                    ShowMessage(Resources.Resources.PelleTecCommandException_not_connected, MessageStyle.Regular);
+                    ShowMessage(Resources.Resources.PelleTecCommandException_not_connected, MessageStyle.Normal);
                     return ReturnValue.ReturnValueNotConnected;
                 }
             } catch (Exception e) {
-                return ExceptionHandler(e, Resources.Resources.ExceptionHandler_is_connected, Constants.printError);
+                return ExceptionHandler(e, Resources.Resources.ExceptionHandler_is_connected, false);
             }
         }
 
@@ -66,12 +66,12 @@ namespace PelleTec.Logic {
                 // The format check runs first, so a path rejected by the pattern never reaches the
                 // file system.
                 if (!regexObj.IsMatch(key_file_path_param)) {
-                    throw new PelleTecCommandException() { error_message = Resources.Resources.sftp_key_file_uri_format_invalid, error_code = Constants.general_error };
+                    throw new PelleTecCommandException() { error_message = Resources.Resources.sftp_key_file_uri_format_invalid, error_code = 18016 };
                 }
 
                 // Does the file exist?
                 if (!File.Exists(key_file_path_param)) {
-                    throw new PelleTecCommandException() { error_message = Resources.Resources.sftp_key_file_path_doesnt_exist, error_code = Constants.general_error };
+                    throw new PelleTecCommandException() { error_message = Resources.Resources.sftp_key_file_path_doesnt_exist, error_code = 18017 };
                 }
 
                 ShowMessage(Resources.Resources.sftp_key_file_selected + key_file_path_param + ".");
@@ -82,7 +82,7 @@ namespace PelleTec.Logic {
                 return ReturnValue.ReturnValueEmpty;
 
             } catch (Exception e) {
-                return ExceptionHandler(e, Resources.Resources.ExceptionHandler_setting_username_failed, Constants.printError);
+                return ExceptionHandler(e, Resources.Resources.ExceptionHandler_setting_username_failed, false);
             }
         }
 

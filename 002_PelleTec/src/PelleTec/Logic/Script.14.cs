@@ -16,16 +16,16 @@ namespace PelleTec.Logic
                 // part. It still has to parse as a non-negative integer below, or the cut fails.
                 if (length.Equals(Strings.DICTIONARY.Default))
                 {
-                    ShowMessage("TEXT_CUT: " + source_string + "; " + start, MessageStyle.comments);
+                    ShowMessage("TEXT_CUT: " + source_string + "; " + start, MessageStyle.Normal);
                 }
                 else
                 {
-                    ShowMessage("TEXT_CUT: " + source_string + "; " + start + "; " + length, MessageStyle.comments);
+                    ShowMessage("TEXT_CUT: " + source_string + "; " + start + "; " + length, MessageStyle.Normal);
                 }
 
                 int int_start, int_length;
                 // start is 1-based: "abcdef" with start 2 and length 3 gives "bcd".
-                if (!Int32.TryParse(start, out int_start) || int_start < 0)
+                if (!Int32.TryParse(start, out int_start) || int_start < 1)
                 {
                     throw new PelleTecCommandException() { error_message = Strings.ERRORS.TEXT_CUT_INVALID_PARAMETERS, error_code = ERROR_CODES.TEXT_CUT_INVALID_PARAMETERS };
                 }
@@ -58,9 +58,9 @@ namespace PelleTec.Logic
         {
             try
             {
-                ShowMessage("TEXT_SCRATCH: " + find + "; " + replace + "; " + text, MessageStyle.comments);
+                ShowMessage("TEXT_SCRATCH: " + find + "; " + replace + "; " + text, MessageStyle.Normal);
 
-                ShowMessage("TEXT_SCRATCH: new string " + replace + " in " + find + " with " + text, MessageStyle.comments);
+                ShowMessage("TEXT_SCRATCH: new string " + replace + " in " + find + " with " + text, MessageStyle.Normal);
 
                 // Occurrences of replace inside find are replaced with text, and the resulting
                 // find string is returned. Matching is ordinal and case-sensitive.
@@ -76,19 +76,19 @@ namespace PelleTec.Logic
         {
             try
             {
-                ShowMessage("TEXT_INDEX_OF: " + text + ";" + str_to_find, MessageStyle.comments);
-                ShowMessage("TEXT_INDEX_OF: " + str_to_find + " in " + text, MessageStyle.comments);
+                ShowMessage("TEXT_INDEX_OF: " + text + ";" + str_to_find, MessageStyle.Normal);
+                ShowMessage("TEXT_INDEX_OF: " + str_to_find + " in " + text, MessageStyle.Normal);
 
                 // The result is 0-based, unlike the 1-based start of TextCut. It is -1 when not
                 // found. string.IndexOf(string) compares using the current culture.
                 int n = text.IndexOf(str_to_find);
                 if (n == -1)
                 {
-                    ShowMessage("TEXT_INDEX_OF: " + "Not found -1", MessageStyle.comments);
+                    ShowMessage("TEXT_INDEX_OF: " + "Not found -1", MessageStyle.Normal);
                 }
                 else
                 {
-                    ShowMessage("TEXT_INDEX_OF: " + "Found at index: " + n.ToString(), MessageStyle.comments);
+                    ShowMessage("TEXT_INDEX_OF: " + "Found at index: " + n.ToString(), MessageStyle.Normal);
                 }
                 // The index is returned as a string because script values are always strings.
                 return n.ToString();
@@ -103,15 +103,15 @@ namespace PelleTec.Logic
         {
             try
             {
-                ShowMessage("TEXT_LENGTH: " + s, MessageStyle.comments);
+                ShowMessage("TEXT_LENGTH: " + s, MessageStyle.Normal);
                 int length = s.Length;
                 if (length != 0)
                 {
-                    ShowMessage("TEXT_LENGTH: " + "String length: " + s.ToString() + " is: ", MessageStyle.comments);
+                    ShowMessage("TEXT_LENGTH: " + "String length: " + s.ToString() + " is: " + length.ToString(), MessageStyle.Normal);
                 }
                 else
                 {
-                    ShowMessage("TEXT_LENGTH: " + "Empty string 0!", MessageStyle.comments);
+                    ShowMessage("TEXT_LENGTH: " + "Empty string 0!", MessageStyle.Normal);
                 }
                 return length.ToString();
             }

@@ -26,61 +26,6 @@ namespace PelleTec.Logic
             {
             }
 
-            public void AddItemRemote(bool is_dirname, string filename_or_dirname, string path)
-            {
-                // Remote names may not contain '\\', and remote paths may not contain '/'. The
-                // path is stored with '\\' separators.
-                if (filename_or_dirname.Contains('\\'))
-                {
-                    throw new PelleTecCommandException() { error_message = Strings.ERRORS.EXCLUDE_INVALID_FILENAME, error_code = ERROR_CODES.SCRIPT_ERROR };
-                }
-                if (path.Contains('/'))
-                {
-                    throw new PelleTecCommandException() { error_message = Strings.ERRORS.EXCLUDE_INVALID_PATH, error_code = ERROR_CODES.SCRIPT_ERROR };
-                }
-                // A path longer than one character is stored with exactly one trailing '\\', so
-                // "dir\\\\" becomes "dir\\". A path of one character or less is stored unchanged.
-                if (path.Length > 1)
-                {
-                    path = path.TrimEnd('\\') + "\\";
-                }
-                remoteExclusions.Add(new ExclusionItem()
-                {
-                    is_dirname = is_dirname,
-                    file_or_dirname = filename_or_dirname,
-                    path = path,
-                });
-            }
-
-            public void AddItemLocal(bool is_dirname, string filename_or_dirname, string path)
-            {
-                // Local names are stored upper-cased, so later comparisons against them must
-                // either upper-case too or ignore case.
-                string file_or_dirname = filename_or_dirname.ToUpper();
-                if (file_or_dirname.Contains("/"))
-                {
-                    throw new PelleTecCommandException() { error_message = Strings.ERRORS.EXCLUDE_INVALID_FILENAME, error_code = ERROR_CODES.SCRIPT_ERROR };
-                }
-                if (path.Contains('\\'))
-                {
-                    throw new PelleTecCommandException() { error_message = Strings.ERRORS.EXCLUDE_INVALID_PATH, error_code = ERROR_CODES.SCRIPT_ERROR };
-                }
-                // Local paths use '/' separators. Unlike the remote list, a path of length 0 or 1
-                // is stored as "" here, and longer paths get exactly one trailing '/'.
-                string path_adj = "";
-                if (path.Length > 1)
-                {
-                    path_adj = path.TrimEnd('/');
-                    path_adj += "/";
-                }
-                localExclusions.Add(new ExclusionItem()
-                {
-                    is_dirname = is_dirname,
-                    file_or_dirname = file_or_dirname,
-                    path = path_adj,
-                });
-            }
-
             /// <summary>
             /// Upload exclusions are the local list, and download exclusions are the remote list.
             /// </summary>
@@ -92,47 +37,6 @@ namespace PelleTec.Logic
             public void ClearDownload()
             {
                 remoteExclusions.Clear();
-            }
-
-            private bool IsRegexMatch(string text_to_search, string pattern, bool case_sensitive)
-            {
-                // Regex.Escape turns '*' into "\\*" and '?' into "\\?", so only those escaped
-                // forms are widened back into wildcards. For example, "*.txt" becomes
-                // "^.*\\.txt$". The anchors make the pattern match the whole text, not a
-                // substring.
-                string regex_pattern = "^" + Regex.Escape(pattern).
-                    Replace(@"\*", ".*").
-                    Replace(@"\?", ".")
-                    + "$";
-                Regex regex;
-                if (case_sensitive)
-                {
-                    regex = new Regex(regex_pattern);
-                }
-                else
-                {
-                    regex = new Regex(regex_pattern, RegexOptions.IgnoreCase);
-                }
-                return regex.IsMatch(text_to_search);
-            }
-
-            private bool IsRootedPath(string s)
-            {
-                // Any string containing '\\' counts as rooted only when it ends with '\\', or when
-                // it is a single character. Otherwise the result depends on whether "./" or ".\\"
-                // is followed by a letter or digit.
-                if (s.Contains('\\'))
-                {
-                    if (s.Length > 1)
-                    {
-                        return s[s.Length - 1] == '\\';
-                    }
-                    return true;
-                }
-                else
-                {
-                    return Regex.IsMatch(s, @"(\.{1}/[a-zA-Z0-9])|(\.{1}\\[a-zA-Z0-9])");
-                }
             }
 
 

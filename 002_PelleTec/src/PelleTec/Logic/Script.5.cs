@@ -15,11 +15,11 @@ namespace PelleTec.Logic
 
             try
             {
-                ShowMessage("Trying to put local file " + local_file + ".  Saving it remotely as " + remote_file + ". ", MessageStyle.FileActionMessage);
+                ShowMessage("Trying to put local file " + local_file + ".  Saving it remotely as " + remote_file + ". ", MessageStyle.Normal);
 
-                if (conversation.Connected() == false)
+                if (session.IsConnectionAlive() == false)
                 {
-                    throw new PelleTecCommandException { error_message = "Session not connected!", error_code = Constants.ERR_CLIENT_NOT_CONNECTED };
+                    throw new PelleTecCommandException { error_message = "Session not connected!", error_code = 18001 };
                 }
 
                 // Take apart my file names
@@ -33,11 +33,11 @@ namespace PelleTec.Logic
 
                 // Save our current local folder
                 current_local_folder = System.IO.Directory.GetCurrentDirectory() + "/";
-                current_remote_folder = conversation.GetRemoteCurrentWorkingFolder();
+                current_remote_folder = session.GetCurrentDirectory();
 
                 if (remote_folder.Length > 0)
                 {
-                    conversation.ChangeCurrentFolder(remote_folder);
+                    session.ChangeDirectory(remote_folder);
                 }
 
                 // Change current folder if needed
@@ -49,24 +49,24 @@ namespace PelleTec.Logic
                     System.IO.Directory.SetCurrentDirectory(local_folder);
                 }
 
-                if (!exclusionFilter.DoesFileMatchUploadExclusionList(local_folder, local_filename_base))
+                if (!exclusionList.DoesFileMatchUploadExclusionList(local_folder, local_filename_base))
                 {
                     ShowMessageFileOrFolderAction("Putting", "", local_folder + local_filename_base);
                     var lastModifiedDateTime = System.IO.File.GetLastWriteTime(local_filename_base);
-                    conversation.PutFileIntoCurrentFolder(local_filename_base, remote_filename_base, lastModifiedDateTime);
+                    session.UploadFile(local_filename_base, remote_filename_base, lastModifiedDateTime);
                 }
                 else
                 {
                     ShowMessageFileOrFolderAction("Not Putting", "using Upload Exclusion List", local_folder + local_filename_base);
                 }
 
-                conversation.ChangeCurrentFolder(current_remote_folder);
+                session.ChangeDirectory(current_remote_folder);
 
                 // Restore our current local folder
                 System.IO.Directory.SetCurrentDirectory(current_local_folder);
 
 
-                return Constants.OK_RESULT;
+                return App.EncodedStringTable.ReadString(10640);
             }
             catch (System.Exception e)
             {
@@ -79,7 +79,7 @@ namespace PelleTec.Logic
                         System.IO.Directory.SetCurrentDirectory(current_local_folder);
 
                     if (current_remote_folder.Length > 0)
-                        conversation.ChangeCurrentFolder(current_remote_folder);
+                        session.ChangeDirectory(current_remote_folder);
                 }
                 catch 
                 {
@@ -98,17 +98,17 @@ namespace PelleTec.Logic
         {
             try
             {
-                if (direction == ExclusionListSide.Upload)
+                if (direction == ExclusionListSide.UPLOAD)
                 {
                     // A path of only whitespace counts as no path, and the bare file name is
                     // added.
                     if (path.Trim().Length > 0)
                     {
-                        AddExclusion(Location.client, NormalizePath(path) + filename);
+                        return AddExclusion(Location.LOCAL, NormalizeLocalPath(path) + filename);
                     }
                     else
                     {
-                        string result = AddExclusion(Location.client, filename);
+                        return AddExclusion(Location.LOCAL, filename);
                     }
                 }
                 else
@@ -117,11 +117,11 @@ namespace PelleTec.Logic
                     {
                         // A '/' is added to the path before normalizing, and the file name is then
                         // added directly after it.
-                        AddExclusion(Location.server, NormalizeFtpPath(path + "/") + filename);
+                        return AddExclusion(Location.REMOTE, NormalizePath(path + "/") + filename);
                     }
                     else
                     {
-                        AddExclusion(Location.server, filename);
+                        return AddExclusion(Location.REMOTE, filename);
                     }
                 }
             }
@@ -129,7 +129,7 @@ namespace PelleTec.Logic
             {
                 return ExceptionHandler(e, "Error adding to exclusion list");
             }
-            return Constants.OK_RESULT;
+            return App.EncodedStringTable.ReadString(10640);
         }
 
         private void SplitTrailingSeparator(string inputFileNameAndPath, out string outputPath, out string outputFilename, out bool isPath)

@@ -17,9 +17,9 @@ namespace PelleTec.Logic
                 // default branch and is added to the remote list.
                 switch (location)
                 {
-                    case Location.Local:
+                    case Location.LOCAL:
                         {
-                            ShowMessage("Trying to add item " + path + " to exclusions list...", MessageStyle.Standard);
+                            ShowMessage("Trying to add item " + path + " to exclusions list...", MessageStyle.Command_Header);
         
                             // Trim makes a whitespace-only path count as empty. A null path throws
                             // here instead, and the catch below reports it through
@@ -28,7 +28,7 @@ namespace PelleTec.Logic
                             {
                                 PelleTecCommandException e = new PelleTecCommandException();
                                 e.error_message = ("Path cannot be empty");
-                                e.error_code = CMDERR_COMMAND_SYNTAX;
+                                e.error_code = 18001;
                                 throw e;
                             }
         
@@ -41,11 +41,11 @@ namespace PelleTec.Logic
         
                             // This check runs before the rooted test, so such a pattern is
                             // reported with this message rather than as a non-absolute path.
-                            if (HasPathSeparator(pattern))
+                            if (DoesFilenameContainWildcards(pattern))
                             {
                                 PelleTecCommandException e = new PelleTecCommandException();
                                 e.error_message = ("Wildcarded path is not valid for this command");
-                                e.error_code = CMDERR_COMMAND_SYNTAX;
+                                e.error_code = 18002;
                                 throw e;
                             }
 
@@ -59,7 +59,7 @@ namespace PelleTec.Logic
                                 {
                                     PelleTecCommandException e = new PelleTecCommandException();
                                     e.error_message = (pattern + " is not valid local path");
-                                    e.error_code = CMDERR_COMMAND_SYNTAX;
+                                    e.error_code = 18005;
                                     throw e;
                                 }
                             }
@@ -70,35 +70,35 @@ namespace PelleTec.Logic
                             {
                                 if (pattern.Length == 0)
                                 {
-                                    if (HasPathSeparator(name))
+                                    if (DoesFilenameContainWildcards(name))
                                     {
-                                        ShowMessage("Adding directory mask " + name + " to exclusions list", MessageStyle.Standard);
+                                        ShowMessage("Adding directory mask " + name + " to exclusions list", MessageStyle.Command_Header);
                                     }
                                     else
                                     {
-                                        ShowMessage("Adding directory " + name + " to exclusions list", MessageStyle.Standard);
+                                        ShowMessage("Adding directory " + name + " to exclusions list", MessageStyle.Command_Header);
                                     }
                                 }
                                 else if (IsRootedPath(pattern))
                                 {
-                                    if (HasPathSeparator(name))
+                                    if (DoesFilenameContainWildcards(name))
                                     {
-                                        ShowMessage("Adding directories with mask " + name + " located in " + pattern + " matching mask", MessageStyle.Standard);
+                                        ShowMessage("Adding directories with mask " + name + " located in " + pattern + " matching mask", MessageStyle.Command_Header);
                                     }
                                     else
                                     {
-                                        ShowMessage("Adding directory " + name + " located in " + pattern + " matching mask to exclusions list", MessageStyle.Standard);
+                                        ShowMessage("Adding directory " + name + " located in " + pattern + " matching mask to exclusions list", MessageStyle.Command_Header);
                                     }
                                 }
                                 else
                                 {
-                                    if (HasPathSeparator(name))
+                                    if (DoesFilenameContainWildcards(name))
                                     {
-                                        ShowMessage("Adding directories with mask " + name + " located in " + pattern + " to exclusions list", MessageStyle.Standard);
+                                        ShowMessage("Adding directories with mask " + name + " located in " + pattern + " to exclusions list", MessageStyle.Command_Header);
                                     }
                                     else
                                     {
-                                        ShowMessage("Adding directory " + name + " located in " + pattern + " to exclusions list", MessageStyle.Standard);
+                                        ShowMessage("Adding directory " + name + " located in " + pattern + " to exclusions list", MessageStyle.Command_Header);
                                     }
                                 }
         
@@ -107,54 +107,54 @@ namespace PelleTec.Logic
                             {
                                 if (pattern.Length == 0)
                                 {
-                                    if (HasPathSeparator(name))
+                                    if (DoesFilenameContainWildcards(name))
                                     {
-                                        ShowMessage("Adding file mask " + name + " to exclusions list", MessageStyle.Standard);
+                                        ShowMessage("Adding file mask " + name + " to exclusions list", MessageStyle.Command_Header);
                                     }
                                     else
                                     {
-                                        ShowMessage("Adding file " + name + " to exclusions list", MessageStyle.Standard);
+                                        ShowMessage("Adding file " + name + " to exclusions list", MessageStyle.Command_Header);
                                     }
                                 }
                                 else if (IsRootedPath(pattern))
                                 {
-                                    if (HasPathSeparator(name))
+                                    if (DoesFilenameContainWildcards(name))
                                     {
-                                        ShowMessage("Adding files with mask " + name + " located in " + pattern + " matching mask", MessageStyle.Standard);
+                                        ShowMessage("Adding files with mask " + name + " located in " + pattern + " matching mask", MessageStyle.Command_Header);
                                     }
                                     else
                                     {
-                                        ShowMessage("Adding file " + name + " located in " + pattern + " matching mask to exclusions list", MessageStyle.Standard);
+                                        ShowMessage("Adding file " + name + " located in " + pattern + " matching mask to exclusions list", MessageStyle.Command_Header);
                                     }
                                 }
                                 else
                                 {
-                                    if (HasPathSeparator(name))
+                                    if (DoesFilenameContainWildcards(name))
                                     {
-                                        ShowMessage("Adding files with mask " + name + " located in " + pattern + " to exclusions list", MessageStyle.Standard);
+                                        ShowMessage("Adding files with mask " + name + " located in " + pattern + " to exclusions list", MessageStyle.Command_Header);
                                     }
                                     else
                                     {
-                                        ShowMessage("Adding file " + name + " located in " + pattern + " to exclusions list", MessageStyle.Standard);
+                                        ShowMessage("Adding file " + name + " located in " + pattern + " to exclusions list", MessageStyle.Command_Header);
                                     }
                                 }
                             }
         
                             // All the messages above are already shown even if this call throws.
                             // "Path added successfully" appears only after it returns.
-                            exclusionFilter.AddItemLocal(isdir, name, pattern);
+                            exclusionList.AddItemLocal(isdir, name, pattern);
 
-                            ShowMessage("Path added successfully", MessageStyle.Standard);
+                            ShowMessage("Path added successfully", MessageStyle.Command_Header);
         
                             if (isdir)
-                                ShowMessage("Item type: directory", MessageStyle.Standard);
+                                ShowMessage("Item type: directory", MessageStyle.Command_Header);
                             else
-                                ShowMessage("Item type: file", MessageStyle.Standard);
+                                ShowMessage("Item type: file", MessageStyle.Command_Header);
         
-                            ShowMessage("Mask: " + name, MessageStyle.Standard);
+                            ShowMessage("Mask: " + name, MessageStyle.Command_Header);
                             // When no location was given, pattern is empty and this prints an
                             // empty location.
-                            ShowMessage("Location: " + pattern, MessageStyle.Standard);
+                            ShowMessage("Location: " + pattern, MessageStyle.Command_Header);
                         }
                         break;
         
@@ -162,13 +162,13 @@ namespace PelleTec.Logic
                     // rooted test, so relative remote locations are accepted.
                     default:
                         {
-                            ShowMessage("Trying to add item " + path + " to exclusions list...", MessageStyle.Standard);
+                            ShowMessage("Trying to add item " + path + " to exclusions list...", MessageStyle.Command_Header);
         
                             if (path.Trim().Length == 0)
                             {
                                 PelleTecCommandException e = new PelleTecCommandException();
                                 e.error_message = ("Path cannot be empty");
-                                e.error_code = CMDERR_COMMAND_SYNTAX;
+                                e.error_code = 18003;
                                 throw e;
                             }
         
@@ -177,11 +177,11 @@ namespace PelleTec.Logic
                             bool isdir;
                             SplitTrailingSeparator(path, out pattern, out name, out isdir);
         
-                            if (HasPathSeparator(pattern))
+                            if (DoesFilenameContainWildcards(pattern))
                             {
                                 PelleTecCommandException e = new PelleTecCommandException();
                                 e.error_message = ("Wildcarded path is not valid for this command");
-                                e.error_code = CMDERR_COMMAND_SYNTAX;
+                                e.error_code = 18004;
                                 throw e;
                             }
         
@@ -189,35 +189,35 @@ namespace PelleTec.Logic
                             {
                                 if (pattern.Length == 0)
                                 {
-                                    if (HasPathSeparator(name))
+                                    if (DoesFilenameContainWildcards(name))
                                     {
-                                        ShowMessage("Adding directory mask " + name + " to exclusions list", MessageStyle.Standard);
+                                        ShowMessage("Adding directory mask " + name + " to exclusions list", MessageStyle.Command_Header);
                                     }
                                     else
                                     {
-                                        ShowMessage("Adding directory " + name + " to exclusions list", MessageStyle.Standard);
+                                        ShowMessage("Adding directory " + name + " to exclusions list", MessageStyle.Command_Header);
                                     }
                                 }
                                 else if (IsRootedPath(pattern))
                                 {
-                                    if (HasPathSeparator(name))
+                                    if (DoesFilenameContainWildcards(name))
                                     {
-                                        ShowMessage("Adding directories with mask " + name + " located in " + pattern + " matching mask", MessageStyle.Standard);
+                                        ShowMessage("Adding directories with mask " + name + " located in " + pattern + " matching mask", MessageStyle.Command_Header);
                                     }
                                     else
                                     {
-                                        ShowMessage("Adding directory " + name + " located in " + pattern + " matching mask to exclusions list", MessageStyle.Standard);
+                                        ShowMessage("Adding directory " + name + " located in " + pattern + " matching mask to exclusions list", MessageStyle.Command_Header);
                                     }
                                 }
                                 else
                                 {
-                                    if (HasPathSeparator(name))
+                                    if (DoesFilenameContainWildcards(name))
                                     {
-                                        ShowMessage("Adding directories with mask " + name + " located in " + pattern + " to exclusions list", MessageStyle.Standard);
+                                        ShowMessage("Adding directories with mask " + name + " located in " + pattern + " to exclusions list", MessageStyle.Command_Header);
                                     }
                                     else
                                     {
-                                        ShowMessage("Adding directory " + name + " located in " + pattern + " to exclusions list", MessageStyle.Standard);
+                                        ShowMessage("Adding directory " + name + " located in " + pattern + " to exclusions list", MessageStyle.Command_Header);
                                     }
                                 }
         
@@ -226,52 +226,52 @@ namespace PelleTec.Logic
                             {
                                 if (pattern.Length == 0)
                                 {
-                                    if (HasPathSeparator(name))
+                                    if (DoesFilenameContainWildcards(name))
                                     {
-                                        ShowMessage("Adding file mask " + name + " to exclusions list", MessageStyle.Standard);
+                                        ShowMessage("Adding file mask " + name + " to exclusions list", MessageStyle.Command_Header);
                                     }
                                     else
                                     {
-                                        ShowMessage("Adding file " + name + " to exclusions list", MessageStyle.Standard);
+                                        ShowMessage("Adding file " + name + " to exclusions list", MessageStyle.Command_Header);
                                     }
                                 }
                                 else if (IsRootedPath(pattern))
                                 {
-                                    if (HasPathSeparator(name))
+                                    if (DoesFilenameContainWildcards(name))
                                     {
-                                        ShowMessage("Adding files with mask " + name + " located in " + pattern + " matching mask", MessageStyle.Standard);
+                                        ShowMessage("Adding files with mask " + name + " located in " + pattern + " matching mask", MessageStyle.Command_Header);
                                     }
                                     else
                                     {
-                                        ShowMessage("Adding file " + name + " located in " + pattern + " matching mask to exclusions list", MessageStyle.Standard);
+                                        ShowMessage("Adding file " + name + " located in " + pattern + " matching mask to exclusions list", MessageStyle.Command_Header);
                                     }
                                 }
                                 else
                                 {
-                                    if (HasPathSeparator(name))
+                                    if (DoesFilenameContainWildcards(name))
                                     {
-                                        ShowMessage("Adding files with mask " + name + " located in " + pattern + " to exclusions list", MessageStyle.Standard);
+                                        ShowMessage("Adding files with mask " + name + " located in " + pattern + " to exclusions list", MessageStyle.Command_Header);
                                     }
                                     else
                                     {
-                                        ShowMessage("Adding file " + name + " located in " + pattern + " to exclusions list", MessageStyle.Standard);
+                                        ShowMessage("Adding file " + name + " located in " + pattern + " to exclusions list", MessageStyle.Command_Header);
                                     }
                                 }
                             }
         
                             // Remote items go to a separate list from local ones, so the same text
                             // added under both locations is stored twice.
-                            exclusionFilter.AddItemRemote(isdir, name, pattern);
+                            exclusionList.AddItemRemote(isdir, name, pattern);
 
-                            ShowMessage("Path added successfully", MessageStyle.Standard);
+                            ShowMessage("Path added successfully", MessageStyle.Command_Header);
         
                             if (isdir)
-                                ShowMessage("Item type: directory", MessageStyle.Standard);
+                                ShowMessage("Item type: directory", MessageStyle.Command_Header);
                             else
-                                ShowMessage("Item type: file", MessageStyle.Standard);
+                                ShowMessage("Item type: file", MessageStyle.Command_Header);
         
-                            ShowMessage("Mask: " + name, MessageStyle.Standard);
-                            ShowMessage("Location: " + pattern, MessageStyle.Standard);
+                            ShowMessage("Mask: " + name, MessageStyle.Command_Header);
+                            ShowMessage("Location: " + pattern, MessageStyle.Command_Header);
                         }
                         break;
                 }
@@ -283,7 +283,7 @@ namespace PelleTec.Logic
                 return ExceptionHandler(e, "AddExclusion", false);
             }
         
-            return RET_OK;
+            return App.EncodedStringTable.ReadString(10640);
         }
     }
 }
