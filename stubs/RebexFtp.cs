@@ -293,15 +293,13 @@ namespace Rebex.Net
             return reply;
         }
 
-        /// <summary>Settings that can change between commands.</summary>
+        /// <summary>Settings that can change between commands. No time-out (0) is the longest FluentFTP takes.</summary>
         private void Apply()
         {
             FtpConfig c = client.Config;
             c.DataConnectionType = Passive ? FtpDataConnectionType.AutoPassive : FtpDataConnectionType.AutoActive;
-            c.ConnectTimeout = Timeout;
-            c.DataConnectionConnectTimeout = Timeout;
-            c.ReadTimeout = Timeout > 0 ? Timeout : System.Threading.Timeout.Infinite;
-            c.DataConnectionReadTimeout = c.ReadTimeout;
+            int wait = Timeout > 0 ? Timeout : int.MaxValue;
+            c.ConnectTimeout = c.DataConnectionConnectTimeout = c.ReadTimeout = c.DataConnectionReadTimeout = wait;
             c.UploadDataType = c.DownloadDataType = TransferType == FtpTransferType.Ascii ? FtpDataType.ASCII : FtpDataType.Binary;
             c.UploadRateLimit = ToKBytes(MaxUploadSpeed);
             c.DownloadRateLimit = ToKBytes(MaxDownloadSpeed);

@@ -213,7 +213,8 @@ namespace App {
 		{
 			try
 			{
-				System.Windows.Shell.JumpList list = JumpList.GetJumpList(Application.Current);
+				System.Windows.Shell.JumpList list = JumpList.GetJumpList(Application.Current) ?? new JumpList();
+				JumpList.SetJumpList(Application.Current, list);
 				// Replaces every jump-list entry with the given paths. Errors are ignored.
 				list.JumpItems.Clear();
 				foreach (var item in paths)
@@ -235,7 +236,7 @@ namespace App {
 			TrialGuard.TrialStatus status = TrialGuard.GetStatus();
 			// The dialog opens when the trial has expired or fewer than 15 days remain. Only an
 			// explicit false result closes the window; true or null keeps it open.
-			if (status == TrialGuard.TrialStatus.Expired || status == TrialGuard.TrialStatus.Trial && TrialGuard.GetDaysRemaining() < 15)
+			if (status == TrialGuard.TrialStatus.Expired || status == TrialGuard.TrialStatus.Expiring && TrialGuard.GetDaysRemaining() < 15)
 			{
 				bool? result;
 
@@ -504,7 +505,7 @@ namespace App {
 		}
 
 		/// <summary>
-		/// Lines are collected until the buffer holds a "message_type" key, and then the whole
+		/// Lines are collected until the buffer holds a message's closing tag, and then the whole
 		/// buffer is parsed as one message. A message may therefore span several lines. The buffer
 		/// is reset only after a successful parse.
 		/// </summary>
@@ -522,7 +523,7 @@ namespace App {
 					{
 						buf += line + "\n";
 
-						if (buf.Contains("\"message_type\""))
+						if (buf.Contains("</PipeMessage>"))
 						{
 							try
 							{
@@ -717,6 +718,7 @@ namespace App {
 		{
 			// Only the first dropped file is used, and it must exist and end in .ftps
 			// (case-insensitive). The path box shares this handler.
+			e.Handled = true;
 			string[] paths = e.Data.GetData(System.Windows.DataFormats.FileDrop) as string[];
 			if (paths == null || paths.Length == 0)
 			{
@@ -939,7 +941,8 @@ namespace App {
 
 		private void stop_thumb_button_Click(object sender, EventArgs e)
 		{
-			stop_button_Click(this, null);
+			if (IsScriptRunning())
+				stop_button_Click(this, null);
 		}
 
 		private void UpdateLicenseState()

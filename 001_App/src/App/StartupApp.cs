@@ -14,16 +14,16 @@ namespace App
         private void Application_Startup(object sender, System.Windows.StartupEventArgs e)
         {
             string env_pipe_handle = System.Environment.GetEnvironmentVariable(EncodedStringTable.ReadString(32), System.EnvironmentVariableTarget.Process);
-            string env_script_content = System.Environment.GetEnvironmentVariable(EncodedStringTable.ReadString(99), System.EnvironmentVariableTarget.Process);
-            string env_pipe_name = System.Environment.GetEnvironmentVariable(EncodedStringTable.ReadString(166), System.EnvironmentVariableTarget.Process);
+            string env_script_path = System.Environment.GetEnvironmentVariable(EncodedStringTable.ReadString(99), System.EnvironmentVariableTarget.Process);
+            string env_script_header = System.Environment.GetEnvironmentVariable(EncodedStringTable.ReadString(166), System.EnvironmentVariableTarget.Process);
 
-            if ((!string.IsNullOrWhiteSpace(env_pipe_handle) && (!string.IsNullOrWhiteSpace(env_script_content))))
+            if ((!string.IsNullOrWhiteSpace(env_pipe_handle) && (!string.IsNullOrWhiteSpace(env_script_path))))
             {
                 System.Environment.SetEnvironmentVariable(EncodedStringTable.ReadString(32), "", System.EnvironmentVariableTarget.Process);
                 System.Environment.SetEnvironmentVariable(EncodedStringTable.ReadString(99), "", System.EnvironmentVariableTarget.Process);
                 System.Environment.SetEnvironmentVariable(EncodedStringTable.ReadString(166), "", System.EnvironmentVariableTarget.Process);
 
-                StartActualWork(env_script_content, env_pipe_handle, env_pipe_name);
+                StartActualWork(env_script_path, env_pipe_handle, env_script_header);
                 return;
             }
 
@@ -56,7 +56,7 @@ namespace App
             }
         }
 
-        private void StartActualWork(string env_script_content, string env_pipe_handle, string env_pipe_name = "")
+        private void StartActualWork(string env_script_path, string env_pipe_handle, string env_script_header = "")
         {
             try
             {
@@ -66,8 +66,8 @@ namespace App
 
                 ScriptLoader routines = new ScriptLoader();
                 
-                PelleTec.Logic.Script script_object = routines.LoadScript(env_script_content, ShowMessage, ReportCompilationError, ReportFileOrFolderAction,
-                    ReportFinished, ReportTransferProgress, env_pipe_name);
+                PelleTec.Logic.Script script_object = routines.LoadScript(env_script_path, ShowMessage, ReportCompilationError, ReportFileOrFolderAction,
+                    ReportFinished, ReportTransferProgress, env_script_header);
 
                 try
                 {
@@ -101,13 +101,14 @@ namespace App
             pipe_writer.WriteLine(p.XMLEncodeMessage());
             pipe_client.WaitForPipeDrain();
         }
-        public void ReportFileOrFolderAction(string action, string explanation, string path, int sleep = 0)
+        public void ReportFileOrFolderAction(string action, string explanation, string path, int indentation_level = 0)
         {
             PelleTec.Logic.PipeMessage p = new PelleTec.Logic.PipeMessage();
             p.message_type = PelleTec.Logic.PipeMessage.MessageType.FileOrFolderAction;
             p.action = action;
             p.explanation = explanation;
             p.path = path;
+            p.indentation_level = indentation_level;
 
             pipe_writer.WriteLine(p.XMLEncodeMessage());
         }

@@ -186,7 +186,7 @@ namespace App {
                 // pickers reopen at DateTime.MinValue. StartTimePicker.Value.Value throws on null,
                 // and ValidateInput rejects a missing time before button_OK_Click calls this
                 // method.
-                timeTrigger.StartBoundary = (this.StartDatePicker.DisplayDate.ToString(EncodedStringTable.ReadString(2242)) 
+                timeTrigger.StartBoundary = (this.StartDatePicker.SelectedDate.Value.ToString(EncodedStringTable.ReadString(2242)) 
                             + (EncodedStringTable.ReadString(2263) 
                             + this.StartTimePicker.Value.Value.ToString(EncodedStringTable.ReadString(2266))));
                 timeTrigger.Enabled = (this.CheckEnabled.IsChecked == true);
@@ -208,7 +208,7 @@ namespace App {
                 // branch sets WeeksInterval to 1 in the same way.
                 dailyTrigger.DaysInterval = 1;
                 TaskScheduler.IDailyTrigger daily = dailyTrigger;
-                daily.StartBoundary = (this.StartDatePicker.DisplayDate.ToString(EncodedStringTable.ReadString(2242)) 
+                daily.StartBoundary = (this.StartDatePicker.SelectedDate.Value.ToString(EncodedStringTable.ReadString(2242)) 
                             + (EncodedStringTable.ReadString(2263) 
                             + this.StartTimePicker.Value.Value.ToString(EncodedStringTable.ReadString(2266))));
                 daily.Enabled = (this.CheckEnabled.IsChecked == true);
@@ -225,7 +225,7 @@ namespace App {
                 this.TaskDefinition.Triggers.Remove(1);
                 TaskScheduler.IWeeklyTrigger weeklyTrigger = ((TaskScheduler.IWeeklyTrigger)(this.TaskDefinition.Triggers.Create(TaskScheduler._TASK_TRIGGER_TYPE2.TriggerKind3)));
                 TaskScheduler.IWeeklyTrigger weekly = weeklyTrigger;
-                weekly.StartBoundary = (this.StartDatePicker.DisplayDate.ToString(EncodedStringTable.ReadString(2242)) 
+                weekly.StartBoundary = (this.StartDatePicker.SelectedDate.Value.ToString(EncodedStringTable.ReadString(2242)) 
                             + (EncodedStringTable.ReadString(2263) 
                             + this.StartTimePicker.Value.Value.ToString(EncodedStringTable.ReadString(2266))));
                 weeklyTrigger.WeeksInterval = 1;
@@ -290,7 +290,7 @@ namespace App {
                 this.TaskDefinition.Triggers.Remove(1);
                 TaskScheduler.IMonthlyTrigger monthlyTrigger = ((TaskScheduler.IMonthlyTrigger)(this.TaskDefinition.Triggers.Create(TaskScheduler._TASK_TRIGGER_TYPE2.TriggerKind4)));
                 TaskScheduler.IMonthlyTrigger monthly = monthlyTrigger;
-                monthly.StartBoundary = (this.StartDatePicker.DisplayDate.ToString(EncodedStringTable.ReadString(2242)) 
+                monthly.StartBoundary = (this.StartDatePicker.SelectedDate.Value.ToString(EncodedStringTable.ReadString(2242)) 
                             + (EncodedStringTable.ReadString(2263) 
                             + this.StartTimePicker.Value.Value.ToString(EncodedStringTable.ReadString(2266))));
                 // MonthFlags is backed by short, and its largest combination, all twelve months,

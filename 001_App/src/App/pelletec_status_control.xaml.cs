@@ -482,7 +482,7 @@ namespace App
             string string_return;
             if (temp_diff > 0)
             {
-                string_return = (temp_trunc + "." + Math.Truncate(temp_diff * 100));
+                string_return = (temp_trunc + "." + Math.Truncate(temp_diff * 100).ToString("00"));
             }
             else
             {
@@ -795,10 +795,11 @@ namespace App
         // to get settings to create logs from
         public string BuildOutputSummary()
         {
-            // Returns an empty string when neither option is on. Each part ends with a newline, so
-            // level 2 with file out.txt gives "status and errors", a newline, "(out.txt)" and a
+            // Script lines the worker puts before the script (LoadScript's scriptHeader). Returns an
+            // empty string when neither option is on. Each line ends with a newline, so level 2 with
+            // file out.txt gives OUTPUTDETAIL(NORMAL), a newline, LOGTO("out.txt", TRUE) and a
             // newline. Emptiness is tested on the trimmed path, but the untrimmed text is
-            // returned.
+            // used.
             string clean_text = "";
 
             if (OutputDetailCheckBox.IsChecked != null)
@@ -810,16 +811,16 @@ namespace App
                         switch (Convert.ToInt32(OutputDetailSlider.Value))
                         {
                             case 1:
-                                clean_text = clean_text + "basic status only" + Environment.NewLine;
+                                clean_text = clean_text + "OUTPUTDETAIL(SILENT)" + Environment.NewLine;
                                 break;
                             case 2:
-                                clean_text = clean_text + "status and errors" + Environment.NewLine;
+                                clean_text = clean_text + "OUTPUTDETAIL(NORMAL)" + Environment.NewLine;
                                 break;
                             case 3:
-                                clean_text = clean_text + "+ successful operations" + Environment.NewLine;
+                                clean_text = clean_text + "OUTPUTDETAIL(VERBOSE)" + Environment.NewLine;
                                 break;
                             case 4:
-                                clean_text = clean_text + "+ detailed status/progress" + Environment.NewLine;
+                                clean_text = clean_text + "OUTPUTDETAIL(DEBUG)" + Environment.NewLine;
                                 break;
                         }
                     }
@@ -837,7 +838,7 @@ namespace App
                     if (OutputFilePathBox.Text.Trim().Length > 0)
                     {
                         string filepath_to_save = OutputFilePathBox.Text;
-                        clean_text = clean_text + "(" + filepath_to_save + ")" + Environment.NewLine;
+                        clean_text = clean_text + "LOGTO(\"" + filepath_to_save + "\", TRUE)" + Environment.NewLine;
                     }
                 }
             }

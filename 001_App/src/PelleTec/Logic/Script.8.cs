@@ -229,6 +229,7 @@ namespace PelleTec.Logic
                     ShowMessage(Global.Values.STRINGTABLE_STRING.GetValue("D_OPENHOST_MSG_006")+keyFilePath, MessageStyle.Normal, null);
                 }
 
+                session.report_file_transfer_progress_callback = new FtpConnection.HostSettings(ReportFileProgressCallback);
                 bool result = session.Connect(curl, user, password, keyFilePath);
                 
                 ShowMessage(Global.Values.STRINGTABLE_STRING.GetValue("D_OPENHOST_MSG_007"), MessageStyle.Normal, null);

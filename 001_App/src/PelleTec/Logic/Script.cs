@@ -149,7 +149,7 @@ namespace PelleTec.Logic
 
                     case SmtpSecurityProtocol.AUTO:
                         smtpServer.SslProtocol = MailBee.Security.SecurityProtocol.Auto;
-                        ShowMessage("SetEmailServer: server address: " + server_address + " security protocol: default (no protocol): OK",
+                        ShowMessage("SetEmailServer: server address: " + server_address + " security protocol: auto (any SSL): OK",
                             MessageStyle.Normal);
                         break;
 

@@ -1,0 +1,35 @@
+using System.IO;
+using Xunit;
+
+namespace PelleTec.Tests
+{
+    /// <summary>
+    /// JOBS.md 25: the window's output options reach the worker as script lines before the script
+    /// (AutorunPanel.BuildOutputSummary → LoadScript's scriptHeader); the WPF side itself runs only on Windows.
+    /// </summary>
+    public class WindowTests
+    {
+        [Fact]
+        public void OutputOptionLinesRunBeforeTheScript()
+        {
+            string folder = ScriptHarness.NewFolder();
+            string log = Path.Combine(folder, "out.txt");
+            string header = "OUTPUTDETAIL(DEBUG)\r\nLOGTO(\"" + log + "\", TRUE)\r\n";
+
+            ScriptHarness.Result r = ScriptHarness.Run("PRINT(\"hello\")\r\nSTOPLOG\r\n", header);
+
+            Assert.Empty(r.CompileErrors);
+            Assert.True(r.Loaded);
+            Assert.Contains("hello", File.ReadAllText(log));
+        }
+
+        [Fact]
+        public void ErrorLinesCountFromTheScriptNotTheOptionLines()
+        {
+            ScriptHarness.Result r = ScriptHarness.Run("PRINT(\"a\")\r\nPRINT(\r\n", "OUTPUTDETAIL(NORMAL)\r\nLOGTO(\"x.txt\", TRUE)\r\n");
+
+            Assert.False(r.Loaded);
+            Assert.Equal(2, Assert.Single(r.CompileErrors).Line);
+        }
+    }
+}
