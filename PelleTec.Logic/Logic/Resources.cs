@@ -39,12 +39,12 @@ namespace PelleTec.Logic
         public const string Message_SetFileTime_SetLocalFileTime_Var2 = " to ";
         public const string Message_SetFileTime_ErrorCatch = "SETFILETIME ERROR: ";
         public const string Message_GetFile_Var1 = "GETFILE(";
-        public const string Script_GetFile_Var2 = ", SUBDIRS)";
-        public const string Script_GetFile_Var3 = ")";
+        public const string Script_GetFile_Var2 = ")";
+        public const string Script_GetFile_Var3 = ", SUBDIRS)";
         public const string Message_GetFile_ErrorCatch = "GETFILE ERROR: ";
         public const string Message_PutFile_Var1 = "PUTFILE(";
-        public const string Script_PutFile_Var2 = ", SUBDIRS)";
-        public const string Script_PutFile_Var3 = ")";
+        public const string Script_PutFile_Var2 = ")";
+        public const string Script_PutFile_Var3 = ", SUBDIRS)";
         public const string Message_PutFile_ErrorCatch = "PUTFILE ERROR: ";
         public const string Message_GetFile2_Var1 = "GETFILE2(";
         public const string Script_GetFile2_Var2 = ", ";

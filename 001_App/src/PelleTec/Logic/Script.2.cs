@@ -451,6 +451,9 @@ namespace PelleTec.Logic
                     session.RenameFile(localdir, localnewname);
                 }
                 else {
+                    // the files are listed and renamed in the folder part of 'origname'
+                    if (oldpath.Length > 0)
+                        session.ChangeDirectory(oldpath);
                     List<string> filenames_list = session.ListFiles(origfilename_or_wildcard_exp);
                     // get the extension from the 'newname' variable
                     string new_filename_extension;
@@ -480,6 +483,8 @@ namespace PelleTec.Logic
                             rename_count += 1;
                         }
                     }
+                    if (oldpath.Length > 0)
+                        session.ChangeDirectory(curr_dir);
                 }
                 // Only wildcard renames are counted. A single rename leaves the count at 0, but
                 // origname then has no wildcard, so no message appears.
