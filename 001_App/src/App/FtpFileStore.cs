@@ -269,15 +269,6 @@ namespace App
             }
         }
 
-        /// <summary>
-        /// The pattern is escaped first, so only the tokens replaced afterwards have special
-        /// meaning. Matching ignores case.
-        /// </summary>
-        private Boolean MatchesWildcard(string name, string pattern)
-        {
-            Regex regex = new Regex(EncodedStringTable.ReadString(11481) + Regex.Escape(pattern).Replace(EncodedStringTable.ReadString(11484), EncodedStringTable.ReadString(11489)).Replace(EncodedStringTable.ReadString(11494), EncodedStringTable.ReadString(1741)) + EncodedStringTable.ReadString(11499), RegexOptions.IgnoreCase);
-            return regex.IsMatch(name);
-        }
 
         /// <summary>
         /// One limit in bytes per second applies to both upload and download.
@@ -425,7 +416,7 @@ namespace App
                 {
                     if (file.IsFile == true)
                     {
-                        if (pattern == null || pattern.Length <= 0 || MatchesWildcard(file.Name, pattern) == true)
+                        if (pattern == null || pattern.Length <= 0 || PelleTec.Logic.Script.ExclusionList.WildcardMatch(file.Name, pattern, false) == true)
                         {
                             result.Add(file.Name);
                         }
@@ -542,7 +533,7 @@ namespace App
                     {
                         if (pattern != null && pattern.Length > 0)
                         {
-                            if (MatchesWildcard(dir.Name, pattern) == false)
+                            if (PelleTec.Logic.Script.ExclusionList.WildcardMatch(dir.Name, pattern, false) == false)
                             { continue; }
                         }
                         result.Add(dir.Name);

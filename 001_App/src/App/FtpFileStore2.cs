@@ -290,11 +290,6 @@ namespace App
             }
         }
 
-        private bool MatchesMask(string name, string mask)
-        {
-            Regex regex = new Regex(EncodedStringTable.ReadString(11481) + Regex.Escape(mask).Replace(EncodedStringTable.ReadString(11484), EncodedStringTable.ReadString(11489)).Replace(EncodedStringTable.ReadString(11494), EncodedStringTable.ReadString(1741)) + EncodedStringTable.ReadString(11499), RegexOptions.IgnoreCase);
-            return regex.IsMatch(name);
-        }
         public override void SetSpeedLimit(int bytesPerSecond)
         {
             try
@@ -487,7 +482,7 @@ namespace App
                 List<string> names = new List<string>();
                 foreach (Rebex.Net.FtpItem item in ftp.GetList())
                 {
-                    if (item.IsFile && (mask == null || mask.Length <= 0 || MatchesMask(item.Name, mask)))
+                    if (item.IsFile && (mask == null || mask.Length <= 0 || PelleTec.Logic.Script.ExclusionList.WildcardMatch(item.Name, mask, false)))
                     {
                         names.Add(item.Name);
                     }
@@ -622,7 +617,7 @@ namespace App
                 List<string> names = new List<string>();
                 foreach (Rebex.Net.FtpItem item in ftp.GetList())
                 {
-                    if (item.IsDirectory && (mask == null || mask.Length <= 0 || MatchesMask(item.Name, mask)))
+                    if (item.IsDirectory && (mask == null || mask.Length <= 0 || PelleTec.Logic.Script.ExclusionList.WildcardMatch(item.Name, mask, false)))
                     {
                         names.Add(item.Name);
                     }

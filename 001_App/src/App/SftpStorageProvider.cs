@@ -335,14 +335,6 @@ namespace App
 			}
 		}
 
-		private bool MatchesMask(string name, string mask)
-		{
-            // The mask is escaped first, so only the wildcard tokens swapped in afterwards act as
-            // patterns and every other character matches literally. Matching ignores case, and the
-            // regex is rebuilt on each call.
-            var regex = new System.Text.RegularExpressions.Regex(EncodedStringTable.ReadString(11481) + System.Text.RegularExpressions.Regex.Escape(mask).Replace(EncodedStringTable.ReadString(11484), EncodedStringTable.ReadString(11489)).Replace(EncodedStringTable.ReadString(11494), EncodedStringTable.ReadString(1741)) + EncodedStringTable.ReadString(11499), System.Text.RegularExpressions.RegexOptions.IgnoreCase);
-			return regex.IsMatch(name);
-		}
 
 		/// <summary>
 		/// Sets the maximum speed of simultaneous upload and download in Bps. Set to 0 for unlimited transfer rate.
@@ -548,7 +540,7 @@ namespace App
                     // Only regular files are listed. A null or empty mask returns every file, in
                     // the order the server lists them.
                     if (item.IsFile)
-                        if (mask == null || mask.Length <= 0 || MatchesMask(item.Name, mask))
+                        if (mask == null || mask.Length <= 0 || PelleTec.Logic.Script.ExclusionList.WildcardMatch(item.Name, mask, false))
                             names.Add(item.Name);
                 }
 				
@@ -699,7 +691,7 @@ namespace App
                 {
                     // Only directories are listed. A null or empty mask returns all of them.
                     if (item.IsDirectory)
-                        if (mask == null || mask.Length <= 0 || MatchesMask(item.Name, mask))
+                        if (mask == null || mask.Length <= 0 || PelleTec.Logic.Script.ExclusionList.WildcardMatch(item.Name, mask, false))
                             names.Add(item.Name);
                 }
 				
