@@ -12,9 +12,8 @@ namespace PelleTec.Tests
     /// MKDIR, RMDIR), 12 (GETFILE, PUTFILE, GETFILE2, PUTFILE2) and 14 (DELETEFILE, RENAMEFILE,
     /// CHMOD, GETFILESIZE, GETFILETIME, SETFILETIME, EXIST, GETLIST) through .ftps scripts against
     /// the FTP, FTPS and SFTP test servers. Scripts print "R=" + a command's result.
-    /// Left out (see the report): anonymous FTP login and every remote wildcard (GETFILE "*.txt",
-    /// DELETEFILE/RENAMEFILE/CHMOD by wildcard, GETLIST with a mask, GETFILE of a whole folder) rest
-    /// on hidden text in the stores; CHMOD reaches store members that do not change the mode yet.
+    /// Left out: anonymous FTP login (its user name and password are hidden text in the stores) and
+    /// the effect of CHMOD (the store members it calls only check the connection).
     /// </summary>
     public class RemoteTests : IClassFixture<Servers>
     {
@@ -240,17 +239,25 @@ namespace PelleTec.Tests
             Assert.Contains(r.Progress, p => p.Total == 7 && p.Position >= 0);
 
             string down = ScriptHarness.NewFolder();
-            r = RunIn(protocol, down, folder, R("GETFILE(\"one.txt\", FALSE)"), R("GETFILE(\"t/a.txt\", TRUE)"), R("GETFILE2(\"copy.txt\", \"copy-local.txt\")"), R("CWDIR()"));
-            Assert.Equal(new[] { "", "", "" }, Results(r).Take(3));
-            Assert.EndsWith("/" + folder, Results(r)[3]);
+            r = RunIn(protocol, down, folder, R("GETFILE(\"one.txt\", FALSE)"), R("GETFILE(\"w*.txt\", FALSE)"), R("GETFILE(\"t/\", TRUE)"),
+                R("GETFILE2(\"copy.txt\", \"copy-local.txt\")"), R("CWDIR()"));
+            Assert.Equal(new[] { "", "", "", "" }, Results(r).Take(4));
+            Assert.EndsWith("/" + folder, Results(r)[4]);
             Assert.Equal("one.txt", File.ReadAllText(Path.Combine(down, "one.txt")));
             Assert.Equal(new DateTime(2021, 3, 4, 5, 6, 7), File.GetLastWriteTime(Path.Combine(down, "one.txt")));
+            foreach (string f in new[] { "w1.txt", "w2.txt" })
+            {
+                Assert.Equal(f, File.ReadAllText(Path.Combine(down, f)));
+            }
             Assert.Equal("tree/a.txt", File.ReadAllText(Path.Combine(down, "a.txt")));
             Assert.Equal("tree/sub/a.txt", File.ReadAllText(Path.Combine(down, "sub", "a.txt")));
-            Assert.False(File.Exists(Path.Combine(down, "sub", "b.txt")));
+            Assert.Equal("tree/sub/b.txt", File.ReadAllText(Path.Combine(down, "sub", "b.txt")));
             Assert.Equal("one.txt", File.ReadAllText(Path.Combine(down, "copy-local.txt")));
+            Assert.False(File.Exists(Path.Combine(down, "copy.txt")));
             Assert.Contains(r.FileActions, a => a.Action == Constants.Folder_INOUT && a.Path.EndsWith("sub/"));
             Assert.Contains(r.Progress, p => p.Position == -1 && p.Total == -1);
+            Assert.Contains("GETFILE(one.txt)", r.Texts());
+            Assert.Contains("GETFILE(t/, SUBDIRS)", r.Texts());
         }
 
         /// <summary>PUTFILE with subfolders into folders the server already has uses them (DirectoryExists).</summary>
@@ -259,10 +266,26 @@ namespace PelleTec.Tests
         {
             string folder = RemoteFolder("FTP");
             string up = LocalFolder("tree/a.txt", "tree/sub/b.txt");
-            ScriptHarness.Result r = RunIn("FTP", up, folder, R("PUTFILE(\"tree/\", TRUE)"), R("PUTFILE(\"tree/*.txt\", TRUE)"), R("PUTFILE(\"*.none\", FALSE)"));
-            Assert.Equal(new[] { "", "", "" }, Results(r));
+            ScriptHarness.Result r = RunIn("FTP", up, folder, R("PUTFILE(\"tree/\", TRUE)"), R("PUTFILE(\"tree/*.txt\", TRUE)"));
+            Assert.Equal(new[] { "", "" }, Results(r));
             Assert.True(File.Exists(Path.Combine(servers.FtpRoot, folder, "sub", "b.txt")));
+        }
+
+        /// <summary>A wildcard that matches nothing is no error: each command says so and changes nothing.</summary>
+        [Fact]
+        public void Wildcards_MatchingNothing_SaySoAndChangeNothing()
+        {
+            string folder = RemoteFolder("FTP", "a.txt");
+            string local = LocalFolder("b.txt");
+            ScriptHarness.Result r = RunIn("FTP", local, folder,
+                R("PUTFILE(\"*.none\", FALSE)"), R("GETFILE(\"*.none\", FALSE)"), R("DELETEFILE(\"*.none\")"), R("RENAMEFILE(\"*.none\", \"*.txt\")"));
+            Assert.Equal(new[] { "", "", "0", "0" }, Results(r));
             Assert.Contains(Messages.Message_Regex_PutFile_NoRemoteFilesMatch + "*.none", r.Texts());
+            Assert.Contains(Messages.Message_Regex_GetFile_NoRemoteFilesMatch + "*.none", r.Texts());
+            Assert.Contains(r.Texts(), t => t.StartsWith("Nothing was deleted"));
+            Assert.Contains(r.Texts(), t => t.StartsWith("Nothing was renamed"));
+            Assert.Equal(new[] { "a.txt" }, Directory.GetFiles(Path.Combine(servers.FtpRoot, folder)).Select(Path.GetFileName));
+            Assert.Equal(new[] { "b.txt" }, Directory.GetFiles(local).Select(Path.GetFileName));
         }
 
         [Fact]
@@ -281,25 +304,25 @@ namespace PelleTec.Tests
         [InlineData("SFTP")]
         public void RemoteFiles_ListExistSizeTimeRenameDelete(string protocol)
         {
-            string folder = RemoteFolder(protocol, "f.txt", "gone.txt", "sub/s.txt");
+            string folder = RemoteFolder(protocol, "f.txt", "x.tmp", "y.tmp", "sub/s.txt", "sub/keep.dat");
             string remote = Path.Combine(Root(protocol), folder);
             string local = LocalFolder("l.txt");
             ScriptHarness.Result r = RunIn(protocol, local, folder,
-                R("GETLIST($files, REMOTE_FILES, \"\")"), "PRINT(\"R=\" & $files)",
+                R("GETLIST($files, REMOTE_FILES, \"*.tmp\")"), "PRINT(\"R=\" & $files)",
                 R("GETLIST($dirs, REMOTE_DIRECTORIES, \"\")"), "PRINT(\"R=\" & $dirs)",
                 R("EXIST(REMOTE, FILE, \"f.txt\")"), R("GETFILESIZE(REMOTE, \"sub/s.txt\")"),
                 R("SETFILETIME(REMOTE, \"f.txt\", \"2020-01-02 03:04:05\")"), R("GETFILETIME(REMOTE, \"f.txt\")"),
                 R("SETFILETIME(LOCAL, \"l.txt\", \"2019-11-12 13:14:15\")"), R("GETFILETIME(LOCAL, \"l.txt\")"), R("GETFILESIZE(LOCAL, \"l.txt\")"),
-                R("RENAMEFILE(\"f.txt\", \"sub/h.txt\")"), R("DELETEFILE(\"gone.txt\")"), R("DELETEFILE(\"sub/s.txt\")"),
+                R("RENAMEFILE(\"f.txt\", \"sub/h.txt\")"), R("RENAMEFILE(\"sub/*.txt\", \"*.bak\")"), R("DELETEFILE(\"*.tmp\")"),
                 R("EXIST(REMOTE, FILE, \"f.txt\")"), R("CWDIR()"));
             string[] results = Results(r);
             Assert.Equal("", results[0]);
-            Assert.Equal(new[] { "f.txt", "gone.txt" }, results[1].Split(';').OrderBy(x => x));
+            Assert.Equal(new[] { "x.tmp", "y.tmp" }, results[1].Split(';').OrderBy(x => x));
             Assert.Equal(new[] { "", "sub", "1" }, results.Skip(2).Take(3));
             Assert.Equal(new[] { "9", "", "2020-01-02 03:04:05", "", "2019-11-12 13:14:15", "5", "0", "0", "0", "0" }, results.Skip(5).Take(10));
             Assert.EndsWith("/" + folder, results[15]);
-            Assert.Equal(new DateTime(2020, 1, 2, 3, 4, 5), File.GetLastWriteTime(Path.Combine(remote, "sub", "h.txt")));
-            Assert.Equal(new[] { "h.txt" }, Directory.GetFiles(Path.Combine(remote, "sub")).Select(Path.GetFileName));
+            Assert.Equal(new DateTime(2020, 1, 2, 3, 4, 5), File.GetLastWriteTime(Path.Combine(remote, "sub", "h.bak")));
+            Assert.Equal(new[] { "h.bak", "keep.dat", "s.bak" }, Directory.GetFiles(Path.Combine(remote, "sub")).Select(Path.GetFileName).OrderBy(x => x));
             Assert.Empty(Directory.GetFiles(remote));
             Assert.Equal(new DateTime(2019, 11, 12, 13, 14, 15), File.GetLastWriteTime(Path.Combine(local, "l.txt")));
         }

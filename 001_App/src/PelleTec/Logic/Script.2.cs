@@ -463,7 +463,7 @@ namespace PelleTec.Logic
                     new_filename_extension = newfilename_or_wildcard_exp.Substring(dotindex + 1);
                     foreach (string filename in filenames_list) {
                         // make sure the file is not in the exclusion list
-                        if (!exclusionList.DoesFileMatchDownloadExclusionList(curr_dir, filename)) {
+                        if (!exclusionList.DoesFileMatchDownloadExclusionList(session.GetCurrentDirectory(), filename)) {
                             // 'file' does not match any wildcard in the exclusion list so we can do the rename now.
                             // the next thing we have to do is get new file names for each file in 'filenames_list'.
                             // The new file name will be the one that we have just got from the 'newname'
