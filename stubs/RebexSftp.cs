@@ -170,6 +170,9 @@ namespace Rebex.Net
         /// <summary>Local time.</summary>
         public void SetFileDateTime(string path, DateTime time) { client.SetLastWriteTime(path, time); }
 
+        /// <summary>The mode's digits as chmod writes them (644).</summary>
+        public void SetFileMode(string path, short mode) { client.ChangePermissions(path, mode); }
+
         /// <summary>Local time.</summary>
         public DateTime GetFileDateTime(string path) { return client.GetLastWriteTime(path); }
 

@@ -12,8 +12,7 @@ namespace PelleTec.Tests
     /// MKDIR, RMDIR), 12 (GETFILE, PUTFILE, GETFILE2, PUTFILE2) and 14 (DELETEFILE, RENAMEFILE,
     /// CHMOD, GETFILESIZE, GETFILETIME, SETFILETIME, EXIST, GETLIST) through .ftps scripts against
     /// the FTP, FTPS and SFTP test servers. Scripts print "R=" + a command's result.
-    /// Left out: anonymous FTP login (its user name and password are hidden text in the stores) and
-    /// the effect of CHMOD (the store members it calls only check the connection).
+    /// Left out: anonymous FTP login (its user name and password are hidden text in the stores).
     /// </summary>
     public class RemoteTests : IClassFixture<Servers>
     {
@@ -314,13 +313,18 @@ namespace PelleTec.Tests
                 R("SETFILETIME(REMOTE, \"f.txt\", \"2020-01-02 03:04:05\")"), R("GETFILETIME(REMOTE, \"f.txt\")"),
                 R("SETFILETIME(LOCAL, \"l.txt\", \"2019-11-12 13:14:15\")"), R("GETFILETIME(LOCAL, \"l.txt\")"), R("GETFILESIZE(LOCAL, \"l.txt\")"),
                 R("RENAMEFILE(\"f.txt\", \"sub/h.txt\")"), R("RENAMEFILE(\"sub/*.txt\", \"*.bak\")"), R("DELETEFILE(\"*.tmp\")"),
-                R("EXIST(REMOTE, FILE, \"f.txt\")"), R("CWDIR()"));
+                R("EXIST(REMOTE, FILE, \"f.txt\")"), R("CWDIR()"), R("CHMOD(\"640\", \"sub/keep.dat\", FALSE)"));
             string[] results = Results(r);
             Assert.Equal("", results[0]);
             Assert.Equal(new[] { "x.tmp", "y.tmp" }, results[1].Split(';').OrderBy(x => x));
             Assert.Equal(new[] { "", "sub", "1" }, results.Skip(2).Take(3));
             Assert.Equal(new[] { "9", "", "2020-01-02 03:04:05", "", "2019-11-12 13:14:15", "5", "0", "0", "0", "0" }, results.Skip(5).Take(10));
             Assert.EndsWith("/" + folder, results[15]);
+            Assert.Equal("0", results[16]);
+            using (Process stat = Process.Start(new ProcessStartInfo("stat", "-c %a " + Path.Combine(remote, "sub", "keep.dat")) { RedirectStandardOutput = true, UseShellExecute = false }))
+            {
+                Assert.Equal("640", stat.StandardOutput.ReadToEnd().Trim());
+            }
             Assert.Equal(new DateTime(2020, 1, 2, 3, 4, 5), File.GetLastWriteTime(Path.Combine(remote, "sub", "h.bak")));
             Assert.Equal(new[] { "h.bak", "keep.dat", "s.bak" }, Directory.GetFiles(Path.Combine(remote, "sub")).Select(Path.GetFileName).OrderBy(x => x));
             Assert.Empty(Directory.GetFiles(remote));

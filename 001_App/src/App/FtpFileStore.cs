@@ -576,6 +576,10 @@ namespace App
             {
                 if (ftp.IsConnected == false)
                     throw new FileStoreException() { ErrorCode = 18001, ErrorMessage = EncodedStringTable.ReadString(45492) }; ;
+                ftp.SendCommand("SITE CHMOD " + offset + " " + fileName);
+                FtpResponse response = ftp.ReadResponse();
+                if (response.Code / 100 != 2)
+                    throw new FileStoreException() { ErrorCode = 17000 + response.Code, ErrorMessage = response.Description };
             }
             catch (Exception ex)
             {

@@ -664,6 +664,10 @@ namespace App
                         ErrorMessage = EncodedStringTable.ReadString(45492)
                     };
                 }
+                ftp.SendCommand("SITE CHMOD " + expectedSize + " " + fileName);
+                var response = ftp.ReadResponse();
+                if (response.Code / 100 != 2)
+                    throw new FileStoreException { ErrorCode = 17000 + response.Code, ErrorMessage = response.Description };
             }
             catch (Exception ex)
             {

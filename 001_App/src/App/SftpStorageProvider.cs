@@ -735,6 +735,7 @@ namespace App
 				{
                     throw new FileStoreException() { ErrorCode = 18001, ErrorMessage = EncodedStringTable.ReadString(45492) };
 				}
+                sftp.SetFileMode(fileName, (short)offset);
 			}
 			catch (Exception ex)
 			{
