@@ -274,7 +274,16 @@ namespace Rebex.Net
 
         public void Rename(string from, string to) { Run(() => { client.Rename(from, to); return 0; }); }
 
-        public string GetCurrentDirectory() { return Run(() => client.GetWorkingDirectory()); }
+        /// <summary>PWD each time: FluentFTP keeps a relative path given to CWD ("../..") as the folder.</summary>
+        public string GetCurrentDirectory()
+        {
+            return Run(() =>
+            {
+                string reply = Command("PWD").Message;
+                int first = reply.IndexOf('"'), last = reply.LastIndexOf('"');
+                return last > first ? reply.Substring(first + 1, last - first - 1).Replace("\"\"", "\"") : reply;
+            });
+        }
 
         public void ChangeDirectory(string path) { Run(() => { client.SetWorkingDirectory(path); return 0; }); }
 

@@ -178,7 +178,7 @@ namespace PelleTec.Tests
             string folder = RemoteFolder(protocol, "full/a.txt", "full/sub/b.txt", "full/sub/deeper/c.txt");
             string root = Path.Combine(Root(protocol), folder);
             ScriptHarness.Result r = RunIn(protocol, ScriptHarness.NewFolder(), folder,
-                R("MKDIR(\"new\")"), R("MKDIR(\"new/deep\")"), R("CHDIR(\"new/deep\")"), R("CWDIR()"), "CHDIR(\"..\")", "CHDIR(\"..\")",
+                R("MKDIR(\"new\")"), R("MKDIR(\"new/deep\")"), R("CHDIR(\"new/deep\")"), R("CWDIR()"), "CHDIR(\"../..\")",
                 R("RMDIR(\"full\")"), R("CWDIR()"));
             string[] results = Results(r);
             string expected = (protocol == "SFTP" ? servers.SftpRoot : "") + "/" + folder;
