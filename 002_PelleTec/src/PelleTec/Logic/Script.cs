@@ -322,5 +322,44 @@ namespace PelleTec.Logic
             // are kept as they are.
             return Regex.Replace(path.Trim(), @"[\\]+", @"/", RegexOptions.IgnoreCase);
         }
+
+		/// <summary>
+		/// This accepts "*." followed by text with no '*', '?', slash, backslash or angle bracket.
+		/// "*.bak" and "*." pass, while "*.b?k" and "x.bak" fail.
+		/// </summary>
+		protected bool IsAsteriskDotWildcard(string s)
+		{
+			if (s == null || s.Length < 2)
+			{
+				return false;
+			}
+			if (s[0] != '*')
+			{
+				return false;
+			}
+			if (s[1] != '.')
+			{
+				return false;
+			}
+			if (s.IndexOfAny(new char[2]
+			{
+				'*',
+				'?'
+			}, 2) != -1)
+			{
+				return false;
+			}
+			if (s.IndexOfAny(new char[4]
+			{
+				'\\',
+				'/',
+				'<',
+				'>'
+			}, 2) != -1)
+			{
+				return false;
+			}
+			return true;
+		}
     }
 }
