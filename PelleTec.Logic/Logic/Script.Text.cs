@@ -22,7 +22,7 @@ namespace PelleTec.Logic
         }
 
         /// <summary>
-        /// Texts of TEXTCUT, TEXTREPLACE, TEXTINDEXOF and TEXTLENGTH.
+        /// Texts of TEXTCUT, TEXTREPLACE, TEXTINDEXOF and TEXTLENGTH, and of the exclusion list's AddItem errors.
         /// </summary>
         private static class Strings
         {
@@ -39,6 +39,8 @@ namespace PelleTec.Logic
                 internal const string TEXT_SCRATCH_ERROR = "TextReplace";
                 internal const string TEXT_INDEX_OF_ERROR = "TextIndexOf";
                 internal const string TEXT_LENGTH_ERROR = "TextLength";
+                internal const string EXCLUDE_INVALID_FILENAME = "An exclusion name must not contain a folder separator ('/' for REMOTE, '\\' for LOCAL).";
+                internal const string EXCLUDE_INVALID_PATH = "An exclusion folder must use its own separator: '/' for REMOTE, '\\' for LOCAL.";
             }
         }
 

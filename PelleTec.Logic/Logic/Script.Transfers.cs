@@ -47,22 +47,6 @@ namespace PelleTec.Logic
         {
             return path.Trim().Replace('/', '\\').TrimEnd('\\') + "\\";
         }
-
-        public partial class ExclusionList
-        {
-            /// <summary>
-            /// Texts of the errors AddItemRemote and AddItemLocal throw (002 names; inside
-            /// ExclusionList this class is found before Script's own Strings).
-            /// </summary>
-            private static class Strings
-            {
-                internal static class ERRORS
-                {
-                    internal const string EXCLUDE_INVALID_FILENAME = "An exclusion name must not contain a folder separator ('/' for REMOTE, '\\' for LOCAL).";
-                    internal const string EXCLUDE_INVALID_PATH = "An exclusion folder must use its own separator: '/' for REMOTE, '\\' for LOCAL.";
-                }
-            }
-        }
     }
 
     internal static class ScriptResources

@@ -19,7 +19,7 @@ namespace PelleTec.Logic
 
 
         
-        public partial class ExclusionList
+        public class ExclusionList
         {
             private class ExclusionEntry
             {
