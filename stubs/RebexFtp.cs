@@ -197,6 +197,7 @@ namespace Rebex.Net
                 long total = client.GetFileSize(remotePath, -1);
                 OnProgress(0, total, 0);
                 if (TransferMode == FtpTransferMode.Zlib) { ZlibGet(remotePath, localPath, total); }
+                else if (TransferType == FtpTransferType.Ascii) { StreamGet(remotePath, localPath, total, false); }
                 else
                 {
                     FtpStatus status = client.DownloadFile(localPath, remotePath, FtpLocalExists.Overwrite, FtpVerify.None, p => OnProgress(p.TransferredBytes, total, (long)p.TransferSpeed));
@@ -349,8 +350,22 @@ namespace Rebex.Net
             Command("MODE Z");
             try
             {
-                using (Stream data = client.OpenRead(remotePath, ToDataType(), 0, false))
-                using (FileStream file = File.Create(localPath))
+                StreamGet(remotePath, localPath, total, true);
+            }
+            finally { Command("MODE S"); }
+        }
+
+        /// <summary>
+        /// Copies the data connection to its end (FluentFTP's own download stops at the size the
+        /// server gives, which an ASCII transfer's converted text outgrows); zlib: inflates it.
+        /// </summary>
+        private void StreamGet(string remotePath, string localPath, long total, bool zlib)
+        {
+            using (Stream data = client.OpenRead(remotePath, ToDataType(), 0, false))
+            using (FileStream file = File.Create(localPath))
+            {
+                if (!zlib) { Copy(data, file, total, MaxDownloadSpeed, null); }
+                else
                 {
                     data.ReadByte(); data.ReadByte();
                     using (DeflateStream inflate = new DeflateStream(data, CompressionMode.Decompress, true))
@@ -358,10 +373,9 @@ namespace Rebex.Net
                         Copy(inflate, file, total, MaxDownloadSpeed, null);
                     }
                 }
-                FtpReply done = client.GetReply();
-                if (!done.Success) { throw FromReply(done); }
             }
-            finally { Command("MODE S"); }
+            FtpReply done = client.GetReply();
+            if (!done.Success) { throw FromReply(done); }
         }
 
         private void ZlibPut(string localPath, string remotePath, long total)

@@ -4,8 +4,10 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Net.Sockets;
 using System.Text;
 using Renci.SshNet;
+using Renci.SshNet.Common;
 using Renci.SshNet.Sftp;
 
 namespace Rebex.IO
@@ -113,7 +115,7 @@ namespace Rebex.Net
 
         public void Disconnect()
         {
-            client.Disconnect();
+            Run(() => { client.Disconnect(); return 0; });
             client.Dispose();
             client = null;
         }
@@ -136,7 +138,7 @@ namespace Rebex.Net
             info.Timeout = Timeout > 0 ? TimeSpan.FromMilliseconds(Timeout) : System.Threading.Timeout.InfiniteTimeSpan;
             client = new SftpClient(info);
             client.OperationTimeout = info.Timeout;
-            client.Connect();
+            Run(() => { client.Connect(); return 0; });
             if (ResponseRead != null) { ResponseRead(this, new SftpResponseReadEventArgs(info.ServerVersion)); }
         }
 
@@ -144,16 +146,16 @@ namespace Rebex.Net
         public void Download(string remotePath, string localDirectory, Rebex.IO.TraversalMode traversal, Rebex.IO.TransferMethod method, Rebex.IO.ActionOnExistingFiles action)
         {
             string localPath = Path.Combine(localDirectory, Path.GetFileName(remotePath));
-            if (File.Exists(localPath) && File.GetLastWriteTimeUtc(localPath) >= client.GetLastWriteTimeUtc(remotePath)) { return; }
+            if (File.Exists(localPath) && File.GetLastWriteTimeUtc(localPath) >= Run(() => client.GetLastWriteTimeUtc(remotePath))) { return; }
             GetFile(remotePath, localPath);
         }
 
         public long GetFile(string remotePath, string localPath)
         {
-            long total = client.GetAttributes(remotePath).Size;
+            long total = GetFileLength(remotePath);
             using (FileStream file = File.Create(localPath))
             {
-                client.DownloadFile(remotePath, new ProgressStream(file, total, MaxDownloadSpeed, OnProgress));
+                Run(() => { client.DownloadFile(remotePath, new ProgressStream(file, total, MaxDownloadSpeed, OnProgress)); return 0; });
             }
             return total;
         }
@@ -162,25 +164,25 @@ namespace Rebex.Net
         {
             using (FileStream file = File.OpenRead(localPath))
             {
-                client.UploadFile(new ProgressStream(file, file.Length, MaxUploadSpeed, OnProgress), remotePath, true);
+                Run(() => { client.UploadFile(new ProgressStream(file, file.Length, MaxUploadSpeed, OnProgress), remotePath, true); return 0; });
                 return file.Length;
             }
         }
 
         /// <summary>Local time.</summary>
-        public void SetFileDateTime(string path, DateTime time) { client.SetLastWriteTime(path, time); }
+        public void SetFileDateTime(string path, DateTime time) { Run(() => { client.SetLastWriteTime(path, time); return 0; }); }
 
         /// <summary>The mode's digits as chmod writes them (644).</summary>
-        public void SetFileMode(string path, short mode) { client.ChangePermissions(path, mode); }
+        public void SetFileMode(string path, short mode) { Run(() => { client.ChangePermissions(path, mode); return 0; }); }
 
         /// <summary>Local time.</summary>
-        public DateTime GetFileDateTime(string path) { return client.GetLastWriteTime(path); }
+        public DateTime GetFileDateTime(string path) { return Run(() => client.GetLastWriteTime(path)); }
 
         /// <summary>The current folder's entries, without "." and "..".</summary>
         public List<SftpItem> GetList()
         {
             List<SftpItem> items = new List<SftpItem>();
-            foreach (ISftpFile f in client.ListDirectory("."))
+            foreach (ISftpFile f in Run(() => client.ListDirectory(".")))
             {
                 if (f.Name == "." || f.Name == "..") { continue; }
                 items.Add(new SftpItem() { Name = f.Name, IsFile = f.IsRegularFile, IsDirectory = f.IsDirectory });
@@ -188,22 +190,38 @@ namespace Rebex.Net
             return items;
         }
 
-        public void DeleteFile(string path) { client.DeleteFile(path); }
+        public void DeleteFile(string path) { Run(() => { client.DeleteFile(path); return 0; }); }
 
-        public long GetFileLength(string path) { return client.GetAttributes(path).Size; }
+        public long GetFileLength(string path) { return Run(() => client.GetAttributes(path).Size); }
 
-        public void Rename(string from, string to) { client.RenameFile(from, to); }
+        public void Rename(string from, string to) { Run(() => { client.RenameFile(from, to); return 0; }); }
 
         public string GetCurrentDirectory() { return client.WorkingDirectory; }
 
-        public void ChangeDirectory(string path) { client.ChangeDirectory(path); }
+        public void ChangeDirectory(string path) { Run(() => { client.ChangeDirectory(path); return 0; }); }
 
-        public void CreateDirectory(string path) { client.CreateDirectory(path); }
+        public void CreateDirectory(string path) { Run(() => { client.CreateDirectory(path); return 0; }); }
 
         /// <summary>The folder must be empty.</summary>
-        public void RemoveDirectory(string path) { client.DeleteDirectory(path); }
+        public void RemoveDirectory(string path) { Run(() => { client.DeleteDirectory(path); return 0; }); }
 
-        public bool DirectoryExists(string path) { return client.Exists(path) && client.GetAttributes(path).IsDirectory; }
+        public bool DirectoryExists(string path) { return Run(() => client.Exists(path) && client.GetAttributes(path).IsDirectory); }
+
+        /// <summary>
+        /// SSH.NET's failures leave as a session failure of the kind that fits, with the same message and
+        /// cause; any other failure (a local file's) leaves as it is.
+        /// </summary>
+        private T Run<T>(Func<T> operation)
+        {
+            try
+            {
+                return operation();
+            }
+            catch (SocketException ex) { throw new NetworkSessionException(ex.Message, NetworkSessionExceptionStatus.ConnectFailure, ex.InnerException); }
+            catch (SshOperationTimeoutException ex) { throw new NetworkSessionException(ex.Message, NetworkSessionExceptionStatus.Timeout, ex.InnerException); }
+            catch (SshConnectionException ex) { throw new NetworkSessionException(ex.Message, NetworkSessionExceptionStatus.ConnectionClosed, ex.InnerException); }
+            catch (SshException ex) { throw new NetworkSessionException(ex.Message, NetworkSessionExceptionStatus.ProtocolError, ex.InnerException); }
+        }
 
         private void OnProgress(long transferred, long total, long perSecond)
         {

@@ -67,13 +67,24 @@ namespace App
         public bool DoesDirectoryExistOnServer(string directory) { return DirectoryExists(directory); }
 
         /// <summary>
-        /// SftpStorageProvider's translator: a FileStoreException passes unchanged, any other
-        /// failure becomes one carrying its message (code 0, as the FTP stores give an
-        /// unclassified failure).
+        /// SftpStorageProvider's translator: a FileStoreException passes unchanged; a session
+        /// failure with a status becomes code 16000 + status with its message (and its inner
+        /// exception's), as the FTP stores translate it; any other failure becomes one carrying its
+        /// message (code 0, as the FTP stores give an unclassified failure).
         /// </summary>
         protected FileStoreException TranslateException(Exception ex)
         {
             if (ex is FileStoreException) { return (FileStoreException)ex; }
+            Rebex.Net.NetworkSessionException sessionException = ex as Rebex.Net.NetworkSessionException;
+            if (sessionException != null && sessionException.Status != Rebex.Net.NetworkSessionExceptionStatus.Success)
+            {
+                string message = sessionException.Message;
+                if (sessionException.InnerException != null)
+                {
+                    message = message + EncodedStringTable.ReadString(3312) + sessionException.InnerException.Message;
+                }
+                return new FileStoreException() { ErrorCode = 16000 + (int)sessionException.Status, ErrorMessage = message };
+            }
             return new FileStoreException() { ErrorCode = 0, ErrorMessage = ex.Message };
         }
     }

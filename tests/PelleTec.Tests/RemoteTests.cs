@@ -154,6 +154,7 @@ namespace PelleTec.Tests
             string[] results = Results(r);
             Assert.Equal("17530", results[0]);
             Assert.Equal("0", results[1]);
+            Assert.Equal("16005", results[2]); // SFTP: the session's protocol error
             Assert.Equal("0", results[3]);
             Assert.Contains(r.Messages, m => m.Style == Script.MessageStyle.Error && m.Text.Contains("Permission denied"));
             Assert.Equal("18001", results[4]); // SFTP needs a user name
@@ -340,6 +341,15 @@ namespace PelleTec.Tests
                 R("SETFILETIME(REMOTE, \"sub/missing.txt\", \"2020-01-02 03:04:05\")"), R("RENAMEFILE(\"sub/missing.txt\", \"sub/x.txt\")"),
                 R("EXIST(REMOTE, FILE, \"sub/missing.txt\")"), R("GETFILESIZE(LOCAL, \"missing.txt\")"), R("GETFILETIME(LOCAL, \"missing.txt\")"), R("CWDIR()"));
             Assert.Equal(new[] { "17550", "-17550", "-17550", "17550", "17550", "0", "-18001", "-18001", "/" + folder }, Results(r));
+        }
+
+        /// <summary>Over SFTP the server's refusal is a session failure: 16000 + its status, 5 (protocol error).</summary>
+        [Fact]
+        public void RemoteFiles_MissingFileOverSftp_ReturnsTheSessionCode()
+        {
+            string folder = RemoteFolder("SFTP");
+            ScriptHarness.Result r = RunIn("SFTP", ScriptHarness.NewFolder(), folder, R("DELETEFILE(\"missing.txt\")"), R("CWDIR()"));
+            Assert.Equal(new[] { "16005", servers.SftpRoot + "/" + folder }, Results(r));
         }
 
         /// <summary>The argument rules checked before anything is sent: dates, rename forms, chmod modes.</summary>

@@ -100,11 +100,13 @@ namespace PelleTec.Tests
             string folder = RemoteFolder();
             string local = ScriptHarness.NewFolder();
             File.WriteAllText(Path.Combine(local, "crlf.txt"), "a\r\nb\r\n");
+            File.WriteAllText(Remote(folder, "lf.txt"), "a\nb\nc\n");
             ScriptHarness.Result r = RunIn(local, folder,
-                "$r = SETTYPE(ASCII)", "PRINT(\"R=\" & $r)", "PUTFILE2(\"crlf.txt\", \"ascii.txt\")",
+                "$r = SETTYPE(ASCII)", "PRINT(\"R=\" & $r)", "PUTFILE2(\"crlf.txt\", \"ascii.txt\")", "GETFILE(\"lf.txt\", FALSE)",
                 "$r = SETTYPE(BINARY)", "PRINT(\"R=\" & $r)", "PUTFILE2(\"crlf.txt\", \"binary.txt\")");
             Assert.Equal(new[] { "", "" }, Results(r));
             Assert.Equal("a\nb\n", File.ReadAllText(Remote(folder, "ascii.txt")));
+            Assert.Equal("a\r\nb\r\nc\r\n", File.ReadAllText(Path.Combine(local, "lf.txt"))); // the whole text, though longer than the server's size
             Assert.Equal("a\r\nb\r\n", File.ReadAllText(Remote(folder, "binary.txt")));
         }
 
