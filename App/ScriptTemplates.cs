@@ -1,7 +1,7 @@
 namespace App
 {
     /// <summary>
-    /// The texts of MainWindow's "New" menu: each is a working .ftps script (../shared/LANGUAGE.md)
+    /// The texts of MainWindow's "New" menu: each is a working .ftps script
     /// that only needs the server, user, password and folders filled in.
     /// </summary>
     public static class ScriptTemplates

@@ -30,7 +30,9 @@ namespace MailBee.SmtpMail
 
     public class SmtpServer
     {
-        internal readonly string Host, AccountName, Password;
+        internal readonly string Host;
+        internal readonly string AccountName;
+        internal readonly string Password;
         public int Port = 25;
         public SslStartupMode SslMode = SslStartupMode.UseStartTlsIfSupported;
         public SecurityProtocol SslProtocol = SecurityProtocol.Auto;
@@ -48,20 +50,29 @@ namespace MailBee.SmtpMail
     {
         public string AsString { get; set; }
 
-        internal InternetAddressList Parse() =>
-            string.IsNullOrWhiteSpace(AsString) ? new InternetAddressList() : InternetAddressList.Parse(AsString);
+        internal InternetAddressList Parse()
+        {
+            return string.IsNullOrWhiteSpace(AsString) ? new InternetAddressList() : InternetAddressList.Parse(AsString);
+        }
     }
 
     public class Smtp
     {
         public List<SmtpServer> SmtpServers = new List<SmtpServer>();
-        public AddressList From = new AddressList(), To = new AddressList(), Cc = new AddressList(), Bcc = new AddressList();
-        public string Subject = "", BodyPlainText = "";
+        public AddressList From = new AddressList();
+        public AddressList To = new AddressList();
+        public AddressList Cc = new AddressList();
+        public AddressList Bcc = new AddressList();
+        public string Subject = "";
+        public string BodyPlainText = "";
         private readonly List<string> attachments = new List<string>();
 
         public bool AddAttachment(string path)
         {
-            if (!File.Exists(path)) return false;
+            if (!File.Exists(path))
+            {
+                return false;
+            }
             attachments.Add(path);
             return true;
         }
@@ -69,19 +80,22 @@ namespace MailBee.SmtpMail
         // Sends through SmtpServers[0]; the attachments go with this message only.
         public bool Send()
         {
-            var message = new MimeMessage();
+            MimeMessage message = new MimeMessage();
             message.From.AddRange(From.Parse());
             message.To.AddRange(To.Parse());
             message.Cc.AddRange(Cc.Parse());
             message.Bcc.AddRange(Bcc.Parse());
             message.Subject = Subject ?? "";
-            var body = new BodyBuilder { TextBody = BodyPlainText ?? "" };
-            foreach (string path in attachments) body.Attachments.Add(path);
+            BodyBuilder body = new BodyBuilder { TextBody = BodyPlainText ?? "" };
+            foreach (string path in attachments)
+            {
+                body.Attachments.Add(path);
+            }
             attachments.Clear();
             message.Body = body.ToMessageBody();
 
             SmtpServer server = SmtpServers[0];
-            using (var client = new MailKit.Net.Smtp.SmtpClient())
+            using (MailKit.Net.Smtp.SmtpClient client = new MailKit.Net.Smtp.SmtpClient())
             {
                 client.ServerCertificateValidationCallback = (s, c, h, e) => true;
                 switch (server.SslProtocol)
@@ -93,7 +107,10 @@ namespace MailBee.SmtpMail
                 }
                 client.Connect(server.Host, server.Port, server.SslMode == SslStartupMode.UseStartTls
                     ? SecureSocketOptions.StartTls : SecureSocketOptions.StartTlsWhenAvailable);
-                if (server.AccountName != null) client.Authenticate(server.AccountName, server.Password);
+                if (server.AccountName != null)
+                {
+                    client.Authenticate(server.AccountName, server.Password);
+                }
                 client.Send(message);
                 client.Disconnect(true);
             }

@@ -1,4 +1,4 @@
-// Stand-in for the program's hidden string table (see README and ../shared/DESIGN.md, "Hidden strings").
+// Stand-in for the program's hidden string table (see README).
 // The texts behind the ids are not in this repository: every id reads as empty text, and nothing decodes them.
 namespace App
 {

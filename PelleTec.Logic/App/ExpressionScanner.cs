@@ -6,7 +6,7 @@ using System.Text;
 namespace App
 {
     /// <summary>
-    /// Kinds of token in a .ftps script (../shared/LANGUAGE.md, "Lexical rules").
+    /// Kinds of token in a .ftps script.
     /// </summary>
     internal enum ExpressionTokenKind
     {

@@ -1,63 +1,16 @@
-using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using PelleTec.Logic;
 using Xunit;
 
 namespace PelleTec.Tests
 {
-    /// <summary>JOBS.md 1-3: loading and compiling a script, expressions, IF/ELSE and WHILE.</summary>
+    /// <summary>Loading and compiling a script, expressions, IF/ELSE and WHILE.</summary>
     public class CompilerTests
     {
         private static string Lines(string newLine, params string[] lines)
         {
             return string.Join(newLine, lines) + newLine;
-        }
-
-        /// <summary>Gives the values Script's own operator members compute.</summary>
-        private class OperatorProbe : Script
-        {
-            public OperatorProbe()
-                : base((m, s) => { }, (a, e, p, i) => { }, (c, x) => { }, (p, t, b) => { })
-            {
-            }
-
-            public override void Run()
-            {
-            }
-
-            public Dictionary<string, string> Expected()
-            {
-                return new Dictionary<string, string>
-                {
-                    { "add", Add("7", "5") },
-                    { "sub", Substract("7", "5") },
-                    { "mul", Multiply("7", "5") },
-                    { "div", Divide("7", "2") },
-                    { "neg", Neg("5") },
-                    { "cat", Concatenate("a", "b") },
-                    { "eq", IsEqual("a", "a") },
-                    { "ne", IsNotEqual("a", "a") },
-                    { "lt", IsLess("2", "3") },
-                    { "le", IsLessOrEqual("3", "3") },
-                    { "gt", IsMore("2", "3") },
-                    { "ge", IsMoreOrEqual("2", "3") },
-                    { "and", And("TRUE", "FALSE") },
-                    { "or", Or("TRUE", "FALSE") },
-                    { "not", Not("FALSE") },
-                    { "dateplus", Add("2024-01-31 23:59:30", "45") },
-                    { "dateminus", Substract("2024-01-31 23:59:30", "30") },
-                    { "datediff", Substract("2024-01-02 00:00:00", "2024-01-01 00:00:00") },
-                    { "prec1", Add("1", Multiply("2", "3")) },
-                    { "prec2", Multiply(Add("1", "2"), "3") },
-                    { "prec3", Multiply(Neg("2"), "3") },
-                    { "prec4", Concatenate("1", Add("2", "3")) },
-                    { "prec5", And(IsEqual(Add("1", "1"), "2"), Not(IsMore("1", "2"))) },
-                    { "prec6", Or(And("FALSE", "FALSE"), "TRUE") },
-                    { "var", Multiply("4", "4") },
-                    { "unset", "[]" },
-                    { "true", "TRUE" },
-                };
-            }
         }
 
         [Fact]
@@ -121,10 +74,11 @@ namespace PelleTec.Tests
         }
 
         [Fact]
-        public void ExpressionsGiveTheValuesOfScriptsOperatorMembers()
+        public void ExpressionsGiveTheirValues()
         {
             string script = Lines("\r\n",
                 "$compilertests_v = 4",
+                "$compilertests_minus5 = 0 - 5",
                 "PRINT(\"add=\" & (7 + 5))",
                 "PRINT(\"sub=\" & (7 - 5))",
                 "PRINT(\"mul=\" & (7 * 5))",
@@ -151,16 +105,20 @@ namespace PelleTec.Tests
                 "PRINT(\"prec6=\" & (FALSE AND FALSE OR TRUE))",
                 "PRINT(\"var=\" & ($compilertests_v * $COMPILERTESTS_V))",
                 "PRINT(\"unset=\" & (\"[\" & $compilertests_never_set & \"]\"))",
-                "PRINT(\"true=\" & true)");
+                "PRINT(\"true=\" & true)",
+                "PRINT(\"negneg=\" & -$compilertests_minus5)",
+                "PRINT(\"negnegsum=\" & (- -5 + 1))");
 
             ScriptHarness.Result result = ScriptHarness.Run(script);
 
             Assert.Empty(result.CompileErrors);
-            List<string> texts = result.Texts();
-            foreach (KeyValuePair<string, string> expected in new OperatorProbe().Expected())
+            Assert.Equal(new[]
             {
-                Assert.Contains(expected.Key + "=" + expected.Value, texts);
-            }
+                "add=12", "sub=2", "mul=35", "div=3", "neg=-5", "cat=ab", "eq=true", "ne=false", "lt=true", "le=true",
+                "gt=false", "ge=false", "and=false", "or=true", "not=true", "dateplus=2024-02-01 00:00:15",
+                "dateminus=2024-01-31 23:59:00", "datediff=86400", "prec1=7", "prec2=9", "prec3=-6", "prec4=15",
+                "prec5=true", "prec6=true", "var=16", "unset=[]", "true=TRUE", "negneg=5", "negnegsum=6",
+            }, result.Texts().Where(t => t != ""));
         }
 
         [Fact]

@@ -6,7 +6,7 @@ using Xunit;
 namespace PelleTec.Tests
 {
     /// <summary>
-    /// JOBS.md 16: SETEMAILSERVER (each security choice), SETEMAILSERVERPORT and SENDEMAIL, through a
+    /// E-mail: SETEMAILSERVER (each security choice), SETEMAILSERVERPORT and SENDEMAIL, through a
     /// .ftps script, against the aiosmtpd server. "R=" + each command's result is printed ("0" is success).
     /// </summary>
     public class EmailTests : IClassFixture<SmtpServer>

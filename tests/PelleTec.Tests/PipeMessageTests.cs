@@ -3,7 +3,7 @@ using Xunit;
 
 namespace PelleTec.Tests
 {
-    // JOBS.md 18: the worker writes each report as PipeMessage XML (StartupApp), the window reads it back (MainWindow).
+    // The worker writes each report as PipeMessage XML (StartupApp), the window reads it back (MainWindow).
     public class PipeMessageTests
     {
         private static PipeMessage RoundTrip(PipeMessage sent)

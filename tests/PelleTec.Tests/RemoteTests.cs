@@ -8,11 +8,11 @@ using Xunit;
 namespace PelleTec.Tests
 {
     /// <summary>
-    /// JOBS.md 9 (OPENHOST, CLOSEHOST, ISCONNECTED, SETPORT, SETPROTOCOL, DEBUG), 11 (CHDIR, CWDIR,
-    /// MKDIR, RMDIR), 12 (GETFILE, PUTFILE, GETFILE2, PUTFILE2) and 14 (DELETEFILE, RENAMEFILE,
-    /// CHMOD, GETFILESIZE, GETFILETIME, SETFILETIME, EXIST, GETLIST) through .ftps scripts against
-    /// the FTP, FTPS and SFTP test servers. Scripts print "R=" + a command's result.
-    /// Left out: anonymous FTP login (its user name and password are hidden text in the stores).
+    /// Connecting (OPENHOST, CLOSEHOST, ISCONNECTED, SETPORT, SETPROTOCOL, DEBUG), remote folders
+    /// (CHDIR, CWDIR, MKDIR, RMDIR), transfers (GETFILE, PUTFILE, GETFILE2, PUTFILE2) and remote
+    /// files (DELETEFILE, RENAMEFILE, CHMOD, GETFILESIZE, GETFILETIME, SETFILETIME, EXIST, GETLIST)
+    /// through .ftps scripts against the FTP, FTPS and SFTP test servers. Scripts print "R=" + a
+    /// command's result. Left out: anonymous FTP login, which rests on hidden text in the stores.
     /// </summary>
     public class RemoteTests : IClassFixture<Servers>
     {

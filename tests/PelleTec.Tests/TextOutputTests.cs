@@ -9,8 +9,8 @@ using Xunit;
 namespace PelleTec.Tests
 {
     /// <summary>
-    /// JOBS.md 4 (output detail), 5 (log file), 6 (text commands), 7 (time, environment, process)
-    /// and 17 (INPUT*, GETTRANSFERREDFILESCOUNT), each through a .ftps script.
+    /// Output detail, the log file, the text commands, time, environment and process, and INPUT*
+    /// and GETTRANSFERREDFILESCOUNT, each through a .ftps script.
     /// </summary>
     public class TextOutputTests
     {
@@ -74,7 +74,7 @@ namespace PelleTec.Tests
             }
         }
 
-        // JOBS.md 4: output detail.
+        // Output detail.
 
         [Fact]
         public void PrintShowsItsTextEvenWhenSilent()
@@ -140,7 +140,7 @@ namespace PelleTec.Tests
             Assert.True(Shown(result, "tot-od", Script.MessageStyle.Print_Message));
         }
 
-        // JOBS.md 5: log file.
+        // Log file.
 
         [Fact]
         public void LogToWritesMessagesToANewOrAppendedFileUntilStopLog()
@@ -196,7 +196,7 @@ namespace PelleTec.Tests
             }
         }
 
-        // JOBS.md 6: text commands.
+        // Text commands.
 
         [Fact]
         public void TextCommandsGiveTheirResults()
@@ -258,7 +258,7 @@ namespace PelleTec.Tests
             Assert.Contains("elements=2", result.Texts());
         }
 
-        // JOBS.md 7: time, environment, process.
+        // Time, environment, process.
 
         [Theory]
         [InlineData("FORMAT0", @"^\d{8}-\d{6}$")]
@@ -330,7 +330,7 @@ namespace PelleTec.Tests
             Assert.DoesNotContain("after", output);
         }
 
-        // JOBS.md 17: what INPUTSTR, INPUTCHOICE, INPUTYESNO and GETTRANSFERREDFILESCOUNT return.
+        // What INPUTSTR, INPUTCHOICE, INPUTYESNO and GETTRANSFERREDFILESCOUNT return.
 
         [Fact]
         public void InputCommandsAndTransferredFilesCountGiveTheirFixedValues()

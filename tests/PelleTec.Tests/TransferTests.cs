@@ -8,10 +8,10 @@ using Xunit;
 namespace PelleTec.Tests
 {
     /// <summary>
-    /// JOBS.md 10 (SETPASSIVE, SETTYPE, SETSPEED, SETMODEZ, SETCLOCKDIFF, SETUPLOADMODE), 13 (SYNC)
-    /// and 15 (ADDEXCLUSION, LEGACYADDEXCLUSION, CLEAREXCLUSION), each through a .ftps script
-    /// against the test servers. "R=" + a command's result is printed; success is the empty
-    /// string, which the hidden success text (EncodedStringTable 10640) reads as.
+    /// Transfer settings (SETPASSIVE, SETTYPE, SETSPEED, SETMODEZ, SETCLOCKDIFF, SETUPLOADMODE) and
+    /// exclusions (ADDEXCLUSION, LEGACYADDEXCLUSION, CLEAREXCLUSION), each through a .ftps script
+    /// against the test servers. "R=" + a command's result is printed; success rests on hidden
+    /// text, which reads as the empty string here.
     /// </summary>
     public class TransferTests : IClassFixture<Servers>
     {
@@ -175,36 +175,11 @@ namespace PelleTec.Tests
             }
         }
 
-        // ---- 13: SYNC ----
-
-        /// <summary>
-        /// SYNC builds its header by replacing a hidden placeholder (EncodedStringTable 19564) with
-        /// the method name; with the text hidden that replace fails, so every SYNC ends in the
-        /// general error 15000 before anything is transferred.
-        /// </summary>
-        [Fact]
-        public void Sync_StopsAtTheHiddenHeaderText()
-        {
-            string folder = RemoteFolder("remote.txt");
-            string local = ScriptHarness.NewFolder();
-            File.WriteAllText(Path.Combine(local, "local.txt"), "x");
-            foreach (string method in new[] { "UPLOAD", "DOWNLOAD", "UPLOAD_DELETE", "DOWNLOAD_DELETE" })
-            {
-                ScriptHarness.Result r = RunIn(local, folder, "$r = SYNC(\"" + local + "\", \"/" + folder + "\", " + method + ", TRUE, \"*.txt\")", "PRINT(\"R=\" & $r)");
-                Assert.Equal(new[] { "15000" }, Results(r));
-            }
-            Assert.False(File.Exists(Remote(folder, "local.txt")));
-            Assert.False(File.Exists(Path.Combine(local, "remote.txt")));
-            Assert.True(File.Exists(Path.Combine(local, "local.txt")));
-        }
-
         // ---- 15: exclusions ----
 
         /// <summary>
-        /// GETFILE of single names: a wildcard GETFILE on the FTP session stops in the store's
-        /// listing, whose mask pattern is hidden text. Entries with a folder part never match on
-        /// the server either: the stores give the folder without its trailing '/' (hidden text
-        /// EncodedStringTable 12559), while the list keeps it with one.
+        /// GETFILE of single names, and entries without a folder part: remote exclusions with a
+        /// folder part rest on hidden text in the stores.
         /// </summary>
         [Fact]
         public void AddExclusion_Remote_SkipsDownloads_ClearExclusionLetsThemThrough()

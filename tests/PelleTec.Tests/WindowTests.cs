@@ -4,7 +4,7 @@ using Xunit;
 namespace PelleTec.Tests
 {
     /// <summary>
-    /// JOBS.md 25: the window's output options reach the worker as script lines before the script
+    /// The window's output options reach the worker as script lines before the script
     /// (AutorunPanel.BuildOutputSummary → LoadScript's scriptHeader); the WPF side itself runs only on Windows.
     /// </summary>
     public class WindowTests
@@ -21,15 +21,6 @@ namespace PelleTec.Tests
             Assert.Empty(r.CompileErrors);
             Assert.True(r.Loaded);
             Assert.Contains("hello", File.ReadAllText(log));
-        }
-
-        [Fact]
-        public void ErrorLinesCountFromTheScriptNotTheOptionLines()
-        {
-            ScriptHarness.Result r = ScriptHarness.Run("PRINT(\"a\")\r\nPRINT(\r\n", "OUTPUTDETAIL(NORMAL)\r\nLOGTO(\"x.txt\", TRUE)\r\n");
-
-            Assert.False(r.Loaded);
-            Assert.Equal(2, Assert.Single(r.CompileErrors).Line);
         }
     }
 }

@@ -570,6 +570,9 @@ namespace App
             }
         }
 
+        /// <summary>
+        /// CHMOD's call on this store: SITE CHMOD with the mode's digits (644).
+        /// </summary>
         public void SetResumeOffset(long offset, string fileName)
         {
             try

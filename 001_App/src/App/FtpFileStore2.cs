@@ -652,6 +652,9 @@ namespace App
             }
         }
 
+        /// <summary>
+        /// CHMOD's call on this store: SITE CHMOD with the mode's digits (644).
+        /// </summary>
         public void VerifyTransfer(long expectedSize, string fileName)
         {
             try

@@ -1,4 +1,4 @@
-// Not built: this wildcard match rests on hidden strings; its callers use Script.ExclusionList.WildcardMatch, which does the same job with visible text (DESIGN.md, "Twins: one member, one build").
+// Not built: this wildcard match rests on hidden strings; its callers use Script.ExclusionList.WildcardMatch, which does the same job with visible text.
 using System;
 using System.Collections.Generic;
 using System.IO;

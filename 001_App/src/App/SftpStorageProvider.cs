@@ -722,15 +722,15 @@ namespace App
         }
 
 		/// <summary>
-		/// Verifies the connection before a transfer is resumed.
+		/// CHMOD's call on this store: sets the file's permissions.
 		/// </summary>
-		/// <param name="offset">Offset of the last position in the received file</param>
-		/// <param name="fileName">Name of the file being downloaded</param>
+		/// <param name="offset">The mode, its digits as chmod writes them (644)</param>
+		/// <param name="fileName">Name of the file or folder</param>
 		public void ValidateResumePosition(long offset, string fileName)
 		{
 			try
 			{
-                // Only the connection is checked here; the offset and file name are not examined.
+                // The connection is checked first.
                 if (!sftp.IsConnected)
 				{
                     throw new FileStoreException() { ErrorCode = 18001, ErrorMessage = EncodedStringTable.ReadString(45492) };

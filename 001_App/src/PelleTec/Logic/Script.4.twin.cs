@@ -1,4 +1,4 @@
-// Not built: the other version of these members is the one built (DESIGN.md, "Twins: one member, one build").
+// Not built: the other version of these members is the one built.
 using App;
 using System.Linq;
 using System;

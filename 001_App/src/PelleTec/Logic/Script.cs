@@ -532,11 +532,17 @@ namespace PelleTec.Logic
         }
 
         /// <summary>
-        /// Applies minus to the argument.
+        /// Applies minus to the argument. The minus of a negative number is that number without
+        /// its sign.
         /// </summary>
 
         protected string Neg(String a)
         {
+            Int32 value;
+            if (Int32.TryParse(a, out value) && value < 0)
+            {
+                return a.Trim().Substring(1);
+            }
             return "-" + a;
         }
 

@@ -1,4 +1,4 @@
-// Not built: the other version of these members is the one built (DESIGN.md, "Twins: one member, one build").
+// Not built: the other version of these members is the one built.
 using System;
 using System.Collections.Generic;
 using System.Threading;

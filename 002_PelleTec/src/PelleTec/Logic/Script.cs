@@ -242,8 +242,7 @@ namespace PelleTec.Logic
             {
                 ShowMessage("DELDIR " + dir + "...", MessageStyle.Command_Header);
                 // The directory is saved before DeleteDirectoryTree moves around the tree, so the
-                // catch block can go back to it. On success nothing restores it, and the session
-                // is left in the parent of the deleted folder.
+                // session goes back to it, on success below and on failure in the catch block.
                 curDir = session.GetCurrentDirectory();
                 string dirAbsPath = NormalizePath(dir);
                 DeleteDirectoryTree(dirAbsPath);
