@@ -6,6 +6,9 @@ using System.Collections.Generic;
 using System.IO;
 using PelleTec.Logic;
 
+// Test classes run one after another: under Mono, fixtures and tests that start and read processes from several threads at once hang or crash the test host.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
 namespace PelleTec.Tests
 {
     public static class ScriptHarness
