@@ -1,6 +1,6 @@
 // ScriptHarness.Run(script[, header]) writes the script to ScriptHarness.NewFolder() as test.ftps and calls RunFile; RunFile(path[, header, folder]) loads it with ScriptLoader.LoadScript, calls Run() (folder, default the script's, is the current directory meanwhile) and returns a Result.
 // Result: Loaded (a script object came back), Messages (Text, Style), CompileErrors (Message, Line, Column, Extract), FileActions, Progress, Finished, Folder; Texts() lists the message texts.
-// Runs are serialized in this process (Script's VariableStore is static: variables keep their values across runs); EXIT and STOP end the process, so scripts using them go through RunScript.exe in a child process.
+// Script's VariableStore is static: variables keep their values across runs, and runs must not overlap (the test classes run one after another). EXIT and STOP end the process, so scripts using them go through RunScript.exe in a child process.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -64,8 +64,6 @@ namespace PelleTec.Tests
             }
         }
 
-        private static readonly object runLock = new object();
-
         /// <summary>A new empty folder under the temp folder.</summary>
         public static string NewFolder()
         {
@@ -87,32 +85,29 @@ namespace PelleTec.Tests
         {
             Result result = new Result();
             result.Folder = folder ?? Path.GetDirectoryName(Path.GetFullPath(path));
-            lock (runLock)
+            string previous = Directory.GetCurrentDirectory();
+            if (Directory.Exists(result.Folder))
             {
-                string previous = Directory.GetCurrentDirectory();
-                if (Directory.Exists(result.Folder))
+                Directory.SetCurrentDirectory(result.Folder);
+            }
+            try
+            {
+                Script script = new App.ScriptLoader().LoadScript(path,
+                    (text, style) => result.Messages.Add(new Message { Text = text, Style = style }),
+                    (message, line, column, extract) => result.CompileErrors.Add(new CompileError { Message = message, Line = line, Column = column, Extract = extract }),
+                    (action, explanation, actionPath, indentation) => result.FileActions.Add(new FileAction { Action = action, Explanation = explanation, Path = actionPath, Indentation = indentation }),
+                    (exitCode, exitOnFinish) => result.Finished.Add(new Finish { ExitCode = exitCode, ExitOnFinish = exitOnFinish }),
+                    (position, total, bytesPerSecond) => result.Progress.Add(new Progress { Position = position, Total = total, BytesPerSecond = bytesPerSecond }),
+                    header);
+                result.Loaded = script != null;
+                if (script != null)
                 {
-                    Directory.SetCurrentDirectory(result.Folder);
+                    script.Run();
                 }
-                try
-                {
-                    Script script = new App.ScriptLoader().LoadScript(path,
-                        (text, style) => result.Messages.Add(new Message { Text = text, Style = style }),
-                        (message, line, column, extract) => result.CompileErrors.Add(new CompileError { Message = message, Line = line, Column = column, Extract = extract }),
-                        (action, explanation, actionPath, indentation) => result.FileActions.Add(new FileAction { Action = action, Explanation = explanation, Path = actionPath, Indentation = indentation }),
-                        (exitCode, exitOnFinish) => result.Finished.Add(new Finish { ExitCode = exitCode, ExitOnFinish = exitOnFinish }),
-                        (position, total, bytesPerSecond) => result.Progress.Add(new Progress { Position = position, Total = total, BytesPerSecond = bytesPerSecond }),
-                        header);
-                    result.Loaded = script != null;
-                    if (script != null)
-                    {
-                        script.Run();
-                    }
-                }
-                finally
-                {
-                    Directory.SetCurrentDirectory(previous);
-                }
+            }
+            finally
+            {
+                Directory.SetCurrentDirectory(previous);
             }
             return result;
         }

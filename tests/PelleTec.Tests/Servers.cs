@@ -86,10 +86,7 @@ servers[0].serve_forever()
 
         private void StartSftp()
         {
-            lock (typeof(Servers)) // fixtures of test classes start in parallel; useradd and chpasswd lock /etc/passwd
-            {
-                Run("/bin/sh", "-c \"id -u " + User + " >/dev/null 2>&1 || useradd -M -d /nonexistent -s /bin/sh " + User + "; echo " + User + ":" + Password + " | chpasswd\"");
-            }
+            Run("/bin/sh", "-c \"id -u " + User + " >/dev/null 2>&1 || useradd -M -d /nonexistent -s /bin/sh " + User + "; echo " + User + ":" + Password + " | chpasswd\"");
             Run("chown", User + " " + SftpRoot);
             Run("ssh-keygen", "-q -t ed25519 -N \"\" -f " + Path.Combine(dir, "host_key"));
             Run("ssh-keygen", "-q -t ed25519 -N \"\" -f " + KeyFile);
