@@ -290,6 +290,9 @@ namespace PelleTec.Tests
         public void GetEnvGetParamExecAndSleep()
         {
             Environment.SetEnvironmentVariable("TOT_ENV_C", "value c");
+            // More error output than a pipe holds, written before the normal output ends.
+            string noisy = Path.Combine(ScriptHarness.NewFolder(), "noisy.sh");
+            File.WriteAllText(noisy, "head -c 100000 /dev/zero | base64 >&2\necho tot-exec-after\n");
             ScriptHarness.Result result = null;
             Stopwatch watch = new Stopwatch();
             WithCmdOnPath(() =>
@@ -301,6 +304,7 @@ namespace PelleTec.Tests
                     "PRINT(\"pastend=[\" & GETPARAM(\"999\") & \"]\")",
                     "PRINT(\"exec=\" & EXEC(\"echo tot-exec-out; exit 3\"))",
                     "PRINT(\"exec0=\" & EXEC(\"true\"))",
+                    "PRINT(\"execerr=\" & EXEC(\"timeout 10 sh " + noisy + "\"))",
                     "SLEEP(\"1\")");
                 watch.Stop();
             });
@@ -311,6 +315,8 @@ namespace PelleTec.Tests
             Assert.Contains("tot-exec-out\n", result.Texts());
             Assert.Contains("exec=3", result.Texts());
             Assert.Contains("exec0=0", result.Texts());
+            Assert.Contains("tot-exec-after\n", result.Texts());
+            Assert.Contains("execerr=0", result.Texts());
             Assert.True(watch.ElapsedMilliseconds >= 1000);
         }
 

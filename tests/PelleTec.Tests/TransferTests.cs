@@ -222,13 +222,20 @@ namespace PelleTec.Tests
         }
 
         [Fact]
-        public void AddExclusion_Remote_KeepsFilesOnRmDir()
+        public void AddExclusion_Remote_KeepsFilesOnRmDirAndDeleteFile()
         {
             string folder = RemoteFolder("tree/del.txt", "tree/keep.txt", "tree/sub/del2.txt");
             RunFtp(folder, "ADDEXCLUSION(REMOTE, \"keep.txt\")", "RMDIR(\"tree\")");
             Assert.True(File.Exists(Remote(folder, "tree/keep.txt")));
             Assert.False(File.Exists(Remote(folder, "tree/del.txt")));
             Assert.False(Directory.Exists(Remote(folder, "tree/sub")));
+
+            // A wildcard DELETEFILE with no folder part checks the folder it deletes in ("/").
+            File.WriteAllText(Remote("", "keep.txt"), "k");
+            File.WriteAllText(Remote("", "del.txt"), "d");
+            RunFtp("", "ADDEXCLUSION(REMOTE, \"/keep.txt\")", "DELETEFILE(\"*.txt\")");
+            Assert.True(File.Exists(Remote("", "keep.txt")));
+            Assert.False(File.Exists(Remote("", "del.txt")));
         }
 
         [Fact]

@@ -18,14 +18,14 @@ namespace App
             get
             {
                 int hours;
-                if (!Int32.TryParse(HourBox.Text, out hours))
+                if (!Int32.TryParse(HourBox.Text, out hours) || hours > 23)
                     return null;
                 int minutes;
-                if (!Int32.TryParse(MinutesBox.Text, out minutes))
+                if (!Int32.TryParse(MinutesBox.Text, out minutes) || minutes > 59)
                     return null;
-                // DateTime throws for hours outside 0–23 or minutes outside 0–59, so this relies
-                // on the LostFocus handlers having reset such values. The date part comes from
-                // DateTime.MinValue; only the time counts.
+                // An hour past 23 or minutes past 59 typed before the box loses focus gives no
+                // time, as an empty box does. The date part comes from DateTime.MinValue; only
+                // the time counts.
                 return new DateTime(DateTime.MinValue.Year, DateTime.MinValue.Month, DateTime.MinValue.Day, hours, minutes, 0);
             }
             set

@@ -214,7 +214,7 @@ namespace App
             finally
             {
                 // Sent after both success and failure to mark the end of the operation.
-                report_file_transfer_progress_callback(-1, -1, -1);
+                if (report_file_transfer_progress_callback != null) { report_file_transfer_progress_callback(-1, -1, -1); }
             }
         }
 
@@ -265,7 +265,7 @@ namespace App
             }
             finally
             {
-                report_file_transfer_progress_callback(-1, -1, -1);
+                if (report_file_transfer_progress_callback != null) { report_file_transfer_progress_callback(-1, -1, -1); }
             }
         }
 
@@ -323,7 +323,7 @@ namespace App
             finally
             {
                 // A listing ends with the same (-1, -1, -1) marker as a transfer.
-                report_file_transfer_progress_callback(-1, -1, -1);
+                if (report_file_transfer_progress_callback != null) { report_file_transfer_progress_callback(-1, -1, -1); }
             }
         }
 
@@ -699,7 +699,7 @@ namespace App
             if ((DateTime.Now - lastProgressUpdate > progressInterval || e.BytesTransferred == 0 || e.BytesTransferred == e.BytesTotal))
             {
                 lastProgressUpdate = DateTime.Now;
-                report_file_transfer_progress_callback(e.BytesTransferred, e.BytesTotal, e.BytesPerSecond);
+                if (report_file_transfer_progress_callback != null) { report_file_transfer_progress_callback(e.BytesTransferred, e.BytesTotal, e.BytesPerSecond); }
             }
         }
 

@@ -774,7 +774,10 @@ namespace App
                 if (DateTime.Now - this.lastProgressTime > this.progressInterval || (e.BytesTransferred == 0L || e.BytesTransferred == e.BytesTotal))
                 {
                     this.lastProgressTime = DateTime.Now;
-                    this.report_file_transfer_progress_callback(e.BytesTransferred, e.BytesTotal, e.BytesPerSecond);
+                    if (this.report_file_transfer_progress_callback != null)
+                    {
+                        this.report_file_transfer_progress_callback(e.BytesTransferred, e.BytesTotal, e.BytesPerSecond);
+                    }
                 }
             }
         }

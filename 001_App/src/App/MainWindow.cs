@@ -400,6 +400,7 @@ namespace App {
 			}
 			catch (Exception ex)
 			{
+				pipeServer.Dispose();
 				this.outputLog.ClearOutput();
 				var _with2 = new PipeMessage();
 				_with2.message = "Unable to start subprocess:\n" + ex.Message;

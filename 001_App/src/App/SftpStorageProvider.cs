@@ -255,7 +255,10 @@ namespace App
 			{
 				// Runs on success and on failure, marking the end of the transfer with -1 in every
 				// field.
-				report_file_transfer_progress_callback(-1L, -1L, -1L);
+				if (report_file_transfer_progress_callback != null)
+				{
+					report_file_transfer_progress_callback(-1L, -1L, -1L);
+				}
 			}
 		}
 #endregion overrides
@@ -331,7 +334,10 @@ namespace App
 			}
 			finally
 			{
-				report_file_transfer_progress_callback(-1L, -1L, -1L);
+				if (report_file_transfer_progress_callback != null)
+				{
+					report_file_transfer_progress_callback(-1L, -1L, -1L);
+				}
 			}
 		}
 
@@ -405,7 +411,10 @@ namespace App
 			}
 			finally
 			{
-				report_file_transfer_progress_callback(-1L, -1L, -1L);
+				if (report_file_transfer_progress_callback != null)
+				{
+					report_file_transfer_progress_callback(-1L, -1L, -1L);
+				}
 			}
 		}
 
@@ -782,7 +791,10 @@ namespace App
 				// The clock restarts only when an update is forwarded, so suppressed events do not
 				// push the next one further out.
 				lastProgressTime = DateTime.Now;
-                report_file_transfer_progress_callback(e.BytesTransferred, e.BytesTotal, e.BytesPerSecond);
+				if (report_file_transfer_progress_callback != null)
+				{
+					report_file_transfer_progress_callback(e.BytesTransferred, e.BytesTotal, e.BytesPerSecond);
+				}
 			}
 		}
 

@@ -47,21 +47,22 @@ namespace App
             //the state object is required in EndRead, so we need to wrap the users
             //state + k in our own carrier object
             AsyncReadResult k = new AsyncReadResult(callback, state, buffer);
-            k.innerResult = base.BeginRead(buffer, offset, count, new AsyncCallback(OnReadCompleted), k);
+            k.offset = offset;
+            k.innerResult = baseStream.BeginRead(buffer, offset, count, new AsyncCallback(OnReadCompleted), k);
             return k;
         }
 
         public override int EndRead(IAsyncResult asyncResult)
         {
-            AsyncReadResult k = (AsyncReadResult)asyncResult.AsyncState;
-            int i = base.EndRead(k.innerResult);
+            AsyncReadResult k = (AsyncReadResult)asyncResult;
+            int i = baseStream.EndRead(k.innerResult);
             if (mode == CipherMode.Reverse)
             {
-                cipher.cbff404968ef9f52fdda2c568d7f722ee(k.buffer, i);
+                cipher.cbff404968ef9f52fdda2c568d7f722ee(k.buffer, i, k.offset);
             }
             else
             {
-                cipher.cc48c1d4f45c5f002154419f32efcead3(k.buffer, i);
+                cipher.cc48c1d4f45c5f002154419f32efcead3(k.buffer, i, k.offset);
             }
 
             return i;
@@ -71,9 +72,13 @@ namespace App
         {
             //unwrap the users state and invoke their callback
             AsyncReadResult k = (AsyncReadResult)innerResult.AsyncState;
-            // innerResult.AsyncState is the wrapper given to base.BeginRead, and the user's
-            // callback receives that wrapper rather than the inner result.
-            k.callback(k);
+            // innerResult.AsyncState is the wrapper given to baseStream.BeginRead, and the user's
+            // callback receives that wrapper rather than the inner result. A null callback is
+            // allowed; the caller then waits on the result and calls EndRead.
+            if (k.callback != null)
+            {
+                k.callback(k);
+            }
         }
 
         /// <summary>
@@ -85,6 +90,7 @@ namespace App
             internal AsyncCallback callback;
             internal object state;
             internal byte[] buffer;
+            internal int offset;
             internal IAsyncResult innerResult;
 
             internal AsyncReadResult(AsyncCallback callback, object state, byte[] buffer)
@@ -105,11 +111,11 @@ namespace App
             System.Int32 resultado = baseStream.Read(buffer, offset, count);
             if (mode == CipherMode.Reverse)
             {
-                cipher.cbff404968ef9f52fdda2c568d7f722ee(buffer, resultado);
+                cipher.cbff404968ef9f52fdda2c568d7f722ee(buffer, resultado, offset);
             }
             else
             {
-                cipher.cc48c1d4f45c5f002154419f32efcead3(buffer, resultado);
+                cipher.cc48c1d4f45c5f002154419f32efcead3(buffer, resultado, offset);
             }
             return resultado;
         }
@@ -120,11 +126,11 @@ namespace App
             // data read back through the same mode gets the other method of the pair.
             if (mode == CipherMode.Reverse)
             {
-                cipher.cc48c1d4f45c5f002154419f32efcead3(buffer, count);
+                cipher.cc48c1d4f45c5f002154419f32efcead3(buffer, count, offset);
             }
             else
             {
-                cipher.cbff404968ef9f52fdda2c568d7f722ee(buffer, count);
+                cipher.cbff404968ef9f52fdda2c568d7f722ee(buffer, count, offset);
             }
             // The caller's array has already been transformed in place, so after Write it no
             // longer holds the bytes that were passed in.
@@ -135,13 +141,18 @@ namespace App
         {
             if (mode == CipherMode.Reverse)
             {
-                cipher.cc48c1d4f45c5f002154419f32efcead3(buffer, count);
+                cipher.cc48c1d4f45c5f002154419f32efcead3(buffer, count, offset);
             }
             else
             {
-                cipher.cbff404968ef9f52fdda2c568d7f722ee(buffer, count);
+                cipher.cbff404968ef9f52fdda2c568d7f722ee(buffer, count, offset);
             }
-            return base.BeginWrite(buffer, offset, count, callback, state);
+            return baseStream.BeginWrite(buffer, offset, count, callback, state);
+        }
+
+        public override void EndWrite(IAsyncResult asyncResult)
+        {
+            baseStream.EndWrite(asyncResult);
         }
 
         public override long Seek(long offset, SeekOrigin origin)

@@ -49,7 +49,8 @@ namespace App
             if (!w.isCloseRequested)
                 w.Show();
 
-            if (args.Length>=2)
+            string[] switches = { EncodedStringTable.ReadString(227), EncodedStringTable.ReadString(238), EncodedStringTable.ReadString(249) };
+            if (args.Length>=2 && !System.Array.Exists(switches, s => s.Equals(args[1], System.StringComparison.InvariantCultureIgnoreCase)))
             {
                 w.scriptPathComboBox.Text = args[1];
                 w.StartScript();
@@ -84,11 +85,14 @@ namespace App
             }
             catch (System.Exception e)
             {
-                ShowMessage(e.Message, PelleTec.Logic.Script.MessageStyle.Normal);
+                if (pipe_writer != null)
+                    ShowMessage(e.Message, PelleTec.Logic.Script.MessageStyle.Normal);
             }
 
             if (pipe_writer != null)
                 pipe_writer.Close();
+            // The worker opens no window, so it ends here as it does after a run.
+            System.Environment.Exit(1);
         }
 
         public void ShowMessage(string message, PelleTec.Logic.Script.MessageStyle message_style = PelleTec.Logic.Script.MessageStyle.Normal)

@@ -32,7 +32,7 @@ namespace PelleTec
                                 param2 = "FORMAT0 (YYYYmmDD-HHMMSS)";
                                 break;
                             case GetTimeFormat.FORMAT1:
-                                param2 = "FORMAT1 (DDmmYYYY-HHMMSS)";
+                                param2 = "FORMAT1 (DDmmYYYY-HHMM)";
                                 break;
                             case GetTimeFormat.FORMAT2:
                                 param2 = "FORMAT2 (YYYY-mm-DD-HH-MM)";

@@ -244,7 +244,7 @@ namespace PelleTec.Logic
                     foreach (string file_name in file_match_list) {
 
                         // make sure the file is not in the exclusion list
-                        if (exclusionList.DoesFileMatchDownloadExclusionList(dir, file_name)) {
+                        if (exclusionList.DoesFileMatchDownloadExclusionList(curr_remote_dir, file_name)) {
                             ShowMessageFileOrFolderAction("Skipping", "File is in the exclusion list", curr_remote_dir + file_name, true, 0);
                             continue;
                         }

@@ -344,7 +344,8 @@ namespace PelleTec.Logic
             // directory. The directory is restored right after the upload, but only if the upload
             // returns normally.
             System.IO.Directory.SetCurrentDirectory(folder_name);
-            this.session.UploadFile(file_name, null, null);
+            try { this.session.UploadFile(file_name, null, null); }
+            catch { File.Delete(full_path_name); throw; }
             System.IO.Directory.SetCurrentDirectory(current_directory);
 
             DateTime timestamp_remote = this.session.GetFileModifiedTime(file_name);

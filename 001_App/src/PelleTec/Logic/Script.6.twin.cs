@@ -61,17 +61,20 @@ namespace PelleTec.Logic
                 string stdout, stderror;
 
                 // ReadToEnd blocks until each stream closes, so the first pass collects all
-                // output. Later passes, while waiting for the exit, read empty strings.
+                // output. Later passes, while waiting for the exit, read empty strings. Stderr is
+                // read meanwhile, so a command that fills it first does not wait for it.
                 do
                 {
+                    System.Threading.Tasks.Task<string> stderr_read = cmd_stderr.ReadToEndAsync();
                     stdout = cmd_stdout.ReadToEnd();
                     ShowMessage(stdout, MessageStyle.Normal, null);
-                    stderror = cmd_stderr.ReadToEnd();
+                    stderror = stderr_read.Result;
                     ShowMessage(stderror, MessageStyle.Normal, null);
                 }
                 while (!ss.WaitForExit(200));
 
                 int ExitCode = ss.ExitCode;
+                ss.Dispose();
                 // The exit code is returned as text to the script.
                 return ExitCode.ToString();
             }

@@ -73,6 +73,9 @@ namespace App.Ftp
 				return 0;
 			}
 			set {
+				if (canModify == false) {
+					throw new System.InvalidOperationException(StringTable.Get(40352));
+				}
 				bool a = EnsureLoaded();
 				// Writes are dropped without error when HasMargin is clear, so a later read still
 				// returns 0.

@@ -176,9 +176,11 @@ namespace App.Ftp {
                 }
                 throw ToServiceException(ex);
             } finally {
-                // The progress callback is called in finally, after success or failure. Unlike the
-                // catch block, there is no null check here.
-                c5b490658736f3a612feaa30aa0a98440(IntTable.c900cc8a99c7770ef0ed0900dea2866f2(18723), IntTable.c900cc8a99c7770ef0ed0900dea2866f2(18727), IntTable.c900cc8a99c7770ef0ed0900dea2866f2(18731));
+                // The progress callback is called in finally, after success or failure, when one is
+                // assigned, as in the catch block.
+                if (c5b490658736f3a612feaa30aa0a98440 != null) {
+                    c5b490658736f3a612feaa30aa0a98440(IntTable.c900cc8a99c7770ef0ed0900dea2866f2(18723), IntTable.c900cc8a99c7770ef0ed0900dea2866f2(18727), IntTable.c900cc8a99c7770ef0ed0900dea2866f2(18731));
+                }
             }
         }
         public override void UploadFile(string localPath, string remoteName = null, System.Nullable<System.DateTime> fileTime = default(System.Nullable<System.DateTime>)) {
@@ -222,7 +224,9 @@ namespace App.Ftp {
                 }
                 throw ToServiceException(ex);
             } finally {
-                c5b490658736f3a612feaa30aa0a98440(IntTable.c900cc8a99c7770ef0ed0900dea2866f2(18799), IntTable.c900cc8a99c7770ef0ed0900dea2866f2(18803), IntTable.c900cc8a99c7770ef0ed0900dea2866f2(18807));
+                if (c5b490658736f3a612feaa30aa0a98440 != null) {
+                    c5b490658736f3a612feaa30aa0a98440(IntTable.c900cc8a99c7770ef0ed0900dea2866f2(18799), IntTable.c900cc8a99c7770ef0ed0900dea2866f2(18803), IntTable.c900cc8a99c7770ef0ed0900dea2866f2(18807));
+                }
             }
         }
         private bool MatchesWildcard(string name, string pattern) {
@@ -273,7 +277,9 @@ namespace App.Ftp {
                 }
                 throw ToServiceException(ex);
             } finally {
-                c5b490658736f3a612feaa30aa0a98440(IntTable.c900cc8a99c7770ef0ed0900dea2866f2(18867), IntTable.c900cc8a99c7770ef0ed0900dea2866f2(18871), IntTable.c900cc8a99c7770ef0ed0900dea2866f2(18875));
+                if (c5b490658736f3a612feaa30aa0a98440 != null) {
+                    c5b490658736f3a612feaa30aa0a98440(IntTable.c900cc8a99c7770ef0ed0900dea2866f2(18867), IntTable.c900cc8a99c7770ef0ed0900dea2866f2(18871), IntTable.c900cc8a99c7770ef0ed0900dea2866f2(18875));
+                }
             }
         }
         public override void DeleteFile(string fileName) {
@@ -538,7 +544,9 @@ namespace App.Ftp {
             // are always reported, so callers see both 0% and 100%.
             if ((System.DateTime.Now - lastProgressTime > progressInterval || e.BytesTransferred == 0 || e.BytesTransferred == e.BytesTotal)) {
                 lastProgressTime = System.DateTime.Now;
-                c5b490658736f3a612feaa30aa0a98440(e.BytesTransferred, e.BytesTotal, e.BytesPerSecond);
+                if (c5b490658736f3a612feaa30aa0a98440 != null) {
+                    c5b490658736f3a612feaa30aa0a98440(e.BytesTransferred, e.BytesTotal, e.BytesPerSecond);
+                }
             }
         }
         private void OnTraversing(object sender, Rebex.Net.FtpTraversingEventArgs e) {

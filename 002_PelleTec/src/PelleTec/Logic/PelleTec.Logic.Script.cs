@@ -101,10 +101,10 @@ namespace PelleTec.Logic
 				}
 				SeparatePath(origname, out var path, out var path2);
 				SeparatePath(newname, out var path3, out var path4);
-				// When HasPathSeparator holds for the source name, the target must be an "*.ext"
-				// pattern. When it does not, the target must not satisfy it either. Mixed forms
-				// are rejected before anything is renamed.
-				if (HasPathSeparator(path2) && !IsAsteriskDotWildcard(path4))
+				// When the source name holds a wildcard, the target must be an "*.ext" pattern.
+				// When it does not, the target must not hold one either. Mixed forms are
+				// rejected before anything is renamed.
+				if (DoesFilenameContainWildcards(path2) && !IsAsteriskDotWildcard(path4))
 				{
 					throw new PelleTecCommandException
 					{
@@ -112,7 +112,7 @@ namespace PelleTec.Logic
 						error_code = 550
 					};
 				}
-				if (!HasPathSeparator(path2) && HasPathSeparator(path4))
+				if (!DoesFilenameContainWildcards(path2) && DoesFilenameContainWildcards(path4))
 				{
 					throw new PelleTecCommandException
 					{
@@ -123,7 +123,7 @@ namespace PelleTec.Logic
 				// The directory is recorded before any rename so the catch block can return to it.
 				text = conversation.GetCurrentDirectory();
 				int num = 0;
-				if (!HasPathSeparator(path2))
+				if (!DoesFilenameContainWildcards(path2))
 				{
 					string text2 = ResolveRemotePath(origname);
 					string text3 = ResolveRemotePath(newname);
@@ -132,6 +132,11 @@ namespace PelleTec.Logic
 				}
 				else
 				{
+					// The files are listed and renamed in the folder part of origname.
+					if (path.Length > 0)
+					{
+						conversation.ChangeDirectory(path);
+					}
 					System.Collections.Generic.List<string> list = conversation.GetFileNames(path2);
 					int num2 = path4.IndexOf('*');
 					// Everything after the first '*' becomes the new extension, so "*.bak" gives
@@ -143,7 +148,7 @@ namespace PelleTec.Logic
 						{
 							string current = enumerator.Current;
 							// Names matched by the exclusion list are skipped and not counted.
-							if (exclusionFilter.DoesFileMatchDownloadExclusionList(text, current))
+							if (exclusionFilter.DoesFileMatchDownloadExclusionList(conversation.GetCurrentDirectory(), current))
 							{
 								continue;
 							}
@@ -162,10 +167,14 @@ namespace PelleTec.Logic
 							num++;
 						}
 					}
+					if (path.Length > 0)
+					{
+						conversation.ChangeDirectory(text);
+					}
 				}
 				// This only warns and does not fail, so a wildcard rename that matches nothing
 				// still returns success.
-				if (num == 0 && HasPathSeparator(origname))
+				if (num == 0 && DoesFilenameContainWildcards(origname))
 				{
 					ShowMessage("Response: No files to rename that match rename exclusions.", Script.MessageStyle.Warning, null);
 				}

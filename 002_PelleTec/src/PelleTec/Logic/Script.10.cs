@@ -25,6 +25,7 @@ namespace PelleTec.Logic
         /// <returns>"1" if file or directory exists and "0" otherwise</returns>
         protected string Exist(ExistWhere location, ExistWhat filename, string file_or_directory_name)
         {
+            string path1 = "", now = "1";
             // Every exception from the checks below ends in ExceptionHandler, except a failed
             // remote directory change in the "dir" branch, which counts as "does not exist".
             try
@@ -129,14 +130,14 @@ namespace PelleTec.Logic
                                     throw new PelleTecCommandException() { error_message = Constants.Logic_Script_NotConnected, error_code = 8 };
                                 }
 
-                                string path1, filename_mask;
+                                string filename_mask;
                                 // The path is split from the name so the listing can run inside
                                 // that directory. An empty path means the current remote directory
                                 // is used as is.
                                 SeparatePath(file_or_directory_name, out path1, out filename_mask);
                                 // This value is only read back when path1 is non-empty, and then
                                 // it has been replaced by the real working directory.
-                                string now = "1";
+                                now = "1";
                                 if (!String.IsNullOrEmpty(path1))
                                 {
                                     now = session.GetCurrentDirectory();
@@ -207,6 +208,8 @@ namespace PelleTec.Logic
             }
             catch (Exception ex)
             {
+                // A failure after the change into path1 goes back to the saved directory first.
+                try { if (!String.IsNullOrEmpty(path1)) { session.ChangeDirectory(now); } } catch { }
                 return ExceptionHandler(ex, "Checking existence of a file or directory", true);
 
             }

@@ -32,7 +32,7 @@ namespace PelleTec.Logic
 
             fcr_emailList = Regex.Replace(fcr_emailList, @"\s+", ";");
 
-            if (fcr_emailList[fcr_emailList.Length - 1] != ';') { fcr_emailList = fcr_emailList + ";"; }
+            if (fcr_emailList.Length > 0 && fcr_emailList[fcr_emailList.Length - 1] != ';') { fcr_emailList = fcr_emailList + ";"; }
 
 
 
@@ -89,7 +89,10 @@ namespace PelleTec.Logic
                     srvr = new MailBee.SmtpMail.SmtpServer(server_address, user_name, password);
                 }
 
-                srvr.SslMode = MailBee.Security.SslStartupMode.UseStartTls;
+                // NOT_SET connects plainly where the server offers no STARTTLS.
+                srvr.SslMode = security_protocol == SmtpSecurityProtocol.NOT_SET
+                    ? MailBee.Security.SslStartupMode.UseStartTlsIfSupported
+                    : MailBee.Security.SslStartupMode.UseStartTls;
                 switch (security_protocol)
                 {
                     case SmtpSecurityProtocol.NOT_SET:

@@ -107,7 +107,7 @@ namespace PelleTec.Logic
                 // matched. That case is shown as a message, not as an error.
                 if (!ChModAux(new_mode, file_name, subdirs))
                 {
-                    if (HasPathSeparator(file_name))
+                    if (DoesFilenameContainWildcards(file_name))
                     {
 						ShowMessage("No files to change mode: " + file_name + " (server)", Script.MessageStyle.nextline, null);
                     }
@@ -156,9 +156,9 @@ namespace PelleTec.Logic
             bool found = false;
             try
             {
-                // When HasPathSeparator reports true, the name is handled as a wildcard
-                // expression. Otherwise it is a single name and nothing is recursed.
-                if (HasPathSeparator(wildcard_exp_or_filename))   //wildcard expression
+                // A name holding a wildcard is handled as a wildcard expression. Otherwise it is a
+                // single name and nothing is recursed.
+                if (DoesFilenameContainWildcards(wildcard_exp_or_filename))   //wildcard expression
                 {
                     string wildcard_expression = wildcard_exp_or_filename;
 
@@ -275,7 +275,7 @@ namespace PelleTec.Logic
 					// The name is read after the directory change, so messages and this exclusion
 					// check use the resolved server directory. The confirmation is shown only
 					// after the delete succeeds.
-					if (!HasPathSeparator(file_name))
+					if (!DoesFilenameContainWildcards(file_name))
 					{
 						if (exclusionFilter.DoesFileMatchDownloadExclusionList(dir_path, file_name))
 						{
@@ -292,9 +292,9 @@ namespace PelleTec.Logic
 						List<string> matchingFiles = conversation.ListFiles(file_name);
 						foreach (string matchFile in matchingFiles)
 						{
-							// Wildcard matches are checked with file_path, the directory part as
-							// given, not with the resolved dir_path.
-							if (exclusionFilter.DoesFileMatchDownloadExclusionList(file_path, matchFile))
+							// Wildcard matches are checked with the resolved dir_path, as a single
+							// name is.
+							if (exclusionFilter.DoesFileMatchDownloadExclusionList(dir_path, matchFile))
 							{
                             ShowMessageFileOrFolderAction("DELETEFILE", " is ignored", dir_path + matchFile, true, 0);
                             }

@@ -97,9 +97,9 @@ namespace PelleTec.Logic
 				// Note: Always downloads to current directory !
 				if (DownloadRecursive(filename, subdirs, 0) == 0)
 				{
-					// The warning appears only when HasPathSeparator(filename) is true; a plain
+					// The warning appears only when filename holds a wildcard; a plain
 					// name that yields zero gives no message here.
-					if (HasPathSeparator(filename))
+					if (DoesFilenameContainWildcards(filename))
 					{
 						if (filename.Equals("*") || filename.Equals("*.*"))
 						{
@@ -159,7 +159,7 @@ namespace PelleTec.Logic
                 // A plain name without subdirs skips the listing and the IsPlainLocalName check.
                 // The count rises only when the file is fetched, while in the loop below excluded
                 // files are counted too.
-                if (subdirs_download == false && HasPathSeparator(filename) == false)
+                if (subdirs_download == false && DoesFilenameContainWildcards(filename) == false)
                 {
                     // Just one file, no wildcard and no sub-directories
                     if (exclusionFilter.DoesFileMatchDownloadExclusionList(local_parent_dir_to_download_to, filename))
@@ -185,7 +185,7 @@ namespace PelleTec.Logic
                     return return_value;
                 }
 
-                if (HasPathSeparator(filename))
+                if (DoesFilenameContainWildcards(filename))
                 {
                     //scanning for wildcard matches in this directory?
                     listOfFilesFound = conversation.GetFileList(filename);
@@ -260,7 +260,7 @@ namespace PelleTec.Logic
                             }
                             Directory.SetCurrentDirectory(current_folder);
                             conversation.ChangeFolder(current_folder);
-                            return_value += DownloadRecursive(filename, subdirs_download, return_value);
+                            return_value = DownloadRecursive(filename, subdirs_download, return_value);
                             Directory.SetCurrentDirectory("..");
                             conversation.ChangeFolder("..");
                         }
@@ -371,7 +371,7 @@ namespace PelleTec.Logic
 
                 if (put_return_value == 0)
                 {
-                    if (HasPathSeparator(filename))
+                    if (DoesFilenameContainWildcards(filename))
                     {
                         if (filename.Equals("*") || filename.Equals("*.*"))
                         {
@@ -419,7 +419,7 @@ namespace PelleTec.Logic
 
             try
             {
-                if (HasPathSeparator(filename))
+                if (DoesFilenameContainWildcards(filename))
                 {
                     //scanning for wildcard matches in this directory?
                     string[] wildcard_files = Directory.GetFiles(Directory.GetCurrentDirectory(), filename, SearchOption.TopDirectoryOnly);
@@ -491,7 +491,7 @@ namespace PelleTec.Logic
                             // restores both.
                             Directory.SetCurrentDirectory(naked_foldername);
                             conversation.ChangeFolder(naked_foldername);
-                            put_return_value += UploadRecursive(filename, subdirs, put_return_value);
+                            put_return_value = UploadRecursive(filename, subdirs, put_return_value);
                             Directory.SetCurrentDirectory("..");
                             conversation.ChangeFolder("..");
                         }

@@ -17,7 +17,7 @@ namespace PelleTec.Logic
 			string currentdir = "";
 			try
 			{
-				currentdir = Directory.GetCurrentDirectory() + @"/Downloads";
+				currentdir = Directory.GetCurrentDirectory();
 				string command = "";
 
 				if (subdirs == true)
@@ -157,7 +157,7 @@ namespace PelleTec.Logic
 							msg = msg + "   NO subdirs!";
 						}
 						ShowMessage(msg, MessageStyle.MESSAGESTYLE_TRACE, null);
-						UploadDirectory(subdirs, filemask, true, totalwaittime);
+						UploadDirectory(subdirs, filemask, false, totalwaittime);
 						break;
 					case SyncMethod.UPLOAD_DELETE:
 						msg = "--- Upload & insert --- Remote: " + remote_dir + "   <--   Local: " + local_dir + " ---";
@@ -176,7 +176,7 @@ namespace PelleTec.Logic
 							msg = msg + "   NO subdirs!";
 						}
 						ShowMessage(msg, MessageStyle.MESSAGESTYLE_TRACE, null);
-						DownloadDirectory(subdirs, filemask, true, totalwaittime);
+						DownloadDirectory(subdirs, filemask, false, totalwaittime);
 						break;
 					case SyncMethod.DOWNLOAD_DELETE:
 						msg = "--- Download & insert --- Local: " + local_dir + "   <--   Remote: " + remote_dir + " ---";

@@ -33,16 +33,20 @@ namespace PelleTec.Logic {
                 string stdout_string = null;
                 string stderr_string = null;
                 // ReadToEnd blocks until the process closes the stream, so stdout is echoed in one
-                // piece and only then stderr. The loop then polls every 100 ms until exit.
+                // piece and only then stderr. Stderr is read meanwhile, so a command that fills
+                // it first does not wait for it to be emptied. The loop then polls every 100 ms
+                // until exit.
                 do {
+                    System.Threading.Tasks.Task<string> stderr_read = stderr.ReadToEndAsync();
                     stdout_string = stdout.ReadToEnd();
                     ShowMessage(stdout_string, MessageStyle.Normal, null);
-                    stderr_string = stderr.ReadToEnd();
+                    stderr_string = stderr_read.Result;
                     ShowMessage(stderr_string, MessageStyle.Error, null);
                     bool result = proc.WaitForExit(100);
                 } while (!proc.HasExited);
 
                 int exitCode = proc.ExitCode;
+                proc.Dispose();
                 return exitCode.ToString();
             } catch (Exception ex) {
                 // Every failure, including a command that cannot start, goes to ExceptionHandler

@@ -49,7 +49,7 @@ namespace PelleTec.Logic
 		{
 			// Regex.Escape leaves '%' unescaped, so "%%" in the operator name becomes optional
 			// spaces. Leading spaces are allowed, and at least one space must follow the operator.
-			string regexStr = @"^([ ]*)(?i)" + Regex.Escape(operatorName).Replace(@"%%", @"[ ]*") + @"([ ]+)";
+			string regexStr = @"^([ ]*)" + Regex.Escape(operatorName).Replace(@"%%", @"[ ]*") + @"([ ]+)";
 			Regex r;
 			if (caseSensitive)
                 r = new Regex(regexStr);

@@ -158,7 +158,7 @@ namespace PelleTec.Logic
                         }
                         break;
         
-                    // The remote branch repeats the empty and HasPathSeparator checks but has no
+                    // The remote branch repeats the empty and wildcard checks but has no
                     // rooted test, so relative remote locations are accepted.
                     default:
                         {
