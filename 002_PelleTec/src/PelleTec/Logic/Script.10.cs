@@ -135,9 +135,8 @@ namespace PelleTec.Logic
                                 // that directory. An empty path means the current remote directory
                                 // is used as is.
                                 SeparatePath(file_or_directory_name, out path1, out filename_mask);
-                                // This value is only read back when path1 is non-empty, and then
-                                // it has been replaced by the real working directory.
-                                now = "1";
+                                // now (declared above) is only read back when path1 is non-empty,
+                                // and then it has been replaced by the real working directory.
                                 if (!String.IsNullOrEmpty(path1))
                                 {
                                     now = session.GetCurrentDirectory();
