@@ -3,8 +3,8 @@ namespace App
     /// <summary>
     /// The encoding of encoded script files and of TransformStream: a plain symmetric transform
     /// with one key. Each byte is shifted by the key byte at its place in the buffer;
-    /// cbff404968ef9f52fdda2c568d7f722ee undoes cc48c1d4f45c5f002154419f32efcead3 and the other
-    /// way round. Both work in place on buffer[offset..offset+count), the key starting at offset.
+    /// Encode undoes Decode and the other way round. Both work in place on
+    /// buffer[offset..offset+count), the key starting at offset.
     /// </summary>
     public class StreamCipher
     {
@@ -16,7 +16,7 @@ namespace App
         }
 
         /// <summary>Decodes buffer[offset..offset+count) in place.</summary>
-        public void cc48c1d4f45c5f002154419f32efcead3(byte[] buffer, int count, int offset = 0)
+        public void Decode(byte[] buffer, int count, int offset = 0)
         {
             for (int i = 0; i < count; i++)
             {
@@ -24,8 +24,8 @@ namespace App
             }
         }
 
-        /// <summary>Encodes buffer[offset..offset+count) in place: the inverse of cc48c1d4f45c5f002154419f32efcead3.</summary>
-        public void cbff404968ef9f52fdda2c568d7f722ee(byte[] buffer, int count, int offset = 0)
+        /// <summary>Encodes buffer[offset..offset+count) in place: the inverse of Decode.</summary>
+        public void Encode(byte[] buffer, int count, int offset = 0)
         {
             for (int i = 0; i < count; i++)
             {

@@ -45,39 +45,39 @@ namespace App
         public override System.IAsyncResult BeginRead(byte[] buffer, int offset, int count, AsyncCallback callback, object state)
         {
             //the state object is required in EndRead, so we need to wrap the users
-            //state + k in our own carrier object
-            AsyncReadResult k = new AsyncReadResult(callback, state, buffer);
-            k.offset = offset;
-            k.innerResult = baseStream.BeginRead(buffer, offset, count, new AsyncCallback(OnReadCompleted), k);
-            return k;
+            //state, callback and buffer in our own carrier object
+            AsyncReadResult readResult = new AsyncReadResult(callback, state, buffer);
+            readResult.offset = offset;
+            readResult.innerResult = baseStream.BeginRead(buffer, offset, count, new AsyncCallback(OnReadCompleted), readResult);
+            return readResult;
         }
 
         public override int EndRead(IAsyncResult asyncResult)
         {
-            AsyncReadResult k = (AsyncReadResult)asyncResult;
-            int i = baseStream.EndRead(k.innerResult);
+            AsyncReadResult readResult = (AsyncReadResult)asyncResult;
+            int bytesRead = baseStream.EndRead(readResult.innerResult);
             if (mode == CipherMode.Reverse)
             {
-                cipher.cbff404968ef9f52fdda2c568d7f722ee(k.buffer, i, k.offset);
+                cipher.Encode(readResult.buffer, bytesRead, readResult.offset);
             }
             else
             {
-                cipher.cc48c1d4f45c5f002154419f32efcead3(k.buffer, i, k.offset);
+                cipher.Decode(readResult.buffer, bytesRead, readResult.offset);
             }
 
-            return i;
+            return bytesRead;
         }
 
         private void OnReadCompleted(IAsyncResult innerResult)
         {
             //unwrap the users state and invoke their callback
-            AsyncReadResult k = (AsyncReadResult)innerResult.AsyncState;
+            AsyncReadResult readResult = (AsyncReadResult)innerResult.AsyncState;
             // innerResult.AsyncState is the wrapper given to baseStream.BeginRead, and the user's
             // callback receives that wrapper rather than the inner result. A null callback is
             // allowed; the caller then waits on the result and calls EndRead.
-            if (k.callback != null)
+            if (readResult.callback != null)
             {
-                k.callback(k);
+                readResult.callback(readResult);
             }
         }
 
@@ -108,16 +108,16 @@ namespace App
 
         public override int Read(byte[] buffer, int offset, int count)
         {
-            System.Int32 resultado = baseStream.Read(buffer, offset, count);
+            int bytesRead = baseStream.Read(buffer, offset, count);
             if (mode == CipherMode.Reverse)
             {
-                cipher.cbff404968ef9f52fdda2c568d7f722ee(buffer, resultado, offset);
+                cipher.Encode(buffer, bytesRead, offset);
             }
             else
             {
-                cipher.cc48c1d4f45c5f002154419f32efcead3(buffer, resultado, offset);
+                cipher.Decode(buffer, bytesRead, offset);
             }
-            return resultado;
+            return bytesRead;
         }
 
         public override void Write(byte[] buffer, int offset, int count)
@@ -126,11 +126,11 @@ namespace App
             // data read back through the same mode gets the other method of the pair.
             if (mode == CipherMode.Reverse)
             {
-                cipher.cc48c1d4f45c5f002154419f32efcead3(buffer, count, offset);
+                cipher.Decode(buffer, count, offset);
             }
             else
             {
-                cipher.cbff404968ef9f52fdda2c568d7f722ee(buffer, count, offset);
+                cipher.Encode(buffer, count, offset);
             }
             // The caller's array has already been transformed in place, so after Write it no
             // longer holds the bytes that were passed in.
@@ -141,11 +141,11 @@ namespace App
         {
             if (mode == CipherMode.Reverse)
             {
-                cipher.cc48c1d4f45c5f002154419f32efcead3(buffer, count, offset);
+                cipher.Decode(buffer, count, offset);
             }
             else
             {
-                cipher.cbff404968ef9f52fdda2c568d7f722ee(buffer, count, offset);
+                cipher.Encode(buffer, count, offset);
             }
             return baseStream.BeginWrite(buffer, offset, count, callback, state);
         }
@@ -261,19 +261,17 @@ namespace App
             {
                 System.IO.MemoryStream sourceStream = new System.IO.MemoryStream(System.Text.Encoding.Default.GetBytes(
                                     scriptHeader + scriptText + EncodedStringTable.ReadString(7175)));
-                c07eef60b714439a35200e227ad3410a9 parser = new c07eef60b714439a35200e227ad3410a9(new ExpressionScanner(sourceStream));
+                ScriptParser parser = new ScriptParser(new ExpressionScanner(sourceStream));
 
                 // The writer must be in place before the parse call so that its messages are
                 // captured for showCompilationError.
-                parser.cb9149d530ecb5e5ac5d8bc1abd737bf8.ca5ce6f30ea38a9a721b0b59cb4c5bff0 = new System.IO.StringWriter();
+                parser.Errors.ErrorWriter = new System.IO.StringWriter();
 
-                parser.c989be16d2a3c43255ddd188c6b0c5083();
-
-                _ = parser.cb36834c912188e8a0d30dfa95dd90474;
+                parser.Parse();
 
                 // After a parse failure nothing is compiled. The caller gets null, and the report
                 // has already gone out through showCompilationError.
-                if (parser.cb9149d530ecb5e5ac5d8bc1abd737bf8.c0103cd91c62c382aec24d64ce01187db > 0)
+                if (parser.Errors.Count > 0)
                 {
                     // Splitting on '\r' alone leaves a leading '\n' on the later lines of CRLF
                     // text, and the Trim below removes it.
@@ -290,36 +288,36 @@ namespace App
                     {
                         headerLineCount = 0;
                     }
-                    parser.cb9149d530ecb5e5ac5d8bc1abd737bf8.cc4abcbec852b248bad3c3b0e3535b927 = parser.cb9149d530ecb5e5ac5d8bc1abd737bf8.cc4abcbec852b248bad3c3b0e3535b927 - headerLineCount;
+                    parser.Errors.Line = parser.Errors.Line - headerLineCount;
                     PelleTec.Logic.Script.ScriptExtractToShowSyntaxError errorExtract = new PelleTec.Logic.Script.ScriptExtractToShowSyntaxError();
                     try
                     {
-                        if (parser.cb9149d530ecb5e5ac5d8bc1abd737bf8.cc4abcbec852b248bad3c3b0e3535b927 - 3 >= 0 && parser.cb9149d530ecb5e5ac5d8bc1abd737bf8.cc4abcbec852b248bad3c3b0e3535b927 - 3 < scriptLines.Length)
+                        if (parser.Errors.Line - 3 >= 0 && parser.Errors.Line - 3 < scriptLines.Length)
                         {
-                            errorExtract.script_line_before_error_1 = scriptLines[parser.cb9149d530ecb5e5ac5d8bc1abd737bf8.cc4abcbec852b248bad3c3b0e3535b927 - 3];
+                            errorExtract.script_line_before_error_1 = scriptLines[parser.Errors.Line - 3];
                         }
-                        if (parser.cb9149d530ecb5e5ac5d8bc1abd737bf8.cc4abcbec852b248bad3c3b0e3535b927 - 2 >= 0 && parser.cb9149d530ecb5e5ac5d8bc1abd737bf8.cc4abcbec852b248bad3c3b0e3535b927 - 2 < scriptLines.Length)
+                        if (parser.Errors.Line - 2 >= 0 && parser.Errors.Line - 2 < scriptLines.Length)
                         {
-                            errorExtract.script_line_before_error_2 = scriptLines[parser.cb9149d530ecb5e5ac5d8bc1abd737bf8.cc4abcbec852b248bad3c3b0e3535b927 - 2];
+                            errorExtract.script_line_before_error_2 = scriptLines[parser.Errors.Line - 2];
                         }
-                        if (parser.cb9149d530ecb5e5ac5d8bc1abd737bf8.cc4abcbec852b248bad3c3b0e3535b927 - 1 >= 0 && parser.cb9149d530ecb5e5ac5d8bc1abd737bf8.cc4abcbec852b248bad3c3b0e3535b927 - 1 < scriptLines.Length)
+                        if (parser.Errors.Line - 1 >= 0 && parser.Errors.Line - 1 < scriptLines.Length)
                         {
-                            errorExtract.script_error_line_extract = scriptLines[parser.cb9149d530ecb5e5ac5d8bc1abd737bf8.cc4abcbec852b248bad3c3b0e3535b927 - 1];
+                            errorExtract.script_error_line_extract = scriptLines[parser.Errors.Line - 1];
                         }
-                        if (parser.cb9149d530ecb5e5ac5d8bc1abd737bf8.cc4abcbec852b248bad3c3b0e3535b927 >= 0 && parser.cb9149d530ecb5e5ac5d8bc1abd737bf8.cc4abcbec852b248bad3c3b0e3535b927 < scriptLines.Length)
+                        if (parser.Errors.Line >= 0 && parser.Errors.Line < scriptLines.Length)
                         {
-                            errorExtract.script_line_after_error_1 = scriptLines[parser.cb9149d530ecb5e5ac5d8bc1abd737bf8.cc4abcbec852b248bad3c3b0e3535b927];
+                            errorExtract.script_line_after_error_1 = scriptLines[parser.Errors.Line];
                         }
-                        if (parser.cb9149d530ecb5e5ac5d8bc1abd737bf8.cc4abcbec852b248bad3c3b0e3535b927 + 1 >= 0 && parser.cb9149d530ecb5e5ac5d8bc1abd737bf8.cc4abcbec852b248bad3c3b0e3535b927 + 1 < scriptLines.Length)
+                        if (parser.Errors.Line + 1 >= 0 && parser.Errors.Line + 1 < scriptLines.Length)
                         {
-                            errorExtract.script_line_after_error_2 = scriptLines[parser.cb9149d530ecb5e5ac5d8bc1abd737bf8.cc4abcbec852b248bad3c3b0e3535b927 + 1];
+                            errorExtract.script_line_after_error_2 = scriptLines[parser.Errors.Line + 1];
                         }
                     }
                     catch
                     {
                     }
-                    showCompilationError(parser.cb9149d530ecb5e5ac5d8bc1abd737bf8.ca5ce6f30ea38a9a721b0b59cb4c5bff0.ToString(), parser.cb9149d530ecb5e5ac5d8bc1abd737bf8.cc4abcbec852b248bad3c3b0e3535b927,
-                        parser.cb9149d530ecb5e5ac5d8bc1abd737bf8.c42456fdf8eceade59216787ce6847b39, errorExtract);
+                    showCompilationError(parser.Errors.ErrorWriter.ToString(), parser.Errors.Line,
+                        parser.Errors.Column, errorExtract);
                     return null;
                 }
                 Microsoft.CSharp.CSharpCodeProvider codeProvider = new Microsoft.CSharp.CSharpCodeProvider();
@@ -332,7 +330,7 @@ namespace App
                 compilerParameters.ReferencedAssemblies.Add(EncodedStringTable.ReadString(30670));
                 int extraReferenceIndex = compilerParameters.ReferencedAssemblies.Add(EncodedStringTable.ReadString(30691));
                 // The compiler is given the parser's output, not the raw script text.
-                System.CodeDom.Compiler.CompilerResults compilerResults = codeProvider.CompileAssemblyFromSource(compilerParameters, parser.cb36834c912188e8a0d30dfa95dd90474);
+                System.CodeDom.Compiler.CompilerResults compilerResults = codeProvider.CompileAssemblyFromSource(compilerParameters, parser.CSharpSource);
                 // The compiler's own errors are not passed on. This exception lands in
                 // CreateScript's catch, which shows only its fixed messages.
                 if (compilerResults.Errors.HasErrors)
@@ -360,7 +358,7 @@ namespace App
             System.Buffer.BlockCopy(fileBytes, 5, decoded, 0, fileBytes.Length - 5);
             StreamCipher cipher = new StreamCipher(key);
             // The whole padded buffer is transformed, not only the copied bytes.
-            cipher.cc48c1d4f45c5f002154419f32efcead3(decoded, decoded.Length);
+            cipher.Decode(decoded, decoded.Length);
             int textLength = 0;
             // The text ends at the first zero byte of the transformed buffer, or at the buffer's
             // end if there is none.
