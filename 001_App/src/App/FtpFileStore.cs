@@ -573,13 +573,13 @@ namespace App
         /// <summary>
         /// CHMOD's call on this store: SITE CHMOD with the mode's digits (644).
         /// </summary>
-        public void SetResumeOffset(long offset, string fileName)
+        public void SetFileMode(long mode, string fileName)
         {
             try
             {
                 if (ftp.IsConnected == false)
                     throw new FileStoreException() { ErrorCode = 18001, ErrorMessage = EncodedStringTable.ReadString(45492) }; ;
-                ftp.SendCommand("SITE CHMOD " + offset + " " + fileName);
+                ftp.SendCommand("SITE CHMOD " + mode + " " + fileName);
                 FtpResponse response = ftp.ReadResponse();
                 if (response.Code / 100 != 2)
                     throw new FileStoreException() { ErrorCode = 17000 + response.Code, ErrorMessage = response.Description };

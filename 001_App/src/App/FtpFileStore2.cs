@@ -630,7 +630,7 @@ namespace App
             }
         }
 
-        public string SendCommand(string command)
+        public string SendRawCommand(string command)
         {
             try
             {
@@ -655,7 +655,7 @@ namespace App
         /// <summary>
         /// CHMOD's call on this store: SITE CHMOD with the mode's digits (644).
         /// </summary>
-        public void VerifyTransfer(long expectedSize, string fileName)
+        public void SetFileMode(long mode, string fileName)
         {
             try
             {
@@ -667,7 +667,7 @@ namespace App
                         ErrorMessage = EncodedStringTable.ReadString(45492)
                     };
                 }
-                ftp.SendCommand("SITE CHMOD " + expectedSize + " " + fileName);
+                ftp.SendCommand("SITE CHMOD " + mode + " " + fileName);
                 var response = ftp.ReadResponse();
                 if (response.Code / 100 != 2)
                     throw new FileStoreException { ErrorCode = 17000 + response.Code, ErrorMessage = response.Description };
@@ -790,9 +790,9 @@ namespace App
         {
         }
 
-        public void SetBinaryMode(bool enabled)
+        public void SetTransferMode(bool compressed)
         {
-            if (enabled)
+            if (compressed)
             {
                 ftp.TransferMode = Rebex.Net.FtpTransferMode.Zlib;
                 return;

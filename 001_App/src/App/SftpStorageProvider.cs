@@ -733,9 +733,9 @@ namespace App
 		/// <summary>
 		/// CHMOD's call on this store: sets the file's permissions.
 		/// </summary>
-		/// <param name="offset">The mode, its digits as chmod writes them (644)</param>
+		/// <param name="mode">The mode, its digits as chmod writes them (644)</param>
 		/// <param name="fileName">Name of the file or folder</param>
-		public void ValidateResumePosition(long offset, string fileName)
+		public void SetFileMode(long mode, string fileName)
 		{
 			try
 			{
@@ -744,7 +744,7 @@ namespace App
 				{
                     throw new FileStoreException() { ErrorCode = 18001, ErrorMessage = EncodedStringTable.ReadString(45492) };
 				}
-                sftp.SetFileMode(fileName, (short)offset);
+                sftp.SetFileMode(fileName, (short)mode);
 			}
 			catch (Exception ex)
 			{

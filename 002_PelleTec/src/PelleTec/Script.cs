@@ -165,7 +165,7 @@ namespace PelleTec
                     // stays empty.
                     if (session is FtpFileStore2)
                     {
-                        result = (session as FtpFileStore2).SendCommand(s);
+                        result = (session as FtpFileStore2).SendRawCommand(s);
                     }
                     else if (session is FtpFileStore)
                     {
@@ -196,7 +196,7 @@ namespace PelleTec
                     // one derived from these adapters, gets the SFTP error.
                     if (session.GetType() == typeof(FtpFileStore2))
                     {
-                        (session as FtpFileStore2).SetBinaryMode(activate);
+                        (session as FtpFileStore2).SetTransferMode(activate);
                     }
                     else if (session.GetType() == typeof(FtpFileStore))
                     {

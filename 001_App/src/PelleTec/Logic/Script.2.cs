@@ -58,11 +58,11 @@ namespace PelleTec.Logic
                     // stores ends in the unsupported-protocol branch. ChModAux uses the same
                     // pattern.
                     if (session.GetType() == typeof(App.FtpFileStore2))
-                        (session as App.FtpFileStore2).VerifyTransfer(converted_mode, file);
+                        (session as App.FtpFileStore2).SetFileMode(converted_mode, file);
                     else if (session.GetType() == typeof(App.SftpStorageProvider))
-                        (session as App.SftpStorageProvider).ValidateResumePosition(converted_mode, file);
+                        (session as App.SftpStorageProvider).SetFileMode(converted_mode, file);
                     else if (session.GetType() == typeof(App.FtpFileStore))
-                        (session as App.FtpFileStore).SetResumeOffset(converted_mode, file);
+                        (session as App.FtpFileStore).SetFileMode(converted_mode, file);
                     else 
                         throw new PelleTecCommandException() { error_message = UnsupportedProtocol, error_code = 18032 };
 
@@ -142,11 +142,11 @@ namespace PelleTec.Logic
                             ShowMessage("Executing CHMOD on " + curr_remote_dir + "/" + file + "...", MessageStyle.Normal);
 
                             if (session.GetType() == typeof(App.FtpFileStore2))
-                                (session as App.FtpFileStore2).VerifyTransfer(mode, file);
+                                (session as App.FtpFileStore2).SetFileMode(mode, file);
                             else if (session.GetType() == typeof(App.SftpStorageProvider))
-                                (session as App.SftpStorageProvider).ValidateResumePosition(mode, file);
+                                (session as App.SftpStorageProvider).SetFileMode(mode, file);
                             else if (session.GetType() == typeof(App.FtpFileStore))
-                                (session as App.FtpFileStore).SetResumeOffset(mode, file);
+                                (session as App.FtpFileStore).SetFileMode(mode, file);
                             else
                                 throw new PelleTecCommandException() { error_message = UnsupportedProtocol, error_code = 18032 };
 
@@ -175,11 +175,11 @@ namespace PelleTec.Logic
                     // A plain name is passed on without an existence check, so this branch returns
                     // true whenever the call does not throw.
                     if (session.GetType() == typeof(App.FtpFileStore2))
-                        (session as App.FtpFileStore2).VerifyTransfer(mode, wildcard_exp_or_filename);
+                        (session as App.FtpFileStore2).SetFileMode(mode, wildcard_exp_or_filename);
                     else if (session.GetType() == typeof(App.SftpStorageProvider))
-                        (session as App.SftpStorageProvider).ValidateResumePosition(mode, wildcard_exp_or_filename);
+                        (session as App.SftpStorageProvider).SetFileMode(mode, wildcard_exp_or_filename);
                     else if (session.GetType() == typeof(App.FtpFileStore))
-                        (session as App.FtpFileStore).SetResumeOffset(mode, wildcard_exp_or_filename);
+                        (session as App.FtpFileStore).SetFileMode(mode, wildcard_exp_or_filename);
                     else
                         throw new PelleTecCommandException() { error_message = UnsupportedProtocol, error_code = 18032 };
                     ret_val = true;

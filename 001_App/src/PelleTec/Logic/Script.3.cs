@@ -79,7 +79,7 @@ namespace PelleTec.Logic
                     // set the remote file time
 
                     // check the connection
-                    if (!session.IsConnected())
+                    if (!session.IsConnectionAlive())
                     {
                         throw new PelleTecCommandException() { error_message = Constants.Logic_Script_NotConnected, error_code = (int)PelleTec.Error.Logic_Script_NotConnected };
                     }
@@ -98,25 +98,25 @@ namespace PelleTec.Logic
                     if (target_path.Length > 0)
                     {
                         // save the current directory and change to the specified directory
-                        working_dir = session.GetCurrentServerDir();
-                        session.ChangeServerDir(target_path);
+                        working_dir = session.GetCurrentDirectory();
+                        session.ChangeDirectory(target_path);
                     }
                     // set the remote file time
                     ShowMessage(Messages.Message_SetFileTime_SetLocalFileTime_Var1 + path + Messages.Message_SetFileTime_SetLocalFileTime_Var2 + new_date_time, MessageStyle.Normal);
-                    session.SetServerFileLastModified(file_name, new_file_time);
+                    session.SetFileModifiedTime(file_name, new_file_time);
 
                     // Return to the saved folder so later commands run where the script left off.
                     if (target_path.Length > 0)
                     {
                         // change to the working directory before the SetFileTime
-                        session.ChangeServerDir(working_dir);
+                        session.ChangeDirectory(working_dir);
                     }
                 }
             }
             catch (Exception ex)
             {
                 // change to the working directory before the SetFileTime
-                try { if (working_dir.Length > 0) { session.ChangeServerDir(working_dir); } }
+                try { if (working_dir.Length > 0) { session.ChangeDirectory(working_dir); } }
                 catch { }
 
                 // The server folder is restored before this, so a failed command leaves the
@@ -156,7 +156,7 @@ namespace PelleTec.Logic
                 }
 
                 // check the connection
-                if (!session.IsConnected())
+                if (!session.IsConnectionAlive())
                 {
                     throw new PelleTecCommandException() { error_message = Constants.Logic_Script_NotConnected, error_code = (int)PelleTec.Error.Logic_Script_NotConnected };
                 }
@@ -181,7 +181,7 @@ namespace PelleTec.Logic
                 if (subdirs || target_dir.Length > 0)
                 {
                     // save the current directory to return to it at the end
-                    working_dir = session.GetCurrentServerDir();
+                    working_dir = session.GetCurrentDirectory();
                 }
 
                 original_local_dir = System.IO.Directory.GetCurrentDirectory() + Constants.Dir_separator;
@@ -189,7 +189,7 @@ namespace PelleTec.Logic
                 if (target_dir.Length > 0)
                 {
                     // change to this dir
-                    session.ChangeServerDir(target_dir);
+                    session.ChangeDirectory(target_dir);
                 }
 
                 // only a directory given: transfer it with its subdirectories
@@ -227,7 +227,7 @@ namespace PelleTec.Logic
                 if (subdirs || target_dir.Length > 0)
                 {
                     // change to the working directory before the GetFile
-                    session.ChangeServerDir(working_dir);
+                    session.ChangeDirectory(working_dir);
                 }
 
                 // The recursion only moves back up one level at a time, so the absolute folder is
@@ -242,7 +242,7 @@ namespace PelleTec.Logic
                 try
                 {
                     System.IO.Directory.SetCurrentDirectory(original_local_dir);
-                    if (working_dir.Length > 0) { session.ChangeServerDir(working_dir); }
+                    if (working_dir.Length > 0) { session.ChangeDirectory(working_dir); }
                 }
                 catch { }
 
@@ -260,7 +260,7 @@ namespace PelleTec.Logic
             try
             {
                 // save the current remote directory
-                string remote_dir = session.GetCurrentServerDir();
+                string remote_dir = session.GetCurrentDirectory();
 
                 // A plain name without subdirs is handled as one file. Only in this branch is the
                 // count left unchanged for an excluded file.
@@ -281,7 +281,7 @@ namespace PelleTec.Logic
                         DateTime? lastModified = null;
                         // If the server timestamp cannot be read, the download still goes ahead
                         // with a null timestamp instead of failing.
-                        try { lastModified = session.GetServerFileLastModified(file_search_pattern); }
+                        try { lastModified = session.GetFileModifiedTime(file_search_pattern); }
                         catch { }
                         // Apply timestamp to local file.
                         session.DownloadFile(file_search_pattern, null, lastModified);
@@ -312,7 +312,7 @@ namespace PelleTec.Logic
 
                         // capture file timestamp (last modified time on the server)
                         DateTime? lastModified = null;
-                        try { lastModified = session.GetServerFileLastModified(filename); }
+                        try { lastModified = session.GetFileModifiedTime(filename); }
                         catch { }
                         // Apply timestamp to local file.
                         session.DownloadFile(filename, null, lastModified);
@@ -362,7 +362,7 @@ namespace PelleTec.Logic
                             // The server side uses the entry as listed, while the local side uses
                             // its last segment. The exclusion check above also uses the listed
                             // entry.
-                            session.ChangeServerDir(entry);
+                            session.ChangeDirectory(entry);
                             // download the remote files recursively
                             transferred_files = DownloadRecursive(@file_search_pattern, subdirs, transferred_files);
                             // go one level up, both locally and remotely
@@ -370,7 +370,7 @@ namespace PelleTec.Logic
                             // Moving up relatively keeps both sides in step. If anything throws in
                             // between, the caller restores both folders from its saved absolute
                             // paths.
-                            session.ChangeServerDir(Constants.Dir_parent_up);
+                            session.ChangeDirectory(Constants.Dir_parent_up);
                         }
                         else
                         {
@@ -420,7 +420,7 @@ namespace PelleTec.Logic
                 }
 
                 // check the connection
-                if (!session.IsConnected())
+                if (!session.IsConnectionAlive())
                 {
                     throw new PelleTecCommandException() { error_message = Constants.Logic_Script_NotConnected, error_code = (int)PelleTec.Error.Logic_Script_NotConnected };
                 }
@@ -450,7 +450,7 @@ namespace PelleTec.Logic
                 if (subdirs || target_dir.Length > 0)
                 {
                     // save the current remote directory to return to it at the end
-                    path_before_current_local_dir_change = session.GetCurrentServerDir();
+                    path_before_current_local_dir_change = session.GetCurrentDirectory();
                 }
 
                 // Only the local side moves for the folder part. Files are uploaded into whatever
@@ -483,7 +483,7 @@ namespace PelleTec.Logic
                 if (subdirs || target_dir.Length > 0)
                 {
                     // change to the working directory before the PutFile
-                    session.ChangeServerDir(path_before_current_local_dir_change);
+                    session.ChangeDirectory(path_before_current_local_dir_change);
                 }
 
                 // The recursion may leave the local folder elsewhere after relative moves, so the
@@ -498,7 +498,7 @@ namespace PelleTec.Logic
                 try
                 {
                     System.IO.Directory.SetCurrentDirectory(working_dir);
-                    if (path_before_current_local_dir_change.Length > 0) { session.ChangeServerDir(path_before_current_local_dir_change); }
+                    if (path_before_current_local_dir_change.Length > 0) { session.ChangeDirectory(path_before_current_local_dir_change); }
                 }
                 catch { }
 
@@ -539,7 +539,7 @@ namespace PelleTec.Logic
                         DateTime localFileLastWriteTime = System.IO.File.GetLastWriteTime(localPath + filename);
                         // The local last-write time is handed to the session so the server copy
                         // can keep the local timestamp.
-                        session.PutFile(filename, null, localFileLastWriteTime);
+                        session.UploadFile(filename, null, localFileLastWriteTime);
                     }
                     else
                     {
@@ -572,12 +572,12 @@ namespace PelleTec.Logic
                             Directory.SetCurrentDirectory(sd_name);
                             // The local and server folders are entered by the same name and left
                             // the same way, which keeps both sides in step.
-                            session.ChangeServerDir(sd_name);
+                            session.ChangeDirectory(sd_name);
                             // upload the local files recursively
                             transferred_files = UploadRecursive(@file_search_pattern, subdirs, transferred_files);
                             // go one level up, both locally and remotely
                             Directory.SetCurrentDirectory(Constants.Dir_parent_up);
-                            session.ChangeServerDir(Constants.Dir_parent_up);
+                            session.ChangeDirectory(Constants.Dir_parent_up);
                         }
                         else
                         {
@@ -615,7 +615,7 @@ namespace PelleTec.Logic
                 ShowMessage(Messages.Message_GetFile2_Var1 + remote_file + Messages.Script_GetFile2_Var2 + local_file + Messages.Script_GetFile2_Var3, MessageStyle.Command_Header);
 
                 //check the connection
-                if (!session.IsConnected())
+                if (!session.IsConnectionAlive())
                 {
                     throw new PelleTecCommandException() { error_message = Constants.Logic_Script_NotConnected, error_code = (int)PelleTec.Error.Logic_Script_NotConnected };
                 }
@@ -627,7 +627,7 @@ namespace PelleTec.Logic
                 SeparatePath(remote_file, out target_dir, out filename);
 
                 // save the current remote directory to return to it at the end
-                remote_file_current_directory = session.GetCurrentServerDir();
+                remote_file_current_directory = session.GetCurrentDirectory();
 
                 // save the current local directory to return to it at the end
                 local_file_current_directory = System.IO.Directory.GetCurrentDirectory() + Constants.Dir_separator;
@@ -635,7 +635,7 @@ namespace PelleTec.Logic
                 if (target_dir.Length > 0)
                 {
                     // change to this remote dir
-                    session.ChangeServerDir(target_dir);
+                    session.ChangeDirectory(target_dir);
                 }
 
 
@@ -649,7 +649,7 @@ namespace PelleTec.Logic
                     DateTime? lastModified = null;
                     // A timestamp that cannot be read leaves lastModified null. The download is
                     // still attempted.
-                    try { lastModified = session.GetServerFileLastModified(filename); }
+                    try { lastModified = session.GetFileModifiedTime(filename); }
                     catch { }
                     // Set timestamp on local file.
                     session.DownloadFile(filename, local_file, lastModified);
@@ -661,7 +661,7 @@ namespace PelleTec.Logic
                 }
 
                 // change to the working directory before the GetFile2
-                session.ChangeServerDir(remote_file_current_directory);
+                session.ChangeDirectory(remote_file_current_directory);
 
                 return Constants.Empty_String;
             }
@@ -673,7 +673,7 @@ namespace PelleTec.Logic
                     // The shown code does not change the local folder, but it is set back here
                     // anyway in case the download did.
                     if (local_file_current_directory.Length > 0) { System.IO.Directory.SetCurrentDirectory(local_file_current_directory); }
-                    if (remote_file_current_directory.Length > 0) { session.ChangeServerDir(remote_file_current_directory); }
+                    if (remote_file_current_directory.Length > 0) { session.ChangeDirectory(remote_file_current_directory); }
                 }
                 catch { }
 

@@ -36,7 +36,7 @@ namespace PelleTec.Logic
 
                 // All remote names are listed and the file mask is applied per name below, so the
                 // mask is checked on the remote side and on the local listing alike.
-                List<string> filenames = session.ListCurrentRemoteDirectoryFilenamesMatchingFilespec("");
+                List<string> filenames = session.ListFiles("");
                 List<string> local_files = new List<string>();
 
                 // Only names are kept, without paths, and only from the top level, to match the
@@ -47,7 +47,7 @@ namespace PelleTec.Logic
                     local_files.Add(fi.Name);
                 }
 
-                var local_download_directory = session.GetLocalDownloadDirectory();
+                var local_download_directory = session.GetCurrentDirectory();
 
                 foreach (string filename in filenames)
                 {
@@ -56,7 +56,7 @@ namespace PelleTec.Logic
 
                     if (!ExclusionList.WildcardMatch(element_to_download.filename, filemask, true)) { continue; } // check whether element matches the file mask
 
-                    if (exclusionList.DoesFileMatchDownloadExclusionList(session.GetLocalDownloadDirectory(), element_to_download.filename)) { continue; } // check whether element is on indvidual exclusion list
+                    if (exclusionList.DoesFileMatchDownloadExclusionList(session.GetCurrentDirectory(), element_to_download.filename)) { continue; } // check whether element is on indvidual exclusion list
 
                     // A file with no local copy is always downloaded. Only a file that already
                     // exists locally is compared by time.
@@ -68,7 +68,7 @@ namespace PelleTec.Logic
                         // without a date.
                         DateTime? remote_date = GetAdjustedRemoteTime(element_to_download.filename, modified_after);
 
-                        session.download_a_file(element_to_download.filename, null, remote_date);
+                        session.DownloadFile(element_to_download.filename, null, remote_date);
                     }
                     else
                     {//file exists locally, compare remote timestamp to local timestamp
@@ -83,7 +83,7 @@ namespace PelleTec.Logic
                             if ((bool)changed == false)
                             {
                                 ShowMessageFileOrFolderAction(EncodedStringTable.ReadString(1316), EncodedStringTable.ReadString(21323), local_download_directory + element_to_download.filename, false, 0);
-                                session.download_a_file(element_to_download.filename, null, remote_date);
+                                session.DownloadFile(element_to_download.filename, null, remote_date);
                                 continue;
                             }
                         }
@@ -93,7 +93,7 @@ namespace PelleTec.Logic
 
                 if (is_recursive)
                 {
-                    foreach (string remote_subdir in session.ListCurrentRemoteDirectorySubdirectoriesMatchingExcludeDirectoryspec(""))
+                    foreach (string remote_subdir in session.ListDirectories(""))
                     { //recursively examine each subdirectory to see if there is anything contained in it that must be downloaded                        
                         // This guard keeps CreateDirectory and SetCurrentDirectory on a direct
                         // child of the current local directory.
@@ -115,12 +115,12 @@ namespace PelleTec.Logic
                             DirectoryInfo di = Directory.CreateDirectory(remote_subdir);
                         }
                         Directory.SetCurrentDirectory(remote_subdir);
-                        session.cd(remote_subdir);
+                        session.ChangeDirectory(remote_subdir);
 
                         SynchronizeDirectory(is_recursive, filemask, move_mode, modified_after);
 
                         Directory.SetCurrentDirectory(EncodedStringTable.ReadString(12549));
-                        session.cd(EncodedStringTable.ReadString(12549));
+                        session.ChangeDirectory(EncodedStringTable.ReadString(12549));
                     }
                 }
             }
@@ -149,7 +149,7 @@ namespace PelleTec.Logic
         /// </summary>
         private bool? CompareFileTimes(string ftp_name, string local_file_name, TimeSpan modified_after, out DateTime? remote_date)
         {
-            DateTime remote_file_timestamp = session.get_remote_file_timestamp_as_utc_date(ftp_name);
+            DateTime remote_file_timestamp = session.GetFileModifiedTime(ftp_name);
             FileInfo fi = new FileInfo(local_file_name);
             DateTime local_file_timestamp = fi.LastWriteTime;
             // The remote UTC time is shifted back by modified_after. For example, 10:00:00 with
@@ -201,7 +201,7 @@ namespace PelleTec.Logic
         {
             try
             {
-                return (session.get_remote_file_timestamp_as_utc_date(ftp_name) - modified_after);
+                return (session.GetFileModifiedTime(ftp_name) - modified_after);
             }
             catch
             {
@@ -217,9 +217,9 @@ namespace PelleTec.Logic
         {
             try
             {
-                List<string> filenames = session.ListCurrentRemoteDirectoryFilenamesMatchingFilespec(filemask);
+                List<string> filenames = session.ListFiles(filemask);
 
-                var local_download_directory = session.GetLocalDownloadDirectory();
+                var local_download_directory = session.GetCurrentDirectory();
 
                 foreach (string filename in filenames)
                 {
@@ -231,7 +231,7 @@ namespace PelleTec.Logic
                     else if (!File.Exists(filename))
                     {
                         ShowMessageFileOrFolderAction(EncodedStringTable.ReadString(1262), EncodedStringTable.ReadString(21790), local_download_directory + filename, true, 0);
-                        session.DeleteAFileOnTheServer(filename);
+                        session.DeleteFile(filename);
                     }
                 }
             }
@@ -254,8 +254,8 @@ namespace PelleTec.Logic
         {
             try
             {
-                List<string> subdirs = session.ListCurrentRemoteDirectorySubdirectoriesMatchingExcludeDirectoryspec("");
-                var local_download_directory = session.GetLocalDownloadDirectory();
+                List<string> subdirs = session.ListDirectories("");
+                var local_download_directory = session.GetCurrentDirectory();
 
                 foreach (string subdir in subdirs)
                 {
@@ -288,10 +288,10 @@ namespace PelleTec.Logic
         {
             try
             {
-                session.cd(subdirname);
-                string local_download_directory = session.GetLocalDownloadDirectory();
+                session.ChangeDirectory(subdirname);
+                string local_download_directory = session.GetCurrentDirectory();
 
-                foreach (string filename in session.ListCurrentRemoteDirectoryFilenamesMatchingFilespec(""))
+                foreach (string filename in session.ListFiles(""))
                 {
                     if (exclusionList.DoesFileMatchDownloadExclusionList(local_download_directory, filename))
                     {
@@ -300,20 +300,20 @@ namespace PelleTec.Logic
                     }
 
                     ShowMessageFileOrFolderAction(EncodedStringTable.ReadString(1262), EncodedStringTable.ReadString(21790), local_download_directory + filename, true, 0);
-                    session.DeleteAFileOnTheServer(filename);
+                    session.DeleteFile(filename);
                 }
 
-                foreach (string dirname in session.ListCurrentRemoteDirectorySubdirectoriesMatchingExcludeDirectoryspec(""))
+                foreach (string dirname in session.ListDirectories(""))
                 {
                     // The child's contents are handled first, so that the empty-directory delete
                     // can follow.
                     DeleteDirectoryTree(dirname);
                     ShowMessageFileOrFolderAction(EncodedStringTable.ReadString(1262), EncodedStringTable.ReadString(21790), local_download_directory + dirname, true, 0);
-                    session.DeleteAnEmptyDirecotryOnTheServer(dirname);
+                    session.RemoveDirectory(dirname);
                 }
 
-                session.cd(EncodedStringTable.ReadString(12549));
-                session.DeleteAnEmptyDirecotryOnTheServer(subdirname);
+                session.ChangeDirectory(EncodedStringTable.ReadString(12549));
+                session.RemoveDirectory(subdirname);
             }
             catch { throw; }
         }
@@ -331,7 +331,7 @@ namespace PelleTec.Logic
                     String relative_path = new FileInfo(local_file_name).Name;
                     // The server check comes first, so exclusion messages are shown only for files
                     // that would otherwise be deleted.
-                    if (session.does_file_exist_remotely(File_name: relative_path)) { continue; } //skip local files that still exist on the server
+                    if (session.FileExists(relative_path)) { continue; } //skip local files that still exist on the server
                     String relative_name = new FileInfo(local_file_name).Name;
                     String local_upload_directory = Directory.GetCurrentDirectory() + EncodedStringTable.ReadString(3579);
 
@@ -367,7 +367,7 @@ namespace PelleTec.Logic
                 foreach (string local_subdir in local_subdirs)
                 {
                     String relative_name = new DirectoryInfo(local_subdir).Name;
-                    if (session.DoesDirectoryExistOnServer(relative_name)) { continue; } //check whether remote directory matches the local directory. if it's there, ignore the local directory
+                    if (session.DirectoryExists(relative_name)) { continue; } //check whether remote directory matches the local directory. if it's there, ignore the local directory
                     if (exclusionList.DoesDirectoryMatchDownloadExclusionList(LOCDIR, relative_name))
                     {//directories matching exclusion list echo OK
                         ShowMessageFileOrFolderAction(EncodedStringTable.ReadString(21763), EncodedStringTable.ReadString(15234), LOCDIR + relative_name + EncodedStringTable.ReadString(3579), true, 0);

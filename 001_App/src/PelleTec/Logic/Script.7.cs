@@ -325,7 +325,7 @@ namespace PelleTec.Logic
 				// If the session is neither FTP store type, no command is sent and an empty reply
 				// is shown and returned.
 				if (session as FtpFileStore2 != null)
-					ot = (session as FtpFileStore2).SendCommand(s);
+					ot = (session as FtpFileStore2).SendRawCommand(s);
 				else if (session as FtpFileStore != null)
 					ot = (session as FtpFileStore).SendRawCommand(s);
 
@@ -350,7 +350,7 @@ namespace PelleTec.Logic
 				// Only these two exact types can switch mode. Any other session, including SFTP,
 				// fails with 18001.
 				if (session.GetType() == typeof(FtpFileStore2))
-					(session as FtpFileStore2).SetBinaryMode(activate);
+					(session as FtpFileStore2).SetTransferMode(activate);
 				else if (session.GetType() == typeof(FtpFileStore))
 					(session as FtpFileStore).SetTransferMode(activate);
 				else

@@ -49,7 +49,7 @@ namespace PelleTec.Logic
             try
             {
                 ShowMessage(EncodedStringTable.ReadString(29247), MessageStyle.Command_Header);
-                if (session.IsConnected())
+                if (session.IsConnectionAlive())
                 {
                     ShowMessage(EncodedStringTable.ReadString(29274), MessageStyle.Normal);
                     return EncodedStringTable.ReadString(11099);

@@ -60,7 +60,7 @@ namespace PelleTec.Logic
                         ShowMessage(EncodedStringTable.ReadString(24602) + file_or_directory_name + EncodedStringTable.ReadString(6324), MessageStyle.Command_Header);
                         // This is thrown inside the outer try, so the caller gets it through
                         // ExceptionHandler, not as an exception.
-                        if (!session.IsConnected())
+                        if (!session.IsConnectionAlive())
                         {
                             throw new PelleTecCommandException
                             {
@@ -149,7 +149,7 @@ namespace PelleTec.Logic
                     }
 
                     ShowMessage(EncodedStringTable.ReadString(24175) + file_or_directory_name + EncodedStringTable.ReadString(6324), MessageStyle.Command_Header);
-                    if (!session.IsConnected())
+                    if (!session.IsConnectionAlive())
                     {
                         throw new PelleTecCommandException
                         {

@@ -174,7 +174,7 @@ namespace PelleTec.Logic
 			try
 			{
                 ShowMessage("CHDIR " + dir + "...", MessageStyle.Command_Header);
-                if (!session.IsConnected())
+                if (!session.IsConnectionAlive())
                 {
                     throw new PelleTecCommandException() { error_message = "Unable to change directory when there are no connections to the server", error_code = 5 };
                 }
