@@ -41,7 +41,7 @@ namespace App
             ftp = new Rebex.Net.Ftp();
             ftp.Settings.UseLargeBuffers = true;
             ftp.Timeout = 45000;
-            ftp.Passive =          /* passive */ true;
+            ftp.Passive = true;
             ftp.ProblemDetected += OnProblemDetected;
             ftp.Traversing += OnTraversing;
             ftp.TransferProgressChanged += OnTransferProgressChanged;
@@ -73,31 +73,31 @@ namespace App
             {
                 hostName = host;
                 if (ftp.IsConnected == true)
-                { string r = ftp.Disconnect(); }
+                { ftp.Disconnect(); }
                 switch (ConnectionMode)
                 {
                     case SecureMode.Implicit:
                         ftp.Connect(host, m_defaultPort, Rebex.Net.SslMode.Implicit); break;
                     case SecureMode.Explicit:
                         {
-                            string r = ftp.Connect(host, m_defaultPort, Rebex.Net.SslMode.Explicit);
+                            ftp.Connect(host, m_defaultPort, Rebex.Net.SslMode.Explicit);
                             break;
                         }
                     case SecureMode.None:
                         {
-                            string r = ftp.Connect(host, m_defaultPort, Rebex.Net.SslMode.Explicit);
+                            ftp.Connect(host, m_defaultPort, Rebex.Net.SslMode.Explicit);
                             break;
                         }
                 }
                 if (username != null && password != null)
                 {
-                    string r = ftp.Login(username, password);
+                    ftp.Login(username, password);
                 }
                 else if (username == null && password == null)
                 {
                     anonymousUser = EncodedStringTable.ReadString(45160);
                     anonymousPassword = EncodedStringTable.ReadString(45179);
-                    string r = ftp.Login(anonymousUser, anonymousPassword);
+                    ftp.Login(anonymousUser, anonymousPassword);
                 }
                 else
                 {
@@ -141,7 +141,7 @@ namespace App
                 if (ftp.IsConnected)
                 {
                     ftp.SendCommand(EncodedStringTable.ReadString(45483));
-                    FtpResponse response = ftp.ReadResponse();
+                    ftp.ReadResponse();
                     return ftp.IsConnected;
                 }
                 return false;
@@ -183,7 +183,7 @@ namespace App
 
                 if (localFile == null)
                 {
-                    long r = ftp.GetFile(remoteFile, remoteFile);
+                    ftp.GetFile(remoteFile, remoteFile);
                 }
                 else
                 {
@@ -229,7 +229,7 @@ namespace App
             {
                 String fileToUpload = (remoteFile != null && remoteFile.Trim().Length > 0 ? remoteFile : localFile);
                 if (ftp.IsConnected == false)
-                    throw new FileStoreException() { ErrorCode = 18001, ErrorMessage = EncodedStringTable.ReadString(45492) }; ;
+                    throw new FileStoreException() { ErrorCode = 18001, ErrorMessage = EncodedStringTable.ReadString(45492) };
                 if (fileToUpload.Trim().Length == 0 || localFile.Trim().Length == 0)
                     throw new FileStoreException() { ErrorCode = 18002, ErrorMessage = EncodedStringTable.ReadString(45624) };
                 if (fileToUpload.IndexOf('/') != -1 || localFile.IndexOf('/') != -1)
@@ -332,7 +332,7 @@ namespace App
             try
             {
                 if (ftp.IsConnected == false)
-                    throw new FileStoreException() { ErrorCode = 18001, ErrorMessage = EncodedStringTable.ReadString(45492) }; ;
+                    throw new FileStoreException() { ErrorCode = 18001, ErrorMessage = EncodedStringTable.ReadString(45492) };
                 ftp.DeleteFile(fileName);
             }
             catch (Exception ex)
@@ -347,7 +347,7 @@ namespace App
             try
             {
                 if (ftp.IsConnected == false)
-                    throw new FileStoreException() { ErrorCode = 18001, ErrorMessage = EncodedStringTable.ReadString(45492) }; ;
+                    throw new FileStoreException() { ErrorCode = 18001, ErrorMessage = EncodedStringTable.ReadString(45492) };
                 result = ftp.GetFileLength(fileName);
             }
             catch (Exception ex)
@@ -362,7 +362,7 @@ namespace App
             try
             {
                 if (ftp.IsConnected == false)
-                    throw new FileStoreException() { ErrorCode = 18001, ErrorMessage = EncodedStringTable.ReadString(45492) }; ;
+                    throw new FileStoreException() { ErrorCode = 18001, ErrorMessage = EncodedStringTable.ReadString(45492) };
                 ftp.Rename(oldName, newName);
             }
             catch (Exception ex)
@@ -376,7 +376,7 @@ namespace App
             try
             {
                 if (ftp.IsConnected == false)
-                    throw new FileStoreException() { ErrorCode = 18001, ErrorMessage = EncodedStringTable.ReadString(45492) }; ;
+                    throw new FileStoreException() { ErrorCode = 18001, ErrorMessage = EncodedStringTable.ReadString(45492) };
                 return ftp.GetFileDateTime(fileName);
             }
             catch (Exception ex)
@@ -390,7 +390,7 @@ namespace App
             try
             {
                 if (ftp.IsConnected == false)
-                    throw new FileStoreException() { ErrorCode = 18001, ErrorMessage = EncodedStringTable.ReadString(45492) }; ;
+                    throw new FileStoreException() { ErrorCode = 18001, ErrorMessage = EncodedStringTable.ReadString(45492) };
                 ftp.SetFileDateTime(fileName, modifiedTime);
             }
             catch (Exception ex)
@@ -441,12 +441,12 @@ namespace App
             {
                 if (ftp.IsConnected == false)
                     throw new FileStoreException() { ErrorCode = 18001, ErrorMessage = EncodedStringTable.ReadString(45492) };
-                string rt = ftp.GetCurrentDirectory();
-                if (rt.Last<char>() != '/') { rt = rt + EncodedStringTable.ReadString(12559); }
+                string directory = ftp.GetCurrentDirectory();
+                if (directory.Last() != '/') { directory = directory + EncodedStringTable.ReadString(12559); }
 
                 // This cache keeps the suffix, while ChangeDirectory stores the raw server path.
-                currentDirectory = rt;
-                return rt;
+                currentDirectory = directory;
+                return directory;
             }
             catch (Exception ex)
             {
@@ -491,7 +491,7 @@ namespace App
             try
             {
                 if (ftp.IsConnected == false)
-                    throw new FileStoreException() { ErrorCode = 18001, ErrorMessage = EncodedStringTable.ReadString(45492) }; ;
+                    throw new FileStoreException() { ErrorCode = 18001, ErrorMessage = EncodedStringTable.ReadString(45492) };
                 ftp.RemoveDirectory(directory);
             }
             catch (Exception ex)
@@ -506,7 +506,7 @@ namespace App
             try
             {
                 if (ftp.IsConnected == false)
-                    throw new FileStoreException() { ErrorCode = 18001, ErrorMessage = EncodedStringTable.ReadString(45492) }; ;
+                    throw new FileStoreException() { ErrorCode = 18001, ErrorMessage = EncodedStringTable.ReadString(45492) };
                 return ftp.DirectoryExists(directory);
             }
             catch (Exception ex)
@@ -524,7 +524,7 @@ namespace App
             try
             {
                 if (ftp.IsConnected == false)
-                    throw new FileStoreException() { ErrorCode = 18001, ErrorMessage = EncodedStringTable.ReadString(45492) }; ;
+                    throw new FileStoreException() { ErrorCode = 18001, ErrorMessage = EncodedStringTable.ReadString(45492) };
                 List<string> result = new List<string>();
 
                 foreach (var dir in ftp.GetList())
@@ -557,12 +557,10 @@ namespace App
             try
             {
                 if (ftp.IsConnected == false)
-                    throw new FileStoreException() { ErrorCode = 18001, ErrorMessage = EncodedStringTable.ReadString(45492) }; ;
+                    throw new FileStoreException() { ErrorCode = 18001, ErrorMessage = EncodedStringTable.ReadString(45492) };
 
                 ftp.SendCommand(command);
-                FtpResponse rm = ftp.ReadResponse();
-                int response = rm.Code;
-                return response.ToString();
+                return ftp.ReadResponse().Code.ToString();
             }
             catch (Exception ex)
             {
@@ -578,7 +576,7 @@ namespace App
             try
             {
                 if (ftp.IsConnected == false)
-                    throw new FileStoreException() { ErrorCode = 18001, ErrorMessage = EncodedStringTable.ReadString(45492) }; ;
+                    throw new FileStoreException() { ErrorCode = 18001, ErrorMessage = EncodedStringTable.ReadString(45492) };
                 ftp.SendCommand("SITE CHMOD " + mode + " " + fileName);
                 FtpResponse response = ftp.ReadResponse();
                 if (response.Code / 100 != 2)
@@ -614,35 +612,35 @@ namespace App
             if (ex.GetType() == typeof(Rebex.Net.FtpException) && (ex as Rebex.Net.FtpException).ProtocolCode != null)
             {
                 FtpException ftpEx = ex as FtpException;
-                FileStoreException csftperr = new FileStoreException();
-                if (ftpEx.ProtocolCode == null) { csftperr.ErrorCode = GetWin32ErrorCode(ftpEx); }
+                FileStoreException protocolError = new FileStoreException();
+                if (ftpEx.ProtocolCode == null) { protocolError.ErrorCode = GetWin32ErrorCode(ftpEx); }
                 else
                 {
                     // TryParse leaves 0 when the reply code is not numeric, so such a reply maps
                     // to 17000.
-                    Int32.TryParse(ftpEx.ProtocolCode, out csftperr.ErrorCode);
+                    Int32.TryParse(ftpEx.ProtocolCode, out protocolError.ErrorCode);
                     // A server reply of 550 becomes 17550.
-                    csftperr.ErrorCode = csftperr.ErrorCode + 17000;
+                    protocolError.ErrorCode = protocolError.ErrorCode + 17000;
                 }
-                csftperr.ErrorMessage = ftpEx.ProtocolMessage;
-                return csftperr;
+                protocolError.ErrorMessage = ftpEx.ProtocolMessage;
+                return protocolError;
             }
 
 
-            if (ex.GetType() == typeof(Rebex.Net.FtpException) && (ex as Rebex.Net.FtpException).ProtocolCode == null && (ex as Rebex.Net.NetworkSessionException).Status != 0)
+            if (ex.GetType() == typeof(Rebex.Net.FtpException) && (ex as Rebex.Net.FtpException).ProtocolCode == null && (ex as Rebex.Net.NetworkSessionException).Status != Rebex.Net.NetworkSessionExceptionStatus.Success)
             {
                 NetworkSessionException cex = ex as NetworkSessionException;
                 // Status is nonzero on this path, so a status of 3 becomes 16003.
                 return new FileStoreException() { ErrorCode = 16000 + (int)cex.Status, ErrorMessage = cex.Message };
             }
 
-            if (ex.GetType() == typeof(Rebex.Net.FtpException) && (ex as Rebex.Net.FtpException).ProtocolCode == null && (ex as Rebex.Net.NetworkSessionException).Status == 0)
+            if (ex.GetType() == typeof(Rebex.Net.FtpException) && (ex as Rebex.Net.FtpException).ProtocolCode == null && (ex as Rebex.Net.NetworkSessionException).Status == Rebex.Net.NetworkSessionExceptionStatus.Success)
             {
                 NetworkSessionException cex = ex as NetworkSessionException;
                 return new FileStoreException() { ErrorCode = GetWin32ErrorCode(ex), ErrorMessage = cex.Message };
             }
 
-            if (ex.GetType() == typeof(Rebex.Net.NetworkSessionException) && (ex as Rebex.Net.NetworkSessionException).Status == 0)
+            if (ex.GetType() == typeof(Rebex.Net.NetworkSessionException) && (ex as Rebex.Net.NetworkSessionException).Status == Rebex.Net.NetworkSessionExceptionStatus.Success)
             {
                 NetworkSessionException cex = ex as NetworkSessionException;
                 return new FileStoreException() { ErrorCode = GetWin32ErrorCode(ex), ErrorMessage = cex.Message };
@@ -672,11 +670,11 @@ namespace App
         /// </summary>
         private Int32 GetWin32ErrorCode(System.Exception ex)
         {
-            Int32 rtn = 0;
-            Win32Exception Win32Ex = ex as Win32Exception;
-            if (Win32Ex == null) { Win32Ex = ex.InnerException as Win32Exception; }
-            if (Win32Ex != null) { rtn = Win32Ex.ErrorCode; }
-            return rtn;
+            Int32 errorCode = 0;
+            Win32Exception win32Exception = ex as Win32Exception;
+            if (win32Exception == null) { win32Exception = ex.InnerException as Win32Exception; }
+            if (win32Exception != null) { errorCode = win32Exception.ErrorCode; }
+            return errorCode;
         }
 
         /// <summary>

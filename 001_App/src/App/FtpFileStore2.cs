@@ -48,7 +48,7 @@ namespace App
             m_LogCallBack?.Invoke(EncodedStringTable.ReadString(45135) + e.Response);
         }
 
-        public override bool Connect(string hostName, string user, string pass, string account = null)
+        public override bool Connect(string hostName, string user, string pass, string key = null)
         {
             try
             {
@@ -57,21 +57,21 @@ namespace App
                 password = pass;
                 if (ftp.IsConnected)
                 {
-                    string disconnectResponse = ftp.Disconnect();
+                    ftp.Disconnect();
                 }
 
-                string connectResponse = ftp.Connect(hostName, //FTP server
+                ftp.Connect(hostName, //FTP server
                             m_defaultPort, //FTP Port
                             Rebex.Net.SslMode.None);
                 if (user != null && pass != null)
                 {
-                    string loginResponse = ftp.Login(user, pass);
+                    ftp.Login(user, pass);
                 }
                 else if (user == null && pass == null)
                 {
                     userName = EncodedStringTable.ReadString(45160);
                     password = EncodedStringTable.ReadString(45179);
-                    string anonymousLoginResponse = ftp.Login(userName, password);
+                    ftp.Login(userName, password);
                 }
                 else
                 {
@@ -111,7 +111,7 @@ namespace App
                         ErrorMessage = EncodedStringTable.ReadString(45360)
                     };
                 }
-                string disconnectResponse = ftp.Disconnect();
+                ftp.Disconnect();
             }
             catch (Exception ex)
             {
@@ -126,7 +126,7 @@ namespace App
                 if (ftp.IsConnected)
                 {
                     ftp.SendCommand(EncodedStringTable.ReadString(45483));
-                    Rebex.Net.FtpResponse response = ftp.ReadResponse();
+                    ftp.ReadResponse();
                     return ftp.IsConnected;
                 }
                 return false;
@@ -186,7 +186,7 @@ namespace App
                 if (localPath == null) { localPath = remoteFileName; }
                 try
                 {
-                    if (fileTime != null && fileTime != null)
+                    if (fileTime != null)
                     {
                         System.IO.File.SetLastWriteTime(localPath, fileTime.Value);
                         System.IO.File.SetCreationTime(localPath, fileTime.Value);
@@ -508,7 +508,7 @@ namespace App
                     };
                 }
                 string text = ftp.GetCurrentDirectory();
-                if (System.Linq.Enumerable.Last(text) != '/')
+                if (text.Last() != '/')
                 {
                     text += EncodedStringTable.ReadString(12559);
                 }
@@ -554,7 +554,7 @@ namespace App
                         ErrorMessage = EncodedStringTable.ReadString(45492)
                     };
                 }
-                string createdPath = ftp.CreateDirectory(path);
+                ftp.CreateDirectory(path);
             }
             catch (Exception ex)
             {
@@ -643,8 +643,7 @@ namespace App
                     };
                 }
                 ftp.SendCommand(command);
-                int code = ftp.ReadResponse().Code;
-                return code.ToString();
+                return ftp.ReadResponse().Code.ToString();
             }
             catch (Exception ex)
             {
@@ -700,7 +699,7 @@ namespace App
                 }
                 else
                 {
-                    bool parsed = int.TryParse(ftpException.ProtocolCode, out protocolError.ErrorCode);
+                    int.TryParse(ftpException.ProtocolCode, out protocolError.ErrorCode);
                     protocolError.ErrorCode += 17000;
                 }
                 protocolError.ErrorMessage = ftpException.ProtocolMessage;

@@ -83,7 +83,7 @@ namespace App
 				this.password = password;
 				this.privateKeyPath = privateKeyPath;
 
-                // Drops any live session first, so calling Open again reconnects with the new
+                // Drops any live session first, so calling Connect again reconnects with the new
                 // credentials.
                 if (sftp.IsConnected)
                 {
@@ -137,7 +137,7 @@ namespace App
 		{
 			try
 			{
-                // Closing an already closed session raises code 18001, so Close cannot be called
+                // Closing an already closed session raises code 18001, so Disconnect cannot be called
                 // twice.
                 if (!sftp.IsConnected)
 				{
@@ -305,7 +305,7 @@ namespace App
 					throw new FileStoreException() { ErrorCode = 18005, ErrorMessage = EncodedStringTable.ReadString(45963) + localFile + EncodedStringTable.ReadString(45994) };
 				}
 
-                long bytesWritten = sftp.PutFile(localFile, targetFile);
+                sftp.PutFile(localFile, targetFile);
 
                 // A failed remote timestamp is ignored. The file stays uploaded with the server's
                 // own time.
