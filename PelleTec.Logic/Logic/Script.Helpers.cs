@@ -5,7 +5,6 @@ namespace PelleTec.Logic
 {
     public abstract partial class Script
     {
-        private const string DiskMsg_NOFTPCON = "Not connected to a server.";
         private const string NoErrors = "0";
         private const string UnsupportedProtocol = "This command is not supported by the current protocol.";
 

@@ -18,11 +18,6 @@ namespace PelleTec.Logic
             {
                 return string.Equals(name, filename, StringComparison.OrdinalIgnoreCase);
             }
-
-            public bool MatchesFilenameAlias(string name)
-            {
-                return MatchesFilename(name);
-            }
         }
 
         /// <summary>

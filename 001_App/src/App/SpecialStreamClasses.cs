@@ -273,8 +273,7 @@ namespace App
                 // has already gone out through showCompilationError.
                 if (parser.Errors.Count > 0)
                 {
-                    // Splitting on '\r' alone leaves a leading '\n' on the later lines of CRLF
-                    // text, and the Trim below removes it.
+                    // CRLF, LF and CR line ends all become '\r' before the split.
                     string[] scriptLines = scriptText.Replace("\r\n", "\r").Replace('\n', '\r').Split(new char[] { '\r' });
                     for (int lineIndex = 0; lineIndex < scriptLines.Length; lineIndex++)
                     {
@@ -326,9 +325,9 @@ namespace App
                 compilerParameters.GenerateInMemory = true;
                 // The executing assembly is referenced so that compiled scripts can derive from
                 // PelleTec.Logic.Script.
-                int executingAssemblyIndex = compilerParameters.ReferencedAssemblies.Add(System.Reflection.Assembly.GetExecutingAssembly().Location);
+                compilerParameters.ReferencedAssemblies.Add(System.Reflection.Assembly.GetExecutingAssembly().Location);
                 compilerParameters.ReferencedAssemblies.Add(EncodedStringTable.ReadString(30670));
-                int extraReferenceIndex = compilerParameters.ReferencedAssemblies.Add(EncodedStringTable.ReadString(30691));
+                compilerParameters.ReferencedAssemblies.Add(EncodedStringTable.ReadString(30691));
                 // The compiler is given the parser's output, not the raw script text.
                 System.CodeDom.Compiler.CompilerResults compilerResults = codeProvider.CompileAssemblyFromSource(compilerParameters, parser.CSharpSource);
                 // The compiler's own errors are not passed on. This exception lands in

@@ -24,7 +24,7 @@ namespace PelleTec.Logic
 
                 // make sure there is a working connection
                 if (!session.IsConnectionAlive())
-                    throw new PelleTecCommandException() { error_message = DiskMsg_NOFTPCON, error_code = 18001 };
+                    throw new PelleTecCommandException() { error_message = Constants.Logic_Script_NotConnected, error_code = (int)PelleTec.Error.Logic_Script_NotConnected };
 
                 // we must make sure that the chmod mode string doesn't contain anything than is not allowed by our protocol
                 foreach (char c in mode.ToCharArray()) {
@@ -204,7 +204,7 @@ namespace PelleTec.Logic
 
                 // make sure there is a working connection
                 if (!session.IsConnectionAlive())
-                    throw new PelleTecCommandException() { error_message = DiskMsg_NOFTPCON, error_code = 18001 };
+                    throw new PelleTecCommandException() { error_message = Constants.Logic_Script_NotConnected, error_code = (int)PelleTec.Error.Logic_Script_NotConnected };
 
                 // so far so good so we can change the remote directory
                 curr_dir = session.GetCurrentDirectory();
@@ -304,7 +304,7 @@ namespace PelleTec.Logic
                 try {
                     // make sure there is a working connection
                     if (!session.IsConnectionAlive())
-                        throw new PelleTecCommandException() { error_message = DiskMsg_NOFTPCON, error_code = 18001 };
+                        throw new PelleTecCommandException() { error_message = Constants.Logic_Script_NotConnected, error_code = (int)PelleTec.Error.Logic_Script_NotConnected };
 
                     string filename_or_wildcard_exp;
                     string dir;
@@ -366,7 +366,7 @@ namespace PelleTec.Logic
 
                     // make sure there is a working connection
                     if (!session.IsConnectionAlive())
-                        throw new PelleTecCommandException() { error_message = DiskMsg_NOFTPCON, error_code = 18001 };
+                        throw new PelleTecCommandException() { error_message = Constants.Logic_Script_NotConnected, error_code = (int)PelleTec.Error.Logic_Script_NotConnected };
 
                     string filename_or_wildcard_exp;
                     string dir;
@@ -410,7 +410,7 @@ namespace PelleTec.Logic
 
                 // make sure there is a working connection
                 if (!session.IsConnectionAlive())
-                    throw new PelleTecCommandException() { error_message = DiskMsg_NOFTPCON, error_code = 18001 };
+                    throw new PelleTecCommandException() { error_message = Constants.Logic_Script_NotConnected, error_code = (int)PelleTec.Error.Logic_Script_NotConnected };
 
                 // this splits the path into directory and filename so we can determine what kind of renaming we need to do (single or wildcard)
                 string newpath, newfilename_or_wildcard_exp;

@@ -146,11 +146,11 @@ namespace PelleTec.Logic
             {
                 // display the received command
                 if (!subdirs)
-                    ShowMessage(Messages.Message_GetFile_Var1 + @file + Messages.Script_GetFile_Var2, MessageStyle.Command_Header);
+                    ShowMessage(Messages.Message_GetFile_Var1 + file + Messages.Script_GetFile_Var2, MessageStyle.Command_Header);
                 else
-                    ShowMessage(Messages.Message_GetFile_Var1 + @file + Messages.Script_GetFile_Var3, MessageStyle.Command_Header);
+                    ShowMessage(Messages.Message_GetFile_Var1 + file + Messages.Script_GetFile_Var3, MessageStyle.Command_Header);
 
-                if (@file.Trim().Length == 0)
+                if (file.Trim().Length == 0)
                 {
                     throw new PelleTecCommandException() { error_message = Constants.Script_GetFile_IncorrectCommandFormat, error_code = (int)PelleTec.Error.Script_GetFile_IncorrectCommandFormat };
                 }
@@ -172,7 +172,7 @@ namespace PelleTec.Logic
                 string file_name;
                 working_dir = "";
 
-                SeparatePath(@file, out target_dir, out file_name);
+                SeparatePath(file, out target_dir, out file_name);
 
 
                 // The server folder is saved whenever the recursion or the folder part can move
@@ -255,7 +255,7 @@ namespace PelleTec.Logic
         /// local folder. With subdirs it recreates each server subfolder locally and recurses into
         /// it. Returns the running count it was given plus what it counted.
         /// </summary>
-        private int DownloadRecursive(string @file_search_pattern, bool subdirs, int transferred_files)
+        private int DownloadRecursive(string file_search_pattern, bool subdirs, int transferred_files)
         {
             try
             {
@@ -364,7 +364,7 @@ namespace PelleTec.Logic
                             // entry.
                             session.ChangeDirectory(entry);
                             // download the remote files recursively
-                            transferred_files = DownloadRecursive(@file_search_pattern, subdirs, transferred_files);
+                            transferred_files = DownloadRecursive(file_search_pattern, subdirs, transferred_files);
                             // go one level up, both locally and remotely
                             System.IO.Directory.SetCurrentDirectory(Constants.Dir_parent_up);
                             // Moving up relatively keeps both sides in step. If anything throws in
@@ -398,23 +398,22 @@ namespace PelleTec.Logic
         /// Uploads local files from the current (or given) local folder into the current server
         /// folder, optionally with subfolders. Both working folders are restored afterwards.
         /// </summary>
-        protected string PutFile(string @file, bool subdirs)
+        protected string PutFile(string file, bool subdirs)
         {
             // current local dir
             string working_dir = System.IO.Directory.GetCurrentDirectory() + Constants.Dir_separator;
 
-            // Holds the server folder, not a local one. While it is empty, the catch block skips
-            // restoring the server folder.
-            string path_before_current_local_dir_change = "";
+            // While it is empty, the catch block skips restoring the server folder.
+            string original_remote_dir = "";
             try
             {
                 // display the received command
                 if (!subdirs)
-                    ShowMessage(Messages.Message_PutFile_Var1 + @file + Messages.Script_PutFile_Var2, MessageStyle.Command_Header);
+                    ShowMessage(Messages.Message_PutFile_Var1 + file + Messages.Script_PutFile_Var2, MessageStyle.Command_Header);
                 else
-                    ShowMessage(Messages.Message_PutFile_Var1 + @file + Messages.Script_PutFile_Var3, MessageStyle.Command_Header);
+                    ShowMessage(Messages.Message_PutFile_Var1 + file + Messages.Script_PutFile_Var3, MessageStyle.Command_Header);
 
-                if (@file.Trim().Length == 0)
+                if (file.Trim().Length == 0)
                 {
                     throw new PelleTecCommandException() { error_message = Constants.Script_GetFile_IncorrectCommandFormat, error_code = (int)PelleTec.Error.Script_GetFile_IncorrectCommandFormat };
                 }
@@ -429,7 +428,7 @@ namespace PelleTec.Logic
                 string target_dir;
                 string file_name;
 
-                SeparatePath(@file, out target_dir, out file_name);
+                SeparatePath(file, out target_dir, out file_name);
 
                 // only a directory given: transfer it with its subdirectories
                 if (file_name.Trim().Length == 0)
@@ -450,7 +449,7 @@ namespace PelleTec.Logic
                 if (subdirs || target_dir.Length > 0)
                 {
                     // save the current remote directory to return to it at the end
-                    path_before_current_local_dir_change = session.GetCurrentDirectory();
+                    original_remote_dir = session.GetCurrentDirectory();
                 }
 
                 // Only the local side moves for the folder part. Files are uploaded into whatever
@@ -483,7 +482,7 @@ namespace PelleTec.Logic
                 if (subdirs || target_dir.Length > 0)
                 {
                     // change to the working directory before the PutFile
-                    session.ChangeDirectory(path_before_current_local_dir_change);
+                    session.ChangeDirectory(original_remote_dir);
                 }
 
                 // The recursion may leave the local folder elsewhere after relative moves, so the
@@ -498,7 +497,7 @@ namespace PelleTec.Logic
                 try
                 {
                     System.IO.Directory.SetCurrentDirectory(working_dir);
-                    if (path_before_current_local_dir_change.Length > 0) { session.ChangeDirectory(path_before_current_local_dir_change); }
+                    if (original_remote_dir.Length > 0) { session.ChangeDirectory(original_remote_dir); }
                 }
                 catch { }
 
@@ -511,15 +510,15 @@ namespace PelleTec.Logic
         /// missing server folders and recurses into them. Returns the running count plus what it
         /// counted.
         /// </summary>
-        private int UploadRecursive(string @file_search_pattern, bool subdirs, int transferred_files)
+        private int UploadRecursive(string file_search_pattern, bool subdirs, int transferred_files)
         {
             try
             {
                 List<string> files;
-                if (DoesFilenameContainWildcards(@file_search_pattern))
-                    files = Directory.GetFiles(Directory.GetCurrentDirectory(), @file_search_pattern, SearchOption.TopDirectoryOnly).Select(x => new FileInfo(x).Name).ToList();
+                if (DoesFilenameContainWildcards(file_search_pattern))
+                    files = Directory.GetFiles(Directory.GetCurrentDirectory(), file_search_pattern, SearchOption.TopDirectoryOnly).Select(x => new FileInfo(x).Name).ToList();
                 else
-                    files = new List<string>() { @file_search_pattern };
+                    files = new List<string>() { file_search_pattern };
 
                 string localPath = Directory.GetCurrentDirectory();
                 // A separator is added unless the path already ends in a backslash, so that
@@ -574,7 +573,7 @@ namespace PelleTec.Logic
                             // the same way, which keeps both sides in step.
                             session.ChangeDirectory(sd_name);
                             // upload the local files recursively
-                            transferred_files = UploadRecursive(@file_search_pattern, subdirs, transferred_files);
+                            transferred_files = UploadRecursive(file_search_pattern, subdirs, transferred_files);
                             // go one level up, both locally and remotely
                             Directory.SetCurrentDirectory(Constants.Dir_parent_up);
                             session.ChangeDirectory(Constants.Dir_parent_up);
@@ -670,8 +669,8 @@ namespace PelleTec.Logic
                 // change to the working directory before the GetFile2
                 try
                 {
-                    // The shown code does not change the local folder, but it is set back here
-                    // anyway in case the download did.
+                    // GetFile2 does not change the local folder, but it is set back here anyway in
+                    // case the download did.
                     if (local_file_current_directory.Length > 0) { System.IO.Directory.SetCurrentDirectory(local_file_current_directory); }
                     if (remote_file_current_directory.Length > 0) { session.ChangeDirectory(remote_file_current_directory); }
                 }

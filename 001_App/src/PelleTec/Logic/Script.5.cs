@@ -38,11 +38,11 @@ namespace PelleTec.Logic
             }
             if (this.session.GetType() == typeof(FtpFileStore2))
             {
-                ((object)this.session as FtpFileStore2).SetPassiveMode(is_passive_enabled);
+                (this.session as FtpFileStore2).SetPassiveMode(is_passive_enabled);
             }
             if (this.session.GetType() == typeof(FtpFileStore))
             {
-                ((object)this.session as FtpFileStore).SetPassiveMode(is_passive_enabled);
+                (this.session as FtpFileStore).SetPassiveMode(is_passive_enabled);
             }
 
             return EncodedStringTable.ReadString(10640);
@@ -121,7 +121,7 @@ namespace PelleTec.Logic
 
         protected string Sync(string local_dir, string remote_dir, Script.SyncMethod method, bool subdirs, string wildcard)
         {
-            string original_local_dir = "";
+            string original_remote_dir = "";
             string temp_out_dir = "";
 
             try
@@ -187,12 +187,12 @@ namespace PelleTec.Logic
 
                 if (this.session.IsConnectionAlive() == false)
                 {
-                    throw new PelleTecCommandException { error_message = EncodedStringTable.ReadString(12019), error_code = 18001 };
+                    throw new PelleTecCommandException { error_message = EncodedStringTable.ReadString(12019), error_code = (int)PelleTec.Error.Logic_Script_NotConnected };
                 }
 
                 // Holds the session's remote directory so it can be restored at the end and in the
                 // handler. It stays empty if failure comes earlier, and the handler checks that.
-                original_local_dir = this.session.GetCurrentDirectory();
+                original_remote_dir = this.session.GetCurrentDirectory();
 
                 string temp_wildcard;
 
@@ -209,7 +209,7 @@ namespace PelleTec.Logic
 
                 if (this.session.IsConnectionAlive() == false)
                 {
-                    throw new PelleTecCommandException { error_message = EncodedStringTable.ReadString(12019), error_code = 18001 };
+                    throw new PelleTecCommandException { error_message = EncodedStringTable.ReadString(12019), error_code = (int)PelleTec.Error.Logic_Script_NotConnected };
                 }
 
                 ShowMessage(EncodedStringTable.ReadString(19603), Script.MessageStyle.Normal);
@@ -295,7 +295,7 @@ namespace PelleTec.Logic
                         break;
                 }
 
-                this.session.ChangeDirectory(original_local_dir);
+                this.session.ChangeDirectory(original_remote_dir);
                 System.IO.Directory.SetCurrentDirectory(temp_out_dir);
             }
             catch (Exception exc)
@@ -305,9 +305,9 @@ namespace PelleTec.Logic
                 try
                 {
                     System.IO.Directory.SetCurrentDirectory(temp_out_dir);
-                    if (original_local_dir.Length > 0)
+                    if (original_remote_dir.Length > 0)
                     {
-                        this.session.ChangeDirectory(original_local_dir);
+                        this.session.ChangeDirectory(original_remote_dir);
                     }
                 }
                 catch { }
@@ -445,7 +445,7 @@ namespace PelleTec.Logic
                     {
                         // A remote entry was found above, so this lookup provides the remote name
                         // used in the time comparison.
-                        string remote_file = remote_files.FirstOrDefault(fl.MatchesFilenameAlias);
+                        string remote_file = remote_files.FirstOrDefault(fl.MatchesFilename);
 
                         DateTime? remote_last_time;
 

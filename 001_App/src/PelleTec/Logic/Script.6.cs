@@ -47,7 +47,7 @@ namespace PelleTec.Logic
                     local_files.Add(fi.Name);
                 }
 
-                var local_download_directory = session.GetCurrentDirectory();
+                var remote_directory = session.GetCurrentDirectory();
 
                 foreach (string filename in filenames)
                 {
@@ -62,7 +62,7 @@ namespace PelleTec.Logic
                     // exists locally is compared by time.
                     if (!local_files.Exists(element_to_download.MatchesFilename))
                     {//file doesn't exist locally, no matter what, download it
-                        ShowMessageFileOrFolderAction(EncodedStringTable.ReadString(1316), EncodedStringTable.ReadString(21272), local_download_directory + element_to_download.filename, false, 0);
+                        ShowMessageFileOrFolderAction(EncodedStringTable.ReadString(1316), EncodedStringTable.ReadString(21272), remote_directory + element_to_download.filename, false, 0);
 
                         // A failed timestamp lookup yields null, and the download still goes ahead
                         // without a date.
@@ -82,12 +82,12 @@ namespace PelleTec.Logic
                         {
                             if ((bool)changed == false)
                             {
-                                ShowMessageFileOrFolderAction(EncodedStringTable.ReadString(1316), EncodedStringTable.ReadString(21323), local_download_directory + element_to_download.filename, false, 0);
+                                ShowMessageFileOrFolderAction(EncodedStringTable.ReadString(1316), EncodedStringTable.ReadString(21323), remote_directory + element_to_download.filename, false, 0);
                                 session.DownloadFile(element_to_download.filename, null, remote_date);
                                 continue;
                             }
                         }
-                        ShowMessageFileOrFolderAction(EncodedStringTable.ReadString(13271), EncodedStringTable.ReadString(21362), local_download_directory + element_to_download.filename, true, 0);
+                        ShowMessageFileOrFolderAction(EncodedStringTable.ReadString(13271), EncodedStringTable.ReadString(21362), remote_directory + element_to_download.filename, true, 0);
                     }
                 }
 
@@ -99,13 +99,13 @@ namespace PelleTec.Logic
                         // child of the current local directory.
                         if (!IsLocalChildDirectoryName(remote_subdir)) { continue; } // only names that map to a direct subdirectory of the current local directory
 
-                        if (exclusionList.DoesDirectoryMatchDownloadExclusionList(local_download_directory, remote_subdir))
+                        if (exclusionList.DoesDirectoryMatchDownloadExclusionList(remote_directory, remote_subdir))
                         {
-                            ShowMessageFileOrFolderAction(EncodedStringTable.ReadString(13271), EncodedStringTable.ReadString(15234), local_download_directory + remote_subdir + EncodedStringTable.ReadString(12559), true, 0);
+                            ShowMessageFileOrFolderAction(EncodedStringTable.ReadString(13271), EncodedStringTable.ReadString(15234), remote_directory + remote_subdir + EncodedStringTable.ReadString(12559), true, 0);
                             continue;  // check whether directory is excludedon individual exclusion list
                         }
 
-                        ShowMessageFileOrFolderAction(EncodedStringTable.ReadString(21019), ScriptResources.DownloadDir, local_download_directory + remote_subdir + EncodedStringTable.ReadString(12559), true, 0);
+                        ShowMessageFileOrFolderAction(EncodedStringTable.ReadString(21019), ScriptResources.DownloadDir, remote_directory + remote_subdir + EncodedStringTable.ReadString(12559), true, 0);
 
                         // The local and the remote directory are changed together, and both step
                         // back by the same string after the recursive call, so they stay in step
@@ -219,18 +219,18 @@ namespace PelleTec.Logic
             {
                 List<string> filenames = session.ListFiles(filemask);
 
-                var local_download_directory = session.GetCurrentDirectory();
+                var remote_directory = session.GetCurrentDirectory();
 
                 foreach (string filename in filenames)
                 {
-                    if (exclusionList.DoesFileMatchDownloadExclusionList(local_download_directory, filename))
+                    if (exclusionList.DoesFileMatchDownloadExclusionList(remote_directory, filename))
                     {
-                        ShowMessageFileOrFolderAction(EncodedStringTable.ReadString(21763), EncodedStringTable.ReadString(15234), local_download_directory + filename, true, 0);
+                        ShowMessageFileOrFolderAction(EncodedStringTable.ReadString(21763), EncodedStringTable.ReadString(15234), remote_directory + filename, true, 0);
                         continue;
                     }
                     else if (!File.Exists(filename))
                     {
-                        ShowMessageFileOrFolderAction(EncodedStringTable.ReadString(1262), EncodedStringTable.ReadString(21790), local_download_directory + filename, true, 0);
+                        ShowMessageFileOrFolderAction(EncodedStringTable.ReadString(1262), EncodedStringTable.ReadString(21790), remote_directory + filename, true, 0);
                         session.DeleteFile(filename);
                     }
                 }
@@ -255,20 +255,20 @@ namespace PelleTec.Logic
             try
             {
                 List<string> subdirs = session.ListDirectories("");
-                var local_download_directory = session.GetCurrentDirectory();
+                var remote_directory = session.GetCurrentDirectory();
 
                 foreach (string subdir in subdirs)
                 {
                     if (Directory.Exists(subdir)) { continue; }
 
-                    if (exclusionList.DoesDirectoryMatchDownloadExclusionList(local_download_directory, subdir))
+                    if (exclusionList.DoesDirectoryMatchDownloadExclusionList(remote_directory, subdir))
                     {
-                        ShowMessageFileOrFolderAction(EncodedStringTable.ReadString(21763), EncodedStringTable.ReadString(15234), local_download_directory + subdir + EncodedStringTable.ReadString(12559), true, 0);
+                        ShowMessageFileOrFolderAction(EncodedStringTable.ReadString(21763), EncodedStringTable.ReadString(15234), remote_directory + subdir + EncodedStringTable.ReadString(12559), true, 0);
                         continue;
                     }
 
-                    ShowMessageFileOrFolderAction(EncodedStringTable.ReadString(1262), EncodedStringTable.ReadString(21790), local_download_directory + subdir + EncodedStringTable.ReadString(12559), true, 0);
-                    ReplaceRemoteDirectory(subdir);                
+                    ShowMessageFileOrFolderAction(EncodedStringTable.ReadString(1262), EncodedStringTable.ReadString(21790), remote_directory + subdir + EncodedStringTable.ReadString(12559), true, 0);
+                    DeleteRemoteDirectory(subdir);                
                 }
             }
             catch (Exception ex)
@@ -284,22 +284,22 @@ namespace PelleTec.Logic
         /// passed to the server deletion. It leaves the remote directory by the same string used
         /// elsewhere to step back.
         /// </summary>
-        private void ReplaceRemoteDirectory(string subdirname)
+        private void DeleteRemoteDirectory(string subdirname)
         {
             try
             {
                 session.ChangeDirectory(subdirname);
-                string local_download_directory = session.GetCurrentDirectory();
+                string remote_directory = session.GetCurrentDirectory();
 
                 foreach (string filename in session.ListFiles(""))
                 {
-                    if (exclusionList.DoesFileMatchDownloadExclusionList(local_download_directory, filename))
+                    if (exclusionList.DoesFileMatchDownloadExclusionList(remote_directory, filename))
                     {
-                        ShowMessageFileOrFolderAction(EncodedStringTable.ReadString(21763), EncodedStringTable.ReadString(15234), local_download_directory + filename, true, 0);
+                        ShowMessageFileOrFolderAction(EncodedStringTable.ReadString(21763), EncodedStringTable.ReadString(15234), remote_directory + filename, true, 0);
                         continue;
                     }
 
-                    ShowMessageFileOrFolderAction(EncodedStringTable.ReadString(1262), EncodedStringTable.ReadString(21790), local_download_directory + filename, true, 0);
+                    ShowMessageFileOrFolderAction(EncodedStringTable.ReadString(1262), EncodedStringTable.ReadString(21790), remote_directory + filename, true, 0);
                     session.DeleteFile(filename);
                 }
 
@@ -308,7 +308,7 @@ namespace PelleTec.Logic
                     // The child's contents are handled first, so that the empty-directory delete
                     // can follow.
                     DeleteDirectoryTree(dirname);
-                    ShowMessageFileOrFolderAction(EncodedStringTable.ReadString(1262), EncodedStringTable.ReadString(21790), local_download_directory + dirname, true, 0);
+                    ShowMessageFileOrFolderAction(EncodedStringTable.ReadString(1262), EncodedStringTable.ReadString(21790), remote_directory + dirname, true, 0);
                     session.RemoveDirectory(dirname);
                 }
 

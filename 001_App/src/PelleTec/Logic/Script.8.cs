@@ -129,17 +129,17 @@ namespace PelleTec.Logic
                     int oldport = session.m_defaultPort;
                     ShowMessage(Global.Values.STRINGTABLE_STRING.GetValue("D_WARNING_MSG_003"), MessageStyle.Normal, null);
                     session = newclient;
-                    // The port is kept only after SetPort has set isCancelRequested. Otherwise the
+                    // The port is kept only after SetPort has set isPortSetByScript. Otherwise the
                     // default is used. For example, after SetPort("2121") an ftps address still
                     // connects to 2121, not 21.
-                    if (!isCancelRequested)
+                    if (!isPortSetByScript)
                     { 
                         ShowMessage(Global.Values.STRINGTABLE_STRING.GetValue("D_WARNING_MSG_005"), MessageStyle.Normal, null);
-                        ((FtpFileStore)session).m_defaultPort = 21;
+                        session.m_defaultPort = 21;
                     }
                     else
                     {
-                        ((FtpFileStore)session).m_defaultPort = oldport;
+                        session.m_defaultPort = oldport;
                     }
                 }
 
@@ -155,14 +155,14 @@ namespace PelleTec.Logic
                         int oldport = session.m_defaultPort;
                         ShowMessage(Global.Values.STRINGTABLE_STRING.GetValue("D_WARNING_MSG_004"), MessageStyle.Normal, null);
                         session = newclient;
-                        if (!isCancelRequested)
+                        if (!isPortSetByScript)
                         {
                             ShowMessage(Global.Values.STRINGTABLE_STRING.GetValue("D_WARNING_MSG_006"), MessageStyle.Normal, null);
-                            ((FtpFileStore)session).m_defaultPort = 990;
+                            session.m_defaultPort = 990;
                         }
                         else
                         {
-                            ((FtpFileStore)session).m_defaultPort = oldport;
+                            session.m_defaultPort = oldport;
                         }
                     }
                 }
@@ -178,14 +178,14 @@ namespace PelleTec.Logic
                         int oldport = session.m_defaultPort;
                         ShowMessage(Global.Values.STRINGTABLE_STRING.GetValue("D_WARNING_MSG_007"), MessageStyle.Normal, null);
                         session = newclient;
-                        if (!isCancelRequested)
+                        if (!isPortSetByScript)
                         {
                             ShowMessage(Global.Values.STRINGTABLE_STRING.GetValue("D_WARNING_MSG_008"), MessageStyle.Normal, null);
-                            ((SftpStorageProvider)session).m_defaultPort = 22;
+                            session.m_defaultPort = 22;
                         }
                         else
                         {
-                            ((SftpStorageProvider)session).m_defaultPort = oldport;
+                            session.m_defaultPort = oldport;
                         }
                     }
                 }
@@ -229,7 +229,7 @@ namespace PelleTec.Logic
                     ShowMessage(Global.Values.STRINGTABLE_STRING.GetValue("D_OPENHOST_MSG_006")+keyFilePath, MessageStyle.Normal, null);
                 }
 
-                session.report_file_transfer_progress_callback = new FtpConnection.HostSettings(ReportFileProgressCallback);
+                session.report_file_transfer_progress_callback = new FtpConnection.TransferProgressCallback(ReportFileProgressCallback);
                 bool result = session.Connect(curl, user, password, keyFilePath);
                 
                 ShowMessage(Global.Values.STRINGTABLE_STRING.GetValue("D_OPENHOST_MSG_007"), MessageStyle.Normal, null);
@@ -271,7 +271,7 @@ namespace PelleTec.Logic
         {
             try
             {
-            FtpConnection.HostSettings oldLogger = session.m_rebex_logger;
+            FtpConnection.TransferProgressCallback oldLogger = session.m_rebex_logger;
             FtpConnection.ConversationCallback oldcallback = session.m_LogCallBack;
             // Logger, callback and port are read before the session is replaced, because the new
             // instance starts without them. This keeps debug output and a script-chosen port
@@ -288,14 +288,14 @@ namespace PelleTec.Logic
                     session.m_rebex_logger = oldLogger;
                     session.m_LogCallBack = oldcallback;
 
-                    if (!isCancelRequested)
+                    if (!isPortSetByScript)
                     {
                         ShowMessage(Global.Values.STRINGTABLE_STRING.GetValue("D_WARNING_MSG_005"), MessageStyle.Normal, null);
-                        ((FtpFileStore2)session).m_defaultPort = 21;
+                        session.m_defaultPort = 21;
                     }
                     else
                     {
-                        ((FtpFileStore2)session).m_defaultPort = oldport;
+                        session.m_defaultPort = oldport;
                     }
 
                     break;
@@ -309,14 +309,14 @@ namespace PelleTec.Logic
                     ((FtpFileStore)session).ConnectionMode = FtpFileStore.SecureMode.Implicit;
                     session.m_rebex_logger = oldLogger;
                     session.m_LogCallBack = oldcallback;
-                    if (!isCancelRequested)
+                    if (!isPortSetByScript)
                     {
                         ShowMessage(Global.Values.STRINGTABLE_STRING.GetValue("D_WARNING_MSG_006"), MessageStyle.Normal, null);
-                        ((FtpFileStore)session).m_defaultPort = 990;
+                        session.m_defaultPort = 990;
                     }
                     else
                     {
-                        ((FtpFileStore)session).m_defaultPort = oldport;
+                        session.m_defaultPort = oldport;
                     }
 
                     break;
@@ -328,14 +328,14 @@ namespace PelleTec.Logic
                     ((FtpFileStore)session).ConnectionMode = FtpFileStore.SecureMode.Implicit;
                     session.m_rebex_logger = oldLogger;
                     session.m_LogCallBack = oldcallback;
-                    if (!isCancelRequested)
+                    if (!isPortSetByScript)
                     {
                         ShowMessage(Global.Values.STRINGTABLE_STRING.GetValue("D_WARNING_MSG_006"), MessageStyle.Normal, null);
-                        ((FtpFileStore)session).m_defaultPort = 990;
+                        session.m_defaultPort = 990;
                     }
                     else
                     {
-                        ((FtpFileStore)session).m_defaultPort = oldport;
+                        session.m_defaultPort = oldport;
                     }
 
                     break;
@@ -350,14 +350,14 @@ namespace PelleTec.Logic
                     session.m_rebex_logger = oldLogger;
                     session.m_LogCallBack = oldcallback;
 
-                    if (!isCancelRequested)
+                    if (!isPortSetByScript)
                     {
                         ShowMessage(Global.Values.STRINGTABLE_STRING.GetValue("D_WARNING_MSG_005"), MessageStyle.Normal, null);
-                        ((FtpFileStore)session).m_defaultPort = 21;
+                        session.m_defaultPort = 21;
                     }
                     else
                     {
-                        ((FtpFileStore)session).m_defaultPort = oldport;
+                        session.m_defaultPort = oldport;
                     }
                     break;
 
@@ -368,14 +368,14 @@ namespace PelleTec.Logic
                     ((FtpFileStore)session).ConnectionMode = FtpFileStore.SecureMode.Explicit;
                     session.m_rebex_logger = oldLogger;
                     session.m_LogCallBack = oldcallback;
-                    if (!isCancelRequested)
+                    if (!isPortSetByScript)
                     {
                         ShowMessage(Global.Values.STRINGTABLE_STRING.GetValue("D_WARNING_MSG_005"), MessageStyle.Normal, null);
-                        ((FtpFileStore)session).m_defaultPort = 21;
+                        session.m_defaultPort = 21;
                     }
                     else
                     {
-                        ((FtpFileStore)session).m_defaultPort = oldport;
+                        session.m_defaultPort = oldport;
                     }
 
                     break;
@@ -385,14 +385,14 @@ namespace PelleTec.Logic
                     session = new SftpStorageProvider();
                     session.m_rebex_logger = oldLogger;
                     session.m_LogCallBack = oldcallback;
-                    if (!isCancelRequested)
+                    if (!isPortSetByScript)
                     {
                         ShowMessage(Global.Values.STRINGTABLE_STRING.GetValue("D_WARNING_MSG_008"), MessageStyle.Normal, null);
-                        ((SftpStorageProvider)session).m_defaultPort = 22;
+                        session.m_defaultPort = 22;
                     }
                     else
                     {
-                        ((SftpStorageProvider)session).m_defaultPort = oldport;
+                        session.m_defaultPort = oldport;
                     }
 
                     break;
@@ -443,7 +443,7 @@ namespace PelleTec.Logic
                 ShowMessage(Global.Values.STRINGTABLE_STRING.GetValue("D_SETPORT_MSG_005") + param, MessageStyle.Normal, null);
 
                 // Only these three exact session types take a port. Any other type ends in an
-                // error, and isCancelRequested is not set.
+                // error, and isPortSetByScript is not set.
                 if (session.GetType() == typeof(FtpFileStore2))
                 {
                     ((FtpFileStore2)session).m_defaultPort = port;
@@ -470,7 +470,7 @@ namespace PelleTec.Logic
                 // OpenHost and SetProtocol keep the previous session's port when they replace the
                 // session, instead of resetting it to 21, 990 or 22. SetPort is the only method
                 // here that sets it.
-                isCancelRequested = true;
+                isPortSetByScript = true;
                 return Global.Values.STRINGTABLE_STRING.GetValue("D_COMMON_SUCCESS_CODE");
             }
             catch (Exception e)

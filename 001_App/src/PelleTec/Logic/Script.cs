@@ -25,7 +25,7 @@ namespace PelleTec.Logic
         private int clockDiffSeconds;
         private bool clockDiffSet;
         private bool isTransferring;
-        private bool isCancelRequested;
+        private bool isPortSetByScript;
         private string keyFilePath;
 
         private MailBee.SmtpMail.Smtp smtpClient = null;
@@ -60,7 +60,7 @@ namespace PelleTec.Logic
         {
             this.session = new FtpFileStore2();
             this.session.report_file_transfer_progress_callback =
-                new FtpConnection.HostSettings(ReportFileProgressCallback);
+                new FtpConnection.TransferProgressCallback(ReportFileProgressCallback);
            
             this.showMessageCallback = show_message_callback_param;
             this.showFileOrFolderActionCallback = show_file_or_folder_action_message_callback_param;
@@ -209,7 +209,7 @@ namespace PelleTec.Logic
                     if (File.Exists (attachment))
                     {
                         ShowMessage("SendEmail: adding attachment: " + attachment, MessageStyle.Normal);
-                        bool ret_val = smtpClient.AddAttachment(attachment);
+                        smtpClient.AddAttachment(attachment);
                     }
                     else
                     {
@@ -218,7 +218,7 @@ namespace PelleTec.Logic
                 }
                 
                 // Send an email message
-                bool sent = smtpClient.Send();
+                smtpClient.Send();
                 ShowMessage("SendEmail: sent to: " + to, MessageStyle.Normal);
                 return "0";
             }
@@ -517,7 +517,7 @@ namespace PelleTec.Logic
         private Int32 ParseInt(string number_str)
         {
             Int32 result = 0;
-            bool succeed = Int32.TryParse(number_str, out result);
+            Int32.TryParse(number_str, out result);
 
             return result;
         }
