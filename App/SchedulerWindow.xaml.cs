@@ -64,7 +64,7 @@ namespace App
                     // No task of that name yet (GetTask fails with "file not found").
                     definition = service.NewTask(0);
                     // A new task starts as daily, tomorrow at 9:00; the dialog edits it.
-                    TaskScheduler.IDailyTrigger daily = (TaskScheduler.IDailyTrigger)definition.Triggers.Create(TaskScheduler._TASK_TRIGGER_TYPE2.TriggerKind2);
+                    TaskScheduler.IDailyTrigger daily = (TaskScheduler.IDailyTrigger)definition.Triggers.Create(TaskScheduler._TASK_TRIGGER_TYPE2.TASK_TRIGGER_DAILY);
                     daily.DaysInterval = 1;
                     daily.StartBoundary = DateTime.Today.AddDays(1).AddHours(9).ToString("yyyy'-'MM'-'dd'T'HH':'mm':'ss", CultureInfo.InvariantCulture);
                     daily.Enabled = true;
@@ -80,12 +80,12 @@ namespace App
                 // The task starts this program with the script and the switch that closes it
                 // when the script ends.
                 definition.Actions.Clear();
-                TaskScheduler.IExecAction action = (TaskScheduler.IExecAction)definition.Actions.Create(TaskScheduler._TASK_ACTION_TYPE.ActionKind0);
+                TaskScheduler.IExecAction action = (TaskScheduler.IExecAction)definition.Actions.Create(TaskScheduler._TASK_ACTION_TYPE.TASK_ACTION_EXEC);
                 action.Path = System.Reflection.Assembly.GetExecutingAssembly().Location;
                 action.Arguments = "\"" + script_path + "\" " + EncodedStringTable.ReadString(238);
 
                 // Runs as the current user while logged on, so no password is asked for.
-                folder.RegisterTaskDefinition(task_name, definition, TASK_CREATE_OR_UPDATE, null, null, TaskScheduler._TASK_LOGON_TYPE.LogonKind3, null);
+                folder.RegisterTaskDefinition(task_name, definition, TASK_CREATE_OR_UPDATE, null, null, TaskScheduler._TASK_LOGON_TYPE.TASK_LOGON_INTERACTIVE_TOKEN, null);
                 StatusText.Text = "The task '" + task_name + "' is scheduled.";
             }
             catch (Exception ex)

@@ -5,7 +5,7 @@ namespace PelleTec.Tests
 {
     /// <summary>
     /// The window's output options reach the worker as script lines before the script
-    /// (AutorunPanel.BuildOutputSummary → LoadScript's scriptHeader); the WPF side itself runs only on Windows.
+    /// (AutorunPanel.BuildScriptHeader → LoadScript's scriptHeader); the WPF side itself runs only on Windows.
     /// </summary>
     public class WindowTests
     {

@@ -114,7 +114,7 @@ namespace App {
 
 				foreach (var item in recentList)
 				{
-					var i = scriptPathComboBox.Items.Add(item);
+					scriptPathComboBox.Items.Add(item);
 				}
 
 				UpdateJumpList(recentList);
@@ -130,8 +130,6 @@ namespace App {
 
 			try
 			{
-				bool t1 = System.Windows.SystemParameters.WorkArea != null;
-
 				var point = new System.Windows.Point(Settings.Default.window_left,
 								Settings.Default.window_top);
 				var size = new System.Windows.Size(Settings.Default.window_width,
@@ -140,25 +138,25 @@ namespace App {
 				// The saved position is used only if both coordinates are nonzero and the top-left
 				// corner lies inside the virtual screen. A zero in either coordinate leaves
 				// placement to WPF.
-				bool t2 = (point.X != 0 && point.Y != 0)
+				bool useSavedPosition = (point.X != 0 && point.Y != 0)
 				&& SystemParameters.VirtualScreenLeft <= point.X &&
 				SystemParameters.VirtualScreenLeft + SystemParameters.VirtualScreenWidth >= point.X &&
 				SystemParameters.VirtualScreenTop <= point.Y &&
 				SystemParameters.VirtualScreenTop + SystemParameters.VirtualScreenHeight >= point.Y;
 				// The size is used only when each side is over 100 and under the virtual screen's
 				// size.
-				bool t3 = Settings.Default.window_width < SystemParameters.VirtualScreenWidth &&
+				bool useSavedSize = Settings.Default.window_width < SystemParameters.VirtualScreenWidth &&
 								Settings.Default.window_height < SystemParameters.VirtualScreenHeight &&
 								Settings.Default.window_height > 100.0 &&
 								Settings.Default.window_width > 100.0;
 
-				if (t3)
+				if (useSavedSize)
 				{
 					this.Width = Settings.Default.window_width;
 					this.Height = Settings.Default.window_height;
 				}
 
-				if (t2)
+				if (useSavedPosition)
 				{
 					this.Top = Settings.Default.window_top;
 					this.Left = Settings.Default.window_left;
@@ -220,7 +218,7 @@ namespace App {
 				foreach (var item in paths)
 				{
 					var p = new JumpPath();
-					p.Path = (string)item;
+					p.Path = item;
 					list.JumpItems.Add(p);
 				}
 				list.ShowRecentCategory = true;
@@ -364,10 +362,10 @@ namespace App {
 			}
 			catch (Exception ex)
 			{
-				var _with1 = new PipeMessage();
-				_with1.message = "Cannot create communication pipe. " + ex.Message;
-				_with1.message_style = Script.MessageStyle.Error;
-				this.outputLog.AppendMessage(_with1);
+				var errorMessage = new PipeMessage();
+				errorMessage.message = "Cannot create communication pipe. " + ex.Message;
+				errorMessage.message_style = Script.MessageStyle.Error;
+				this.outputLog.AppendMessage(errorMessage);
 
 				return;
 			}
@@ -383,7 +381,7 @@ namespace App {
 				pinfo.Arguments = Environment.CommandLine;
 				pinfo.EnvironmentVariables.Add("pipe_handle_id", pipeServer.GetClientHandleAsString());
 				pinfo.EnvironmentVariables.Add("script_file_path", scriptPathComboBox.Text);
-				pinfo.EnvironmentVariables.Add("charset_number", this.session.BuildOutputSummary());
+				pinfo.EnvironmentVariables.Add("charset_number", this.session.BuildScriptHeader());
 				pinfo.WindowStyle = ProcessWindowStyle.Hidden;
 				// UseShellExecute must be false for EnvironmentVariables to be applied and for the
 				// inheritable pipe handle to reach the child.
@@ -392,7 +390,7 @@ namespace App {
 				scriptProcess.EnableRaisingEvents = true;
 				scriptProcess.Exited += HandleBackgroundProcessFinish;
 				scriptProcess.StartInfo = pinfo;
-				bool started = scriptProcess.Start();
+				scriptProcess.Start();
 				// Releases this process's copy of the client handle once the child holds its own.
 				// Without it the reader's ReadLine never returns null after the child exits, and
 				// the worker thread never ends.
@@ -402,10 +400,10 @@ namespace App {
 			{
 				pipeServer.Dispose();
 				this.outputLog.ClearOutput();
-				var _with2 = new PipeMessage();
-				_with2.message = "Unable to start subprocess:\n" + ex.Message;
-				_with2.message_style = Script.MessageStyle.Error;
-				this.outputLog.AppendMessage(_with2);
+				var errorMessage = new PipeMessage();
+				errorMessage.message = "Unable to start subprocess:\n" + ex.Message;
+				errorMessage.message_style = Script.MessageStyle.Error;
+				this.outputLog.AppendMessage(errorMessage);
 				return;
 			}
 
@@ -419,10 +417,10 @@ namespace App {
 			}
 			catch (Exception ex)
 			{
-				var _with3 = new PipeMessage();
-				_with3.message = "Unable to start pipe processig thread:\n" + ex.Message;
-				_with3.message_style = Script.MessageStyle.Error;
-				this.outputLog.AppendMessage(_with3);
+				var errorMessage = new PipeMessage();
+				errorMessage.message = "Unable to start pipe processig thread:\n" + ex.Message;
+				errorMessage.message_style = Script.MessageStyle.Error;
+				this.outputLog.AppendMessage(errorMessage);
 				return;
 			}
 
@@ -463,14 +461,14 @@ namespace App {
 			if (isAbortRequested)
 			{
 				// Two empty messages go before the abort notice.
-				var _with4 = new PipeMessage();
-				this.outputLog.AppendMessage(_with4);
-				var _with5 = new PipeMessage();
-				this.outputLog.AppendMessage(_with5);
-				var _with6 = new PipeMessage();
-				_with6.message = "The script is aborted.";
-				_with6.message_style = Script.MessageStyle.Error;
-				this.outputLog.AppendMessage(_with6);
+				var blankLine1 = new PipeMessage();
+				this.outputLog.AppendMessage(blankLine1);
+				var blankLine2 = new PipeMessage();
+				this.outputLog.AppendMessage(blankLine2);
+				var abortNotice = new PipeMessage();
+				abortNotice.message = "The script is aborted.";
+				abortNotice.message_style = Script.MessageStyle.Error;
+				this.outputLog.AppendMessage(abortNotice);
 			}
 
 			this.newButton.IsEnabled = true;
@@ -561,10 +559,10 @@ namespace App {
 			}
 			catch (Exception ex)
 			{
-				var _with7 = new PipeMessage();
-				_with7.message = "Handling the 'send messages' pipe failed: " + ex.Message;
-				_with7.message_style = Script.MessageStyle.Error;
-				this.outputLog.AppendMessage(_with7);
+				var errorMessage = new PipeMessage();
+				errorMessage.message = "Handling the 'send messages' pipe failed: " + ex.Message;
+				errorMessage.message_style = Script.MessageStyle.Error;
+				this.outputLog.AppendMessage(errorMessage);
 			}
 		}
 
@@ -572,10 +570,10 @@ namespace App {
 		{
 			try
 			{
-				var _with8 = new Microsoft.Win32.OpenFileDialog();
-				_with8.CheckPathExists = false;
-				_with8.Filter = "FTP script (.ftps)|*.ftps";
-				_with8.Title = " Select FTP script you want to open";
+				var openDialog = new Microsoft.Win32.OpenFileDialog();
+				openDialog.CheckPathExists = false;
+				openDialog.Filter = "FTP script (.ftps)|*.ftps";
+				openDialog.Title = " Select FTP script you want to open";
 
 				// The initial folder falls back to the Desktop when the saved folder is null,
 				// empty or no longer exists.
@@ -585,30 +583,28 @@ namespace App {
 					{
 						if (Directory.Exists(Settings.Default.last_open_path))
 						{
-							_with8.InitialDirectory = Settings.Default.last_open_path;
+							openDialog.InitialDirectory = Settings.Default.last_open_path;
 						}
 						else
 						{
-							_with8.InitialDirectory = Environment.GetFolderPath(System.Environment.SpecialFolder.Desktop);
+							openDialog.InitialDirectory = Environment.GetFolderPath(System.Environment.SpecialFolder.Desktop);
 						}
 					}
 					else
 					{
-						_with8.InitialDirectory = Environment.GetFolderPath(System.Environment.SpecialFolder.Desktop);
+						openDialog.InitialDirectory = Environment.GetFolderPath(System.Environment.SpecialFolder.Desktop);
 					}
 				}
 				else
 				{
-					_with8.InitialDirectory = Environment.GetFolderPath(System.Environment.SpecialFolder.Desktop);
+					openDialog.InitialDirectory = Environment.GetFolderPath(System.Environment.SpecialFolder.Desktop);
 				}
 
-				var tempVar2 = _with8.ShowDialog();
-				bool check2 = true;
-				if (tempVar2.GetValueOrDefault() == check2 & tempVar2.HasValue)
+				if (openDialog.ShowDialog() == true)
 				{
-					this.AddScriptPath(_with8.FileName);
+					this.AddScriptPath(openDialog.FileName);
 
-					Settings.Default.last_open_path = System.IO.Path.GetDirectoryName(_with8.FileName);
+					Settings.Default.last_open_path = System.IO.Path.GetDirectoryName(openDialog.FileName);
 					Settings.Default.Save();
 					// Called directly so the title changes at once instead of after the timer's
 					// delay.
@@ -625,10 +621,10 @@ namespace App {
 		{
 			try
 			{
-				var _with9 = new Microsoft.Win32.OpenFileDialog();
-				_with9.CheckPathExists = false;
-				_with9.Filter = "FTP script (.ftps)|*.ftps";
-				_with9.Title = " Select FTP script you want to run";
+				var openDialog = new Microsoft.Win32.OpenFileDialog();
+				openDialog.CheckPathExists = false;
+				openDialog.Filter = "FTP script (.ftps)|*.ftps";
+				openDialog.Title = " Select FTP script you want to run";
 
 				if (Settings.Default.last_open_path != null)
 				{
@@ -636,30 +632,28 @@ namespace App {
 					{
 						if (Directory.Exists(Settings.Default.last_open_path))
 						{
-							_with9.InitialDirectory = Settings.Default.last_open_path;
+							openDialog.InitialDirectory = Settings.Default.last_open_path;
 						}
 						else
 						{
-							_with9.InitialDirectory = Environment.GetFolderPath(System.Environment.SpecialFolder.Desktop);
+							openDialog.InitialDirectory = Environment.GetFolderPath(System.Environment.SpecialFolder.Desktop);
 						}
 					}
 					else
 					{
-						_with9.InitialDirectory = Environment.GetFolderPath(System.Environment.SpecialFolder.Desktop);
+						openDialog.InitialDirectory = Environment.GetFolderPath(System.Environment.SpecialFolder.Desktop);
 					}
 				}
 				else
 				{
-					_with9.InitialDirectory = Environment.GetFolderPath(System.Environment.SpecialFolder.Desktop);
+					openDialog.InitialDirectory = Environment.GetFolderPath(System.Environment.SpecialFolder.Desktop);
 				}
 
-				var tempVar3 = _with9.ShowDialog();
-				bool check3 = true;
-				if (tempVar3.GetValueOrDefault() == check3 & tempVar3.HasValue)
+				if (openDialog.ShowDialog() == true)
 				{
-					this.AddScriptPath(_with9.FileName);
+					this.AddScriptPath(openDialog.FileName);
 
-					Settings.Default.last_open_path = System.IO.Path.GetDirectoryName(_with9.FileName);
+					Settings.Default.last_open_path = System.IO.Path.GetDirectoryName(openDialog.FileName);
 					Settings.Default.Save();
 					this.Timer_update_window_title_Tick(this, null);
 
@@ -675,7 +669,7 @@ namespace App {
 		private void edit_button_Click(object sender, RoutedEventArgs e)
 		{
 			// The path is quoted so paths with spaces reach Notepad as one argument.
-			var proccess = Process.Start("notepad", "\"" + scriptPathComboBox.Text + "\"");
+			Process.Start("notepad", "\"" + scriptPathComboBox.Text + "\"");
 		}
 
 		private void ToolBar_Loaded(object sender, RoutedEventArgs e)
@@ -711,7 +705,7 @@ namespace App {
 
 		private void website_button_Click(object sender, RoutedEventArgs e)
 		{
-			var x = Process.Start(new System.Diagnostics.ProcessStartInfo("https://www.pelletecs.com"));
+			Process.Start(new System.Diagnostics.ProcessStartInfo("https://www.pelletecs.com"));
 			e.Handled = true;
 		}
 
@@ -776,7 +770,6 @@ namespace App {
 			if (scriptPath.Trim().Length == 0)
 				return;
 
-			System.Collections.Generic.List<string> items = new System.Collections.Generic.List<string>();
 
 			foreach (var item in scriptPathComboBox.Items)
 			{
@@ -846,9 +839,7 @@ namespace App {
 			sfd.CheckFileExists = false;
 			sfd.OverwritePrompt = true;
 			sfd.Title = "Save new FTP script";
-			var tempVar4 = sfd.ShowDialog();
-			bool check4 = true;
-			if (tempVar4.GetValueOrDefault() == check4 & tempVar4.HasValue)
+			if (sfd.ShowDialog() == true)
 			{
 				try
 				{

@@ -166,7 +166,7 @@ namespace App
             App.StartupApp app = new App.StartupApp();
 
             app.InitializeComponent();
-            int res = app.Run();
+            app.Run();
         }
     }
 

@@ -26,16 +26,16 @@ namespace App {
 
         private void LoadTrigger() {
             if ((this.TaskDefinition.Triggers.Count > 0)) {
-                if (((this.TaskDefinition.Triggers[1].Type != TaskScheduler._TASK_TRIGGER_TYPE2.TriggerKind2) 
-                            || ((this.TaskDefinition.Triggers[1].Type != TaskScheduler._TASK_TRIGGER_TYPE2.TriggerKind4) 
-                            || ((this.TaskDefinition.Triggers[1].Type != TaskScheduler._TASK_TRIGGER_TYPE2.TriggerKind3) 
-                            || (this.TaskDefinition.Triggers[1].Type != TaskScheduler._TASK_TRIGGER_TYPE2.TriggerKind1))))) {
+                if (((this.TaskDefinition.Triggers[1].Type != TaskScheduler._TASK_TRIGGER_TYPE2.TASK_TRIGGER_DAILY) 
+                            || ((this.TaskDefinition.Triggers[1].Type != TaskScheduler._TASK_TRIGGER_TYPE2.TASK_TRIGGER_MONTHLY) 
+                            || ((this.TaskDefinition.Triggers[1].Type != TaskScheduler._TASK_TRIGGER_TYPE2.TASK_TRIGGER_WEEKLY) 
+                            || (this.TaskDefinition.Triggers[1].Type != TaskScheduler._TASK_TRIGGER_TYPE2.TASK_TRIGGER_TIME))))) {
                     // The Task Scheduler trigger collection is indexed from 1, so index 1 is its
                     // first trigger. SaveTrigger removes index 1 before it creates the
                     // replacement.
                     TaskScheduler.ITrigger trigger = this.TaskDefinition.Triggers[1];
                     switch (trigger.Type) {
-                        case TaskScheduler._TASK_TRIGGER_TYPE2.TriggerKind1:
+                        case TaskScheduler._TASK_TRIGGER_TYPE2.TASK_TRIGGER_TIME:
                             this.RadioOnce.IsChecked = true;
                             // DateTime.TryParse uses the current culture and returns false for
                             // null. In that case the pickers show DateTime.MinValue.
@@ -67,7 +67,7 @@ namespace App {
                                         && (trigger.ExecutionTimeLimit.Length > 0));
                             this.SelectExecutionTimeLimit(trigger.ExecutionTimeLimit);
                             return;
-                        case TaskScheduler._TASK_TRIGGER_TYPE2.TriggerKind2:
+                        case TaskScheduler._TASK_TRIGGER_TYPE2.TASK_TRIGGER_DAILY:
                             this.RadioDaily.IsChecked = true;
                             System.DateTime dailyStart = System.DateTime.MinValue;
                             if (System.DateTime.TryParse(((TaskScheduler.IDailyTrigger)(this.TaskDefinition.Triggers[1])).StartBoundary, out dailyStart)) {
@@ -91,7 +91,7 @@ namespace App {
                                         && (trigger.ExecutionTimeLimit.Length > 0));
                             this.SelectExecutionTimeLimit(trigger.ExecutionTimeLimit);
                             return;
-                        case TaskScheduler._TASK_TRIGGER_TYPE2.TriggerKind3:
+                        case TaskScheduler._TASK_TRIGGER_TYPE2.TASK_TRIGGER_WEEKLY:
                             this.RadioWeekly.IsChecked = true;
                             TaskScheduler.IWeeklyTrigger weeklyTrigger = ((TaskScheduler.IWeeklyTrigger)(this.TaskDefinition.Triggers[1]));
                             System.DateTime weeklyStart = System.DateTime.MinValue;
@@ -130,7 +130,7 @@ namespace App {
                                         && (trigger.ExecutionTimeLimit.Length > 0));
                             this.SelectExecutionTimeLimit(trigger.ExecutionTimeLimit);
                             return;
-                        case TaskScheduler._TASK_TRIGGER_TYPE2.TriggerKind4:
+                        case TaskScheduler._TASK_TRIGGER_TYPE2.TASK_TRIGGER_MONTHLY:
                             this.RadioMonthly.IsChecked = true;
                             TaskScheduler.IMonthlyTrigger monthlyTrigger = ((TaskScheduler.IMonthlyTrigger)(this.TaskDefinition.Triggers[1]));
                             // MonthsOfYear uses the MonthFlags bits, from January = 1 to December
@@ -179,7 +179,7 @@ namespace App {
                 // Remove runs before Create so that a definition holding one trigger still holds
                 // exactly one after the save.
                 this.TaskDefinition.Triggers.Remove(1);
-                TaskScheduler.ITimeTrigger timeTrigger = ((TaskScheduler.ITimeTrigger)(this.TaskDefinition.Triggers.Create(TaskScheduler._TASK_TRIGGER_TYPE2.TriggerKind1)));
+                TaskScheduler.ITimeTrigger timeTrigger = ((TaskScheduler.ITimeTrigger)(this.TaskDefinition.Triggers.Create(TaskScheduler._TASK_TRIGGER_TYPE2.TASK_TRIGGER_TIME)));
                 // StartBoundary is built from the date picker's date, a separator and the time
                 // picker's time, each formatted with a string table entry. LoadTrigger reads it
                 // back with DateTime.TryParse, so the joined text must stay parseable or the
@@ -203,15 +203,14 @@ namespace App {
 
             if ((this.RadioDaily.IsChecked == true)) {
                 this.TaskDefinition.Triggers.Remove(1);
-                TaskScheduler.IDailyTrigger dailyTrigger = ((TaskScheduler.IDailyTrigger)(this.TaskDefinition.Triggers.Create(TaskScheduler._TASK_TRIGGER_TYPE2.TriggerKind2)));
+                TaskScheduler.IDailyTrigger dailyTrigger = ((TaskScheduler.IDailyTrigger)(this.TaskDefinition.Triggers.Create(TaskScheduler._TASK_TRIGGER_TYPE2.TASK_TRIGGER_DAILY)));
                 // An interval of 1 means every day, matching the daily label text. The weekly
                 // branch sets WeeksInterval to 1 in the same way.
                 dailyTrigger.DaysInterval = 1;
-                TaskScheduler.IDailyTrigger daily = dailyTrigger;
-                daily.StartBoundary = (this.StartDatePicker.SelectedDate.Value.ToString(EncodedStringTable.ReadString(2242)) 
+                dailyTrigger.StartBoundary = (this.StartDatePicker.SelectedDate.Value.ToString(EncodedStringTable.ReadString(2242)) 
                             + (EncodedStringTable.ReadString(2263) 
                             + this.StartTimePicker.Value.Value.ToString(EncodedStringTable.ReadString(2266))));
-                daily.Enabled = (this.CheckEnabled.IsChecked == true);
+                dailyTrigger.Enabled = (this.CheckEnabled.IsChecked == true);
                 if ((this.CheckStopIfRunsLong.IsChecked == true)) {
                     dailyTrigger.ExecutionTimeLimit = this.GetExecutionTimeLimit();
                     return;
@@ -223,9 +222,8 @@ namespace App {
 
             if ((this.RadioWeekly.IsChecked == true)) {
                 this.TaskDefinition.Triggers.Remove(1);
-                TaskScheduler.IWeeklyTrigger weeklyTrigger = ((TaskScheduler.IWeeklyTrigger)(this.TaskDefinition.Triggers.Create(TaskScheduler._TASK_TRIGGER_TYPE2.TriggerKind3)));
-                TaskScheduler.IWeeklyTrigger weekly = weeklyTrigger;
-                weekly.StartBoundary = (this.StartDatePicker.SelectedDate.Value.ToString(EncodedStringTable.ReadString(2242)) 
+                TaskScheduler.IWeeklyTrigger weeklyTrigger = ((TaskScheduler.IWeeklyTrigger)(this.TaskDefinition.Triggers.Create(TaskScheduler._TASK_TRIGGER_TYPE2.TASK_TRIGGER_WEEKLY)));
+                weeklyTrigger.StartBoundary = (this.StartDatePicker.SelectedDate.Value.ToString(EncodedStringTable.ReadString(2242)) 
                             + (EncodedStringTable.ReadString(2263) 
                             + this.StartTimePicker.Value.Value.ToString(EncodedStringTable.ReadString(2266))));
                 weeklyTrigger.WeeksInterval = 1;
@@ -275,8 +273,7 @@ namespace App {
                 // Monday and Friday give 2 | 32 = 34, and all seven days give 127. The WeekDays
                 // values must match the masks LoadTrigger tests on DaysOfWeek.
                 weeklyTrigger.DaysOfWeek = ((short)(days));
-                TaskScheduler.IWeeklyTrigger weeklyTarget = weeklyTrigger;
-                weeklyTarget.Enabled = (this.CheckEnabled.IsChecked == true);
+                weeklyTrigger.Enabled = (this.CheckEnabled.IsChecked == true);
                 if ((this.CheckStopIfRunsLong.IsChecked == true)) {
                     weeklyTrigger.ExecutionTimeLimit = this.GetExecutionTimeLimit();
                     return;
@@ -288,9 +285,8 @@ namespace App {
 
             if ((this.RadioMonthly.IsChecked == true)) {
                 this.TaskDefinition.Triggers.Remove(1);
-                TaskScheduler.IMonthlyTrigger monthlyTrigger = ((TaskScheduler.IMonthlyTrigger)(this.TaskDefinition.Triggers.Create(TaskScheduler._TASK_TRIGGER_TYPE2.TriggerKind4)));
-                TaskScheduler.IMonthlyTrigger monthly = monthlyTrigger;
-                monthly.StartBoundary = (this.StartDatePicker.SelectedDate.Value.ToString(EncodedStringTable.ReadString(2242)) 
+                TaskScheduler.IMonthlyTrigger monthlyTrigger = ((TaskScheduler.IMonthlyTrigger)(this.TaskDefinition.Triggers.Create(TaskScheduler._TASK_TRIGGER_TYPE2.TASK_TRIGGER_MONTHLY)));
+                monthlyTrigger.StartBoundary = (this.StartDatePicker.SelectedDate.Value.ToString(EncodedStringTable.ReadString(2242)) 
                             + (EncodedStringTable.ReadString(2263) 
                             + this.StartTimePicker.Value.Value.ToString(EncodedStringTable.ReadString(2266))));
                 // MonthFlags is backed by short, and its largest combination, all twelve months,
@@ -300,10 +296,8 @@ namespace App {
                 // (bit 30), so the sign bit is never set. The last day of the month is carried by
                 // RunOnLastDayOfMonth, not by a day bit.
                 monthlyTrigger.DaysOfMonth = ((int)(this.GetSelectedMonthDays()));
-                TaskScheduler.IMonthlyTrigger lastDayTarget = monthlyTrigger;
-                lastDayTarget.RunOnLastDayOfMonth = (this.CheckRunOnLastDay.IsChecked == true);
-                TaskScheduler.IMonthlyTrigger enabledTarget = monthlyTrigger;
-                enabledTarget.Enabled = (this.CheckEnabled.IsChecked == true);
+                monthlyTrigger.RunOnLastDayOfMonth = (this.CheckRunOnLastDay.IsChecked == true);
+                monthlyTrigger.Enabled = (this.CheckEnabled.IsChecked == true);
                 if ((this.CheckStopIfRunsLong.IsChecked == true)) {
                     monthlyTrigger.ExecutionTimeLimit = this.GetExecutionTimeLimit();
                     return;

@@ -477,7 +477,7 @@ namespace App
                 suffix = "GB";
             }
             double calculated_value = (((double)bytes) / floor_divisor);
-            double temp_trunc = ((double)Math.Truncate(calculated_value));
+            double temp_trunc = Math.Truncate(calculated_value);
             double temp_diff = (calculated_value - temp_trunc);
             string string_return;
             if (temp_diff > 0)
@@ -793,7 +793,7 @@ namespace App
 
         #region public functions for mainwindow
         // to get settings to create logs from
-        public string BuildOutputSummary()
+        public string BuildScriptHeader()
         {
             // Script lines the worker puts before the script (LoadScript's scriptHeader). Returns an
             // empty string when neither option is on. Each line ends with a newline, so level 2 with
