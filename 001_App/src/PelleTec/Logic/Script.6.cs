@@ -112,7 +112,7 @@ namespace PelleTec.Logic
                         // for the next sibling.
                         if (!Directory.Exists(remote_subdir))
                         {
-                            DirectoryInfo di = Directory.CreateDirectory(remote_subdir);
+                            Directory.CreateDirectory(remote_subdir);
                         }
                         Directory.SetCurrentDirectory(remote_subdir);
                         session.ChangeDirectory(remote_subdir);
@@ -239,7 +239,7 @@ namespace PelleTec.Logic
             {
                 // Errors are reported and not rethrown, so the caller continues after a partial
                 // prune.
-                string errormessage = ExceptionHandler(ex, EncodedStringTable.ReadString(20278), false);
+                ExceptionHandler(ex, EncodedStringTable.ReadString(20278), false);
 
                 ShowMessage(EncodedStringTable.ReadString(21865), MessageStyle.Error, null);
             }
@@ -273,7 +273,7 @@ namespace PelleTec.Logic
             }
             catch (Exception ex)
             {
-                string errormessage = ExceptionHandler(ex, EncodedStringTable.ReadString(20278), false);
+                ExceptionHandler(ex, EncodedStringTable.ReadString(20278), false);
 
                 ShowMessage(EncodedStringTable.ReadString(21865), MessageStyle.Error, null);
             }
@@ -350,7 +350,7 @@ namespace PelleTec.Logic
             }
             catch (Exception ex)
             {
-                string errormessage = ExceptionHandler(ex, EncodedStringTable.ReadString(20278), false);
+                ExceptionHandler(ex, EncodedStringTable.ReadString(20278), false);
 
                 ShowMessage(EncodedStringTable.ReadString(21865), MessageStyle.Error, null);
             }
@@ -383,7 +383,7 @@ namespace PelleTec.Logic
             }
             catch (Exception ex)
             {
-                string errormessage = ExceptionHandler(ex, EncodedStringTable.ReadString(20278), false);
+                ExceptionHandler(ex, EncodedStringTable.ReadString(20278), false);
 
                 ShowMessage(EncodedStringTable.ReadString(21865), MessageStyle.Error, null);
             }

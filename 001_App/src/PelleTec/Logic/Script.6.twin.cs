@@ -34,8 +34,7 @@ namespace PelleTec.Logic
             }
             catch (Exception ex)
             {
-                string emstring = ExceptionHandler(ex, EncodedStringTable.ReadString(22044), false);
-                return emstring;
+                return ExceptionHandler(ex, EncodedStringTable.ReadString(22044), false);
             }
         }
 
@@ -55,9 +54,8 @@ namespace PelleTec.Logic
                     WindowStyle = ProcessWindowStyle.Hidden
                 });
 
-                var ss = proc;
-                var cmd_stdout = ss.StandardOutput;
-                var cmd_stderr = ss.StandardError;
+                var cmd_stdout = proc.StandardOutput;
+                var cmd_stderr = proc.StandardError;
                 string stdout, stderror;
 
                 // ReadToEnd blocks until each stream closes, so the first pass collects all
@@ -71,17 +69,16 @@ namespace PelleTec.Logic
                     stderror = stderr_read.Result;
                     ShowMessage(stderror, MessageStyle.Normal, null);
                 }
-                while (!ss.WaitForExit(200));
+                while (!proc.WaitForExit(200));
 
-                int ExitCode = ss.ExitCode;
-                ss.Dispose();
+                int ExitCode = proc.ExitCode;
+                proc.Dispose();
                 // The exit code is returned as text to the script.
                 return ExitCode.ToString();
             }
             catch (Exception ex)
             {
-                string errormessage = ExceptionHandler(ex, EncodedStringTable.ReadString(22106), false);
-                return errormessage;
+                return ExceptionHandler(ex, EncodedStringTable.ReadString(22106), false);
             }
         }
 
@@ -115,8 +112,7 @@ namespace PelleTec.Logic
             }
             catch (Exception ex)
             {
-                string errormessage = ExceptionHandler(ex, EncodedStringTable.ReadString(22141), false);
-                return errormessage;
+                return ExceptionHandler(ex, EncodedStringTable.ReadString(22141), false);
             }
         }
 
@@ -133,8 +129,7 @@ namespace PelleTec.Logic
             }
             catch (Exception ex)
             {
-                string errormessage = ExceptionHandler(ex, EncodedStringTable.ReadString(22167), false);
-                return errormessage;
+                return ExceptionHandler(ex, EncodedStringTable.ReadString(22167), false);
             }
         }
     }

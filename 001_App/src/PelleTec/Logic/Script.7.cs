@@ -4,7 +4,6 @@ using System.Linq;
 using System.Threading;
 using System.IO;
 using App;
-using B = System.Environment;
 
 namespace PelleTec.Logic
 {
@@ -18,28 +17,28 @@ namespace PelleTec.Logic
 		{
 			try
 			{
-				string w = "";
+				string what_str = "";
 				switch (what)
 				{
 					case GetListWhat.LOCAL_FILES:
-						w = EncodedStringTable.ReadString(22180);
+						what_str = EncodedStringTable.ReadString(22180);
 						break;
 					case GetListWhat.LOCAL_DIRECTORIES:
-						w = EncodedStringTable.ReadString(22203);
+						what_str = EncodedStringTable.ReadString(22203);
 						break;
 					case GetListWhat.REMOTE_FILES:
-						w = EncodedStringTable.ReadString(22238);
+						what_str = EncodedStringTable.ReadString(22238);
 						break;
 					case GetListWhat.REMOTE_DIRECTORIES:
-						w = EncodedStringTable.ReadString(22263);
+						what_str = EncodedStringTable.ReadString(22263);
 						break;
 				}
 				if (wildcard_exp == null)
 				{
-					ShowMessage(EncodedStringTable.ReadString(22300) + list_variable_name + EncodedStringTable.ReadString(22317) + w + EncodedStringTable.ReadString(18438), MessageStyle.Command_Header);
+					ShowMessage(EncodedStringTable.ReadString(22300) + list_variable_name + EncodedStringTable.ReadString(22317) + what_str + EncodedStringTable.ReadString(18438), MessageStyle.Command_Header);
 				}
 				else
-					ShowMessage(EncodedStringTable.ReadString(22300) + list_variable_name + EncodedStringTable.ReadString(22317) + w + EncodedStringTable.ReadString(22320) + wildcard_exp + EncodedStringTable.ReadString(6324), MessageStyle.Command_Header);
+					ShowMessage(EncodedStringTable.ReadString(22300) + list_variable_name + EncodedStringTable.ReadString(22317) + what_str + EncodedStringTable.ReadString(22320) + wildcard_exp + EncodedStringTable.ReadString(6324), MessageStyle.Command_Header);
 
 				List<string> names = new List<string>();
 				string j = "";
@@ -151,7 +150,7 @@ namespace PelleTec.Logic
 				// Environment.GetCommandLineArgs puts the program name first. It is dropped only
 				// when this environment variable is set; otherwise it stays in the list and counts
 				// as argument 1.
-				string environment_variable = B.GetEnvironmentVariable(EncodedStringTable.ReadString(99));
+				string environment_variable = Environment.GetEnvironmentVariable(EncodedStringTable.ReadString(99));
 				if(environment_variable != null)
 						arguments.RemoveAt(0);
 			}
@@ -310,7 +309,7 @@ namespace PelleTec.Logic
 				// The checks run in this order. A dead connection is reported as 18001 before the
 				// session type or the command text is looked at.
 				if (session.IsConnectionAlive() == false)
-					throw new PelleTecCommandException() { error_message = EncodedStringTable.ReadString(12019), error_code = 18001 };
+					throw new PelleTecCommandException() { error_message = EncodedStringTable.ReadString(12019), error_code = (int)PelleTec.Error.Logic_Script_NotConnected };
 
 				// This is an exact type match. Raw commands are refused for this provider with
 				// 18087.
@@ -320,18 +319,18 @@ namespace PelleTec.Logic
 				if (s.Trim().Length == 0)
 					throw new PelleTecCommandException() { error_message = EncodedStringTable.ReadString(23495), error_code = 18088 };
 
-				string ot = "";
+				string reply = "";
 
 				// If the session is neither FTP store type, no command is sent and an empty reply
 				// is shown and returned.
 				if (session as FtpFileStore2 != null)
-					ot = (session as FtpFileStore2).SendRawCommand(s);
+					reply = (session as FtpFileStore2).SendRawCommand(s);
 				else if (session as FtpFileStore != null)
-					ot = (session as FtpFileStore).SendRawCommand(s);
+					reply = (session as FtpFileStore).SendRawCommand(s);
 
-				ShowMessage(EncodedStringTable.ReadString(23536) + ot);
+				ShowMessage(EncodedStringTable.ReadString(23536) + reply);
 
-				return ot;
+				return reply;
 			}
 			catch (Exception e)
 			{

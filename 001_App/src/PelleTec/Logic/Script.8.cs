@@ -230,7 +230,7 @@ namespace PelleTec.Logic
                 }
 
                 session.report_file_transfer_progress_callback = new FtpConnection.TransferProgressCallback(ReportFileProgressCallback);
-                bool result = session.Connect(curl, user, password, keyFilePath);
+                session.Connect(curl, user, password, keyFilePath);
                 
                 ShowMessage(Global.Values.STRINGTABLE_STRING.GetValue("D_OPENHOST_MSG_007"), MessageStyle.Normal, null);
             }

@@ -123,7 +123,7 @@ namespace PelleTec.Logic
                 // bad length.
                 if (!int.TryParse(start, out start_num) || start_num < 0)
                 {
-                    throw new PelleTecCommandException() { error_message = EncodedStringTable.ReadString(29690), error_code = 18091 };
+                    throw new PelleTecCommandException() { error_message = EncodedStringTable.ReadString(29690), error_code = ERROR_CODES.TEXT_CUT_INVALID_PARAMETERS };
                 }
 
                 int length_num;
@@ -131,7 +131,7 @@ namespace PelleTec.Logic
                 // string.
                 if (!int.TryParse(length, out length_num) || length_num < -1)
                 {
-                    throw new PelleTecCommandException() { error_message = EncodedStringTable.ReadString(29690), error_code = 18091 };
+                    throw new PelleTecCommandException() { error_message = EncodedStringTable.ReadString(29690), error_code = ERROR_CODES.TEXT_CUT_INVALID_PARAMETERS };
                 }
 
                 if (length_num == -1)
@@ -149,14 +149,14 @@ namespace PelleTec.Logic
             }
         }
 
-        protected string TextReplace(string find, string replace, string text)
+        protected string TextReplace(string source_text, string old_value, string new_value)
         {
             try
             {
-                ShowMessage(EncodedStringTable.ReadString(29869) + find + EncodedStringTable.ReadString(10177) + replace + EncodedStringTable.ReadString(10177) + text + EncodedStringTable.ReadString(6324), MessageStyle.Command_Header);
-                ShowMessage(EncodedStringTable.ReadString(29896) + replace + EncodedStringTable.ReadString(16464) + find + EncodedStringTable.ReadString(29917) + text, MessageStyle.Normal);
+                ShowMessage(EncodedStringTable.ReadString(29869) + source_text + EncodedStringTable.ReadString(10177) + old_value + EncodedStringTable.ReadString(10177) + new_value + EncodedStringTable.ReadString(6324), MessageStyle.Command_Header);
+                ShowMessage(EncodedStringTable.ReadString(29896) + old_value + EncodedStringTable.ReadString(16464) + source_text + EncodedStringTable.ReadString(29917) + new_value, MessageStyle.Normal);
 
-                return find.Replace(replace, text);
+                return source_text.Replace(old_value, new_value);
             }
             catch (Exception exception)
             {
@@ -208,7 +208,7 @@ namespace PelleTec.Logic
                 }
                 else
                 {
-                    ShowMessage(EncodedStringTable.ReadString(30121) + s.ToString() + EncodedStringTable.ReadString(30150), MessageStyle.Normal);
+                    ShowMessage(EncodedStringTable.ReadString(30121) + s + EncodedStringTable.ReadString(30150), MessageStyle.Normal);
                 }
 
                 return length.ToString();

@@ -13,11 +13,11 @@ namespace PelleTec.Logic
         /// Checks a local or remote file or directory. It returns entry 11099 when found and 11114
         /// when not, and passes errors through ExceptionHandler instead of throwing.
         /// </summary>
-        protected string Exist(ExistWhere location, ExistWhat filename, string file_or_directory_name)
+        protected string Exist(ExistWhere location, ExistWhat what, string file_or_directory_name)
         {
             try
             {
-                if (filename == ExistWhat.FILE)
+                if (what == ExistWhat.FILE)
                 {
                     string local_parent_dir, local_filename, remote_parent_dir;
                     if (location == ExistWhere.Local)
@@ -65,7 +65,7 @@ namespace PelleTec.Logic
                             throw new PelleTecCommandException
                             {
                                 error_message = EncodedStringTable.ReadString(12019),
-                                error_code = 18001
+                                error_code = (int)PelleTec.Error.Logic_Script_NotConnected
                             };
                         }
 
@@ -134,7 +134,7 @@ namespace PelleTec.Logic
                         }
                     }
                 }
-                else if (filename == ExistWhat.DIRECTORY)
+                else if (what == ExistWhat.DIRECTORY)
                 {
                     if (location == ExistWhere.Local)
                     {
@@ -154,7 +154,7 @@ namespace PelleTec.Logic
                         throw new PelleTecCommandException
                         {
                             error_message = EncodedStringTable.ReadString(12019),
-                            error_code = 18001
+                            error_code = (int)PelleTec.Error.Logic_Script_NotConnected
                         };
                     }
 
@@ -264,15 +264,15 @@ namespace PelleTec.Logic
             try
             {
                 ShowMessage(EncodedStringTable.ReadString(25388) + s + EncodedStringTable.ReadString(6324), MessageStyle.Command_Header);
-                int s2ie;
-                if (!int.TryParse(s, out s2ie))
+                int code;
+                if (!int.TryParse(s, out code))
                 {
-                    s2ie = 0;
+                    code = 0;
                 }
                 // In the default unchecked context the cast keeps only the low 16 bits. For
                 // example, 65601 gives 'A' (65) and -1 gives U+FFFF. Text that is not an integer
                 // gives the character 0.
-                char ret_char = (char)s2ie;
+                char ret_char = (char)code;
                 return ret_char.ToString();
             }
             catch (System.Exception exp)
@@ -366,7 +366,7 @@ namespace PelleTec.Logic
                             // The first capture of group 2 is the key. It must equal index_str
                             // exactly, with an ordinal, case-sensitive comparison. The first line
                             // whose key matches wins, and later lines are not read.
-                            if (mc_full[0].Groups[2].Captures[0].Value.ToString().Equals(index_str))
+                            if (mc_full[0].Groups[2].Captures[0].Value.Equals(index_str))
                             {
                                 // number is 1-based over all captures of group 2, the key
                                 // included. Number 1 returns the key itself and number 3 the third
@@ -381,7 +381,7 @@ namespace PelleTec.Logic
                                 }
                                 if (mc_full[0].Groups[2].Captures[number - 1].Value != null)
                                 {
-                                    returned_value = mc_full[0].Groups[2].Captures[number - 1].Value.ToString();
+                                    returned_value = mc_full[0].Groups[2].Captures[number - 1].Value;
                                 }
                                 else
                                 {
