@@ -8,7 +8,7 @@ namespace PelleTec.Logic
     {
         /// <summary>
         /// One local file name, compared with the names of a remote listing regardless of case
-        /// (SYNC upload, Script.5 UploadDirectory).
+        /// (SYNC upload, UploadDirectory).
         /// </summary>
         private class CaseInsensitiveNameFilter
         {
@@ -21,7 +21,7 @@ namespace PelleTec.Logic
         }
 
         /// <summary>
-        /// One remote file name, looked up in the local listing (SYNC download, Script.6
+        /// One remote file name, looked up in the local listing (SYNC download,
         /// SynchronizeDirectory).
         /// </summary>
         private class FileEntry

@@ -4,7 +4,7 @@ using System.Windows.Controls;
 namespace App
 {
     /// <summary>
-    /// Interaction logic for DayAndHourInput.xaml
+    /// Interaction logic for TimePicker.xaml
     /// </summary>
     public partial class TimePicker : UserControl
     {
