@@ -149,14 +149,14 @@ namespace PelleTec.Logic
             }
         }
 
-        protected string TextReplace(string source_text, string old_value, string new_value)
+        protected string TextReplace(string source_text, string old_text, string new_text)
         {
             try
             {
-                ShowMessage(EncodedStringTable.ReadString(29869) + source_text + EncodedStringTable.ReadString(10177) + old_value + EncodedStringTable.ReadString(10177) + new_value + EncodedStringTable.ReadString(6324), MessageStyle.Command_Header);
-                ShowMessage(EncodedStringTable.ReadString(29896) + old_value + EncodedStringTable.ReadString(16464) + source_text + EncodedStringTable.ReadString(29917) + new_value, MessageStyle.Normal);
+                ShowMessage(EncodedStringTable.ReadString(29869) + source_text + EncodedStringTable.ReadString(10177) + old_text + EncodedStringTable.ReadString(10177) + new_text + EncodedStringTable.ReadString(6324), MessageStyle.Command_Header);
+                ShowMessage(EncodedStringTable.ReadString(29896) + old_text + EncodedStringTable.ReadString(16464) + source_text + EncodedStringTable.ReadString(29917) + new_text, MessageStyle.Normal);
 
-                return source_text.Replace(old_value, new_value);
+                return source_text.Replace(old_text, new_text);
             }
             catch (Exception exception)
             {

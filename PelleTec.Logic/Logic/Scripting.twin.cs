@@ -427,22 +427,22 @@ namespace PelleTec.Logic
             switch (output_detail)
             {
                 case OutputDetailType.Silent:
-                    session.ConversationReport = null;
+                    session.m_LogCallBack = null;
                     break;
                 case OutputDetailType.Normal:
                     ShowMessage(EncodedStringTable.ReadString(6160), MessageStyle.Command_Header);
                     ShowMessage(EncodedStringTable.ReadString(25804), MessageStyle.Normal);
-                    session.ConversationReport = null;
+                    session.m_LogCallBack = null;
                     break;
                 case OutputDetailType.Verbose:
                     ShowMessage(EncodedStringTable.ReadString(6216), MessageStyle.Command_Header);
                     ShowMessage(EncodedStringTable.ReadString(25905), MessageStyle.Normal);
-                    session.ConversationReport = new FtpConnection.ConversationCallback(ReportServerConversationCallBack);
+                    session.m_LogCallBack = new FtpConnection.ConversationCallback(ReportServerConversationCallBack);
                     break;
                 case OutputDetailType.Debug:
                     ShowMessage(EncodedStringTable.ReadString(6270), MessageStyle.Command_Header);
                     ShowMessage(EncodedStringTable.ReadString(26043), MessageStyle.Normal);
-                    session.ConversationReport = new FtpConnection.ConversationCallback(ReportServerConversationCallBack);
+                    session.m_LogCallBack = new FtpConnection.ConversationCallback(ReportServerConversationCallBack);
                     break;
             }
             return EncodedStringTable.ReadString(10640);
@@ -453,7 +453,7 @@ namespace PelleTec.Logic
             if (enable)
             {
                 outputDetail = OutputDetailType.Silent;
-                session.ConversationReport = null;
+                session.m_LogCallBack = null;
             }
             else
             {
@@ -463,7 +463,7 @@ namespace PelleTec.Logic
                 outputDetail = OutputDetailType.Normal;
                 ShowMessage(EncodedStringTable.ReadString(26242), MessageStyle.Normal);
                 ShowMessage(EncodedStringTable.ReadString(26347), MessageStyle.Normal);
-                session.ConversationReport = null;
+                session.m_LogCallBack = null;
             }
             return EncodedStringTable.ReadString(10640);
         }
@@ -482,14 +482,14 @@ namespace PelleTec.Logic
                 outputDetail = OutputDetailType.Verbose;
                 ShowMessage(EncodedStringTable.ReadString(26413), MessageStyle.Normal);
                 ShowMessage(EncodedStringTable.ReadString(26242), MessageStyle.Normal);
-                session.ConversationReport = new FtpConnection.ConversationCallback(ReportServerConversationCallBack);
+                session.m_LogCallBack = new FtpConnection.ConversationCallback(ReportServerConversationCallBack);
             }
             else
             {
                 ShowMessage(EncodedStringTable.ReadString(26456), MessageStyle.Command_Header);
                 outputDetail = OutputDetailType.Normal;
                 ShowMessage(EncodedStringTable.ReadString(26481), MessageStyle.Normal);
-                session.ConversationReport = null;
+                session.m_LogCallBack = null;
             }
             return EncodedStringTable.ReadString(10640);
         }

@@ -20,17 +20,17 @@ namespace PelleTec.Logic
         /// "1" if it does and "0" otherwise.
         /// </summary>
         /// <param name="location">"local" or "remote", determines where to check availability</param>
-        /// <param name="filename">"dir" (to check directory) or "file" (to check file)</param>
+        /// <param name="what">"dir" (to check directory) or "file" (to check file)</param>
         /// <param name="file_or_directory_name">full or relative (to current local or remote directory) path to file or directory</param>
         /// <returns>"1" if file or directory exists and "0" otherwise</returns>
-        protected string Exist(ExistWhere location, ExistWhat filename, string file_or_directory_name)
+        protected string Exist(ExistWhere location, ExistWhat what, string file_or_directory_name)
         {
-            string path1 = "", now = "1";
+            string path1 = "", current_remote_dir = "1";
             // Every exception from the checks below ends in ExceptionHandler, except a failed
             // remote directory change in the "dir" branch, which counts as "does not exist".
             try
             {
-                switch (filename)
+                switch (what)
                 {
                     case ExistWhat.DIRECTORY:
 
@@ -66,10 +66,10 @@ namespace PelleTec.Logic
                                     // existence is tested by changing into the target. Changing
                                     // back keeps later script commands working relative to the
                                     // same directory.
-                                    string hhh = session.GetCurrentDirectory();
+                                    string saved_remote_dir = session.GetCurrentDirectory();
                                     session.ChangeDirectory(file_or_directory_name);
                                     ShowMessage("Remote directory '" + file_or_directory_name + "' exists", MessageStyle.Normal);
-                                    session.ChangeDirectory(hhh);
+                                    session.ChangeDirectory(saved_remote_dir);
                                     return "1";
                                 }
                                 catch
@@ -135,11 +135,11 @@ namespace PelleTec.Logic
                                 // that directory. An empty path means the current remote directory
                                 // is used as is.
                                 SeparatePath(file_or_directory_name, out path1, out filename_mask);
-                                // now (declared above) is only read back when path1 is non-empty,
+                                // current_remote_dir (declared above) is only read back when path1 is non-empty,
                                 // and then it has been replaced by the real working directory.
                                 if (!String.IsNullOrEmpty(path1))
                                 {
-                                    now = session.GetCurrentDirectory();
+                                    current_remote_dir = session.GetCurrentDirectory();
                                     ShowMessage("Remote path in command Exist: " + path1, MessageStyle.Normal);
                                     // If this change fails, the exception reaches ExceptionHandler
                                     // before anything needs restoring.
@@ -162,7 +162,7 @@ namespace PelleTec.Logic
                                         // unchanged.
                                         if (!String.IsNullOrEmpty(path1))
                                         {
-                                            session.ChangeDirectory(now);
+                                            session.ChangeDirectory(current_remote_dir);
                                         }
                                         return "1";
                                     }
@@ -171,7 +171,7 @@ namespace PelleTec.Logic
                                         ShowMessage("No remote file found that match the wildcard expression " + filename_mask, MessageStyle.Normal);
                                         if (!String.IsNullOrEmpty(path1))
                                         {
-                                            session.ChangeDirectory(now);
+                                            session.ChangeDirectory(current_remote_dir);
                                         }
                                         return "0";
                                     }
@@ -179,12 +179,12 @@ namespace PelleTec.Logic
 
                                 // Names are compared with ==, so the match is exact and
                                 // case-sensitive, whatever the server's own rules are.
-                                if (session.ListFiles("").Exists(obj => obj == filename_mask))
+                                if (session.ListFiles("").Exists(name => name == filename_mask))
                                 {
                                     ShowMessage("Remote file '" + filename_mask + "' exists", MessageStyle.Normal);
                                     if (!String.IsNullOrEmpty(path1))
                                     {
-                                        session.ChangeDirectory(now);
+                                        session.ChangeDirectory(current_remote_dir);
                                     }
                                     return "1";
                                 }
@@ -193,7 +193,7 @@ namespace PelleTec.Logic
                                     ShowMessage("No remote file '" + filename_mask + "' exists", MessageStyle.Normal);
                                     if (!String.IsNullOrEmpty(path1))
                                     {
-                                        session.ChangeDirectory(now);
+                                        session.ChangeDirectory(current_remote_dir);
                                     }
                                     return "0";
                                 }
@@ -208,7 +208,7 @@ namespace PelleTec.Logic
             catch (Exception ex)
             {
                 // A failure after the change into path1 goes back to the saved directory first.
-                try { if (!String.IsNullOrEmpty(path1)) { session.ChangeDirectory(now); } } catch { }
+                try { if (!String.IsNullOrEmpty(path1)) { session.ChangeDirectory(current_remote_dir); } } catch { }
                 return ExceptionHandler(ex, "Checking existence of a file or directory", true);
 
             }

@@ -23,10 +23,10 @@ namespace PelleTec.Logic
                 // separator character is matched literally.
                 string find_pattern = "^(?:([^" + Regex.Escape(separator) + "]*)" + Regex.Escape(separator) + ")+";
 
-                int maxNumber = 0;
+                int field_number = 0;
                 // A position that is not an integer, or is zero or negative, is rejected before
                 // the file is opened.
-                if (!int.TryParse(number_str, out maxNumber) || maxNumber <= 0)
+                if (!int.TryParse(number_str, out field_number) || field_number <= 0)
                 {
                     throw new PelleTecCommandException() { error_message = number_str + "MenuString", error_code = 1 };
                 }
@@ -48,18 +48,18 @@ namespace PelleTec.Logic
                     if (matches.Count > 0)
                     {
                         // The key comparison is exact and case-sensitive.
-                        if (matches[0].Groups[1].Captures[0].Value.ToString().Equals(index_str))
+                        if (matches[0].Groups[1].Captures[0].Value.Equals(index_str))
                         {
-                            if (matches[0].Groups[1].Captures.Count < maxNumber)
+                            if (matches[0].Groups[1].Captures.Count < field_number)
                             {
-                                throw new PelleTecCommandException() { error_message = "Input" + maxNumber + " Menu" + matches[0].Groups[1].Captures.Count + ".", error_code = 1 };
+                                throw new PelleTecCommandException() { error_message = "Input" + field_number + " Menu" + matches[0].Groups[1].Captures.Count + ".", error_code = 1 };
                             }
 
                             // Position n maps to capture index n - 1. For example, number_str "1"
                             // reads Captures[0].
-                            if (matches[0].Groups[1].Captures[maxNumber - 1].Value != null)
+                            if (matches[0].Groups[1].Captures[field_number - 1].Value != null)
                             {
-                                returned_value = matches[0].Groups[1].Captures[maxNumber - 1].Value.ToString();
+                                returned_value = matches[0].Groups[1].Captures[field_number - 1].Value;
                             }
                             else
                             {
@@ -103,27 +103,27 @@ namespace PelleTec.Logic
             switch (output_detail)
             {
                 case OutputDetailType.Silent:
-                    session.ConversationReport = null;
+                    session.m_LogCallBack = null;
                     break;
                 case OutputDetailType.Normal:
                     {
                         ShowMessage("NormalOutput_1", MessageStyle.Command_Header, null);
                         ShowMessage("NormalOutput_2", MessageStyle.Command_Header, null);
-                        session.ConversationReport = null;
+                        session.m_LogCallBack = null;
                     }
                     break;
                 case OutputDetailType.Verbose:
                     {
                         ShowMessage("VerboseOutput_1", MessageStyle.Command_Header, null);
                         ShowMessage("VerboseOutput_2", MessageStyle.Command_Header, null);
-                        session.ConversationReport = new FtpConnection.ConversationCallback(ReportServerConversationCallBack);
+                        session.m_LogCallBack = new FtpConnection.ConversationCallback(ReportServerConversationCallBack);
                     }
                     break;
                 case OutputDetailType.Debug:
                     {
                         ShowMessage("DebugOutput_1", MessageStyle.Command_Header, null);
                         ShowMessage("DebugOutput_2", MessageStyle.Command_Header, null);
-                        session.ConversationReport = new FtpConnection.ConversationCallback(ReportServerConversationCallBack);
+                        session.m_LogCallBack = new FtpConnection.ConversationCallback(ReportServerConversationCallBack);
                     }
                     break;
             }
@@ -139,7 +139,7 @@ namespace PelleTec.Logic
             if (enable)
             {
                 this.outputDetail = OutputDetailType.Silent;
-                session.ConversationReport = null;
+                session.m_LogCallBack = null;
             }
             else
             {
@@ -147,7 +147,7 @@ namespace PelleTec.Logic
                 this.outputDetail = OutputDetailType.Normal;
                 ShowMessage("NormalOutput_1", MessageStyle.Command_Header, null);
                 ShowMessage("NormalOutput_2", MessageStyle.Command_Header, null);
-                session.ConversationReport = null;
+                session.m_LogCallBack = null;
             }
             return "";
         }
@@ -168,14 +168,14 @@ namespace PelleTec.Logic
                 this.outputDetail = OutputDetailType.Verbose;
                 ShowMessage("VerboseOutput_1", MessageStyle.Command_Header, null);
                 ShowMessage("NormalOutput_1", MessageStyle.Command_Header, null);
-                session.ConversationReport = new FtpConnection.ConversationCallback(ReportServerConversationCallBack);
+                session.m_LogCallBack = new FtpConnection.ConversationCallback(ReportServerConversationCallBack);
             }
             else
             {
                 ShowMessage("SwitchToNormalMode", MessageStyle.Command_Header, null);
                 this.outputDetail = OutputDetailType.Normal;
                 ShowMessage("NormalOutput_1", MessageStyle.Command_Header, null);
-                session.ConversationReport = null;
+                session.m_LogCallBack = null;
             }
             return "";
         }
@@ -205,7 +205,7 @@ namespace PelleTec.Logic
                 }
 
                 // Without append, any existing file is deleted so that the new log starts empty.
-                // With append, startLog receives the file as it is.
+                // With append, OpenLogFile receives the file as it is.
                 if (!append)
                 {
                     if (File.Exists(filename))

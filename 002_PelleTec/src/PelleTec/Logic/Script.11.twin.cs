@@ -52,7 +52,7 @@ namespace PelleTec.Logic
 
                 this.outputDetail = OutputDetailType.Debug;
                 ShowMessage("DebugOutput_1", MessageStyle.Operation, null);
-                conversation.EncryptionNegotiated = new ConversationHost.ConversationCallback(ReportServerConversationCallBack);
+                conversation.m_LogCallBack = new ConversationHost.ConversationCallback(ReportServerConversationCallBack);
             }
             else
             {
@@ -60,7 +60,7 @@ namespace PelleTec.Logic
                 this.outputDetail = OutputDetailType.Silent;
 
                 ShowMessage("SwitchToSilentMode2", MessageStyle.Operation, null);
-                conversation.EncryptionNegotiated = null;
+                conversation.m_LogCallBack = null;
             }
             return "";
         }

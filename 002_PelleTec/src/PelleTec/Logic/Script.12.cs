@@ -51,14 +51,14 @@ namespace PelleTec.Logic
                     // A client of the same type is kept as it is, including its current timeout.
                     if (conversation.GetType() != typeof(FtpClientAdapter))
                     {
-                        FtpClientAdapter newHostifaceFeil = new FtpClientAdapter();
-                        newHostifaceFeil.Owner = conversation.Owner;
+                        FtpClientAdapter newClient = new FtpClientAdapter();
+                        newClient.Owner = conversation.Owner;
                         // Owner and Settings carry over to the new client. The old timeout is read
                         // before the old client is replaced.
-                        newHostifaceFeil.Settings = conversation.Settings;
+                        newClient.Settings = conversation.Settings;
                         int ctimeout = conversation.Timeout;
                         ShowMessage("- FtpEasyInterface attached to 'conversation'.", MessageStyle.COMMAND_TEXT, null);
-                        conversation = newHostifaceFeil;
+                        conversation = newClient;
                         // Without a configured port the timeout becomes 8000. Otherwise the
                         // previous client's timeout carries over.
                         if (!portConfigured)
@@ -77,13 +77,13 @@ namespace PelleTec.Logic
                 {
                     if (conversation.GetType() != typeof(ExplicitTlsProtocol))
                     {
-                        ExplicitTlsProtocol newHostifaceCead = new ExplicitTlsProtocol();
-                        newHostifaceCead.Security = ExplicitTlsProtocol.SecurityMode.Rebex;
-                        newHostifaceCead.Owner = conversation.Owner;
-                        newHostifaceCead.Settings = conversation.Settings;
+                        ExplicitTlsProtocol newClient = new ExplicitTlsProtocol();
+                        newClient.Security = ExplicitTlsProtocol.SecurityMode.Rebex;
+                        newClient.Owner = conversation.Owner;
+                        newClient.Settings = conversation.Settings;
                         int ctimeout = conversation.Timeout;
                         ShowMessage("- SFtpEasyInterface attached to 'conversation', library 'REBEX'.", MessageStyle.COMMAND_TEXT, null);
-                        conversation = newHostifaceCead;
+                        conversation = newClient;
                         if (!portConfigured)
                         {
                             ShowMessage("- Setting timeout = 8000 because of setting hostname 'sftp*://'.", MessageStyle.COMMAND_TEXT, null);
@@ -100,12 +100,12 @@ namespace PelleTec.Logic
                 {
                     if (conversation.GetType() != typeof(SftpClient))
                     {
-                        SftpClient newHostifacePhf = new SftpClient();
-                        newHostifacePhf.Owner = conversation.Owner;
-                        newHostifacePhf.Settings = conversation.Settings;
+                        SftpClient newClient = new SftpClient();
+                        newClient.Owner = conversation.Owner;
+                        newClient.Settings = conversation.Settings;
                         int ctimeout = conversation.Timeout;
                         ShowMessage("- ProcessHostraceif attached to 'conversation'.", MessageStyle.COMMAND_TEXT, null);
-                        conversation = newHostifacePhf;
+                        conversation = newClient;
                         if (!portConfigured)
                         {
                             ShowMessage("- Setting timeout = 8000 because of setting hostname 'shp*://'.", MessageStyle.COMMAND_TEXT, null);
@@ -143,7 +143,7 @@ namespace PelleTec.Logic
                 }
 
                 // open host. 
-                bool openHostRetBool = conversation.Connect(paramsHostname, user, password, keyFilePath);
+                conversation.Connect(paramsHostname, user, password, keyFilePath);
                 ShowMessage("OpenHost() ... OK", MessageStyle.COMMAND_TEXT, null);
             }
             catch (Exception ex)

@@ -21,7 +21,7 @@ namespace PelleTec.Logic {
                 if (!int.TryParse(param, out param_int)) {
                     throw new PelleTecCommandException() { error_message = Resources.Resources.PelleTecCommandException_invalid_timeout, error_code = 18007 };
                 }
-                // Only a lower bound is enforced, so any int from min_timeout up is accepted.
+                // Only a lower bound is enforced, so any int from 1 up is accepted.
                 if (param_int < 1) {
                     throw new PelleTecCommandException() { error_message = Resources.Resources.PelleTecCommandException_invalid_timeout, error_code = 18008 };
                 }

@@ -57,13 +57,13 @@ namespace PelleTec.Logic
         /// Credentials and callback carry over. The old port carries over only if SetPort has
         /// succeeded earlier; otherwise the protocol's default port is used.
         /// </summary>
-        protected string SetProtocol(PelleTec.Logic.Script.ProtocolType protocol) {
+        protected string SetProtocol(ProtocolType protocol) {
             try {
                 // These three values must be read before the switch assigns a new conversation,
                 // because after that the old object's settings can no longer be reached.
                 ConversationHost.Credentials s_credentials = (conversation.credentials);
                 ConversationHost.ConversationCallback s_callback = (conversation.callback);
-                int s_default_port = (conversation.port);
+                int s_old_port = (conversation.port);
                 // There is no default branch. A protocol value not listed leaves the current
                 // conversation unchanged and still returns the empty value.
                 switch (protocol) {
@@ -80,7 +80,7 @@ namespace PelleTec.Logic
                                 ShowMessage(Resources.Resources.s_using_default_port_number, MessageStyle.Regular);
                                 (conversation as FtpClientAdapter).port = Constants.ftp_default_port;
                             } else {
-                                (conversation as FtpClientAdapter).port = s_default_port;
+                                (conversation as FtpClientAdapter).port = s_old_port;
                             }
                         }
                         break;
@@ -96,7 +96,7 @@ namespace PelleTec.Logic
                                 ShowMessage(Resources.Resources.s_using_default_port_number, MessageStyle.Regular);
                                 (conversation as ExplicitTlsProtocol).port = Constants.ftps_implicit_implicit_encrypt_data_port;
                             } else {
-                                (conversation as ExplicitTlsProtocol).port = s_default_port;
+                                (conversation as ExplicitTlsProtocol).port = s_old_port;
                             }
                         }
                         break;
@@ -111,7 +111,7 @@ namespace PelleTec.Logic
                                 ShowMessage(Resources.Resources.s_using_default_port_number, MessageStyle.Regular);
                                 (conversation as ExplicitTlsProtocol).port = Constants.ftps_implicit_port;
                             } else {
-                                (conversation as ExplicitTlsProtocol).port = s_default_port;
+                                (conversation as ExplicitTlsProtocol).port = s_old_port;
                             }
                         }
                         break;
@@ -126,7 +126,7 @@ namespace PelleTec.Logic
                                 ShowMessage(Resources.Resources.s_using_default_port_number, MessageStyle.Regular);
                                 (conversation as ExplicitTlsProtocol).port = Constants.ftps_explicit_port;
                             } else {
-                                (conversation as ExplicitTlsProtocol).port = s_default_port;
+                                (conversation as ExplicitTlsProtocol).port = s_old_port;
                             }
                         }
                         break;
@@ -141,7 +141,7 @@ namespace PelleTec.Logic
                                 ShowMessage(Resources.Resources.s_using_default_port_number, MessageStyle.Regular);
                                 (conversation as ExplicitTlsProtocol).port = Constants.ftps_explicit_encrypt_data_port;
                             } else {
-                                (conversation as ExplicitTlsProtocol).port = s_default_port;
+                                (conversation as ExplicitTlsProtocol).port = s_old_port;
                             }
                         }
                         break;
@@ -155,7 +155,7 @@ namespace PelleTec.Logic
                                 ShowMessage(Resources.Resources.s_using_default_port_number, MessageStyle.Regular);
                                 (conversation as SftpClient).port = Constants.sftp_default_port;
                             } else {
-                                (conversation as SftpClient).port = s_default_port;
+                                (conversation as SftpClient).port = s_old_port;
                             }
                         }
                         break;

@@ -54,17 +54,17 @@ namespace PelleTec.Logic
         }
 
 
-        protected string TextReplace(string find, string replace, string text)
+        protected string TextReplace(string source_text, string old_text, string new_text)
         {
             try
             {
-                ShowMessage("TEXT_SCRATCH: " + find + "; " + replace + "; " + text, MessageStyle.Normal);
+                ShowMessage("TEXT_SCRATCH: " + source_text + "; " + old_text + "; " + new_text, MessageStyle.Normal);
 
-                ShowMessage("TEXT_SCRATCH: new string " + replace + " in " + find + " with " + text, MessageStyle.Normal);
+                ShowMessage("TEXT_SCRATCH: new string " + old_text + " in " + source_text + " with " + new_text, MessageStyle.Normal);
 
-                // Occurrences of replace inside find are replaced with text, and the resulting
-                // find string is returned. Matching is ordinal and case-sensitive.
-                return find.Replace(replace, text);
+                // Occurrences of old_text inside source_text are replaced with new_text, and the
+                // resulting string is returned. Matching is ordinal and case-sensitive.
+                return source_text.Replace(old_text, new_text);
             }
             catch (Exception ex)
             {
@@ -107,7 +107,7 @@ namespace PelleTec.Logic
                 int length = s.Length;
                 if (length != 0)
                 {
-                    ShowMessage("TEXT_LENGTH: " + "String length: " + s.ToString() + " is: " + length.ToString(), MessageStyle.Normal);
+                    ShowMessage("TEXT_LENGTH: " + "String length: " + s + " is: " + length.ToString(), MessageStyle.Normal);
                 }
                 else
                 {

@@ -110,19 +110,19 @@ namespace PelleTec.Logic
 
 				ShowMessage("Calculating upload/download speed ...", MessageStyle.MESSAGESTYLE_INFO, null);
 
-				TimeSpan totalwaittime;
+				TimeSpan clock_diff;
 
-				if (useFixedDelay == false)
+				if (clockDiffSet == false)
 				{
-					totalwaittime = MeasureTransferTime();
+					clock_diff = MeasureClockDifference();
 				}
 				else
 				{
-					totalwaittime = new TimeSpan(0, 0, fixedSeconds);
+					clock_diff = new TimeSpan(0, 0, clockDiffSeconds);
 				}
 
 				// Truncation drops the fraction, so 3.9 seconds shows as 3.
-				ShowMessage("Total wait time - " + Math.Truncate(totalwaittime.TotalSeconds).ToString() + " seconds", MessageStyle.MESSAGESTYLE_DEBUG, null);
+				ShowMessage("Total wait time - " + Math.Truncate(clock_diff.TotalSeconds).ToString() + " seconds", MessageStyle.MESSAGESTYLE_DEBUG, null);
 
 				if (Directory.Exists(local_dir) == false)
 				{
@@ -157,7 +157,7 @@ namespace PelleTec.Logic
 							msg = msg + "   NO subdirs!";
 						}
 						ShowMessage(msg, MessageStyle.MESSAGESTYLE_TRACE, null);
-						UploadDirectory(subdirs, filemask, false, totalwaittime);
+						UploadDirectory(subdirs, filemask, false, clock_diff);
 						break;
 					case SyncMethod.UPLOAD_DELETE:
 						msg = "--- Upload & insert --- Remote: " + remote_dir + "   <--   Local: " + local_dir + " ---";
@@ -167,7 +167,7 @@ namespace PelleTec.Logic
 						}
 						msg = msg + "   Source files are deleted!";
 						ShowMessage(msg, MessageStyle.MESSAGESTYLE_TRACE, null);
-						UploadDirectory(subdirs, filemask, true, totalwaittime);
+						UploadDirectory(subdirs, filemask, true, clock_diff);
 						break;
 					case SyncMethod.DOWNLOAD:
 						msg = "--- Download & insert --- Local: " + local_dir + "   <--   Remote: " + remote_dir + " ---";
@@ -176,7 +176,7 @@ namespace PelleTec.Logic
 							msg = msg + "   NO subdirs!";
 						}
 						ShowMessage(msg, MessageStyle.MESSAGESTYLE_TRACE, null);
-						DownloadDirectory(subdirs, filemask, false, totalwaittime);
+						DownloadDirectory(subdirs, filemask, false, clock_diff);
 						break;
 					case SyncMethod.DOWNLOAD_DELETE:
 						msg = "--- Download & insert --- Local: " + local_dir + "   <--   Remote: " + remote_dir + " ---";
@@ -186,7 +186,7 @@ namespace PelleTec.Logic
 						}
 						msg = msg + "   Source files are deleted!";
 						ShowMessage(msg, MessageStyle.MESSAGESTYLE_TRACE, null);
-						DownloadDirectory(subdirs, filemask, true, totalwaittime);
+						DownloadDirectory(subdirs, filemask, true, clock_diff);
 						break;
 				}
 
@@ -218,7 +218,7 @@ namespace PelleTec.Logic
 			return "";
 		}
 
-		private TimeSpan MeasureTransferTime()
+		private TimeSpan MeasureClockDifference()
 		{
 			string temppath = Path.GetTempFileName();
 			string tempdir = Path.GetDirectoryName(temppath);

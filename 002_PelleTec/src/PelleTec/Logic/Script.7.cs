@@ -10,25 +10,25 @@ namespace PelleTec.Logic
 
         #region ( Private Helpers )
 
-        private void UploadDirectory(bool recursive, string inputMask, bool ignoreLastAccessTimeUTC, TimeSpan timeAdd)
+        private void UploadDirectory(bool recursive, string inputMask, bool delete_after_finish, TimeSpan timeAdd)
         {
             try
             {
-                if (ignoreLastAccessTimeUTC)
+                if (delete_after_finish)
                 {
                     PrepareUpload(inputMask);
                 }
 
-                if (ignoreLastAccessTimeUTC && recursive)
+                if (delete_after_finish && recursive)
                 {
                     PrepareUploadRecursion();
                 }
 
-                //' Make file list on server
+                // Make file list on server
                 List<string> serverFiles = conversation.MakeFileListByMask("");
                 List<string> files = new List<string>();
                 string sourceDir;
-                //' Make files from external mask
+                // Make files from external mask
                 string[] locFiles = Directory.GetFiles(CommonUtils.GetDotNetDir(1), inputMask, SearchOption.TopDirectoryOnly);
                 foreach (string sFile in locFiles)
                 {
@@ -39,16 +39,16 @@ namespace PelleTec.Logic
 
                 foreach (string filename in files)
                 {
-                    //' Check match with exclusion file list
+                    // Check match with exclusion file list
                     if (exclusionFilter.DoesFileMatchUploadExclusionList(sourceDir, filename))
                     {
-                        ShowMessageFileOrFolderAction("Skip by exclusion list", "upload", sourceDir + filename, ignoreLastAccessTimeUTC, recursive);
+                        ShowMessageFileOrFolderAction("Skip by exclusion list", "upload", sourceDir + filename, delete_after_finish, recursive);
                         continue;
                     }
 
-                    if (!IsRegexMatch(filename, inputMask, ignoreLastAccessTimeUTC))  // Check the file name against the local filter
+                    if (!IsRegexMatch(filename, inputMask, delete_after_finish))  // Check the file name against the local filter
                     {
-                        ShowMessageFileOrFolderAction("Skip by inclusion list", "upload", sourceDir + filename, ignoreLastAccessTimeUTC, recursive);
+                        ShowMessageFileOrFolderAction("Skip by inclusion list", "upload", sourceDir + filename, delete_after_finish, recursive);
                         continue;
                     }
 
@@ -58,23 +58,23 @@ namespace PelleTec.Logic
                         return file.ToLower() == filename.ToLower();
                     }))
                     {
-                        //' Check Local Date Time
+                        // Check Local Date Time
                         string serverMatch = serverFiles.FirstOrDefault(file => file.ToLower() == filename.ToLower());
                         DateTime? remoteDate;
-                        bool? shouldUpload = fileAccessTimeLessThanUTCTime(serverMatch, filename, timeAdd, out remoteDate);
+                        bool? shouldUpload = CompareTimestamps(serverMatch, filename, timeAdd, out remoteDate);
                         if (shouldUpload != null && shouldUpload.Value)
                         {
-                            ShowMessageFileOrFolderAction("Overwrite", "upload", sourceDir + filename, ignoreLastAccessTimeUTC, recursive);
+                            ShowMessageFileOrFolderAction("Overwrite", "upload", sourceDir + filename, delete_after_finish, recursive);
                             conversation.UploadFile(filename, null, writeTime);       // Upload file to server with modified time
                         }
                         else
                         {
-                            ShowMessageFileOrFolderAction("Skip by last write time", "upload", sourceDir + filename, ignoreLastAccessTimeUTC, recursive);
+                            ShowMessageFileOrFolderAction("Skip by last write time", "upload", sourceDir + filename, delete_after_finish, recursive);
                         }
                     }
                     else
                     {
-                        ShowMessageFileOrFolderAction("Add", "upload", sourceDir + filename, ignoreLastAccessTimeUTC, recursive);
+                        ShowMessageFileOrFolderAction("Add", "upload", sourceDir + filename, delete_after_finish, recursive);
                         conversation.UploadFile(filename, null, writeTime);       // Add new file to server with modified time
                     }
 
@@ -89,15 +89,15 @@ namespace PelleTec.Logic
                     {
                         ShowMessage(Environment.NewLine + "Scanning subdirectory: " + Environment.NewLine, MessageStyle.Success);
                         string di = new DirectoryInfo(dir).Name;
-                        //' Check match with exclusion folder list
+                        // Check match with exclusion folder list
                         if (exclusionFilter.DoesDirectoryMatchUploadExclusionList(sourceDir, di))
                         {
-                            ShowMessageFileOrFolderAction("Skip by exclusion list", "upload", sourceDir + di + "\\", ignoreLastAccessTimeUTC, recursive);
+                            ShowMessageFileOrFolderAction("Skip by exclusion list", "upload", sourceDir + di + "\\", delete_after_finish, recursive);
                         }
                         else
                         {
-                            ShowMessageFileOrFolderAction("Scan and compare", "", sourceDir + di + "\\", ignoreLastAccessTimeUTC, recursive);
-                            //' Create folder if not exist
+                            ShowMessageFileOrFolderAction("Scan and compare", "", sourceDir + di + "\\", delete_after_finish, recursive);
+                            // Create folder if not exist
                             if (!conversation.ServerDirectoryExists(di))
                             {
                                 conversation.MakeServerDirectory(di);
@@ -106,7 +106,7 @@ namespace PelleTec.Logic
                             conversation.ChangeWorkingDirectory(di);
                             ShowMessage("Level up" + Environment.NewLine, MessageStyle.Success);
 
-                            UploadDirectory(recursive, inputMask, ignoreLastAccessTimeUTC, timeAdd);
+                            UploadDirectory(recursive, inputMask, delete_after_finish, timeAdd);
 
                             ShowMessage("Level down." + Environment.NewLine, MessageStyle.Success);
                             Directory.SetCurrentDirectory("..");
@@ -124,21 +124,21 @@ namespace PelleTec.Logic
             ShowMessage("Upload done! Good game, good game!" + Environment.NewLine, MessageStyle.Success);
         }
 
-        private void DownloadDirectory(bool recursive, string inputMask, bool ignoreLastAccessTimeUTC, TimeSpan timeAdd)
+        private void DownloadDirectory(bool recursive, string inputMask, bool delete_after_finish, TimeSpan timeAdd)
         {
             try
             {
-                if (ignoreLastAccessTimeUTC)
+                if (delete_after_finish)
                 {
                     PrepareDownload(inputMask);
                 }
 
-                if (ignoreLastAccessTimeUTC && recursive)
+                if (delete_after_finish && recursive)
                 {
                     PrepareDownloadRecursion();
                 }
 
-                //' Make file list on server
+                // Make file list on server
 
                 List<string> serverFiles = conversation.MakeFileListByMask("");
                 List<string> files = new List<string>();
@@ -152,11 +152,11 @@ namespace PelleTec.Logic
 
                 foreach (string filename in serverFiles)
                 {
-                    if (!IsRegexMatch(filename, inputMask, ignoreLastAccessTimeUTC))
+                    if (!IsRegexMatch(filename, inputMask, delete_after_finish))
                     {
                         continue;
                     }
-                    //' Check match with exclusion file list
+                    // Check match with exclusion file list
                     if (exclusionFilter.DoesFileMatchDownloadExclusionList(conversation.GetDestinationDirectory(), filename))
                     {
                         continue;
@@ -166,24 +166,24 @@ namespace PelleTec.Logic
                         return file.ToLower() == filename.ToLower();
                     }))
                     {
-                        ShowMessageFileOrFolderAction("Add", "download", destinationDir + filename, ignoreLastAccessTimeUTC, recursive);
+                        ShowMessageFileOrFolderAction("Add", "download", destinationDir + filename, delete_after_finish, recursive);
                         DateTime? remoteDate = GetAdjustedRemoteTime(filename, timeAdd);
-                        //  ' Download file
+                        // Download file
                         conversation.DownloadFile(filename, null, remoteDate);
                     }
                     else
                     {
-                        //' Check Local Date Time
+                        // Check Local Date Time
                         DateTime? remoteDate;
-                        bool? shouldDownload = fileAccessTimeLessThanUTCTime(filename, filename, timeAdd, out remoteDate);
+                        bool? shouldDownload = CompareTimestamps(filename, filename, timeAdd, out remoteDate);
                         if (shouldDownload != null && !shouldDownload.Value)
                         {
-                            ShowMessageFileOrFolderAction("Overwrite", "download", destinationDir + filename, ignoreLastAccessTimeUTC, recursive);
+                            ShowMessageFileOrFolderAction("Overwrite", "download", destinationDir + filename, delete_after_finish, recursive);
                             conversation.DownloadFile(filename, null, remoteDate);
                         }
                         else
                         {
-                            ShowMessageFileOrFolderAction("Skip by last write time", "download", destinationDir + filename, ignoreLastAccessTimeUTC, recursive);
+                            ShowMessageFileOrFolderAction("Skip by last write time", "download", destinationDir + filename, delete_after_finish, recursive);
                         }
                     }
                 }
@@ -191,24 +191,24 @@ namespace PelleTec.Logic
                 {
                     foreach (string di in conversation.MakeDirectoryListByMask(""))
                     {
-                        //' Check match with exclusion folder list
+                        // Check match with exclusion folder list
                         if (exclusionFilter.DoesDirectoryMatchDownloadExclusionList(destinationDir, di))
                         {
-                            ShowMessageFileOrFolderAction("Skip by exclusion list", "download", destinationDir + di + "\\", ignoreLastAccessTimeUTC, recursive);
+                            ShowMessageFileOrFolderAction("Skip by exclusion list", "download", destinationDir + di + "\\", delete_after_finish, recursive);
                             continue;
                         }
                         else
                         {
-                            ShowMessageFileOrFolderAction("Scan and compare", "", destinationDir + di + "\\", ignoreLastAccessTimeUTC, recursive);
-                            //' Create folder if not exist
+                            ShowMessageFileOrFolderAction("Scan and compare", "", destinationDir + di + "\\", delete_after_finish, recursive);
+                            // Create folder if not exist
                             if (!Directory.Exists(di))
                             {
-                                DirectoryInfo dirInfo_ = Directory.CreateDirectory(di);
+                                Directory.CreateDirectory(di);
                             }
                             Directory.SetCurrentDirectory(di);
                             conversation.ChangeWorkingDirectory(di);
 
-                            DownloadDirectory(recursive, inputMask, ignoreLastAccessTimeUTC, timeAdd);
+                            DownloadDirectory(recursive, inputMask, delete_after_finish, timeAdd);
 
                             Directory.SetCurrentDirectory("..");
                             conversation.ChangeWorkingDirectory("..");

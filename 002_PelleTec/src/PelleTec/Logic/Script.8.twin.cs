@@ -108,7 +108,7 @@ namespace PelleTec.Logic
             }
             catch (Exception ex)
             {
-                string exceptionMsg = ExceptionHandler(ex, Settings.Default._pageUploadFileFtp, true);
+                ExceptionHandler(ex, Settings.Default._pageUploadFileFtp, true);
                 ShowMessage(Settings.Default._ErrMsgUploadFileFtp, MessageStyle.Error, null);
             }
         }
@@ -152,7 +152,7 @@ namespace PelleTec.Logic
             }
             catch (Exception ex)
             {
-                string exceptionMsg = ExceptionHandler(ex, Settings.Default._pageUploadFileFtp, true);
+                ExceptionHandler(ex, Settings.Default._pageUploadFileFtp, true);
                 ShowMessage(Settings.Default._ErrMsgUploadFileFtp, MessageStyle.Error, null);
             }
         }
@@ -195,17 +195,16 @@ namespace PelleTec.Logic
                 // Folders
                 foreach (var folder in conversation.GetListLocalFoldersName(""))
                 {
-                    string childFolder = folder;
-                    DeleteDirectoryTree(childFolder);
+                    DeleteDirectoryTree(folder);
 
                     ShowMessageFileOrFolderAction(
                         Settings.Default._ErrMsgSkipTask,
                         Settings.Default._ErrMsgLocalFileNotExisting,
-                        localCurrentDirectory + childFolder,
+                        localCurrentDirectory + folder,
                         true,
                         0);
 
-                    conversation.RemoveDirFtp(childFolder);
+                    conversation.RemoveDirFtp(folder);
                 }
 
                 // Go back to top-level directory and resume working from there
@@ -220,7 +219,7 @@ namespace PelleTec.Logic
             }
         }
 
-        private void UploadFiles(string filesMask)
+        private void DeleteLocalFiles(string filesMask)
         {
             try
             {
@@ -266,12 +265,12 @@ namespace PelleTec.Logic
             }
             catch (Exception ex)
             {
-                string exceptionMsg = ExceptionHandler(ex, Settings.Default._pageUploadFileFtp, true);
+                ExceptionHandler(ex, Settings.Default._pageUploadFileFtp, true);
                 ShowMessage(Settings.Default._ErrMsgUploadFileFtp, MessageStyle.Error, null);
             }
         }
 
-        private void UploadDirectories()
+        private void DeleteLocalDirectories()
         {
             try
             {
@@ -313,7 +312,7 @@ namespace PelleTec.Logic
             }
             catch (Exception ex)
             {
-                string exceptionMsg = ExceptionHandler(ex, Settings.Default._pageUploadFileFtp, true);
+                ExceptionHandler(ex, Settings.Default._pageUploadFileFtp, true);
                 ShowMessage(Settings.Default._ErrMsgUploadFileFtp, MessageStyle.Error, null);
             }
         }

@@ -42,7 +42,7 @@ namespace PelleTec.Logic {
                     ShowMessage(stdout_string, MessageStyle.Normal, null);
                     stderr_string = stderr_read.Result;
                     ShowMessage(stderr_string, MessageStyle.Error, null);
-                    bool result = proc.WaitForExit(100);
+                    proc.WaitForExit(100);
                 } while (!proc.HasExited);
 
                 int exitCode = proc.ExitCode;
@@ -136,7 +136,7 @@ namespace PelleTec.Logic {
                 }
 
                 List<string> item_list = new List<string>();
-                string story = "";
+                string item_noun = "";
 
                 switch (what) {
                     case GetListWhat.LOCAL_FILES:  
@@ -158,9 +158,9 @@ namespace PelleTec.Logic {
                         // The singular is used only for exactly one item, so zero items read "0
                         // files".
                         if (item_list.Count == 1) {
-                            story = "file\n";
+                            item_noun = "file\n";
                         } else {
-                            story = "files\n";
+                            item_noun = "files\n";
                         }
                         break;
                     case GetListWhat.LOCAL_DIRECTORIES:
@@ -178,9 +178,9 @@ namespace PelleTec.Logic {
                             item_list.Add(di.Name);
                         }
                         if (item_list.Count == 1) {
-                            story = "directory\n";
+                            item_noun = "directory\n";
                         } else {
-                            story = "directories\n";
+                            item_noun = "directories\n";
                         }
                         break;
                     case GetListWhat.REMOTE_FILES:
@@ -191,9 +191,9 @@ namespace PelleTec.Logic {
                         // or empty.
                         item_list = session.ListFiles(wildcard_exp);
                         if (item_list.Count == 1) {
-                            story = "file\n";
+                            item_noun = "file\n";
                         } else {
-                            story = "files\n";
+                            item_noun = "files\n";
                         }
                         break;
                     case GetListWhat.REMOTE_DIRECTORIES:
@@ -202,14 +202,14 @@ namespace PelleTec.Logic {
                             MessageStyle.Debug, null);
                         item_list = session.ListDirectories(wildcard_exp);
                         if (item_list.Count == 1) {
-                            story = "directory\n";
+                            item_noun = "directory\n";
                         } else {
-                            story = "directories\n";
+                            item_noun = "directories\n";
                         }
                         break;
                 }
                 ShowMessage(
-                    "Got " + item_list.Count.ToString() + " " + story,
+                    "Got " + item_list.Count.ToString() + " " + item_noun,
                     MessageStyle.Debug, null);
 
                 returned_list = "";
