@@ -14,8 +14,8 @@ namespace PelleTec
             {
                 try
                 {
-                    // param2 only labels the debug echo. It has no effect on the returned value.
-                    string param2 = "";
+                    // format_name only labels the debug echo. It has no effect on the returned value.
+                    string format_name = "";
 
                     // NONE reports an error but does not abort. It falls back to FORMAT0, so the
                     // caller still gets a timestamp, but the debug echo below is skipped.
@@ -29,43 +29,43 @@ namespace PelleTec
                         switch (format)
                         {
                             case GetTimeFormat.FORMAT0:
-                                param2 = "FORMAT0 (YYYYmmDD-HHMMSS)";
+                                format_name = "FORMAT0 (YYYYmmDD-HHMMSS)";
                                 break;
                             case GetTimeFormat.FORMAT1:
-                                param2 = "FORMAT1 (DDmmYYYY-HHMM)";
+                                format_name = "FORMAT1 (DDmmYYYY-HHMM)";
                                 break;
                             case GetTimeFormat.FORMAT2:
-                                param2 = "FORMAT2 (YYYY-mm-DD-HH-MM)";
+                                format_name = "FORMAT2 (YYYY-mm-DD-HH-MM)";
                                 break;
                             case GetTimeFormat.FORMAT3:
-                                param2 = "FORMAT3 (YYYY-mm-DD)";
+                                format_name = "FORMAT3 (YYYY-mm-DD)";
                                 break;
                             case GetTimeFormat.FORMAT4:
-                                param2 = "FORMAT4 (HH-MM)";
+                                format_name = "FORMAT4 (HH-MM)";
                                 break;
                             case GetTimeFormat.YEAR:
-                                param2 = "YEAR";
+                                format_name = "YEAR";
                                 break;
                             case GetTimeFormat.MONTH:
-                                param2 = "MONTH";
+                                format_name = "MONTH";
                                 break;
                             case GetTimeFormat.DAY:
-                                param2 = "DAY";
+                                format_name = "DAY";
                                 break;
                             case GetTimeFormat.HOUR:
-                                param2 = "HOUR";
+                                format_name = "HOUR";
                                 break;
                             case GetTimeFormat.MIN:
-                                param2 = "MIN";
+                                format_name = "MIN";
                                 break;
                             case GetTimeFormat.SEC:
-                                param2 = "SEC";
+                                format_name = "SEC";
                                 break;
                             case GetTimeFormat.WEEKDAY:
-                                param2 = "WEEKDAY";
+                                format_name = "WEEKDAY";
                                 break;
                         }
-                        ShowMessage("<param1> = GetTime(" + param2 + ")", MessageStyle.Debug);
+                        ShowMessage("<param1> = GetTime(" + format_name + ")", MessageStyle.Debug);
                     }
                     string result = "";
                     // The clock is read once, so every field in one result comes from the same
@@ -143,7 +143,7 @@ namespace PelleTec
                     if (!session.IsConnectionAlive())
                     {
                         throw new PelleTecCommandException() { error_message = "Missing previous Open command",
-                                                                error_code = 18001 };
+                                                                error_code = (int)PelleTec.Error.Logic_Script_NotConnected };
                     }
                     // SFTP is rejected here because only the two FTP adapters below expose
                     // SendRawCommand.

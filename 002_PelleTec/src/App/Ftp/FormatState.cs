@@ -4,7 +4,7 @@ namespace App.Ftp
 	{
 		public short Size {
 			get {
-				bool a = EnsureLoaded();
+				EnsureLoaded();
 				return size;
 			}
 			set {
@@ -63,7 +63,7 @@ namespace App.Ftp
 
 		public short Margin {
 			get {
-				bool a = EnsureLoaded();
+				EnsureLoaded();
 				// The margin lives on Owner and applies only while HasMargin is set. Without it,
 				// reads give 0.
 				if ((flags & FormatFlags.HasMargin) != 0) {
@@ -76,7 +76,7 @@ namespace App.Ftp
 				if (canModify == false) {
 					throw new System.InvalidOperationException(StringTable.Get(40352));
 				}
-				bool a = EnsureLoaded();
+				EnsureLoaded();
 				// Writes are dropped without error when HasMargin is clear, so a later read still
 				// returns 0.
 				if ((flags & FormatFlags.HasMargin) != 0) {
@@ -109,7 +109,7 @@ namespace App.Ftp
 
 		public bool IsClosed {
 			get {
-				bool a = EnsureLoaded();
+				EnsureLoaded();
 				return ((flags & FormatFlags.IsClosed) != 0);
 			}
 			set {
@@ -163,7 +163,7 @@ namespace App.Ftp
 
 		public bool IsHidden {
 			get {
-				bool a = EnsureLoaded();
+				EnsureLoaded();
 				return ((flags & FormatFlags.IsHidden) != 0);
 			}
 			set {
@@ -215,7 +215,7 @@ namespace App.Ftp
 
 		public bool IsReadOnly {
 			get {
-				bool a = EnsureLoaded();
+				EnsureLoaded();
 				return ((flags & FormatFlags.IsReadOnly) != 0);
 			}
 			set {
@@ -267,7 +267,7 @@ namespace App.Ftp
 
 		public bool IsSelected {
 			get {
-				bool a = EnsureLoaded();
+				EnsureLoaded();
 				return ((flags & FormatFlags.IsSelected) != 0);
 			}
 			set {
@@ -319,7 +319,7 @@ namespace App.Ftp
 
 		public bool IsExpanded {
 			get {
-				bool a = EnsureLoaded();
+				EnsureLoaded();
 				return ((flags & FormatFlags.IsExpanded) != 0);
 			}
 			set {
@@ -371,7 +371,7 @@ namespace App.Ftp
 
 		public bool IsEnabled {
 			get {
-				bool a = EnsureLoaded();
+				EnsureLoaded();
 				return ((flags & FormatFlags.IsEnabled) != 0);
 			}
 			set {

@@ -34,7 +34,7 @@ namespace App.Ftp {
             // The callback is copied to a local first, so the null check and the call use the same
             // delegate even if it is cleared in between. With no callback set, the command is not
             // reported at all.
-            ConversationHost.ConversationCallback callback = c65e4658ee290ee111c814ee28a9f47d5;
+            ConversationHost.ConversationCallback callback = m_LogCallBack;
             if (callback == null) {
                 return;
             }
@@ -50,7 +50,7 @@ namespace App.Ftp {
         private void OnResponseRead(object sender, Rebex.Net.FtpResponseReadEventArgs e) {
             // Same local-copy pattern as for sent commands: check the copy for null, then invoke
             // the copy.
-            ConversationHost.ConversationCallback callback = c65e4658ee290ee111c814ee28a9f47d5;
+            ConversationHost.ConversationCallback callback = m_LogCallBack;
             if (callback == null) {
                 return;
             }
@@ -68,7 +68,7 @@ namespace App.Ftp {
                 if (ftp.IsConnected) {
                     ftp.Disconnect();
                 }
-                ftp.Connect(host, c67519c8032f7dbe398fce1817fa82bcc, (Rebex.Net.SslMode)IntTable.c900cc8a99c7770ef0ed0900dea2866f2(18651));
+                ftp.Connect(host, port, (Rebex.Net.SslMode)IntTable.c900cc8a99c7770ef0ed0900dea2866f2(18651));
                 // Login needs both user and password, or neither. Neither means the fixed
                 // anonymous-style credentials below are used and stored. Giving only one of them
                 // is rejected with a service error.
@@ -80,7 +80,7 @@ namespace App.Ftp {
                         loginPassword = StringTable.c5d8b0900b9179e6e47ab2bf8aafaf118(36925);
                         ftp.Login(loginUser, loginPassword);
                     } else {
-                        throw new FtpServiceException { c797a6cde3e3b5ae99ca3cdf5a0337f02 = IntTable.c900cc8a99c7770ef0ed0900dea2866f2(18655), c9a6cbc491bb39ea47ca17e88b82d517b = StringTable.c5d8b0900b9179e6e47ab2bf8aafaf118(36970) };
+                        throw new FtpServiceException { error_code = IntTable.c900cc8a99c7770ef0ed0900dea2866f2(18655), error_message = StringTable.c5d8b0900b9179e6e47ab2bf8aafaf118(36970) };
                     }
                 }
             } catch (System.Exception ex) {
@@ -101,7 +101,7 @@ namespace App.Ftp {
             try {
                 // Disconnecting while not connected is reported as an error, not ignored.
                 if (!ftp.IsConnected) {
-                    throw new FtpServiceException { c797a6cde3e3b5ae99ca3cdf5a0337f02 = IntTable.c900cc8a99c7770ef0ed0900dea2866f2(18663), c9a6cbc491bb39ea47ca17e88b82d517b = StringTable.c5d8b0900b9179e6e47ab2bf8aafaf118(37106) };
+                    throw new FtpServiceException { error_code = IntTable.c900cc8a99c7770ef0ed0900dea2866f2(18663), error_message = StringTable.c5d8b0900b9179e6e47ab2bf8aafaf118(37106) };
                 }
                 ftp.Disconnect();
             } catch (System.Exception ex) {
@@ -135,20 +135,20 @@ namespace App.Ftp {
         private bool IsReady() {
             return IntTable.c900cc8a99c7770ef0ed0900dea2866f2(18687) != 0;
         }
-        public override void DownloadFile(string remoteName, string localPath = null, System.Nullable<System.DateTime> fileTime = default(System.Nullable<System.DateTime>)) {
+        public override void DownloadFile(string remoteName, string localPath = null, System.DateTime? fileTime = null) {
             try {
                 if (!ftp.IsConnected) {
-                    throw new FtpServiceException { c797a6cde3e3b5ae99ca3cdf5a0337f02 = IntTable.c900cc8a99c7770ef0ed0900dea2866f2(18691), c9a6cbc491bb39ea47ca17e88b82d517b = StringTable.c5d8b0900b9179e6e47ab2bf8aafaf118(37238) };
+                    throw new FtpServiceException { error_code = IntTable.c900cc8a99c7770ef0ed0900dea2866f2(18691), error_message = StringTable.c5d8b0900b9179e6e47ab2bf8aafaf118(37238) };
                 }
                 // A null remoteName throws here, and the general error path turns it into a
                 // service error.
                 if (remoteName.Length == 0) {
-                    throw new FtpServiceException { c797a6cde3e3b5ae99ca3cdf5a0337f02 = IntTable.c900cc8a99c7770ef0ed0900dea2866f2(18695), c9a6cbc491bb39ea47ca17e88b82d517b = StringTable.c5d8b0900b9179e6e47ab2bf8aafaf118(37295) };
+                    throw new FtpServiceException { error_code = IntTable.c900cc8a99c7770ef0ed0900dea2866f2(18695), error_message = StringTable.c5d8b0900b9179e6e47ab2bf8aafaf118(37295) };
                 }
                 // A name that contains a certain table character is rejected, using the same
                 // message as an empty name.
                 if (remoteName.IndexOf((char)IntTable.c900cc8a99c7770ef0ed0900dea2866f2(18699)) != IntTable.c900cc8a99c7770ef0ed0900dea2866f2(18703)) {
-                    throw new FtpServiceException { c797a6cde3e3b5ae99ca3cdf5a0337f02 = IntTable.c900cc8a99c7770ef0ed0900dea2866f2(18707), c9a6cbc491bb39ea47ca17e88b82d517b = StringTable.c5d8b0900b9179e6e47ab2bf8aafaf118(37295) };
+                    throw new FtpServiceException { error_code = IntTable.c900cc8a99c7770ef0ed0900dea2866f2(18707), error_message = StringTable.c5d8b0900b9179e6e47ab2bf8aafaf118(37295) };
                 }
                 // With no local path, the file is saved locally under the remote name, relative to
                 // the process working directory.
@@ -171,41 +171,41 @@ namespace App.Ftp {
             } catch (System.Exception ex) {
                 // On failure the progress callback is called before the converted exception is
                 // thrown.
-                if (c5b490658736f3a612feaa30aa0a98440 != null) {
-                    c5b490658736f3a612feaa30aa0a98440(IntTable.c900cc8a99c7770ef0ed0900dea2866f2(18711), IntTable.c900cc8a99c7770ef0ed0900dea2866f2(18715), IntTable.c900cc8a99c7770ef0ed0900dea2866f2(18719));
+                if (report_file_transfer_progress_callback != null) {
+                    report_file_transfer_progress_callback(IntTable.c900cc8a99c7770ef0ed0900dea2866f2(18711), IntTable.c900cc8a99c7770ef0ed0900dea2866f2(18715), IntTable.c900cc8a99c7770ef0ed0900dea2866f2(18719));
                 }
                 throw ToServiceException(ex);
             } finally {
                 // The progress callback is called in finally, after success or failure, when one is
                 // assigned, as in the catch block.
-                if (c5b490658736f3a612feaa30aa0a98440 != null) {
-                    c5b490658736f3a612feaa30aa0a98440(IntTable.c900cc8a99c7770ef0ed0900dea2866f2(18723), IntTable.c900cc8a99c7770ef0ed0900dea2866f2(18727), IntTable.c900cc8a99c7770ef0ed0900dea2866f2(18731));
+                if (report_file_transfer_progress_callback != null) {
+                    report_file_transfer_progress_callback(IntTable.c900cc8a99c7770ef0ed0900dea2866f2(18723), IntTable.c900cc8a99c7770ef0ed0900dea2866f2(18727), IntTable.c900cc8a99c7770ef0ed0900dea2866f2(18731));
                 }
             }
         }
-        public override void UploadFile(string localPath, string remoteName = null, System.Nullable<System.DateTime> fileTime = default(System.Nullable<System.DateTime>)) {
+        public override void UploadFile(string localPath, string remoteName = null, System.DateTime? fileTime = null) {
             try {
                 // A missing or blank remote name means the local path is used as the remote target
                 // name.
                 string targetName = ((remoteName == null) || (remoteName.Trim().Length == 0)) ? localPath : remoteName;
                 if (!ftp.IsConnected) {
-                    throw new FtpServiceException { c797a6cde3e3b5ae99ca3cdf5a0337f02 = IntTable.c900cc8a99c7770ef0ed0900dea2866f2(18735), c9a6cbc491bb39ea47ca17e88b82d517b = StringTable.c5d8b0900b9179e6e47ab2bf8aafaf118(37238) };
+                    throw new FtpServiceException { error_code = IntTable.c900cc8a99c7770ef0ed0900dea2866f2(18735), error_message = StringTable.c5d8b0900b9179e6e47ab2bf8aafaf118(37238) };
                 }
                 // Trim() is called on localPath, so a null localPath throws before the file check.
                 // The error is then converted like any other.
                 if (targetName.Trim().Length == 0 || localPath.Trim().Length == 0) {
-                    throw new FtpServiceException { c797a6cde3e3b5ae99ca3cdf5a0337f02 = IntTable.c900cc8a99c7770ef0ed0900dea2866f2(18739), c9a6cbc491bb39ea47ca17e88b82d517b = StringTable.c5d8b0900b9179e6e47ab2bf8aafaf118(37370) };
+                    throw new FtpServiceException { error_code = IntTable.c900cc8a99c7770ef0ed0900dea2866f2(18739), error_message = StringTable.c5d8b0900b9179e6e47ab2bf8aafaf118(37370) };
                 }
                 if (targetName.IndexOf((char)IntTable.c900cc8a99c7770ef0ed0900dea2866f2(18743)) != IntTable.c900cc8a99c7770ef0ed0900dea2866f2(18747) || localPath.IndexOf((char)IntTable.c900cc8a99c7770ef0ed0900dea2866f2(18751)) != IntTable.c900cc8a99c7770ef0ed0900dea2866f2(18755)) {
-                    throw new FtpServiceException { c797a6cde3e3b5ae99ca3cdf5a0337f02 = IntTable.c900cc8a99c7770ef0ed0900dea2866f2(18759), c9a6cbc491bb39ea47ca17e88b82d517b = StringTable.c5d8b0900b9179e6e47ab2bf8aafaf118(37441) };
+                    throw new FtpServiceException { error_code = IntTable.c900cc8a99c7770ef0ed0900dea2866f2(18759), error_message = StringTable.c5d8b0900b9179e6e47ab2bf8aafaf118(37441) };
                 }
                 if (targetName.IndexOf((char)IntTable.c900cc8a99c7770ef0ed0900dea2866f2(18763)) != IntTable.c900cc8a99c7770ef0ed0900dea2866f2(18767) || localPath.IndexOf((char)IntTable.c900cc8a99c7770ef0ed0900dea2866f2(18771)) != IntTable.c900cc8a99c7770ef0ed0900dea2866f2(18775)) {
-                    throw new FtpServiceException { c797a6cde3e3b5ae99ca3cdf5a0337f02 = IntTable.c900cc8a99c7770ef0ed0900dea2866f2(18779), c9a6cbc491bb39ea47ca17e88b82d517b = StringTable.c5d8b0900b9179e6e47ab2bf8aafaf118(37575) };
+                    throw new FtpServiceException { error_code = IntTable.c900cc8a99c7770ef0ed0900dea2866f2(18779), error_message = StringTable.c5d8b0900b9179e6e47ab2bf8aafaf118(37575) };
                 }
                 // The local file is checked before any data is sent, so a missing file fails with
                 // its path in the message.
                 if (!System.IO.File.Exists(localPath)) {
-                    throw new FtpServiceException { c797a6cde3e3b5ae99ca3cdf5a0337f02 = IntTable.c900cc8a99c7770ef0ed0900dea2866f2(18783), c9a6cbc491bb39ea47ca17e88b82d517b = StringTable.c5d8b0900b9179e6e47ab2bf8aafaf118(37709) + localPath + StringTable.c5d8b0900b9179e6e47ab2bf8aafaf118(37740) };
+                    throw new FtpServiceException { error_code = IntTable.c900cc8a99c7770ef0ed0900dea2866f2(18783), error_message = StringTable.c5d8b0900b9179e6e47ab2bf8aafaf118(37709) + localPath + StringTable.c5d8b0900b9179e6e47ab2bf8aafaf118(37740) };
                 }
                 ftp.PutFile(localPath, targetName);
                 // The remote timestamp is best effort. Servers that refuse it still leave a
@@ -219,13 +219,13 @@ namespace App.Ftp {
                 } catch {
                 }
             } catch (System.Exception ex) {
-                if (c5b490658736f3a612feaa30aa0a98440 != null) {
-                    c5b490658736f3a612feaa30aa0a98440(IntTable.c900cc8a99c7770ef0ed0900dea2866f2(18787), IntTable.c900cc8a99c7770ef0ed0900dea2866f2(18791), IntTable.c900cc8a99c7770ef0ed0900dea2866f2(18795));
+                if (report_file_transfer_progress_callback != null) {
+                    report_file_transfer_progress_callback(IntTable.c900cc8a99c7770ef0ed0900dea2866f2(18787), IntTable.c900cc8a99c7770ef0ed0900dea2866f2(18791), IntTable.c900cc8a99c7770ef0ed0900dea2866f2(18795));
                 }
                 throw ToServiceException(ex);
             } finally {
-                if (c5b490658736f3a612feaa30aa0a98440 != null) {
-                    c5b490658736f3a612feaa30aa0a98440(IntTable.c900cc8a99c7770ef0ed0900dea2866f2(18799), IntTable.c900cc8a99c7770ef0ed0900dea2866f2(18803), IntTable.c900cc8a99c7770ef0ed0900dea2866f2(18807));
+                if (report_file_transfer_progress_callback != null) {
+                    report_file_transfer_progress_callback(IntTable.c900cc8a99c7770ef0ed0900dea2866f2(18799), IntTable.c900cc8a99c7770ef0ed0900dea2866f2(18803), IntTable.c900cc8a99c7770ef0ed0900dea2866f2(18807));
                 }
             }
         }
@@ -248,17 +248,17 @@ namespace App.Ftp {
         public override bool FileExists(string remoteName) {
             try {
                 if (!ftp.IsConnected) {
-                    throw new FtpServiceException { c797a6cde3e3b5ae99ca3cdf5a0337f02 = IntTable.c900cc8a99c7770ef0ed0900dea2866f2(18815), c9a6cbc491bb39ea47ca17e88b82d517b = StringTable.c5d8b0900b9179e6e47ab2bf8aafaf118(37238) };
+                    throw new FtpServiceException { error_code = IntTable.c900cc8a99c7770ef0ed0900dea2866f2(18815), error_message = StringTable.c5d8b0900b9179e6e47ab2bf8aafaf118(37238) };
                 }
                 // The checks on null and empty input match the ones in DownloadFile.
                 if (remoteName.Length == 0) {
-                    throw new FtpServiceException { c797a6cde3e3b5ae99ca3cdf5a0337f02 = IntTable.c900cc8a99c7770ef0ed0900dea2866f2(18819), c9a6cbc491bb39ea47ca17e88b82d517b = StringTable.c5d8b0900b9179e6e47ab2bf8aafaf118(37773) };
+                    throw new FtpServiceException { error_code = IntTable.c900cc8a99c7770ef0ed0900dea2866f2(18819), error_message = StringTable.c5d8b0900b9179e6e47ab2bf8aafaf118(37773) };
                 }
                 if (remoteName.IndexOf((char)IntTable.c900cc8a99c7770ef0ed0900dea2866f2(18823)) != IntTable.c900cc8a99c7770ef0ed0900dea2866f2(18827)) {
-                    throw new FtpServiceException { c797a6cde3e3b5ae99ca3cdf5a0337f02 = IntTable.c900cc8a99c7770ef0ed0900dea2866f2(18831), c9a6cbc491bb39ea47ca17e88b82d517b = StringTable.c5d8b0900b9179e6e47ab2bf8aafaf118(37773) };
+                    throw new FtpServiceException { error_code = IntTable.c900cc8a99c7770ef0ed0900dea2866f2(18831), error_message = StringTable.c5d8b0900b9179e6e47ab2bf8aafaf118(37773) };
                 }
                 if (remoteName.IndexOf((char)IntTable.c900cc8a99c7770ef0ed0900dea2866f2(18835)) != IntTable.c900cc8a99c7770ef0ed0900dea2866f2(18839)) {
-                    throw new FtpServiceException { c797a6cde3e3b5ae99ca3cdf5a0337f02 = IntTable.c900cc8a99c7770ef0ed0900dea2866f2(18843), c9a6cbc491bb39ea47ca17e88b82d517b = StringTable.c5d8b0900b9179e6e47ab2bf8aafaf118(37370) };
+                    throw new FtpServiceException { error_code = IntTable.c900cc8a99c7770ef0ed0900dea2866f2(18843), error_message = StringTable.c5d8b0900b9179e6e47ab2bf8aafaf118(37370) };
                 }
                 // Existence is decided by listing the current directory and comparing names
                 // exactly, with case-sensitive ordinal Equals. Paths with folders never match a
@@ -272,20 +272,20 @@ namespace App.Ftp {
                 }
                 return IntTable.c900cc8a99c7770ef0ed0900dea2866f2(18851) != 0;
             } catch (System.Exception ex) {
-                if (c5b490658736f3a612feaa30aa0a98440 != null) {
-                    c5b490658736f3a612feaa30aa0a98440(IntTable.c900cc8a99c7770ef0ed0900dea2866f2(18855), IntTable.c900cc8a99c7770ef0ed0900dea2866f2(18859), IntTable.c900cc8a99c7770ef0ed0900dea2866f2(18863));
+                if (report_file_transfer_progress_callback != null) {
+                    report_file_transfer_progress_callback(IntTable.c900cc8a99c7770ef0ed0900dea2866f2(18855), IntTable.c900cc8a99c7770ef0ed0900dea2866f2(18859), IntTable.c900cc8a99c7770ef0ed0900dea2866f2(18863));
                 }
                 throw ToServiceException(ex);
             } finally {
-                if (c5b490658736f3a612feaa30aa0a98440 != null) {
-                    c5b490658736f3a612feaa30aa0a98440(IntTable.c900cc8a99c7770ef0ed0900dea2866f2(18867), IntTable.c900cc8a99c7770ef0ed0900dea2866f2(18871), IntTable.c900cc8a99c7770ef0ed0900dea2866f2(18875));
+                if (report_file_transfer_progress_callback != null) {
+                    report_file_transfer_progress_callback(IntTable.c900cc8a99c7770ef0ed0900dea2866f2(18867), IntTable.c900cc8a99c7770ef0ed0900dea2866f2(18871), IntTable.c900cc8a99c7770ef0ed0900dea2866f2(18875));
                 }
             }
         }
         public override void DeleteFile(string fileName) {
             try {
                 if (!ftp.IsConnected) {
-                    throw new FtpServiceException { c797a6cde3e3b5ae99ca3cdf5a0337f02 = IntTable.c900cc8a99c7770ef0ed0900dea2866f2(18879), c9a6cbc491bb39ea47ca17e88b82d517b = StringTable.c5d8b0900b9179e6e47ab2bf8aafaf118(37238) };
+                    throw new FtpServiceException { error_code = IntTable.c900cc8a99c7770ef0ed0900dea2866f2(18879), error_message = StringTable.c5d8b0900b9179e6e47ab2bf8aafaf118(37238) };
                 }
                 ftp.DeleteFile(fileName);
             } catch (System.Exception ex) {
@@ -298,7 +298,7 @@ namespace App.Ftp {
             long size = IntTable.c900cc8a99c7770ef0ed0900dea2866f2(18883);
             try {
                 if (!ftp.IsConnected) {
-                    throw new FtpServiceException { c797a6cde3e3b5ae99ca3cdf5a0337f02 = IntTable.c900cc8a99c7770ef0ed0900dea2866f2(18887), c9a6cbc491bb39ea47ca17e88b82d517b = StringTable.c5d8b0900b9179e6e47ab2bf8aafaf118(37238) };
+                    throw new FtpServiceException { error_code = IntTable.c900cc8a99c7770ef0ed0900dea2866f2(18887), error_message = StringTable.c5d8b0900b9179e6e47ab2bf8aafaf118(37238) };
                 }
                 size = ftp.GetFileLength(fileName);
             } catch (System.Exception ex) {
@@ -309,7 +309,7 @@ namespace App.Ftp {
         public override void RenameFile(string oldName, string newName) {
             try {
                 if (!ftp.IsConnected) {
-                    throw new FtpServiceException { c797a6cde3e3b5ae99ca3cdf5a0337f02 = IntTable.c900cc8a99c7770ef0ed0900dea2866f2(18891), c9a6cbc491bb39ea47ca17e88b82d517b = StringTable.c5d8b0900b9179e6e47ab2bf8aafaf118(37238) };
+                    throw new FtpServiceException { error_code = IntTable.c900cc8a99c7770ef0ed0900dea2866f2(18891), error_message = StringTable.c5d8b0900b9179e6e47ab2bf8aafaf118(37238) };
                 }
                 ftp.Rename(oldName, newName);
             } catch (System.Exception ex) {
@@ -319,7 +319,7 @@ namespace App.Ftp {
         public override System.DateTime GetFileDateTime(string fileName) {
             try {
                 if (!ftp.IsConnected) {
-                    throw new FtpServiceException { c797a6cde3e3b5ae99ca3cdf5a0337f02 = IntTable.c900cc8a99c7770ef0ed0900dea2866f2(18895), c9a6cbc491bb39ea47ca17e88b82d517b = StringTable.c5d8b0900b9179e6e47ab2bf8aafaf118(37238) };
+                    throw new FtpServiceException { error_code = IntTable.c900cc8a99c7770ef0ed0900dea2866f2(18895), error_message = StringTable.c5d8b0900b9179e6e47ab2bf8aafaf118(37238) };
                 }
                 return ftp.GetFileDateTime(fileName);
             } catch (System.Exception ex) {
@@ -329,7 +329,7 @@ namespace App.Ftp {
         public override void SetFileDateTime(string fileName, System.DateTime dateTime) {
             try {
                 if (!ftp.IsConnected) {
-                    throw new FtpServiceException { c797a6cde3e3b5ae99ca3cdf5a0337f02 = IntTable.c900cc8a99c7770ef0ed0900dea2866f2(18899), c9a6cbc491bb39ea47ca17e88b82d517b = StringTable.c5d8b0900b9179e6e47ab2bf8aafaf118(37238) };
+                    throw new FtpServiceException { error_code = IntTable.c900cc8a99c7770ef0ed0900dea2866f2(18899), error_message = StringTable.c5d8b0900b9179e6e47ab2bf8aafaf118(37238) };
                 }
                 ftp.SetFileDateTime(fileName, dateTime);
             } catch (System.Exception ex) {
@@ -339,7 +339,7 @@ namespace App.Ftp {
         public override System.Collections.Generic.List<string> ListFiles(string pattern = "") {
             try {
                 if (!ftp.IsConnected) {
-                    throw new FtpServiceException { c797a6cde3e3b5ae99ca3cdf5a0337f02 = IntTable.c900cc8a99c7770ef0ed0900dea2866f2(18903), c9a6cbc491bb39ea47ca17e88b82d517b = StringTable.c5d8b0900b9179e6e47ab2bf8aafaf118(37238) };
+                    throw new FtpServiceException { error_code = IntTable.c900cc8a99c7770ef0ed0900dea2866f2(18903), error_message = StringTable.c5d8b0900b9179e6e47ab2bf8aafaf118(37238) };
                 }
                 var result = new System.Collections.Generic.List<string>();
                 foreach (Rebex.Net.FtpItem item in ftp.GetList()) {
@@ -359,12 +359,12 @@ namespace App.Ftp {
         public override string GetCurrentDirectory() {
             try {
                 if (!ftp.IsConnected) {
-                    throw new FtpServiceException { c797a6cde3e3b5ae99ca3cdf5a0337f02 = IntTable.c900cc8a99c7770ef0ed0900dea2866f2(18911), c9a6cbc491bb39ea47ca17e88b82d517b = StringTable.c5d8b0900b9179e6e47ab2bf8aafaf118(37238) };
+                    throw new FtpServiceException { error_code = IntTable.c900cc8a99c7770ef0ed0900dea2866f2(18911), error_message = StringTable.c5d8b0900b9179e6e47ab2bf8aafaf118(37238) };
                 }
                 // The reported directory always gets a trailing separator, so callers can append
                 // names directly. Last() throws on an empty string, which becomes a service error.
                 string directory = ftp.GetCurrentDirectory();
-                if (directory.Last<char>() != IntTable.c900cc8a99c7770ef0ed0900dea2866f2(18915)) {
+                if (directory.Last() != IntTable.c900cc8a99c7770ef0ed0900dea2866f2(18915)) {
                     directory = directory + StringTable.c5d8b0900b9179e6e47ab2bf8aafaf118(2875);
                 }
                 currentDirectory = directory;
@@ -376,7 +376,7 @@ namespace App.Ftp {
         public override void ChangeDirectory(string directory) {
             try {
                 if (!ftp.IsConnected) {
-                    throw new FtpServiceException { c797a6cde3e3b5ae99ca3cdf5a0337f02 = IntTable.c900cc8a99c7770ef0ed0900dea2866f2(18919), c9a6cbc491bb39ea47ca17e88b82d517b = StringTable.c5d8b0900b9179e6e47ab2bf8aafaf118(37238) };
+                    throw new FtpServiceException { error_code = IntTable.c900cc8a99c7770ef0ed0900dea2866f2(18919), error_message = StringTable.c5d8b0900b9179e6e47ab2bf8aafaf118(37238) };
                 }
                 ftp.ChangeDirectory(directory);
                 // The cached directory is read back from the server after the change, so it holds
@@ -389,7 +389,7 @@ namespace App.Ftp {
         public override void CreateDirectory(string directory) {
             try {
                 if (!ftp.IsConnected) {
-                    throw new FtpServiceException { c797a6cde3e3b5ae99ca3cdf5a0337f02 = IntTable.c900cc8a99c7770ef0ed0900dea2866f2(18923), c9a6cbc491bb39ea47ca17e88b82d517b = StringTable.c5d8b0900b9179e6e47ab2bf8aafaf118(37238) };
+                    throw new FtpServiceException { error_code = IntTable.c900cc8a99c7770ef0ed0900dea2866f2(18923), error_message = StringTable.c5d8b0900b9179e6e47ab2bf8aafaf118(37238) };
                 }
                 ftp.CreateDirectory(directory);
             } catch (System.Exception ex) {
@@ -399,7 +399,7 @@ namespace App.Ftp {
         public override void RemoveDirectory(string directory) {
             try {
                 if (!ftp.IsConnected) {
-                    throw new FtpServiceException { c797a6cde3e3b5ae99ca3cdf5a0337f02 = IntTable.c900cc8a99c7770ef0ed0900dea2866f2(18927), c9a6cbc491bb39ea47ca17e88b82d517b = StringTable.c5d8b0900b9179e6e47ab2bf8aafaf118(37238) };
+                    throw new FtpServiceException { error_code = IntTable.c900cc8a99c7770ef0ed0900dea2866f2(18927), error_message = StringTable.c5d8b0900b9179e6e47ab2bf8aafaf118(37238) };
                 }
                 ftp.RemoveDirectory(directory);
             } catch (System.Exception ex) {
@@ -409,7 +409,7 @@ namespace App.Ftp {
         public override bool DirectoryExists(string directory) {
             try {
                 if (!ftp.IsConnected) {
-                    throw new FtpServiceException { c797a6cde3e3b5ae99ca3cdf5a0337f02 = IntTable.c900cc8a99c7770ef0ed0900dea2866f2(18931), c9a6cbc491bb39ea47ca17e88b82d517b = StringTable.c5d8b0900b9179e6e47ab2bf8aafaf118(37238) };
+                    throw new FtpServiceException { error_code = IntTable.c900cc8a99c7770ef0ed0900dea2866f2(18931), error_message = StringTable.c5d8b0900b9179e6e47ab2bf8aafaf118(37238) };
                 }
                 return ftp.DirectoryExists(directory);
             } catch (System.Exception ex) {
@@ -419,7 +419,7 @@ namespace App.Ftp {
         public override System.Collections.Generic.List<string> ListDirectories(string pattern = "") {
             try {
                 if (!ftp.IsConnected) {
-                    throw new FtpServiceException { c797a6cde3e3b5ae99ca3cdf5a0337f02 = IntTable.c900cc8a99c7770ef0ed0900dea2866f2(18935), c9a6cbc491bb39ea47ca17e88b82d517b = StringTable.c5d8b0900b9179e6e47ab2bf8aafaf118(37238) };
+                    throw new FtpServiceException { error_code = IntTable.c900cc8a99c7770ef0ed0900dea2866f2(18935), error_message = StringTable.c5d8b0900b9179e6e47ab2bf8aafaf118(37238) };
                 }
                 var result = new System.Collections.Generic.List<string>();
                 foreach (Rebex.Net.FtpItem item in ftp.GetList()) {
@@ -439,7 +439,7 @@ namespace App.Ftp {
         public string SendRawCommand(string command) {
             try {
                 if (!ftp.IsConnected) {
-                    throw new FtpServiceException { c797a6cde3e3b5ae99ca3cdf5a0337f02 = IntTable.c900cc8a99c7770ef0ed0900dea2866f2(18943), c9a6cbc491bb39ea47ca17e88b82d517b = StringTable.c5d8b0900b9179e6e47ab2bf8aafaf118(37238) };
+                    throw new FtpServiceException { error_code = IntTable.c900cc8a99c7770ef0ed0900dea2866f2(18943), error_message = StringTable.c5d8b0900b9179e6e47ab2bf8aafaf118(37238) };
                 }
                 ftp.SendCommand(command);
                 // Only the numeric reply code is returned. The reply text reaches the caller only
@@ -450,10 +450,10 @@ namespace App.Ftp {
                 throw ToServiceException(ex);
             }
         }
-        public void PrepareResume(long offset, string fileName) {
+        public void SetFileMode(long mode, string fileName) {
             try {
                 if (!ftp.IsConnected) {
-                    throw new FtpServiceException { c797a6cde3e3b5ae99ca3cdf5a0337f02 = IntTable.c900cc8a99c7770ef0ed0900dea2866f2(18947), c9a6cbc491bb39ea47ca17e88b82d517b = StringTable.c5d8b0900b9179e6e47ab2bf8aafaf118(37238) };
+                    throw new FtpServiceException { error_code = IntTable.c900cc8a99c7770ef0ed0900dea2866f2(18947), error_message = StringTable.c5d8b0900b9179e6e47ab2bf8aafaf118(37238) };
                 }
             } catch (System.Exception ex) {
                 throw ToServiceException(ex);
@@ -478,9 +478,9 @@ namespace App.Ftp {
             if ((exception.GetType() == typeof(Rebex.Net.FtpException)) && ((exception as Rebex.Net.FtpException).ProtocolCode != null)) {
                 Rebex.Net.FtpException ftpException = exception as Rebex.Net.FtpException;
                 FtpServiceException protocolError = new FtpServiceException();
-                int.TryParse(ftpException.ProtocolCode, out protocolError.c797a6cde3e3b5ae99ca3cdf5a0337f02);
-                protocolError.c797a6cde3e3b5ae99ca3cdf5a0337f02 = protocolError.c797a6cde3e3b5ae99ca3cdf5a0337f02 + IntTable.c900cc8a99c7770ef0ed0900dea2866f2(18951);
-                protocolError.c9a6cbc491bb39ea47ca17e88b82d517b = ftpException.ProtocolMessage;
+                int.TryParse(ftpException.ProtocolCode, out protocolError.error_code);
+                protocolError.error_code = protocolError.error_code + IntTable.c900cc8a99c7770ef0ed0900dea2866f2(18951);
+                protocolError.error_message = ftpException.ProtocolMessage;
                 return protocolError;
             }
             // An FtpException with no protocol code comes from the session layer. It is handled by
@@ -492,9 +492,9 @@ namespace App.Ftp {
                 FtpServiceException statusError = new FtpServiceException();
                 // The session status enum is mapped into its own range by adding its integer value
                 // to a fixed base.
-                statusError.c797a6cde3e3b5ae99ca3cdf5a0337f02 = IntTable.c900cc8a99c7770ef0ed0900dea2866f2(18955) + (int)sessionException.Status;
-                statusError.c9a6cbc491bb39ea47ca17e88b82d517b = sessionException.Message;
-                statusError.c9a6cbc491bb39ea47ca17e88b82d517b = statusError.c9a6cbc491bb39ea47ca17e88b82d517b + ((sessionException.InnerException != null) ? (StringTable.c5d8b0900b9179e6e47ab2bf8aafaf118(14057) + sessionException.InnerException.Message) : "");
+                statusError.error_code = IntTable.c900cc8a99c7770ef0ed0900dea2866f2(18955) + (int)sessionException.Status;
+                statusError.error_message = sessionException.Message;
+                statusError.error_message = statusError.error_message + ((sessionException.InnerException != null) ? (StringTable.c5d8b0900b9179e6e47ab2bf8aafaf118(14057) + sessionException.InnerException.Message) : "");
                 return statusError;
             }
             if ((exception.GetType() == typeof(Rebex.Net.FtpException)) && ((exception as Rebex.Net.FtpException).ProtocolCode == null) && (exception as Rebex.Net.NetworkSessionException).Status == Rebex.Net.NetworkSessionExceptionStatus.Success) {
@@ -502,23 +502,23 @@ namespace App.Ftp {
                 FtpServiceException ftpError = new FtpServiceException();
                 // When the status is Success there is no useful status to report, so the code
                 // comes from a Win32 error on the exception or on its inner exception.
-                ftpError.c797a6cde3e3b5ae99ca3cdf5a0337f02 = GetWin32ErrorCode(exception);
-                ftpError.c9a6cbc491bb39ea47ca17e88b82d517b = sessionException.Message;
-                ftpError.c9a6cbc491bb39ea47ca17e88b82d517b = ftpError.c9a6cbc491bb39ea47ca17e88b82d517b + ((sessionException.InnerException != null) ? (StringTable.c5d8b0900b9179e6e47ab2bf8aafaf118(14057) + sessionException.InnerException.Message) : "");
+                ftpError.error_code = GetWin32ErrorCode(exception);
+                ftpError.error_message = sessionException.Message;
+                ftpError.error_message = ftpError.error_message + ((sessionException.InnerException != null) ? (StringTable.c5d8b0900b9179e6e47ab2bf8aafaf118(14057) + sessionException.InnerException.Message) : "");
                 return ftpError;
             }
             if ((exception.GetType() == typeof(Rebex.Net.NetworkSessionException)) && (exception as Rebex.Net.NetworkSessionException).Status == Rebex.Net.NetworkSessionExceptionStatus.Success) {
                 Rebex.Net.NetworkSessionException sessionException = exception as Rebex.Net.NetworkSessionException;
                 FtpServiceException sessionError = new FtpServiceException();
-                sessionError.c797a6cde3e3b5ae99ca3cdf5a0337f02 = GetWin32ErrorCode(exception);
-                sessionError.c9a6cbc491bb39ea47ca17e88b82d517b = sessionException.Message;
-                sessionError.c9a6cbc491bb39ea47ca17e88b82d517b = sessionError.c9a6cbc491bb39ea47ca17e88b82d517b + ((sessionException.InnerException != null) ? (StringTable.c5d8b0900b9179e6e47ab2bf8aafaf118(14057) + sessionException.InnerException.Message) : "");
+                sessionError.error_code = GetWin32ErrorCode(exception);
+                sessionError.error_message = sessionException.Message;
+                sessionError.error_message = sessionError.error_message + ((sessionException.InnerException != null) ? (StringTable.c5d8b0900b9179e6e47ab2bf8aafaf118(14057) + sessionException.InnerException.Message) : "");
                 return sessionError;
             }
             FtpServiceException generalError = new FtpServiceException();
-            generalError.c9a6cbc491bb39ea47ca17e88b82d517b = exception.Message;
-            generalError.c797a6cde3e3b5ae99ca3cdf5a0337f02 = GetWin32ErrorCode(exception);
-            generalError.c9a6cbc491bb39ea47ca17e88b82d517b = generalError.c9a6cbc491bb39ea47ca17e88b82d517b + ((exception.InnerException != null) ? (StringTable.c5d8b0900b9179e6e47ab2bf8aafaf118(14057) + exception.InnerException.Message) : "");
+            generalError.error_message = exception.Message;
+            generalError.error_code = GetWin32ErrorCode(exception);
+            generalError.error_message = generalError.error_message + ((exception.InnerException != null) ? (StringTable.c5d8b0900b9179e6e47ab2bf8aafaf118(14057) + exception.InnerException.Message) : "");
             return generalError;
         }
         private int GetWin32ErrorCode(System.Exception exception) {
@@ -544,8 +544,8 @@ namespace App.Ftp {
             // are always reported, so callers see both 0% and 100%.
             if ((System.DateTime.Now - lastProgressTime > progressInterval || e.BytesTransferred == 0 || e.BytesTransferred == e.BytesTotal)) {
                 lastProgressTime = System.DateTime.Now;
-                if (c5b490658736f3a612feaa30aa0a98440 != null) {
-                    c5b490658736f3a612feaa30aa0a98440(e.BytesTransferred, e.BytesTotal, e.BytesPerSecond);
+                if (report_file_transfer_progress_callback != null) {
+                    report_file_transfer_progress_callback(e.BytesTransferred, e.BytesTotal, e.BytesPerSecond);
                 }
             }
         }
@@ -553,8 +553,8 @@ namespace App.Ftp {
         }
         private void OnProblemDetected(object sender, Rebex.Net.FtpProblemDetectedEventArgs e) {
         }
-        public void SetTransferMode(bool enabled) {
-            if (enabled) {
+        public void SetTransferMode(bool compressed) {
+            if (compressed) {
                 ftp.TransferMode = (Rebex.Net.FtpTransferMode)IntTable.c900cc8a99c7770ef0ed0900dea2866f2(18963);
             } else {
                 ftp.TransferMode = (Rebex.Net.FtpTransferMode)IntTable.c900cc8a99c7770ef0ed0900dea2866f2(18967);

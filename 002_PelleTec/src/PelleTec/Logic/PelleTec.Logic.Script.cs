@@ -5,7 +5,7 @@ namespace PelleTec.Logic
 		protected string GetFileTime(Script.Location location, string path)
 		{
 			System.IO.FileInfo fileInfo;
-			string @string;
+			string fileTime;
 			string result;
 			if (location == Script.Location.Local)
 			{
@@ -25,9 +25,9 @@ namespace PelleTec.Logic
 					fileInfo = new System.IO.FileInfo(path);
 					// This produces "yyyy-MM-dd HH:mm:ss" in local time, e.g. "2024-03-05
 					// 07:08:09". It is the same shape SetFileTime accepts.
-					@string = string.Format("{0:0000}-{1:00}-{2:00} {3:00}:{4:00}:{5:00}", fileInfo.LastWriteTime.Year, fileInfo.LastWriteTime.Month, fileInfo.LastWriteTime.Day, fileInfo.LastWriteTime.Hour, fileInfo.LastWriteTime.Minute, fileInfo.LastWriteTime.Second);
-					ShowMessage("Response: " + @string, Script.MessageStyle.Response, null);
-					result = @string;
+					fileTime = string.Format("{0:0000}-{1:00}-{2:00} {3:00}:{4:00}:{5:00}", fileInfo.LastWriteTime.Year, fileInfo.LastWriteTime.Month, fileInfo.LastWriteTime.Day, fileInfo.LastWriteTime.Hour, fileInfo.LastWriteTime.Minute, fileInfo.LastWriteTime.Second);
+					ShowMessage("Response: " + fileTime, Script.MessageStyle.Response, null);
+					result = fileTime;
 				}
 				catch (System.Exception ex)
 				{
@@ -36,7 +36,7 @@ namespace PelleTec.Logic
 			}
 			else
 			{
-				string text = "";
+				string previousDirectory = "";
 				try
 				{
 					ShowMessage("FTP: Get file time for " + path + ":", Script.MessageStyle.Command, null);
@@ -48,22 +48,22 @@ namespace PelleTec.Logic
 							error_code = 530
 						};
 					}
-					SeparatePath(path, out var path2, out var path3);
-					if (path2.Length > 0)
+					SeparatePath(path, out var folder, out var fileName);
+					if (folder.Length > 0)
 					{
 						// The server directory is changed only for a qualified path, and it is
 						// restored afterward, including on error.
-						text = conversation.GetCurrentDirectory();
-						conversation.ChangeDirectory(path2);
+						previousDirectory = conversation.GetCurrentDirectory();
+						conversation.ChangeDirectory(folder);
 					}
-					System.DateTime dateTime = conversation.GetFileDateTime(path3);
-					if (path2.Length > 0)
+					System.DateTime dateTime = conversation.GetFileDateTime(fileName);
+					if (folder.Length > 0)
 					{
-						conversation.ChangeDirectory(text);
+						conversation.ChangeDirectory(previousDirectory);
 					}
-					@string = string.Format("{0:0000}-{1:00}-{2:00} {3:00}:{4:00}:{5:00}", dateTime.Year, dateTime.Month, dateTime.Day, dateTime.Hour, dateTime.Minute, dateTime.Second);
-					ShowMessage("Response: " + @string, Script.MessageStyle.Response, null);
-					result = @string;
+					fileTime = string.Format("{0:0000}-{1:00}-{2:00} {3:00}:{4:00}:{5:00}", dateTime.Year, dateTime.Month, dateTime.Day, dateTime.Hour, dateTime.Minute, dateTime.Second);
+					ShowMessage("Response: " + fileTime, Script.MessageStyle.Response, null);
+					result = fileTime;
 				}
 				catch (System.Exception ex2)
 				{
@@ -71,9 +71,9 @@ namespace PelleTec.Logic
 					// exception is the one reported.
 					try
 					{
-						if (text.Length > 0)
+						if (previousDirectory.Length > 0)
 						{
-							conversation.ChangeDirectory(text);
+							conversation.ChangeDirectory(previousDirectory);
 						}
 					}
 					catch
@@ -87,7 +87,7 @@ namespace PelleTec.Logic
 
 		protected string RenameFile(string origname, string newname)
 		{
-			string text = "";
+			string previousDirectory = "";
 			try
 			{
 				ShowMessage("FTP: Rename " + origname + " to " + newname + ".", Script.MessageStyle.Command, null);
@@ -99,12 +99,12 @@ namespace PelleTec.Logic
 						error_code = 530
 					};
 				}
-				SeparatePath(origname, out var path, out var path2);
-				SeparatePath(newname, out var path3, out var path4);
+				SeparatePath(origname, out var sourceFolder, out var sourceName);
+				SeparatePath(newname, out var targetFolder, out var targetName);
 				// When the source name holds a wildcard, the target must be an "*.ext" pattern.
 				// When it does not, the target must not hold one either. Mixed forms are
 				// rejected before anything is renamed.
-				if (DoesFilenameContainWildcards(path2) && !IsAsteriskDotWildcard(path4))
+				if (DoesFilenameContainWildcards(sourceName) && !IsAsteriskDotWildcard(targetName))
 				{
 					throw new PelleTecCommandException
 					{
@@ -112,7 +112,7 @@ namespace PelleTec.Logic
 						error_code = 550
 					};
 				}
-				if (!DoesFilenameContainWildcards(path2) && DoesFilenameContainWildcards(path4))
+				if (!DoesFilenameContainWildcards(sourceName) && DoesFilenameContainWildcards(targetName))
 				{
 					throw new PelleTecCommandException
 					{
@@ -121,28 +121,28 @@ namespace PelleTec.Logic
 					};
 				}
 				// The directory is recorded before any rename so the catch block can return to it.
-				text = conversation.GetCurrentDirectory();
-				int num = 0;
-				if (!DoesFilenameContainWildcards(path2))
+				previousDirectory = conversation.GetCurrentDirectory();
+				int renamedCount = 0;
+				if (!DoesFilenameContainWildcards(sourceName))
 				{
-					string text2 = ResolveRemotePath(origname);
-					string text3 = ResolveRemotePath(newname);
-					ShowMessage("FTP: Rename " + text2 + " to " + text3, Script.MessageStyle.Command, null);
-					conversation.Rename(text2, text3);
+					string sourcePath = ResolveRemotePath(origname);
+					string targetPath = ResolveRemotePath(newname);
+					ShowMessage("FTP: Rename " + sourcePath + " to " + targetPath, Script.MessageStyle.Command, null);
+					conversation.Rename(sourcePath, targetPath);
 				}
 				else
 				{
 					// The files are listed and renamed in the folder part of origname.
-					if (path.Length > 0)
+					if (sourceFolder.Length > 0)
 					{
-						conversation.ChangeDirectory(path);
+						conversation.ChangeDirectory(sourceFolder);
 					}
-					System.Collections.Generic.List<string> list = conversation.GetFileNames(path2);
-					int num2 = path4.IndexOf('*');
+					System.Collections.Generic.List<string> fileNames = conversation.GetFileNames(sourceName);
+					int starIndex = targetName.IndexOf('*');
 					// Everything after the first '*' becomes the new extension, so "*.bak" gives
 					// ".bak".
-					string value = path4.Substring(num2 + 1);
-					using (System.Collections.Generic.List<string>.Enumerator enumerator = list.GetEnumerator())
+					string newExtension = targetName.Substring(starIndex + 1);
+					using (System.Collections.Generic.List<string>.Enumerator enumerator = fileNames.GetEnumerator())
 					{
 						while (enumerator.MoveNext())
 						{
@@ -155,26 +155,26 @@ namespace PelleTec.Logic
 							// The text from the last dot onward is swapped for the new extension:
 							// "a.b.txt" becomes "a.b.bak". A name with no dot keeps its whole
 							// name, so "README" becomes "README.bak".
-							int num3 = current.LastIndexOf('.');
-							if (num3 == -1)
+							int extensionStart = current.LastIndexOf('.');
+							if (extensionStart == -1)
 							{
-								num3 = current.Length;
+								extensionStart = current.Length;
 							}
-							string text4 = current.Substring(0, num3);
-							text4 += value;
-							ShowMessage("FTP: Rename " + current + " to " + text4, Script.MessageStyle.Command, null);
-							conversation.Rename(current, text4);
-							num++;
+							string renamedName = current.Substring(0, extensionStart);
+							renamedName += newExtension;
+							ShowMessage("FTP: Rename " + current + " to " + renamedName, Script.MessageStyle.Command, null);
+							conversation.Rename(current, renamedName);
+							renamedCount++;
 						}
 					}
-					if (path.Length > 0)
+					if (sourceFolder.Length > 0)
 					{
-						conversation.ChangeDirectory(text);
+						conversation.ChangeDirectory(previousDirectory);
 					}
 				}
 				// This only warns and does not fail, so a wildcard rename that matches nothing
 				// still returns success.
-				if (num == 0 && DoesFilenameContainWildcards(origname))
+				if (renamedCount == 0 && DoesFilenameContainWildcards(origname))
 				{
 					ShowMessage("Response: No files to rename that match rename exclusions.", Script.MessageStyle.Warning, null);
 				}
@@ -184,9 +184,9 @@ namespace PelleTec.Logic
 			{
 				try
 				{
-					if (text.Length > 0)
+					if (previousDirectory.Length > 0)
 					{
-						conversation.ChangeDirectory(text);
+						conversation.ChangeDirectory(previousDirectory);
 					}
 				}
 				catch
@@ -199,7 +199,7 @@ namespace PelleTec.Logic
 
 		protected string SetFileTime(Script.Location location, string path, string new_date_time)
 		{
-			string text = "";
+			string previousDirectory = "";
 			try
 			{
 				switch (location)
@@ -215,32 +215,32 @@ namespace PelleTec.Logic
 				// so values like "2024-13-40" pass the pattern and are rejected by the DateTime
 				// constructor below.
 				System.Text.RegularExpressions.Match match = System.Text.RegularExpressions.Regex.Match(new_date_time, "^(?<year>20[0-9]{2})-(?<month>[0-1][0-9])-(?<day>[0-3][0-9])\\s+\\-*(?<hour>[0-9]+)\\:(?<minute>[0-5][0-9])\\:(?<second>[0-5][0-9])$", System.Text.RegularExpressions.RegexOptions.None);
-				bool flag = false;
-				// This value is used only if parsing succeeds, because any failure sets the flag
+				bool invalid = false;
+				// newTime is used only if parsing succeeds, because any failure sets invalid
 				// and throws.
-				System.DateTime now = System.DateTime.Now;
+				System.DateTime newTime = System.DateTime.Now;
 				if (match.Success)
 				{
 					try
 					{
-						string value = match.Groups["year"].Value;
-						string value2 = match.Groups["month"].Value;
-						string value3 = match.Groups["day"].Value;
-						string value4 = match.Groups["hour"].Value;
-						string value5 = match.Groups["minute"].Value;
-						string value6 = match.Groups["second"].Value;
-						now = new System.DateTime(int.Parse(value), int.Parse(value2), int.Parse(value3), int.Parse(value4), int.Parse(value5), int.Parse(value6));
+						string year = match.Groups["year"].Value;
+						string month = match.Groups["month"].Value;
+						string day = match.Groups["day"].Value;
+						string hour = match.Groups["hour"].Value;
+						string minute = match.Groups["minute"].Value;
+						string second = match.Groups["second"].Value;
+						newTime = new System.DateTime(int.Parse(year), int.Parse(month), int.Parse(day), int.Parse(hour), int.Parse(minute), int.Parse(second));
 					}
 					catch
 					{
-						flag = true;
+						invalid = true;
 					}
 				}
 				else
 				{
-					flag = true;
+					invalid = true;
 				}
-				if (flag)
+				if (invalid)
 				{
 					throw new PelleTecCommandException
 					{
@@ -252,7 +252,7 @@ namespace PelleTec.Logic
 				{
 				case Script.Location.Local:
 					ShowMessage("Local: Set file time for " + path + " to " + new_date_time, Script.MessageStyle.Command, null);
-					System.IO.File.SetLastWriteTime(path, now);
+					System.IO.File.SetLastWriteTime(path, newTime);
 					break;
 				case Script.Location.Remote:
 				{
@@ -264,17 +264,17 @@ namespace PelleTec.Logic
 							error_code = 530
 						};
 					}
-					SeparatePath(path, out var path2, out var path3);
-					if (path2.Length > 0)
+					SeparatePath(path, out var folder, out var fileName);
+					if (folder.Length > 0)
 					{
-						text = conversation.GetCurrentDirectory();
-						conversation.ChangeDirectory(path2);
+						previousDirectory = conversation.GetCurrentDirectory();
+						conversation.ChangeDirectory(folder);
 					}
 					ShowMessage("FTP: Set file time for " + path + " to " + new_date_time, Script.MessageStyle.Command, null);
-					conversation.SetFileDateTime(path3, now);
-					if (path2.Length > 0)
+					conversation.SetFileDateTime(fileName, newTime);
+					if (folder.Length > 0)
 					{
-						conversation.ChangeDirectory(text);
+						conversation.ChangeDirectory(previousDirectory);
 					}
 					break;
 				}
@@ -284,9 +284,9 @@ namespace PelleTec.Logic
 			{
 				try
 				{
-					if (text.Length > 0)
+					if (previousDirectory.Length > 0)
 					{
-						conversation.ChangeDirectory(text);
+						conversation.ChangeDirectory(previousDirectory);
 					}
 				}
 				catch

@@ -62,7 +62,7 @@ namespace PelleTec.Logic
                 // These three values must be read before the switch assigns a new conversation,
                 // because after that the old object's settings can no longer be reached.
                 ConversationHost.Credentials s_credentials = (conversation.credentials);
-                ConversationHost.ConversationCallback s_callback = (conversation.callback);
+                ConversationHost.ConversationCallback s_callback = (conversation.m_LogCallBack);
                 int s_old_port = (conversation.port);
                 // There is no default branch. A protocol value not listed leaves the current
                 // conversation unchanged and still returns the empty value.
@@ -72,7 +72,7 @@ namespace PelleTec.Logic
                             ShowMessage(Resources.Resources.s_ftp_encryption_none, (MessageStyle)(int)Constants.MessageStyle.GREEN);
                             conversation = new FtpClientAdapter();
                             conversation.credentials = s_credentials;
-                            conversation.callback = s_callback;
+                            conversation.m_LogCallBack = s_callback;
                             // portConfigured is never cleared here. Once a port has been set,
                             // every later protocol change keeps that port instead of switching to
                             // the new protocol's default.
@@ -91,7 +91,7 @@ namespace PelleTec.Logic
                             (conversation as ExplicitTlsProtocol).encryption_type = ExplicitTlsProtocol.SecurityMode.Explicit;
 
                             conversation.credentials = s_credentials;
-                            conversation.callback = s_callback;
+                            conversation.m_LogCallBack = s_callback;
                             if (!portConfigured) {
                                 ShowMessage(Resources.Resources.s_using_default_port_number, MessageStyle.Regular);
                                 (conversation as ExplicitTlsProtocol).port = Constants.ftps_implicit_implicit_encrypt_data_port;
@@ -106,7 +106,7 @@ namespace PelleTec.Logic
                             conversation = new ExplicitTlsProtocol();
                             (conversation as ExplicitTlsProtocol).encryption_type = ExplicitTlsProtocol.SecurityMode.Implicit;
                             conversation.credentials = s_credentials;
-                            conversation.callback = s_callback;
+                            conversation.m_LogCallBack = s_callback;
                             if (!portConfigured) {
                                 ShowMessage(Resources.Resources.s_using_default_port_number, MessageStyle.Regular);
                                 (conversation as ExplicitTlsProtocol).port = Constants.ftps_implicit_port;
@@ -121,7 +121,7 @@ namespace PelleTec.Logic
                             conversation = new ExplicitTlsProtocol();
                             (conversation as ExplicitTlsProtocol).encryption_type = ExplicitTlsProtocol.SecurityMode.Explicit;
                             conversation.credentials = s_credentials;
-                            conversation.callback = s_callback;
+                            conversation.m_LogCallBack = s_callback;
                             if (!portConfigured) {
                                 ShowMessage(Resources.Resources.s_using_default_port_number, MessageStyle.Regular);
                                 (conversation as ExplicitTlsProtocol).port = Constants.ftps_explicit_port;
@@ -136,7 +136,7 @@ namespace PelleTec.Logic
                             conversation = new ExplicitTlsProtocol();
                             (conversation as ExplicitTlsProtocol).encryption_type = ExplicitTlsProtocol.SecurityMode.ExplicitEncryptDataConnection;
                             conversation.credentials = s_credentials;
-                            conversation.callback = s_callback;
+                            conversation.m_LogCallBack = s_callback;
                             if (!portConfigured) {
                                 ShowMessage(Resources.Resources.s_using_default_port_number, MessageStyle.Regular);
                                 (conversation as ExplicitTlsProtocol).port = Constants.ftps_explicit_encrypt_data_port;
@@ -150,7 +150,7 @@ namespace PelleTec.Logic
                             ShowMessage(Resources.Resources.s_sftp_encryption_type, (MessageStyle)(int)Constants.MessageStyle.GREEN);
                             conversation = new SftpClient();
                             conversation.credentials = s_credentials;
-                            conversation.callback = s_callback;
+                            conversation.m_LogCallBack = s_callback;
                             if (!portConfigured) {
                                 ShowMessage(Resources.Resources.s_using_default_port_number, MessageStyle.Regular);
                                 (conversation as SftpClient).port = Constants.sftp_default_port;

@@ -18,7 +18,7 @@ namespace PelleTec.Logic
 
 
         private MailBee.SmtpMail.Smtp smtpClient;
-        private string NormalizeFtpPath(string email_addresses_semi_colon_seperated)
+        private string NormalizeEmailList(string email_addresses_semi_colon_seperated)
         {
             string fcr_emailList = email_addresses_semi_colon_seperated.Trim();
             int quote_flag;
@@ -156,7 +156,7 @@ namespace PelleTec.Logic
                     if (File.Exists(attachment))
                     {
                         ShowMessage(@"SendEmail() found attachment file: " + attachment);
-                        bool ar = smtpClient.AddAttachment(attachment);
+                        smtpClient.AddAttachment(attachment);
                     }
                     else
                     {
@@ -164,7 +164,7 @@ namespace PelleTec.Logic
                     }
                 }
 
-                var r = smtpClient.Send();
+                smtpClient.Send();
                 ShowMessage(@"..email seems to have been sent to: " + to);
 
                 return _OK;

@@ -73,15 +73,15 @@ namespace PelleTec.Logic
                     // three types ends in "No connection type defined".
                     if (conversation.GetType() == typeof(App.Ftp.FtpClientAdapter))
                     {
-                        (conversation as App.Ftp.FtpClientAdapter).PrepareResume(new_mode, file);
+                        (conversation as App.Ftp.FtpClientAdapter).SetFileMode(new_mode, file);
                     }
                     else if (conversation.GetType() == typeof(App.Ftp.SftpClient))
                     {
-                        (conversation as App.Ftp.SftpClient).PrepareResume(new_mode, file);
+                        (conversation as App.Ftp.SftpClient).SetFileMode(new_mode, file);
                     }
                     else if (conversation.GetType() == typeof(App.Ftp.ExplicitTlsProtocol))
                     {
-                        (conversation as App.Ftp.ExplicitTlsProtocol).PrepareResume(new_mode, file);
+                        (conversation as App.Ftp.ExplicitTlsProtocol).SetFileMode(new_mode, file);
                     }
                     else
                     {
@@ -175,15 +175,15 @@ namespace PelleTec.Logic
                             ShowMessage("File:" + file_path + "/" + item + "...", Script.MessageStyle.no_nextline, null);
                             if (conversation.GetType() == typeof(App.Ftp.FtpClientAdapter))
                             {
-                                (conversation as App.Ftp.FtpClientAdapter).PrepareResume(mode, item);
+                                (conversation as App.Ftp.FtpClientAdapter).SetFileMode(mode, item);
                             }
                             else if (conversation.GetType() == typeof(App.Ftp.SftpClient))
                             {
-                                (conversation as App.Ftp.SftpClient).PrepareResume(mode, item);
+                                (conversation as App.Ftp.SftpClient).SetFileMode(mode, item);
                             }
                             else if (conversation.GetType() == typeof(App.Ftp.ExplicitTlsProtocol))
                             {
-                                (conversation as App.Ftp.ExplicitTlsProtocol).PrepareResume(mode, item);
+                                (conversation as App.Ftp.ExplicitTlsProtocol).SetFileMode(mode, item);
                             }
                             else
                             {
@@ -213,15 +213,15 @@ namespace PelleTec.Logic
                 {
                     if (conversation.GetType() == typeof(App.Ftp.FtpClientAdapter))
                     {
-                        (conversation as App.Ftp.FtpClientAdapter).PrepareResume(mode, wildcard_exp_or_filename);
+                        (conversation as App.Ftp.FtpClientAdapter).SetFileMode(mode, wildcard_exp_or_filename);
                     }
                     else if (conversation.GetType() == typeof(App.Ftp.SftpClient))
                     {
-                        (conversation as App.Ftp.SftpClient).PrepareResume(mode, wildcard_exp_or_filename);
+                        (conversation as App.Ftp.SftpClient).SetFileMode(mode, wildcard_exp_or_filename);
                     }
                     else if (conversation.GetType() == typeof(App.Ftp.ExplicitTlsProtocol))
                     {
-                        (conversation as App.Ftp.ExplicitTlsProtocol).PrepareResume(mode, wildcard_exp_or_filename);
+                        (conversation as App.Ftp.ExplicitTlsProtocol).SetFileMode(mode, wildcard_exp_or_filename);
                     }
                     else
                     {

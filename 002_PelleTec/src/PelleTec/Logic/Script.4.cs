@@ -13,7 +13,7 @@ namespace PelleTec.Logic
 		// file must not be a directory - if it is, it will be treated jsut as any other file, and searches for just 1 specific filename in it
 		protected string GetFile(string file, bool subdirs)
 		{
-			string old_local_dir = "";
+			string old_remote_dir = "";
 			// Set before the try block so the catch block can always return to this local
 			// directory.
 			string return_to_directory = Directory.GetCurrentDirectory() + @"\";
@@ -63,7 +63,7 @@ namespace PelleTec.Logic
 				// block there is nothing to restore.
 				if (subdirs || folder.Length > 0)
 				{
-					old_local_dir = conversation.GetCurrentFolder();
+					old_remote_dir = conversation.GetCurrentFolder();
 				}
 				return_to_directory = Directory.GetCurrentDirectory() + @"\";
 
@@ -114,7 +114,7 @@ namespace PelleTec.Logic
 
 				if (subdirs || folder.Length > 0)
 				{
-					conversation.ChangeFolder(old_local_dir);
+					conversation.ChangeFolder(old_remote_dir);
 				}
 
                 Directory.SetCurrentDirectory(return_to_directory);
@@ -129,9 +129,9 @@ namespace PelleTec.Logic
                 try
                 {
                     Directory.SetCurrentDirectory(return_to_directory);
-                    if (old_local_dir.Length > 0)
+                    if (old_remote_dir.Length > 0)
                     {
-                        conversation.ChangeFolder(old_local_dir);
+                        conversation.ChangeFolder(old_remote_dir);
                     }
                 }
                 catch
@@ -147,14 +147,14 @@ namespace PelleTec.Logic
         // return_value = number of files counted so far; the new count is returned
         private int DownloadRecursive(string filename, bool subdirs_download, int return_value)
         {
-            string local_parent_dir_to_download_to;
+            string remote_dir;
             List<string> listOfFilesFound;
 
             try
             {
                 // Read once per level. This prefix is joined directly with names for the exclusion
                 // check and the messages.
-                local_parent_dir_to_download_to = conversation.GetCurrentFolder();
+                remote_dir = conversation.GetCurrentFolder();
 
                 // A plain name without subdirs skips the listing and the IsPlainLocalName check.
                 // The count rises only when the file is fetched, while in the loop below excluded
@@ -162,14 +162,14 @@ namespace PelleTec.Logic
                 if (subdirs_download == false && DoesFilenameContainWildcards(filename) == false)
                 {
                     // Just one file, no wildcard and no sub-directories
-                    if (exclusionFilter.DoesFileMatchDownloadExclusionList(local_parent_dir_to_download_to, filename))
+                    if (exclusionFilter.DoesFileMatchDownloadExclusionList(remote_dir, filename))
                     {
                         // File should be excluded
-                        ShowMessageFileOrFolderAction("SKIPPING", "-Exclude", local_parent_dir_to_download_to + filename, true, 0);
+                        ShowMessageFileOrFolderAction("SKIPPING", "-Exclude", remote_dir + filename, true, 0);
                     }
                     else
                     {
-                        ShowMessageFileOrFolderAction("Found", "", local_parent_dir_to_download_to + filename, true, 1);
+                        ShowMessageFileOrFolderAction("Found", "", remote_dir + filename, true, 1);
                         DateTime? file_date = null;
                         // A failed date lookup is ignored, and GetFiles then receives a null date.
                         try
@@ -211,9 +211,9 @@ namespace PelleTec.Logic
                     // total non-zero and suppresses the "no matching" warning in GetFile.
                     ++return_value;
 
-                    if (exclusionFilter.DoesFileMatchDownloadExclusionList(local_parent_dir_to_download_to, one_possible_filename_to_download) == false)
+                    if (exclusionFilter.DoesFileMatchDownloadExclusionList(remote_dir, one_possible_filename_to_download) == false)
                     {
-                        ShowMessageFileOrFolderAction("Found", "", local_parent_dir_to_download_to + one_possible_filename_to_download, true, 1);
+                        ShowMessageFileOrFolderAction("Found", "", remote_dir + one_possible_filename_to_download, true, 1);
                         DateTime? file_date = null;
                         try
                         {
@@ -227,7 +227,7 @@ namespace PelleTec.Logic
                     else
                     {
                         // File should be excluded
-                        ShowMessageFileOrFolderAction("SKIPPING", "-Exclude", local_parent_dir_to_download_to + one_possible_filename_to_download, true, 0);
+                        ShowMessageFileOrFolderAction("SKIPPING", "-Exclude", remote_dir + one_possible_filename_to_download, true, 0);
                     }
                 }
 
@@ -246,9 +246,9 @@ namespace PelleTec.Logic
                         }
 
                         string naked_foldername = new DirectoryInfo(current_folder).Name;						// Make a "naked" foldername (without preceeding path and stuff like "."
-                        if (exclusionFilter.DoesDirectoryMatchDownloadExclusionList(local_parent_dir_to_download_to, current_folder) == false)
+                        if (exclusionFilter.DoesDirectoryMatchDownloadExclusionList(remote_dir, current_folder) == false)
                         {
-                            ShowMessageFileOrFolderAction("Found", "", local_parent_dir_to_download_to + naked_foldername + "" + FOLDER_SPLIT_CHAR, true, 1);
+                            ShowMessageFileOrFolderAction("Found", "", remote_dir + naked_foldername + "" + FOLDER_SPLIT_CHAR, true, 1);
                             // Local and remote folders are entered together and both left with
                             // ".." afterwards, so they stay in step for the next folder in the
                             // list. If the recursive call throws, neither is stepped back here;
@@ -256,7 +256,7 @@ namespace PelleTec.Logic
                             if (!Directory.Exists(current_folder))
                             {
                                 // The local counterpart is created before it is entered.
-                                DirectoryInfo dirinfoxx = Directory.CreateDirectory(current_folder);
+                                Directory.CreateDirectory(current_folder);
                             }
                             Directory.SetCurrentDirectory(current_folder);
                             conversation.ChangeFolder(current_folder);
@@ -267,7 +267,7 @@ namespace PelleTec.Logic
                         else
                         {
                             //directory excluded
-                            ShowMessageFileOrFolderAction("SKIPPING", "-Exclude", local_parent_dir_to_download_to + current_folder + "" + FOLDER_SPLIT_CHAR, true, 0);
+                            ShowMessageFileOrFolderAction("SKIPPING", "-Exclude", remote_dir + current_folder + "" + FOLDER_SPLIT_CHAR, true, 0);
                         }
                     }
                 }
@@ -442,10 +442,10 @@ namespace PelleTec.Logic
                 // The current directory ends with a backslash only at a drive root, so one is
                 // added where it is missing. Example: "C:\work" becomes "C:\work\", which gives
                 // "C:\work\a.txt".
-                string target_dir = Directory.GetCurrentDirectory();
-                if (target_dir.Last() != '\\')
+                string local_dir = Directory.GetCurrentDirectory();
+                if (local_dir.Last() != '\\')
                 {
-                    target_dir = target_dir + @"\";
+                    local_dir = local_dir + @"\";
                 }
                 foreach (string one_possible_filename_to_upload in listOfFilesFound)
                 {
@@ -453,18 +453,18 @@ namespace PelleTec.Logic
                     // warning that nothing matched.
                     ++put_return_value;
 
-                    if (exclusionFilter.DoesFileMatchUploadExclusionList(target_dir, one_possible_filename_to_upload) == false)
+                    if (exclusionFilter.DoesFileMatchUploadExclusionList(local_dir, one_possible_filename_to_upload) == false)
                     {
-                        ShowMessageFileOrFolderAction("Found", "", target_dir + one_possible_filename_to_upload, true, 1);
+                        ShowMessageFileOrFolderAction("Found", "", local_dir + one_possible_filename_to_upload, true, 1);
                         // The local last-write time is passed on so the uploaded file keeps its
                         // date.
-                        DateTime timestamp = File.GetLastWriteTime(target_dir + one_possible_filename_to_upload);
+                        DateTime timestamp = File.GetLastWriteTime(local_dir + one_possible_filename_to_upload);
                         conversation.PutFiles(one_possible_filename_to_upload, null, timestamp);
                     }
                     else
                     {
                         // File should be excluded
-                        ShowMessageFileOrFolderAction("SKIPPING", "-Exclude", target_dir + one_possible_filename_to_upload, true, 0);
+                        ShowMessageFileOrFolderAction("SKIPPING", "-Exclude", local_dir + one_possible_filename_to_upload, true, 0);
                     }
                 }
 
@@ -477,9 +477,9 @@ namespace PelleTec.Logic
                     foreach (string current_folder in list_of_directories_in_current_dir)
                     {
                         string naked_foldername = new DirectoryInfo(current_folder).Name; 					// Make a "naked" foldername (without preceeding path and stuff like "."
-                        if (exclusionFilter.DoesDirectoryMatchUploadExclusionList(target_dir, naked_foldername) == false)
+                        if (exclusionFilter.DoesDirectoryMatchUploadExclusionList(local_dir, naked_foldername) == false)
                         {
-                            ShowMessageFileOrFolderAction("Found", "", target_dir + naked_foldername + @"\", true, 1);
+                            ShowMessageFileOrFolderAction("Found", "", local_dir + naked_foldername + @"\", true, 1);
                             // The remote folder is created first so that ChangeFolder below has a
                             // target.
                             if (conversation.FolderExists(naked_foldername) == false)
@@ -498,7 +498,7 @@ namespace PelleTec.Logic
                         else
                         {
                             // Sub-Directory should be excluded
-                            ShowMessageFileOrFolderAction("SKIPPING", "-Exclude", target_dir + naked_foldername, true, 0);
+                            ShowMessageFileOrFolderAction("SKIPPING", "-Exclude", local_dir + naked_foldername, true, 0);
                         }
                     }
                 }

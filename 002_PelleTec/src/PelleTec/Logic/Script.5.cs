@@ -19,7 +19,7 @@ namespace PelleTec.Logic
 
                 if (session.IsConnectionAlive() == false)
                 {
-                    throw new PelleTecCommandException { error_message = "Session not connected!", error_code = 18001 };
+                    throw new PelleTecCommandException { error_message = "Session not connected!", error_code = (int)PelleTec.Error.Logic_Script_NotConnected };
                 }
 
                 // Take apart my file names

@@ -43,20 +43,20 @@ namespace PelleTec.Logic
                 {
                     ShowMessageFileOrFolderAction("Getting", "", remote_folder + remote_filename_base);
 
-                    DateTime? timeOut = null;
+                    DateTime? modifiedTime = null;
 
                     // A failure to read the remote modified time is ignored, and the download then
                     // gets a null time.
                     try
                     {
-                        timeOut = conversation.GetModifiedTimeFromFileName(remote_filename_base);
+                        modifiedTime = conversation.GetModifiedTimeFromFileName(remote_filename_base);
                     }
                     catch
                     {
                         // Better to continue than abort
                     }
 
-                    conversation.DownloadFileFromFtpSite(remote_filename_base, local_file, timeOut);
+                    conversation.DownloadFileFromFtpSite(remote_filename_base, local_file, modifiedTime);
                 }
                 else
                 {

@@ -40,7 +40,7 @@ namespace PelleTec.Logic
 					return "";
 			});
 		}
-		private bool HasPathSeparator(string cmd)
+		private bool HasLineBreakWithoutSlash(string cmd)
         {
             return (cmd.IndexOf('/') == -1 && (cmd.IndexOf('\r') != -1 || cmd.IndexOf('\n') != -1));
         }
@@ -68,9 +68,9 @@ namespace PelleTec.Logic
 			// pos ends one past the last '/' or '\'. "/abc/ddd/efg.xml" gives "/abc/ddd/" and
 			// "efg.xml". With no separator, dir is "" and filename is the whole path. With a
 			// trailing separator, filename is "".
-			int l = path.Length;
+			int length = path.Length;
 			int pos = 0;
-            for (int i = 0; i < l; i++)
+            for (int i = 0; i < length; i++)
             {
                 if (path[i] == '/' || path[i] == '\\')
                 {
@@ -139,7 +139,7 @@ namespace PelleTec.Logic
                 ShowMessage("LMKDIR " + dir + "...", MessageStyle.Command_Header);
                 string path = dir;
                 ShowMessage("MKDIR " + path, MessageStyle.Normal);
-                DirectoryInfo di = Directory.CreateDirectory(path);
+                Directory.CreateDirectory(path);
                 return ""; // no result
 			}
             catch (Exception e)
@@ -182,8 +182,8 @@ namespace PelleTec.Logic
                 // reports code 5 even when dir is blank.
                 if (dir.Trim().Length == 0)
                     throw new PelleTecCommandException(){error_message="The directory should not be empty when changing directory", error_code= 9 };
-                string curDir = NormalizePath(dir);
-                session.ChangeDirectory(curDir);
+                string targetDir = NormalizePath(dir);
+                session.ChangeDirectory(targetDir);
                 ShowMessage("Current Dir=" + NormalizePath(session.GetCurrentDirectory()), MessageStyle.Normal);
                 return ""; // no result
             }

@@ -32,16 +32,16 @@ namespace PelleTec.Logic
                                 throw e;
                             }
         
-                            string pattern;
+                            string folder;
                             string name;
                             bool isdir;
-                            // From here on, name is shown as the mask and pattern as the location,
+                            // From here on, name is shown as the mask and folder as the location,
                             // and isdir picks between the directory and file wording.
-                            SplitTrailingSeparator(path, out pattern, out name, out isdir);
+                            SplitTrailingSeparator(path, out folder, out name, out isdir);
         
-                            // This check runs before the rooted test, so such a pattern is
+                            // This check runs before the rooted test, so such a folder is
                             // reported with this message rather than as a non-absolute path.
-                            if (DoesFilenameContainWildcards(pattern))
+                            if (DoesFilenameContainWildcards(folder))
                             {
                                 PelleTecCommandException e = new PelleTecCommandException();
                                 e.error_message = ("Wildcarded path is not valid for this command");
@@ -49,16 +49,16 @@ namespace PelleTec.Logic
                                 throw e;
                             }
 
-                            // An empty pattern skips the rooted test, so a bare name or mask with
+                            // An empty folder skips the rooted test, so a bare name or mask with
                             // no location is accepted.
-                            if (pattern.Length > 0)
+                            if (folder.Length > 0)
                             {
                                 // IsPathRooted accepts "C:\data", "\data" and "\\server\share" but
                                 // rejects "data\sub", so local locations must not be relative.
-                                if (!System.IO.Path.IsPathRooted(pattern))
+                                if (!System.IO.Path.IsPathRooted(folder))
                                 {
                                     PelleTecCommandException e = new PelleTecCommandException();
-                                    e.error_message = (pattern + " is not valid local path");
+                                    e.error_message = (folder + " is not valid local path");
                                     e.error_code = 18005;
                                     throw e;
                                 }
@@ -68,7 +68,7 @@ namespace PelleTec.Logic
                             // do not change what is passed to the filter.
                             if (isdir)
                             {
-                                if (pattern.Length == 0)
+                                if (folder.Length == 0)
                                 {
                                     if (DoesFilenameContainWildcards(name))
                                     {
@@ -79,33 +79,33 @@ namespace PelleTec.Logic
                                         ShowMessage("Adding directory " + name + " to exclusions list", MessageStyle.Command_Header);
                                     }
                                 }
-                                else if (IsRootedPath(pattern))
+                                else if (IsRootedPath(folder))
                                 {
                                     if (DoesFilenameContainWildcards(name))
                                     {
-                                        ShowMessage("Adding directories with mask " + name + " located in " + pattern + " matching mask", MessageStyle.Command_Header);
+                                        ShowMessage("Adding directories with mask " + name + " located in " + folder + " matching mask", MessageStyle.Command_Header);
                                     }
                                     else
                                     {
-                                        ShowMessage("Adding directory " + name + " located in " + pattern + " matching mask to exclusions list", MessageStyle.Command_Header);
+                                        ShowMessage("Adding directory " + name + " located in " + folder + " matching mask to exclusions list", MessageStyle.Command_Header);
                                     }
                                 }
                                 else
                                 {
                                     if (DoesFilenameContainWildcards(name))
                                     {
-                                        ShowMessage("Adding directories with mask " + name + " located in " + pattern + " to exclusions list", MessageStyle.Command_Header);
+                                        ShowMessage("Adding directories with mask " + name + " located in " + folder + " to exclusions list", MessageStyle.Command_Header);
                                     }
                                     else
                                     {
-                                        ShowMessage("Adding directory " + name + " located in " + pattern + " to exclusions list", MessageStyle.Command_Header);
+                                        ShowMessage("Adding directory " + name + " located in " + folder + " to exclusions list", MessageStyle.Command_Header);
                                     }
                                 }
         
                             }
                             else
                             {
-                                if (pattern.Length == 0)
+                                if (folder.Length == 0)
                                 {
                                     if (DoesFilenameContainWildcards(name))
                                     {
@@ -116,33 +116,33 @@ namespace PelleTec.Logic
                                         ShowMessage("Adding file " + name + " to exclusions list", MessageStyle.Command_Header);
                                     }
                                 }
-                                else if (IsRootedPath(pattern))
+                                else if (IsRootedPath(folder))
                                 {
                                     if (DoesFilenameContainWildcards(name))
                                     {
-                                        ShowMessage("Adding files with mask " + name + " located in " + pattern + " matching mask", MessageStyle.Command_Header);
+                                        ShowMessage("Adding files with mask " + name + " located in " + folder + " matching mask", MessageStyle.Command_Header);
                                     }
                                     else
                                     {
-                                        ShowMessage("Adding file " + name + " located in " + pattern + " matching mask to exclusions list", MessageStyle.Command_Header);
+                                        ShowMessage("Adding file " + name + " located in " + folder + " matching mask to exclusions list", MessageStyle.Command_Header);
                                     }
                                 }
                                 else
                                 {
                                     if (DoesFilenameContainWildcards(name))
                                     {
-                                        ShowMessage("Adding files with mask " + name + " located in " + pattern + " to exclusions list", MessageStyle.Command_Header);
+                                        ShowMessage("Adding files with mask " + name + " located in " + folder + " to exclusions list", MessageStyle.Command_Header);
                                     }
                                     else
                                     {
-                                        ShowMessage("Adding file " + name + " located in " + pattern + " to exclusions list", MessageStyle.Command_Header);
+                                        ShowMessage("Adding file " + name + " located in " + folder + " to exclusions list", MessageStyle.Command_Header);
                                     }
                                 }
                             }
         
                             // All the messages above are already shown even if this call throws.
                             // "Path added successfully" appears only after it returns.
-                            exclusionList.AddItemLocal(isdir, name, pattern);
+                            exclusionList.AddItemLocal(isdir, name, folder);
 
                             ShowMessage("Path added successfully", MessageStyle.Command_Header);
         
@@ -152,9 +152,9 @@ namespace PelleTec.Logic
                                 ShowMessage("Item type: file", MessageStyle.Command_Header);
         
                             ShowMessage("Mask: " + name, MessageStyle.Command_Header);
-                            // When no location was given, pattern is empty and this prints an
+                            // When no location was given, folder is empty and this prints an
                             // empty location.
-                            ShowMessage("Location: " + pattern, MessageStyle.Command_Header);
+                            ShowMessage("Location: " + folder, MessageStyle.Command_Header);
                         }
                         break;
         
@@ -172,12 +172,12 @@ namespace PelleTec.Logic
                                 throw e;
                             }
         
-                            string pattern;
+                            string folder;
                             string name;
                             bool isdir;
-                            SplitTrailingSeparator(path, out pattern, out name, out isdir);
+                            SplitTrailingSeparator(path, out folder, out name, out isdir);
         
-                            if (DoesFilenameContainWildcards(pattern))
+                            if (DoesFilenameContainWildcards(folder))
                             {
                                 PelleTecCommandException e = new PelleTecCommandException();
                                 e.error_message = ("Wildcarded path is not valid for this command");
@@ -187,7 +187,7 @@ namespace PelleTec.Logic
         
                             if (isdir)
                             {
-                                if (pattern.Length == 0)
+                                if (folder.Length == 0)
                                 {
                                     if (DoesFilenameContainWildcards(name))
                                     {
@@ -198,33 +198,33 @@ namespace PelleTec.Logic
                                         ShowMessage("Adding directory " + name + " to exclusions list", MessageStyle.Command_Header);
                                     }
                                 }
-                                else if (IsRootedPath(pattern))
+                                else if (IsRootedPath(folder))
                                 {
                                     if (DoesFilenameContainWildcards(name))
                                     {
-                                        ShowMessage("Adding directories with mask " + name + " located in " + pattern + " matching mask", MessageStyle.Command_Header);
+                                        ShowMessage("Adding directories with mask " + name + " located in " + folder + " matching mask", MessageStyle.Command_Header);
                                     }
                                     else
                                     {
-                                        ShowMessage("Adding directory " + name + " located in " + pattern + " matching mask to exclusions list", MessageStyle.Command_Header);
+                                        ShowMessage("Adding directory " + name + " located in " + folder + " matching mask to exclusions list", MessageStyle.Command_Header);
                                     }
                                 }
                                 else
                                 {
                                     if (DoesFilenameContainWildcards(name))
                                     {
-                                        ShowMessage("Adding directories with mask " + name + " located in " + pattern + " to exclusions list", MessageStyle.Command_Header);
+                                        ShowMessage("Adding directories with mask " + name + " located in " + folder + " to exclusions list", MessageStyle.Command_Header);
                                     }
                                     else
                                     {
-                                        ShowMessage("Adding directory " + name + " located in " + pattern + " to exclusions list", MessageStyle.Command_Header);
+                                        ShowMessage("Adding directory " + name + " located in " + folder + " to exclusions list", MessageStyle.Command_Header);
                                     }
                                 }
         
                             }
                             else
                             {
-                                if (pattern.Length == 0)
+                                if (folder.Length == 0)
                                 {
                                     if (DoesFilenameContainWildcards(name))
                                     {
@@ -235,33 +235,33 @@ namespace PelleTec.Logic
                                         ShowMessage("Adding file " + name + " to exclusions list", MessageStyle.Command_Header);
                                     }
                                 }
-                                else if (IsRootedPath(pattern))
+                                else if (IsRootedPath(folder))
                                 {
                                     if (DoesFilenameContainWildcards(name))
                                     {
-                                        ShowMessage("Adding files with mask " + name + " located in " + pattern + " matching mask", MessageStyle.Command_Header);
+                                        ShowMessage("Adding files with mask " + name + " located in " + folder + " matching mask", MessageStyle.Command_Header);
                                     }
                                     else
                                     {
-                                        ShowMessage("Adding file " + name + " located in " + pattern + " matching mask to exclusions list", MessageStyle.Command_Header);
+                                        ShowMessage("Adding file " + name + " located in " + folder + " matching mask to exclusions list", MessageStyle.Command_Header);
                                     }
                                 }
                                 else
                                 {
                                     if (DoesFilenameContainWildcards(name))
                                     {
-                                        ShowMessage("Adding files with mask " + name + " located in " + pattern + " to exclusions list", MessageStyle.Command_Header);
+                                        ShowMessage("Adding files with mask " + name + " located in " + folder + " to exclusions list", MessageStyle.Command_Header);
                                     }
                                     else
                                     {
-                                        ShowMessage("Adding file " + name + " located in " + pattern + " to exclusions list", MessageStyle.Command_Header);
+                                        ShowMessage("Adding file " + name + " located in " + folder + " to exclusions list", MessageStyle.Command_Header);
                                     }
                                 }
                             }
         
                             // Remote items go to a separate list from local ones, so the same text
                             // added under both locations is stored twice.
-                            exclusionList.AddItemRemote(isdir, name, pattern);
+                            exclusionList.AddItemRemote(isdir, name, folder);
 
                             ShowMessage("Path added successfully", MessageStyle.Command_Header);
         
@@ -271,7 +271,7 @@ namespace PelleTec.Logic
                                 ShowMessage("Item type: file", MessageStyle.Command_Header);
         
                             ShowMessage("Mask: " + name, MessageStyle.Command_Header);
-                            ShowMessage("Location: " + pattern, MessageStyle.Command_Header);
+                            ShowMessage("Location: " + folder, MessageStyle.Command_Header);
                         }
                         break;
                 }
