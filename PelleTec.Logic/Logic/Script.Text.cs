@@ -1,6 +1,5 @@
-// Named resources the built 002 text/output/process/connection-setting commands read
-// (002 Script.8/13/14.cs), missing from the repository: written in their plainest form, each
-// value fitting its key and its callers.
+// Named resources the text, output, process and connection-setting commands read, written in
+// their plainest form, each value fitting its key and its callers.
 
 namespace PelleTec.Logic
 {
@@ -65,7 +64,7 @@ namespace PelleTec.Logic
 namespace PelleTec.Logic.Resources
 {
     /// <summary>
-    /// Texts of SETTIMEOUT, ISCONNECTED and SETKEYFILE (002 Script.13.cs).
+    /// Texts of SETTIMEOUT, ISCONNECTED and SETKEYFILE.
     /// </summary>
     internal static class Resources
     {
