@@ -21,8 +21,7 @@ namespace PelleTec.Logic
         }
 
         /// <summary>
-        /// One remote file name, looked up in the local listing (SYNC download,
-        /// SynchronizeDirectory).
+        /// One remote file name, looked up in the local listing (SYNC download, SynchronizeDirectory).
         /// </summary>
         private class FileEntry
         {
